@@ -9,6 +9,17 @@ namespace DBBPCAPI
         private int _resultCode;
         private bool _eventOccured;
 
+        public SecureExchange()
+        {
+            this.secureExchange = new BPCAPI.SecureExchange();
+            this.secureExchange.SendSucceed += secureExchange_SendSucceed;
+            this.secureExchange.SendError += secureExchange_SendError;
+            this.secureExchange.RequestSurveySucceed += secureExchange_RequestSurveySucceed;
+            this.secureExchange.RequestSurveyError += secureExchange_RequestSurveyError;
+            this.secureExchange.RequestFileSucceed += secureExchange_RequestFileSucceed;
+            this.secureExchange.RequestFileError += secureExchange_RequestFileError;
+        }
+
         /// <summary>
         /// This is shared by the synchronous calls and the completion handlers, and holds whichever
         /// wrote last.
@@ -92,7 +103,7 @@ namespace DBBPCAPI
         {
             //This function is the reply to the event RequestSurveySucceed or RequestFileSucceed
             _eventOccured = false;
-            this.ResultCode = this.secureExchange.SendFileRequest(sFileId, sReplyFile, sAppendToFile = "", sRequestId);
+            this.ResultCode = this.secureExchange.SendFileRequest(sFileId, sReplyFile, sAppendToFile, sRequestId);
             if (this.secureExchange.IsOk(this.ResultCode))
             {
                 // Ends when a request handler sets the flag, and ResultCode then holds the event's
