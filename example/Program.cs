@@ -38,7 +38,10 @@ namespace Example
                     MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
                         .Where(m => m.Name == call[0])
                         .OrderBy(m => m.GetParameters().Length)
-                        .FirstOrDefault(m => TryConvert(m.GetParameters(), callArgs, out values));
+                        // Where, not FirstOrDefault(test): on Mono an ordered FirstOrDefault tests every item,
+                        // and the converted values must be the chosen method's.
+                        .Where(m => TryConvert(m.GetParameters(), callArgs, out values))
+                        .FirstOrDefault();
                     if (method == null)
                         throw new MissingMethodException(type.FullName, call[0] + " taking " + callArgs.Length + " argument(s)");
                     if (!method.IsStatic && target == null)
@@ -107,7 +110,8 @@ namespace Example
             object[] values = null;
             ConstructorInfo constructor = type.GetConstructors()
                 .OrderBy(c => c.GetParameters().Length)
-                .FirstOrDefault(c => TryConvert(c.GetParameters(), ctorArgs, out values));
+                .Where(c => TryConvert(c.GetParameters(), ctorArgs, out values))
+                .FirstOrDefault();
             if (constructor == null)
                 throw new MissingMethodException(type.FullName, "constructor taking " + ctorArgs.Length + " argument(s)");
             return constructor.Invoke(values);
@@ -135,7 +139,7 @@ namespace Example
                         return false;
                 }
             }
-            catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException || ex is ArgumentException)
+            catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException || ex is ArgumentException || ex is TargetInvocationException)
             {
                 return false;
             }

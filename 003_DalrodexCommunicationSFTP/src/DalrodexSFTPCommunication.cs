@@ -824,15 +824,14 @@ namespace Dalrodex.Communication.SFTP
                     {
                         sftp.RemoveFile(dirListing.OriginalPath + "/" + file.Filename);
                     }
-
-                    isSuccess = sftp.CloseHandle(dirHandle);
-                    if (!isSuccess && !_suppress)
-                    {
-                        return CreateErrorMessage_NET("13");
-                    }
                     ++x;
                 }
 
+                isSuccess = sftp.CloseHandle(dirHandle);
+                if (!isSuccess && !_suppress)
+                {
+                    return CreateErrorMessage_NET("13");
+                }
 
                 sftp.Disconnect();
                 finalDoc.AppendChild(filesNode);
@@ -1284,7 +1283,7 @@ namespace Dalrodex.Communication.SFTP
             PGPKeyHelper keyHelper = new PGPKeyHelper();
 
             var input = new MemoryStream();
-            helper.SignFile(Encoding.UTF8.GetString(stringInBase64Decoded), keyHelper.GetPrivateKey(_pgpKeys), input, _password.ToCharArray(), true, false);
+            helper.SignFile(Encoding.UTF8.GetString(stringInBase64Decoded), keyHelper.GetPrivateKey(_pgpKeys), input, keyHelper.GetPassword(_pgpKeys).ToArray(), true, false);
             input.Position = 0; // Must reset to position 0 before reading, otherwise, it will be empty.
 
             return input.ToArray();
@@ -1381,7 +1380,11 @@ namespace Dalrodex.Communication.SFTP
             sftp.IdleTimeoutMs = _sftpIdleTimeoutMillis;
 
             success = sftp.UnlockComponent(_chillkatKey);
-            if (!success) return null;
+            if (!success)
+            {
+                errorDocument = CreateErrorMessage_NET("4");
+                return null;
+            }
 
 
             success = sftp != null;
@@ -1576,8 +1579,8 @@ namespace Dalrodex.Communication.SFTP
         /// <para/>Filter: "*.png" --&gt; Result: ".*\.png"
         /// <para/>Filter: "*.xml" --&gt; Result: ".*\.xml"
         /// <para/>Filter: "Prometheus*" --&gt; Result: "Prometheus.*"
-        /// <para/>Filter: "*Test*" --&gt; Result: "Test.*"
-        /// <para/>Filter: "*ABC*.xml" --&gt; Result: ".*\ABC|.*\.xml"
+        /// <para/>Filter: "*Test*" --&gt; Result: ".*Test.*"
+        /// <para/>Filter: "*ABC*.xml" --&gt; Result: ".*ABC.*\.xml"
         /// </returns>
         private Regex BuildRegexFilter(string filter)
         {
@@ -1587,29 +1590,15 @@ namespace Dalrodex.Communication.SFTP
             {
                 for (int i = 0; i < splittedStrings.Length; i++)
                 {
-                    filterString.Append(splittedStrings[i]);
-                    if (filter.EndsWith("*"))
+                    if (i > 0 || filter.StartsWith("*"))
                     {
                         filterString.Append(".*");
                     }
-                    else if (filter.StartsWith("*"))
-                    {
-                        if (i == 0)
-                        {
-                            filterString.Insert(i, ".*\\");
-                        }
-                        else
-                        {
-                            filterString.Insert(filterString.Length - splittedStrings[i].Length, "|.*\\");
-                        }
-                    }
-                    else
-                    {
-                        if (i + 1 < splittedStrings.Length)
-                        {
-                            filterString.Append(".*");
-                        }
-                    }
+                    filterString.Append(Regex.Escape(splittedStrings[i]));
+                }
+                if (filter.EndsWith("*"))
+                {
+                    filterString.Append(".*");
                 }
             }
             else if (filter.Equals("*"))

@@ -222,6 +222,7 @@ namespace Dalrodex.Communication.SFTP.Helpers
 
                                     if (pgpOnePassSignature.Verify(messageSignature))
                                     {
+                                        outFileStream.Position = 0;
                                         return outFileStream;
                                     }
                                 }
@@ -276,6 +277,7 @@ namespace Dalrodex.Communication.SFTP.Helpers
 
                                     if (pgpOnePassSignature.Verify(messageSignature))
                                     {
+                                        outFileStream.Position = 0;
                                         return outFileStream;
                                     }
                                 }
