@@ -74,7 +74,7 @@ namespace NordeaEGatewayCommunication
 
         public MSXML2.DOMDocument30 GetDocumentFromNode(MSXML2.IXMLDOMNode node)
         {
-            MSXML2.DOMDocument30 response = (MSXML2.DOMDocument30)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F5078F32-C551-11D3-89B9-0000F81FE221")));
+            MSXML2.DOMDocument30 response = new MSXML2.DOMDocument30();
             response.loadXML(node.text);
 
             return response;
@@ -206,7 +206,7 @@ namespace NordeaEGatewayCommunication
 
                     keyXmlNET = RenewCertificate(custId, customerIdNS, custCertPw, countryCode);
 
-                    keyXml = (DOMDocument30)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F5078F32-C551-11D3-89B9-0000F81FE221")));
+                    keyXml = new DOMDocument30();
                     keyXml.loadXML(keyXmlNET.OuterXml);
                 }
 
@@ -264,7 +264,7 @@ namespace NordeaEGatewayCommunication
 
                         AppendLog_NET(ref appResponseDoc);
 
-                        DOMDocument30 comResponse = (DOMDocument30)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F5078F32-C551-11D3-89B9-0000F81FE221")));
+                        DOMDocument30 comResponse = new DOMDocument30();
                         comResponse.loadXML(appResponseDoc.OuterXml);
                         return comResponse;
                     }
@@ -387,7 +387,7 @@ namespace NordeaEGatewayCommunication
 
                     keyXmlNET = RenewCertificate(custId, customerIdNS, custCertPw, countryCode);
 
-                    keyXml = (DOMDocument30)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F5078F32-C551-11D3-89B9-0000F81FE221")));
+                    keyXml = new DOMDocument30();
                     keyXml.loadXML(keyXmlNET.OuterXml);
                 }
 
@@ -443,7 +443,7 @@ namespace NordeaEGatewayCommunication
 
                         AppendLog_NET(ref appResponseDoc);
 
-                        DOMDocument30 comResponse = (DOMDocument30)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F5078F32-C551-11D3-89B9-0000F81FE221")));
+                        DOMDocument30 comResponse = new DOMDocument30();
                         comResponse.loadXML(appResponseDoc.OuterXml);
                         return comResponse;
                     }
@@ -576,7 +576,7 @@ namespace NordeaEGatewayCommunication
 
                     keyXmlNET = RenewCertificate(custId, customerIdNS, custCertPw, countryCode);
 
-                    keyXml = (DOMDocument30)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F5078F32-C551-11D3-89B9-0000F81FE221")));
+                    keyXml = new DOMDocument30();
                     keyXml.loadXML(keyXmlNET.OuterXml);
                 }
 
@@ -629,7 +629,7 @@ namespace NordeaEGatewayCommunication
                     {
                         XmlNode sigNode = appResponseDoc.SelectSingleNode("//c2b:UserFileTypes", nsmgr);
 
-                        DOMDocument30 comResponse = (DOMDocument30)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F5078F32-C551-11D3-89B9-0000F81FE221")));
+                        DOMDocument30 comResponse = new DOMDocument30();
                         comResponse.loadXML(sigNode.OuterXml);
 
                         AppendLog_COM(ref comResponse);
@@ -767,7 +767,7 @@ namespace NordeaEGatewayCommunication
 
                     keyXmlNET = RenewCertificate(custId, customerIdNS, custCertPw, countryCode);
 
-                    keyXml = (DOMDocument30)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F5078F32-C551-11D3-89B9-0000F81FE221")));
+                    keyXml = new DOMDocument30();
                     keyXml.loadXML(keyXmlNET.OuterXml);
                 }
 
@@ -836,7 +836,7 @@ namespace NordeaEGatewayCommunication
 
                         xmlResponse.AppendChild(filesElement);
 
-                        DOMDocument30 comResponse = (DOMDocument30)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F5078F32-C551-11D3-89B9-0000F81FE221")));
+                        DOMDocument30 comResponse = new DOMDocument30();
                         comResponse.loadXML(xmlResponse.OuterXml);
 
                         AppendLog_COM(ref comResponse);
@@ -998,7 +998,7 @@ namespace NordeaEGatewayCommunication
                     RSACryptoServiceProvider rsaKey = new RSACryptoServiceProvider(parms);
                     rsaKey.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(cerKp.Private as Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters));
 
-                    custCer.PrivateKey = rsaKey;
+                    custCer = custCer.CopyWithPrivateKey(rsaKey);
 
                     X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                     store.Open(OpenFlags.ReadWrite);
@@ -1077,14 +1077,14 @@ namespace NordeaEGatewayCommunication
                     RSACryptoServiceProvider rsaKey = new RSACryptoServiceProvider(parms);
                     rsaKey.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(cerKp.Private as Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters));
 
-                    custCer.PrivateKey = rsaKey;
+                    custCer = custCer.CopyWithPrivateKey(rsaKey);
 
                     X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                     store.Open(OpenFlags.ReadWrite);
                     store.Add(custCer);
                     store.Close();
 
-                    DOMDocument30 comResponse = (DOMDocument30)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F5078F32-C551-11D3-89B9-0000F81FE221")));
+                    DOMDocument30 comResponse = new DOMDocument30();
                     XmlDocument returnDoc = BuildCertificateXml(custCer.SerialNumber, activationCode);
                     comResponse.loadXML(returnDoc.OuterXml);
                     return comResponse;
@@ -1290,7 +1290,7 @@ namespace NordeaEGatewayCommunication
                     RSACryptoServiceProvider rsaKey = new RSACryptoServiceProvider(parms);
                     rsaKey.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(cerKp.Private as Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters));
 
-                    custCer.PrivateKey = rsaKey;
+                    custCer = custCer.CopyWithPrivateKey(rsaKey);
 
                     X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                     store.Open(OpenFlags.ReadWrite);
@@ -1852,7 +1852,7 @@ namespace NordeaEGatewayCommunication
 
         private DOMDocument30 CreateErrorMessage_COM(string message)
         {
-            DOMDocument30 doc = (DOMDocument30)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("F5078F32-C551-11D3-89B9-0000F81FE221")));
+            DOMDocument30 doc = new DOMDocument30();
 
             doc.appendChild(doc.createProcessingInstruction("xml", "version=\"1.0\""));
 
@@ -1980,7 +1980,7 @@ namespace NordeaEGatewayCommunication
                 XmlElement binarySecurityToken = toSign.CreateElement("wsse:BinarySecurityToken", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd");
 
                 binarySecurityToken.SetAttribute("EncodingType", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-soap-message-security-1.0#Base64Binary");
-                binarySecurityToken.SetAttribute("ValueType", "http://docs.oasisopen.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3");
+                binarySecurityToken.SetAttribute("ValueType", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-x509-token-profile-1.0#X509v3");
                 binarySecurityToken.SetAttribute("wsu:Id", "CertId-" + signCert.SerialNumber);
                 binarySecurityToken.SetAttribute("xmlns:wsu", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd");
 

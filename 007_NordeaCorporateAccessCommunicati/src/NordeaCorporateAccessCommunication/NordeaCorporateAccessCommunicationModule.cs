@@ -181,7 +181,7 @@ namespace NordeaCorporateAccessCommunication
                     XmlNode applicationResponseText = downloadFileResponseXml.SelectSingleNode("//c2b:ResponseText", nsManager);
                     if (applicationResponseCode.InnerText.Equals("00", StringComparison.OrdinalIgnoreCase)) {
                         // Remove signature, we have verified it
-                        XmlNode signatureNode = downloadFileResponseXml.GetElementsByTagName("ds:Signature")[0];
+                        XmlNode signatureNode = downloadFileResponseXml.GetElementsByTagName("Signature")[0];
                         signatureNode.ParentNode.RemoveChild(signatureNode);
 
                         AppendLog_NET(ref downloadFileResponseXml);
@@ -344,7 +344,7 @@ namespace NordeaCorporateAccessCommunication
 
                     XmlNode applicationResponseCode = downloadFileListResponseXml.SelectSingleNode("//c2b:ResponseCode", nsManager);
                     if (applicationResponseCode.InnerText.Equals("00", StringComparison.OrdinalIgnoreCase)) {
-                        XmlNode signatureNode = downloadFileListResponseXml.GetElementsByTagName("ds:Signature")[0];       // Remove signature, we have verified it
+                        XmlNode signatureNode = downloadFileListResponseXml.GetElementsByTagName("Signature")[0];       // Remove signature, we have verified it
                         signatureNode.ParentNode.RemoveChild(signatureNode);
 
                         AppendLog_NET(ref downloadFileListResponseXml);
@@ -885,7 +885,7 @@ namespace NordeaCorporateAccessCommunication
 
                     RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(new CspParameters() { KeyContainerName = Guid.NewGuid().ToString(), KeyNumber = 1, Flags = CspProviderFlags.UseMachineKeyStore });
                     rsaProvider.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(cerKp.Private as RsaPrivateCrtKeyParameters));
-                    custCer.PrivateKey = rsaProvider;
+                    custCer = custCer.CopyWithPrivateKey(rsaProvider);
 
                     if (isThreeSixtyFive) {
                         return BuildCertificateXml(custCer, activationCode);
@@ -948,7 +948,7 @@ namespace NordeaCorporateAccessCommunication
 
                     RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(new CspParameters() { KeyContainerName = Guid.NewGuid().ToString(), KeyNumber = 1, Flags = CspProviderFlags.UseMachineKeyStore });
                     rsaProvider.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(cerKp.Private as RsaPrivateCrtKeyParameters));
-                    custCer.PrivateKey = rsaProvider;
+                    custCer = custCer.CopyWithPrivateKey(rsaProvider);
 
                     if (isThreeSixtyFive) {
                         return BuildCertificateXml(custCer, activationCode);
@@ -1011,7 +1011,7 @@ namespace NordeaCorporateAccessCommunication
 
                     RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(new CspParameters() { KeyContainerName = Guid.NewGuid().ToString(), KeyNumber = 1, Flags = CspProviderFlags.UseMachineKeyStore });
                     rsaProvider.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(cerKp.Private as RsaPrivateCrtKeyParameters));
-                    custCer.PrivateKey = rsaProvider;
+                    custCer = custCer.CopyWithPrivateKey(rsaProvider);
 
                     X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                     store.Open(OpenFlags.ReadWrite);
