@@ -2,8 +2,9 @@
 //   Example.exe <Namespace.Class> [constructor args...] -- <Method> [args...] [-- <Method> [args...]]...
 // Each call goes to the same instance, as the ERP makes several calls on one object.
 // Arguments are converted to the parameter types (text, numbers, bool, enums, comma lists for arrays);
-// "@file" gives the file's text, or for a document parameter the document loaded from it. A ref/out
-// document parameter takes no argument: it starts as a new empty document, as the ERP passes it.
+// "@file" gives the file's text, or for a document parameter (or an interface a document class
+// implements) the document loaded from it. A ref/out document parameter takes no argument: it starts as
+// a new empty document, as the ERP passes it; a ref document the ERP fills (a key) takes one when given.
 // The return value (a Task awaited, a document as its XML) is printed, then each ref/out value.
 namespace Example
 {
@@ -38,7 +39,8 @@ namespace Example
                     MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
                         .Where(m => m.Name == call[0])
                         .OrderBy(m => m.GetParameters().Length)
-                        .FirstOrDefault(m => TryConvert(m.GetParameters(), callArgs, out values));
+                        .Where(m => TryConvert(m.GetParameters(), callArgs, false, out values) || TryConvert(m.GetParameters(), callArgs, true, out values))
+                        .FirstOrDefault();
                     if (method == null)
                         throw new MissingMethodException(type.FullName, call[0] + " taking " + callArgs.Length + " argument(s)");
                     if (!method.IsStatic && target == null)
@@ -107,7 +109,8 @@ namespace Example
             object[] values = null;
             ConstructorInfo constructor = type.GetConstructors()
                 .OrderBy(c => c.GetParameters().Length)
-                .FirstOrDefault(c => TryConvert(c.GetParameters(), ctorArgs, out values));
+                .Where(c => TryConvert(c.GetParameters(), ctorArgs, false, out values))
+                .FirstOrDefault();
             if (constructor == null)
                 throw new MissingMethodException(type.FullName, "constructor taking " + ctorArgs.Length + " argument(s)");
             return constructor.Invoke(values);
@@ -115,8 +118,9 @@ namespace Example
 
         /// <summary>
         /// Converts the arguments to the parameters' types; optional parameters left over keep their defaults.
+        /// With refDocumentsGiven, a ref document parameter takes an argument too.
         /// </summary>
-        private static bool TryConvert(ParameterInfo[] parameters, string[] args, out object[] values)
+        private static bool TryConvert(ParameterInfo[] parameters, string[] args, bool refDocumentsGiven, out object[] values)
         {
             values = new object[parameters.Length];
             int next = 0;
@@ -125,7 +129,7 @@ namespace Example
                 foreach (ParameterInfo parameter in parameters)
                 {
                     Type type = parameter.ParameterType.IsByRef ? parameter.ParameterType.GetElementType() : parameter.ParameterType;
-                    if (parameter.ParameterType.IsByRef && (parameter.IsOut || IsDocument(type)))
+                    if (parameter.ParameterType.IsByRef && (parameter.IsOut || (IsDocument(type) && !refDocumentsGiven)))
                         values[parameter.Position] = IsDocument(type) ? Activator.CreateInstance(type) : null;
                     else if (next < args.Length)
                         values[parameter.Position] = Convert(args[next++], type);
@@ -135,7 +139,7 @@ namespace Example
                         return false;
                 }
             }
-            catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException || ex is ArgumentException)
+            catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException || ex is ArgumentException || ex is TargetInvocationException)
             {
                 return false;
             }
@@ -154,6 +158,8 @@ namespace Example
 
         private static object Convert(string arg, Type type)
         {
+            if (type.IsInterface)
+                type = type.Assembly.GetTypes().FirstOrDefault(t => !t.IsAbstract && type.IsAssignableFrom(t) && IsDocument(t)) ?? type;
             if (IsDocument(type))
             {
                 object document = Activator.CreateInstance(type);
