@@ -21,6 +21,8 @@ namespace BankServers
             return new Dictionary<string, HostHandler>(StringComparer.OrdinalIgnoreCase)
             {
                 { "icanhazip.com", new PublicIpHandler() },
+                { "filetransfer.nordea.com", new NordeaHandler() },
+                { "ws.ebridge.prod.nordea.com", new NordeaHandler() },
             };
         }
 
