@@ -1,7 +1,8 @@
 // The ERP host's part: it creates a class by its full name and calls a public method by name.
 //   Example.exe <Namespace.Class> [constructor args...] -- <Method> [args...] [-- <Method> [args...]]...
 // Each call goes to the same instance, as the ERP makes several calls on one object.
-// Arguments are converted to the parameter types (text, numbers, bool, enums, comma lists for arrays);
+// Arguments are converted to the parameter types (text, numbers, bool, enums, comma lists for arrays,
+// else a type's constructor from one text, e.g. a certificate from its file);
 // "@file" gives the file's text, or for a document parameter (or an interface a document class
 // implements) the document loaded from it. A ref/out document parameter takes no argument: it starts as
 // a new empty document, as the ERP passes it; a ref document the ERP fills (a key) takes one when given.
@@ -181,6 +182,8 @@ namespace Example
                 return Enum.Parse(type, arg, true);
             if (type == typeof(object))
                 return arg;
+            if (!typeof(IConvertible).IsAssignableFrom(type) && type.GetConstructor(new[] { typeof(string) }) != null)
+                return Activator.CreateInstance(type, arg);
             return System.Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
         }
 
