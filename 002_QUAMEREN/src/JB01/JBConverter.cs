@@ -50,14 +50,14 @@ namespace JB01
             resultXml.LoadXml("<result></result>");
 
             string pn;
-            string[] pSplit = new string[10];
+            string[] pSplit = new string[11];
             // The first and last lines are skipped; each remaining line is parsed and added to the
             // rate list.
             for (int i = 1; i < linecount - 1; i++)
             {
                 pn = fileContent[i];
-                pn = Utility.ParseFixed(pn, ref pSplit);
-                Utility.CreateXMLCurrList(pn, pSplit, ref resultXml);
+                int fields = Utility.ParseFixed(pn, ref pSplit);
+                Utility.CreateXMLCurrList(fields, pSplit, ref resultXml);
             }
             return true;
         }

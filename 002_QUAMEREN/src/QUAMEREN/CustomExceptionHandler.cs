@@ -1,4 +1,3 @@
-using QUAMEREN.Data;
 using System;
 using System.ComponentModel.Composition;
 using System.Data.SqlClient;

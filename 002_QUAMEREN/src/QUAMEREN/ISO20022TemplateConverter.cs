@@ -11,6 +11,14 @@ namespace QUAMEREN
     public partial class ISO20022TemplateConverter : QUAMEREN.IXmlConverter
     {
         /// <summary>
+        /// Account statements are not handled by this converter.
+        /// </summary>
+        public bool ConvertAccountStatement(XmlDocument accountStatement, ref XmlDocument resultXml)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
         /// Builds one pain.001.001.03 document from every "Betaling" element in paymentXml and puts
         /// it in sepaXmlDoc, replacing whatever the caller passed in. Each payment becomes its own
         /// PmtInf holding exactly one CdtTrfTxInf. If there are no "Betaling" elements, sepaXmlDoc

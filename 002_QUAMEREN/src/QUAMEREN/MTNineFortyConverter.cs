@@ -86,7 +86,7 @@ namespace QUAMEREN
             int messageTagType = 0;
             string messageTag = string.Empty;
             string msgId = string.Empty;
-            BankExportData currStatement = new BankExportData();
+            BankExportData currStatement = new BankExportData(false);
             BankExportData currEntry;
             BankExportDataText currText;
             // dupNo and statementNo live for the whole file and are never reset between
@@ -107,7 +107,7 @@ namespace QUAMEREN
                         break;
                     case ":25":
                         messageTag = messageTagLine;
-                        currStatement = new BankExportData(isStatement: true);
+                        currStatement = new BankExportData(createEntries: true);
                         currStatement.RecordType = RecordType.AccStmnt;
                         currStatement.RecordSubType = RecordSubType.Header;
                         currStatement.CreatedDate = DateTime.Now;
@@ -158,7 +158,7 @@ namespace QUAMEREN
                         // file-wide counter, e.g. "ABC-1", "ABC-2", then "XYZ-3" for the next
                         // statement.
                         currEntry = mtNineForty.Lines.Where(x => x.RecordSubType == RecordSubType.Header).LastOrDefault();
-                        currStatement = new BankExportData(isStatement: false);
+                        currStatement = new BankExportData(createEntries: false);
                         currStatement.RecordType = RecordType.AccStmnt;
                         currStatement.RecordSubType = RecordSubType.Line;
                         currStatement.MessageId = currEntry.MessageId + "-" + statementNo.ToString();

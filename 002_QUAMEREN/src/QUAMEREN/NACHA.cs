@@ -14,6 +14,41 @@ namespace QUAMEREN
     public partial class NACHA : IConverter
     {
         /// <summary>
+        /// ConvertPayment writes every payment as an ACH credit entry (transaction code 22), whatever
+        /// its method, so one method is listed.
+        /// </summary>
+        public bool GetPaymentMethods(ref XmlDocument resultXml)
+        {
+            resultXml.LoadXml("<result></result>");
+            XmlNode methods = resultXml.CreateNode(XmlNodeType.Element, "methods", "");
+            methods.InnerXml = "<paymentmethod>1110100</paymentmethod><branchcode>NACHA</branchcode><maxadvis></maxadvis><method></method>" +
+                               "<channel></channel><channel2></channel2><description>ACH credit transfer</description>";
+            resultXml.DocumentElement.AppendChild(methods);
+            return true;
+        }
+
+        public bool ConvertAccountStatement(string accountStatement, ref XmlDocument resultXml)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ConvertCurrencyList(string exchangeRates, ref XmlDocument resultXml)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ConvertPaymentForm(string paymentForm, ref XmlDocument resultXml)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool Version(ref XmlDocument resultXml)
+        {
+            resultXml.LoadXml("<result><version>Dalrodex NACHA Converter 1.00.00 (NACHA)</version></result>");
+            return true;
+        }
+
+        /// <summary>
         /// Builds 94-character NACHA records. The order is one file header, then per due date a
         /// batch header, entry lines and batch control, then the file control, padded to a multiple
         /// of ten lines.

@@ -494,13 +494,13 @@ namespace QUAMEREN
                     // passed to every CreatePayment call, and each call extends its own copy
                     // before executing it.
                     insertString = DBConnection.GenerateColumnValuesForTransactionLog(
-                        insertString: insertString,
+                        insertStatement: insertString,
                         message_id: message_id,
-                        Type: EnumTransactionType.Main(TransactionType.Header),
+                        transaction_type: EnumTransactionType.Main(TransactionType.Header),
                         channel: usedChannel,
                         startTime: txn_1_startdatetime,
-                        stopTime: txn_1_endtime,
-                        objCurrNode: root
+                        endTime: txn_1_endtime,
+                        _objCurrNode: root
                     );
                 }
                 catch (Exception e)
@@ -1029,13 +1029,13 @@ namespace QUAMEREN
             string xmlInsertString = (strBetalingsArt != "" && _objCurrNode.SelectSingleNode("Betalingsmetode") != null) ? _objCurrNode.SelectSingleNode("Betalingsmetode").InnerText : null;
             string txn_2_stoptime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
             insertString = DBConnection.GenerateColumnValuesForTransactionLog(
-                insertString: insertString,
+                insertStatement: insertString,
                 message_id: message_id,
-                Type: EnumTransactionType.Main(TransactionType.Payment),
+                transaction_type: EnumTransactionType.Main(TransactionType.Payment),
                 channel: channel,
                 startTime: txn_2_starttime,
-                stopTime: txn_2_stoptime,
-                objCurrNode: _objCurrNode
+                endTime: txn_2_stoptime,
+                _objCurrNode: _objCurrNode
             );
             // The row is executed per PmtInf. If a later group fails, rows for the groups already
             // built have been written.

@@ -83,9 +83,8 @@ namespace QUAMEREN
 
         private void SectionStart(string line)
         {
-            // Headers allow null values, but payment lines are created with canBeNull set to
-            // false.
-            var bed = new BankExportData(canBeNull: true);
+            // A header holds its payment lines as entries; a payment line holds none.
+            var bed = new BankExportData(createEntries: true);
             bed.RecordType = Models.Enum.RecordType.FIKGIK;
             bed.RecordSubType = Models.Enum.RecordSubType.Header;
 
@@ -105,7 +104,7 @@ namespace QUAMEREN
             // grouping.
             var header = sektor.Lines.Where(x => x.RecordSubType == Models.Enum.RecordSubType.Header).LastOrDefault();
 
-            var bed = new BankExportData(canBeNull: false);
+            var bed = new BankExportData(createEntries: false);
             bed.RecordType = Models.Enum.RecordType.FIKGIK;
             bed.RecordSubType = Models.Enum.RecordSubType.Line;
 

@@ -1,4 +1,3 @@
-using DalrodexCommonOIOISO20022XML.Utility;
 using System;
 using System.ComponentModel.Composition;
 using System.Xml;

@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Linq;
 using System.Xml;
 using QUAMEREN.Models;
-using QUAMEREN.DAL;
 
 namespace QUAMEREN
 {

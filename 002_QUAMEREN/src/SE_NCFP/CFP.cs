@@ -19,6 +19,38 @@ namespace SE_NCFP
 
     public class CFP : IConverter
     {
+        /// <summary>
+        /// Lists the payment methods ConvertPayment handles: 10 (domestic), 50 (domestic in euro)
+        /// and 100 (foreign).
+        /// </summary>
+        public bool GetPaymentMethods(ref XmlDocument resultXml)
+        {
+            resultXml.LoadXml("<result></result>");
+            foreach (string[] method in new[] { new[] { "10", "Inrikes betalning" }, new[] { "50", "Inrikes betalning i euro" }, new[] { "100", "Utlandsbetalning" } })
+            {
+                XmlNode methods = resultXml.CreateNode(XmlNodeType.Element, "methods", "");
+                methods.InnerXml = "<paymentmethod>1110100</paymentmethod><branchcode>SE_NCFP</branchcode><maxadvis></maxadvis><method>" + method[0] +
+                                   "</method><channel></channel><channel2></channel2><description>" + method[1] + "</description>";
+                resultXml.DocumentElement.AppendChild(methods);
+            }
+            return true;
+        }
+
+        public bool ConvertAccountStatement(string accountStatement, ref XmlDocument resultXml)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ConvertCurrencyList(string exchangeRates, ref XmlDocument resultXml)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ConvertPaymentForm(string paymentForm, ref XmlDocument resultXml)
+        {
+            throw new NotSupportedException();
+        }
+
         #region CONVERT FUNCTIONS
 
         /// <summary>
