@@ -23,7 +23,7 @@ namespace QUAMEREN
             // this node; the first MsgId found is used as the group id.
             string groupId = _objCurrNode.SelectSingleNode("//GrpHdr/MsgId") != null && _objCurrNode.SelectSingleNode("//GrpHdr/MsgId").InnerText != "" ? _objCurrNode.SelectSingleNode("//GrpHdr/MsgId").InnerText.ToString() : "";
             string paymentMethodCode = _objCurrNode.SelectSingleNode("Betmetodekode") != null && _objCurrNode.SelectSingleNode("Betmetodekode").InnerText != "" ? _objCurrNode.SelectSingleNode("Betmetodekode").InnerText.ToString() : "";
-            DBConnection.ExecuteErrorQueries(channel, excep, placeOfOccurrence, paymentMethod, paymentMethodCode, channel1, channel2, groupId);
+            DBConnection.ExecuteErrorQueries(channel, excep, paymentMethod, paymentMethodCode, placeOfOccurrence, channel1, channel2, groupId);
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace QUAMEREN
             string channel2 = paymentXmlRoot["Betaling"]["Kanal2"] != null && paymentXmlRoot["Betaling"]["Kanal2"].InnerText != "" ? paymentXmlRoot["Betaling"]["Kanal2"].InnerText.ToString() : "";
             string groupId = paymentXmlRoot["GrpHdr"]["MsgId"] != null && paymentXmlRoot["GrpHdr"]["MsgId"].InnerText != "" ? paymentXmlRoot["GrpHdr"]["MsgId"].InnerText.ToString() : "";
             string paymentMethodCode = paymentXmlRoot["Betaling"]["Betmetodekode"] != null && paymentXmlRoot["Betaling"]["Betmetodekode"].InnerText != "" ? paymentXmlRoot["Betaling"]["Betmetodekode"].InnerText.ToString() : "";
-            DBConnection.ExecuteErrorQueries(channel, e, placeOfOccurrence, paymentMethod, paymentMethodCode, channel1, channel2, groupId);
+            DBConnection.ExecuteErrorQueries(channel, e, paymentMethod, paymentMethodCode, placeOfOccurrence, channel1, channel2, groupId);
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace QUAMEREN
             string channel2 = _objCurrNode.SelectSingleNode("Kanal2") != null && _objCurrNode.SelectSingleNode("Kanal2").InnerText != "" ? _objCurrNode.SelectSingleNode("Kanal2").InnerText.ToString() : "";
             string groupId = _objCurrNode.SelectSingleNode("//GrpHdr/MsgId") != null && _objCurrNode.SelectSingleNode("//GrpHdr/MsgId").InnerText != "" ? _objCurrNode.SelectSingleNode("//GrpHdr/MsgId").InnerText.ToString() : "";
             string paymentMethodCode = _objCurrNode.SelectSingleNode("Betmetodekode") != null && _objCurrNode.SelectSingleNode("Betmetodekode").InnerText != "" ? _objCurrNode.SelectSingleNode("Betmetodekode").InnerText.ToString() : "";
-            DBConnection.ExecuteErrorQueries(channel, e, placeOfOccurrence, paymentMethod, paymentMethodCode, channel1, channel2, groupId);
+            DBConnection.ExecuteErrorQueries(channel, e, paymentMethod, paymentMethodCode, placeOfOccurrence, channel1, channel2, groupId);
         }
 
         //Error wrote  for inserting values
@@ -67,10 +67,7 @@ namespace QUAMEREN
             string groupId = "";
             string paymentMethodCode = "";
 
-            // The argument order differs from the other logging methods; since every value is
-            // empty, nothing changes at present, but filling any field in would put it in the
-            // wrong column.
-            DBConnection.ExecuteErrorQueries(channel, e, placeOfOccurrence, groupId, paymentMethod,channel1,channel2,paymentMethodCode);
+            DBConnection.ExecuteErrorQueries(channel, e, paymentMethod, paymentMethodCode, placeOfOccurrence, channel1, channel2, groupId);
 
         }
         internal static void ExceptionHandlerGroupHeader(string channel, Exception excep, XmlNode paymentXmlRoot)
