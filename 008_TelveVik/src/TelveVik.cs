@@ -21,8 +21,9 @@ namespace TelveVik
         #region Private Constants
         public static string privateKeyName = "encrypted_openssh_RSA";
         public static string publicKeyName = "public_openssh_RSA";
-        private static int port = 22;
-        private static string sftpHost = "203.0.113.10";
+        // The SFTP server: appSettings "TelveVik.SftpHost" and "TelveVik.SftpPort", else the fixed address.
+        private static int port = int.Parse(System.Configuration.ConfigurationManager.AppSettings["TelveVik.SftpPort"] ?? "22");
+        private static string sftpHost = System.Configuration.ConfigurationManager.AppSettings["TelveVik.SftpHost"] ?? "203.0.113.10";
         private static string chilkatKey = "YOUR-CHILKAT-UNLOCK-CODE";
         private static string keyLocation = string.Empty;
         #endregion
@@ -1019,8 +1020,6 @@ namespace TelveVik
                         var fInfo = new SFtpFile();
                         fInfo = dirListing.GetFileObject(i);
 
-                        fInfo.Filename.Substring(fInfo.Filename.LastIndexOf('.'));
-
                         /**
                          * Open file for reading.
                          * Specify the remote filepath. It must be specified with forward slashes.
@@ -1123,8 +1122,6 @@ namespace TelveVik
                     {
                         var fInfo = new SFtpFile();
                         fInfo = dirListing.GetFileObject(i);
-
-                        fInfo.Filename.Substring(fInfo.Filename.LastIndexOf('.'));
 
                         /**
                          * Open file for reading.
@@ -1238,8 +1235,6 @@ namespace TelveVik
 
                         if (fInfo.Filename.Contains(filter))
                         {
-                            fInfo.Filename.Substring(fInfo.Filename.LastIndexOf('.'));
-
                             /**
                              * Open file for reading.
                              * Specify the remote filepath. It must be specified with forward slashes.
@@ -1347,8 +1342,6 @@ namespace TelveVik
 
                         if (fInfo.Filename.Contains(filter))
                         {
-                            fInfo.Filename.Substring(fInfo.Filename.LastIndexOf('.'));
-
                             /**
                              * Open file for reading.
                              * Specify the remote filepath. It must be specified with forward slashes.
@@ -1461,8 +1454,6 @@ namespace TelveVik
 
                         if (filters.Any(x => fInfo.Filename.Contains(x)))
                         {
-                            fInfo.Filename.Substring(fInfo.Filename.LastIndexOf('.'));
-
                             /**
                              * Open file for reading.
                              * Specify the remote filepath. It must be specified with forward slashes.
@@ -1591,8 +1582,6 @@ namespace TelveVik
 
                         if (filters.Any(x => fInfo.Filename.Contains(x)))
                         {
-                            fInfo.Filename.Substring(fInfo.Filename.LastIndexOf('.'));
-
                             /**
                              * Open file for reading.
                              * Specify the remote filepath. It must be specified with forward slashes.
@@ -1719,8 +1708,6 @@ namespace TelveVik
 
                         if (filters.Any(x => fInfo.Filename.Contains(x)))
                         {
-                            fInfo.Filename.Substring(fInfo.Filename.LastIndexOf('.'));
-
                             /**
                              * Open file for reading.
                              * Specify the remote filepath. It must be specified with forward slashes.
@@ -2068,8 +2055,6 @@ namespace TelveVik
                     if (dirListing == null)
                         return CreateErrorMessage_NET("15");
 
-                    fileName.Substring(fileName.LastIndexOf('.'));
-
                     /**
                      * Open file for reading.
                      * Specify the remote filepath. It must be specified with forward slashes.
@@ -2161,8 +2146,6 @@ namespace TelveVik
                     var dirListing = ftp.ReadDir(handle);
                     if (dirListing == null)
                         return CreateErrorMessage("15");
-
-                    fileName.Substring(fileName.LastIndexOf('.'));
 
                     /**
                      * Open file for reading.
