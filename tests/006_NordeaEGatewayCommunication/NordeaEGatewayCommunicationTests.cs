@@ -1,0 +1,264 @@
+namespace Tests.NordeaEGatewayCommunication
+{
+    using System;
+    using System.Diagnostics;
+    using System.IO;
+    using System.Linq;
+    using System.Security.Cryptography.X509Certificates;
+    using System.Xml;
+    using MSXML2;
+    using Org.BouncyCastle.Asn1.X509;
+    using Org.BouncyCastle.Crypto;
+    using Org.BouncyCastle.Crypto.Parameters;
+    using Xunit;
+    using Module = global::NordeaEGatewayCommunication.NordeaEGatewayCommunicationModule;
+
+    /// <summary>
+    /// Each job against the Nordea stand-in (stubs/BankServers), with the key XML that carries the
+    /// certificate (isThreeSixtyFive) unless a test says otherwise.
+    /// </summary>
+    [Collection("BankServers")]
+    public class NordeaEGatewayCommunicationTests
+    {
+        private const string Code = "1234567890123456";
+        private const string Payment = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Document xmlns=\"urn:iso:std:iso:20022:tech:xsd:pain.001.001.03\"><MsgId>PAY-1</MsgId></Document>";
+        private const string Statement = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Document xmlns=\"urn:iso:std:iso:20022:tech:xsd:camt.053.001.02\"><Id>STMT-1</Id></Document>";
+
+        private readonly BankServersFixture fixture;
+        private readonly string customer = Guid.NewGuid().ToString("N").Substring(0, 8);
+        private readonly Module module = new Module(true);
+
+        public NordeaEGatewayCommunicationTests(BankServersFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        private string Bank(params string[] names)
+        {
+            string path = Path.Combine(fixture.Server.DataFolder, "nordea", customer);
+            foreach (string name in names)
+                path = Path.Combine(path, name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            return path;
+        }
+
+        /// <summary>
+        /// A certificate the bank's CA issued to the customer, valid for the given days. Mono writes a key
+        /// part with a leading zero byte malformed into a PFX (see README), so such keys are drawn again.
+        /// </summary>
+        private X509Certificate2 Certificate(int days)
+        {
+            AsymmetricCipherKeyPair key;
+            RsaPrivateCrtKeyParameters parts;
+            do
+            {
+                key = fixture.Server.Ca.NewKey(1024);
+                parts = (RsaPrivateCrtKeyParameters)key.Private;
+            }
+            while (parts.Exponent.BitLength <= 1016 || new[] { parts.P, parts.Q, parts.DP, parts.DQ, parts.QInv }.Any(part => part.BitLength <= 504));
+            return fixture.Server.Ca.WithKey(fixture.Server.Ca.Issue(new X509Name("CN=Test Holder, C=DK, SERIALNUMBER=" + customer), key.Public, DateTime.UtcNow.AddDays(days), false, null, KeyUsage.DigitalSignature), key.Private);
+        }
+
+        private XmlDocument Key(int days = 365)
+        {
+            return module.BuildCertificateXml(Certificate(days), Code);
+        }
+
+        private static DOMDocument30 Com(XmlDocument document)
+        {
+            DOMDocument30 com = new DOMDocument30();
+            com.loadXML(document.OuterXml);
+            return com;
+        }
+
+        private static XmlDocument Net(DOMDocument30 document)
+        {
+            XmlDocument net = new XmlDocument();
+            net.LoadXml(document.xml);
+            return net;
+        }
+
+        private static XmlDocument Xml(string text)
+        {
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(text);
+            return document;
+        }
+
+        private static string Text(XmlDocument document, string name)
+        {
+            return document.GetElementsByTagName(name)[0]?.InnerText;
+        }
+
+        [Fact]
+        public void GetCertificateWithTheActivationCode()
+        {
+            File.WriteAllText(Bank("activationcode"), Code);
+            XmlDocument key = module.GetCertificate(customer, "Test Holder", Code, "DK");
+            X509Certificate2 certificate = new X509Certificate2(Convert.FromBase64String(Text(key, "custcertificate")), "");
+            Assert.Contains("CN=BankServers Test CA", certificate.Issuer);
+            Assert.Contains("CN=Test Holder", certificate.Subject);
+        }
+
+        [Fact]
+        public void GetCertificateWithAWrongCodeIsRefused()
+        {
+            File.WriteAllText(Bank("activationcode"), Code);
+            Assert.Equal("30", Text(module.GetCertificate(customer, "Test Holder", "0000", "DK"), "message"));
+        }
+
+        [Fact]
+        public void GetCertificateComPutsTheCertificateInTheStore()
+        {
+            File.WriteAllText(Bank("activationcode"), Code);
+            string serial = Text(Net(module.GetCertificate_COM(customer, "Test Holder", Code, "DK")), "custcertificate");
+            X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadOnly);
+            Assert.Single(store.Certificates.Find(X509FindType.FindBySerialNumber, serial, false));
+        }
+
+        [Fact]
+        public void SendFileNetLeavesTheFileWithTheBank()
+        {
+            XmlDocument key = Key();
+            XmlDocument answer = module.SendFile_NET(ref key, customer, Xml(Payment), "T1", "pain.001.001.03", "NORDEA");
+            Assert.Equal("00", Text(answer, "ResponseCode"));
+            Assert.Equal(Payment, File.ReadAllText(Bank("pain.001.001.03", Text(answer, "FileReference") + ".xml")));
+        }
+
+        [Fact]
+        public void SendFileComLeavesTheFileWithTheBank()
+        {
+            DOMDocument30 key = Com(Key());
+            XmlDocument answer = Net(module.SendFile_COM(ref key, customer, Com(Xml(Payment)), "T1", "pain.001.001.03", "NORDEA"));
+            Assert.Equal(Payment, File.ReadAllText(Bank("pain.001.001.03", Text(answer, "FileReference") + ".xml")));
+        }
+
+        [Fact]
+        public void SendFileOfATypeTheBankDoesNotTakeIsRefused()
+        {
+            XmlDocument key = Key();
+            Assert.Equal("21", Text(module.SendFile_NET(ref key, customer, Xml(Payment), "T1", "camt.053.001.02", "NORDEA"), "message"));
+        }
+
+        [Fact]
+        public void ACertificateTheBankDidNotIssueIsRefused()
+        {
+            var key = fixture.Server.Ca.NewKey(1024);
+            X509Name name = new X509Name("CN=Test Holder, C=DK");
+            XmlDocument keyXml = module.BuildCertificateXml(fixture.Server.Ca.WithKey(fixture.Server.Ca.Issue(name, key.Public, DateTime.UtcNow.AddDays(365), false, null, null, name, key.Private), key.Private), Code);
+            Assert.Contains("500", Text(module.SendFile_NET(ref keyXml, customer, Xml(Payment), "T1", "pain.001.001.03", "NORDEA"), "message"));
+            Assert.False(Directory.Exists(Bank("pain.001.001.03")));
+        }
+
+        [Fact]
+        public void GetFileListNetListsTheNewFiles()
+        {
+            File.WriteAllText(Bank("camt.053.001.02", "S1.xml"), Statement);
+            File.WriteAllText(Bank("camt.053.001.02", "S2.xml"), Statement);
+            File.WriteAllText(Bank("camt.053.001.02", "S2.downloaded"), "");
+            XmlDocument key = Key();
+            XmlDocument answer = module.GetFileList_NET(ref key, customer, "NEW", "T1", "camt.053.001.02", "NORDEA");
+            Assert.Equal("S1", Text(answer, "FileReference"));
+            Assert.Single(answer.GetElementsByTagName("FileDescriptor"));
+        }
+
+        [Fact]
+        public void GetFileListComListsTheFiles()
+        {
+            File.WriteAllText(Bank("camt.053.001.02", "S1.xml"), Statement);
+            DOMDocument30 key = Com(Key());
+            Assert.Equal("S1", Text(Net(module.GetFileList_COM(ref key, customer, "ALL", "T1", "camt.053.001.02", "NORDEA")), "FileReference"));
+        }
+
+        [Fact]
+        public void GetUserInfoNetAnswersTheFileTypes()
+        {
+            XmlDocument key = Key();
+            Assert.Contains("pain.001.001.03", module.GetUserInfo_NET(ref key, customer, "NORDEA").OuterXml);
+        }
+
+        [Fact]
+        public void GetUserInfoComAnswersTheFileTypes()
+        {
+            DOMDocument30 key = Com(Key());
+            Assert.Contains("camt.053.001.02", module.GetUserInfo_COM(ref key, customer, "NORDEA").xml);
+        }
+
+        [Fact]
+        public void GetFilesNetReturnsEachFile()
+        {
+            File.WriteAllText(Bank("camt.053.001.02", "S1.xml"), Statement);
+            File.WriteAllText(Bank("camt.053.001.02", "S2.xml"), Payment);
+            XmlDocument key = Key();
+            XmlDocument answer = module.GetFiles_NET(ref key, customer, "ALL", "T1", Xml("<Files><File>S1</File><File>S2</File></Files>"), "camt.053.001.02", "NORDEA");
+            XmlNodeList files = answer.GetElementsByTagName("File");
+            Assert.Equal(2, files.Count);
+            Assert.Contains("STMT-1", files[0].InnerText);
+            Assert.Contains("PAY-1", files[1].InnerText);
+            Assert.True(File.Exists(Bank("camt.053.001.02", "S1.downloaded")));
+        }
+
+        [Fact]
+        public void GetFilesComReturnsTheFile()
+        {
+            File.WriteAllText(Bank("camt.053.001.02", "S1.xml"), Statement);
+            DOMDocument30 key = Com(Key());
+            Assert.Contains("STMT-1", Text(Net(module.GetFiles_COM(ref key, customer, "ALL", "T1", Com(Xml("<Files><File>S1</File></Files>")), "camt.053.001.02", "NORDEA")), "File"));
+        }
+
+        [Fact]
+        public void GetFilesOfAFileTheBankDoesNotHoldIsRefused()
+        {
+            XmlDocument key = Key();
+            Assert.Equal("26", Text(module.GetFiles_NET(ref key, customer, "ALL", "T1", Xml("<Files><File>NONE</File></Files>"), "camt.053.001.02", "NORDEA"), "message"));
+        }
+
+        [Fact]
+        public void ACertificateThatExpiresWithin30DaysIsRenewed()
+        {
+            XmlDocument key = Key(10);
+            Assert.Contains("pain.001.001.03", module.GetUserInfo_NET(ref key, customer, "NORDEA").OuterXml);
+            Assert.False(module.CheckCertificateExpiration_COM(Com(key)));
+        }
+
+        [Fact]
+        public void CheckCertificateExpirationCom()
+        {
+            Assert.True(module.CheckCertificateExpiration_COM(Com(Key(10))));
+            Assert.False(module.CheckCertificateExpiration_COM(Com(Key(40))));
+        }
+
+        [Fact]
+        public void StoreModeFindsTheCertificateBySerial()
+        {
+            X509Certificate2 certificate = Certificate(365);
+            File.WriteAllBytes(Bank("store.pfx"), certificate.Export(X509ContentType.Pfx, ""));
+            using (Process certmgr = Process.Start(new ProcessStartInfo("certmgr", "-add -c -p \"\" My \"" + Bank("store.pfx") + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                certmgr.StandardOutput.ReadToEnd();
+                certmgr.WaitForExit();
+            }
+            DOMDocument30 key = Com(Xml("<certificate><custcertificate>" + certificate.SerialNumber + "</custcertificate><custcertificatepw>" + Code + "</custcertificatepw></certificate>"));
+            Assert.Contains("pain.001.001.03", new Module().GetUserInfo_COM(ref key, customer, "NORDEA").xml);
+        }
+
+        [Fact]
+        public void GetDocumentFromNode()
+        {
+            DOMDocument30 node = Com(Xml("<File>" + System.Security.SecurityElement.Escape(Statement) + "</File>"));
+            Assert.Equal("STMT-1", Text(Net(module.GetDocumentFromNode(node)), "Id"));
+        }
+
+        [Fact]
+        public void BuildCertificateXmlCarriesTheCertificateWithItsKey()
+        {
+            X509Certificate2 certificate = Certificate(365);
+            XmlDocument key = module.BuildCertificateXml(certificate, Code);
+            X509Certificate2 carried = new X509Certificate2(Convert.FromBase64String(Text(key, "custcertificate")), "");
+            Assert.Equal(certificate.Thumbprint, carried.Thumbprint);
+            Assert.True(carried.HasPrivateKey);
+            Assert.Equal(Code, Text(key, "custcertificatepw"));
+        }
+    }
+}
