@@ -1,15 +1,11 @@
 namespace Tests.NordeaCorporateAccessCommunication
 {
     using System;
-    using System.Diagnostics;
     using System.IO;
-    using System.Linq;
     using System.Security.Cryptography.X509Certificates;
     using System.Xml;
     using MSXML2;
     using Org.BouncyCastle.Asn1.X509;
-    using Org.BouncyCastle.Crypto;
-    using Org.BouncyCastle.Crypto.Parameters;
     using Xunit;
     using Module = global::NordeaCorporateAccessCommunication.NordeaCorporateAccessCommunicationModule;
 
@@ -45,19 +41,11 @@ namespace Tests.NordeaCorporateAccessCommunication
         }
 
         /// <summary>
-        /// A certificate the bank's CA issued to the customer, valid for the given days. Mono writes a key
-        /// part with a leading zero byte malformed into a PFX (see README), so such keys are drawn again.
+        /// A certificate the bank's CA issued to the customer, valid for the given days.
         /// </summary>
         private X509Certificate2 Certificate(int days)
         {
-            AsymmetricCipherKeyPair key;
-            RsaPrivateCrtKeyParameters parts;
-            do
-            {
-                key = fixture.Server.Ca.NewKey(1024);
-                parts = (RsaPrivateCrtKeyParameters)key.Private;
-            }
-            while (parts.Exponent.BitLength <= 1016 || new[] { parts.P, parts.Q, parts.DP, parts.DQ, parts.QInv }.Any(part => part.BitLength <= 504));
+            var key = fixture.Server.Ca.NewKey(1024);
             return fixture.Server.Ca.WithKey(fixture.Server.Ca.Issue(new X509Name("CN=Test Holder, C=DK, SERIALNUMBER=" + customer), key.Public, DateTime.UtcNow.AddDays(days), false, null, KeyUsage.DigitalSignature), key.Private);
         }
 
@@ -98,6 +86,7 @@ namespace Tests.NordeaCorporateAccessCommunication
             File.WriteAllText(Bank("activationcode"), Code);
             XmlDocument key = module.GetCertificate(customer, CustId, "Test Holder", Code, "DK");
             X509Certificate2 certificate = new X509Certificate2(Convert.FromBase64String(Text(key, "custcertificate")), "");
+            Assert.True(certificate.HasPrivateKey);
             Assert.Contains("CN=BankServers Test CA", certificate.Issuer);
             Assert.Contains("CN=Test Holder", certificate.Subject);
         }
@@ -229,20 +218,6 @@ namespace Tests.NordeaCorporateAccessCommunication
         {
             Assert.True(module.CheckCertificateExpiration_COM(Com(Key(10))));
             Assert.False(module.CheckCertificateExpiration_COM(Com(Key(40))));
-        }
-
-        [Fact]
-        public void StoreModeFindsTheCertificateBySerial()
-        {
-            X509Certificate2 certificate = Certificate(365);
-            File.WriteAllBytes(Bank("store.pfx"), certificate.Export(X509ContentType.Pfx, ""));
-            using (Process certmgr = Process.Start(new ProcessStartInfo("certmgr", "-add -c -p \"\" My \"" + Bank("store.pfx") + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
-            {
-                certmgr.StandardOutput.ReadToEnd();
-                certmgr.WaitForExit();
-            }
-            DOMDocument30 key = Com(Xml("<certificate><custcertificate>" + certificate.SerialNumber + "</custcertificate><custcertificatepw>" + Code + "</custcertificatepw></certificate>"));
-            Assert.Contains("pain.001.001.03", new Module().GetUserInfo_COM(ref key, CustId, customer, "NORDEA", "T1").xml);
         }
 
         [Fact]

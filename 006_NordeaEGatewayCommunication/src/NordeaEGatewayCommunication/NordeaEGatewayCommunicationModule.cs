@@ -998,7 +998,7 @@ namespace NordeaEGatewayCommunication
                     RSACryptoServiceProvider rsaKey = new RSACryptoServiceProvider(parms);
                     rsaKey.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(cerKp.Private as Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters));
 
-                    custCer = custCer.CopyWithPrivateKey(rsaKey);
+                    custCer = new X509Certificate2(CreatePfx(custCer, cerKp.Private), "", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
                     X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                     store.Open(OpenFlags.ReadWrite);
@@ -1077,7 +1077,7 @@ namespace NordeaEGatewayCommunication
                     RSACryptoServiceProvider rsaKey = new RSACryptoServiceProvider(parms);
                     rsaKey.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(cerKp.Private as Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters));
 
-                    custCer = custCer.CopyWithPrivateKey(rsaKey);
+                    custCer = new X509Certificate2(CreatePfx(custCer, cerKp.Private), "", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
                     X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                     store.Open(OpenFlags.ReadWrite);
@@ -1290,7 +1290,7 @@ namespace NordeaEGatewayCommunication
                     RSACryptoServiceProvider rsaKey = new RSACryptoServiceProvider(parms);
                     rsaKey.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(cerKp.Private as Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters));
 
-                    custCer = custCer.CopyWithPrivateKey(rsaKey);
+                    custCer = new X509Certificate2(CreatePfx(custCer, cerKp.Private), "", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
                     X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                     store.Open(OpenFlags.ReadWrite);
@@ -1391,9 +1391,23 @@ namespace NordeaEGatewayCommunication
             certificateNode.AppendChild(custCertificatePw);
             cerXml.AppendChild(certificateNode);
 
-            InsertCertificateChildNodes(ref cerXml, ref custCertificate, Convert.ToBase64String(certificate.Export(X509ContentType.Pfx, "")));
+            InsertCertificateChildNodes(ref cerXml, ref custCertificate, Convert.ToBase64String(CreatePfx(certificate, DotNetUtilities.GetRsaKeyPair((RSA)certificate.PrivateKey).Private)));
 
             return cerXml;
+        }
+
+        /// <summary>
+        /// The certificate with its private key as a password-less PFX, written by BouncyCastle: Mono can't set
+        /// X509Certificate2.PrivateKey, and its CopyWithPrivateKey and PFX export lose a key part that starts
+        /// with a zero byte.
+        /// </summary>
+        private static byte[] CreatePfx(X509Certificate2 certificate, AsymmetricKeyParameter privateKey)
+        {
+            Pkcs12Store store = new Pkcs12StoreBuilder().Build();
+            store.SetKeyEntry("key", new AsymmetricKeyEntry(privateKey), new[] { new X509CertificateEntry(DotNetUtilities.FromX509Certificate(certificate)) });
+            MemoryStream pfx = new MemoryStream();
+            store.Save(pfx, new char[0], new SecureRandom());
+            return pfx.ToArray();
         }
 
         private void InsertCertificateChildNodes(ref XmlDocument certificateXml, ref XmlElement xmlElement, string certificateBase64)

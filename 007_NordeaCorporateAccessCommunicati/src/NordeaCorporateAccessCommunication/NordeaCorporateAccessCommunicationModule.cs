@@ -885,7 +885,7 @@ namespace NordeaCorporateAccessCommunication
 
                     RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(new CspParameters() { KeyContainerName = Guid.NewGuid().ToString(), KeyNumber = 1, Flags = CspProviderFlags.UseMachineKeyStore });
                     rsaProvider.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(cerKp.Private as RsaPrivateCrtKeyParameters));
-                    custCer = custCer.CopyWithPrivateKey(rsaProvider);
+                    custCer = new X509Certificate2(CreatePfx(custCer, cerKp.Private), "", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
                     if (isThreeSixtyFive) {
                         return BuildCertificateXml(custCer, activationCode);
@@ -948,7 +948,7 @@ namespace NordeaCorporateAccessCommunication
 
                     RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(new CspParameters() { KeyContainerName = Guid.NewGuid().ToString(), KeyNumber = 1, Flags = CspProviderFlags.UseMachineKeyStore });
                     rsaProvider.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(cerKp.Private as RsaPrivateCrtKeyParameters));
-                    custCer = custCer.CopyWithPrivateKey(rsaProvider);
+                    custCer = new X509Certificate2(CreatePfx(custCer, cerKp.Private), "", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
                     if (isThreeSixtyFive) {
                         return BuildCertificateXml(custCer, activationCode);
@@ -1011,7 +1011,7 @@ namespace NordeaCorporateAccessCommunication
 
                     RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(new CspParameters() { KeyContainerName = Guid.NewGuid().ToString(), KeyNumber = 1, Flags = CspProviderFlags.UseMachineKeyStore });
                     rsaProvider.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(cerKp.Private as RsaPrivateCrtKeyParameters));
-                    custCer = custCer.CopyWithPrivateKey(rsaProvider);
+                    custCer = new X509Certificate2(CreatePfx(custCer, cerKp.Private), "", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
                     X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
                     store.Open(OpenFlags.ReadWrite);
@@ -1624,9 +1624,23 @@ namespace NordeaCorporateAccessCommunication
             certificateElement.AppendChild(customerPasswordElement);
             xmlDocument.AppendChild(certificateElement);
 
-            InsertCertificateChildNodes(ref xmlDocument, ref customerCertificateElement, Convert.ToBase64String(certificate.Export(X509ContentType.Pfx, "")));
+            InsertCertificateChildNodes(ref xmlDocument, ref customerCertificateElement, Convert.ToBase64String(CreatePfx(certificate, DotNetUtilities.GetRsaKeyPair((RSA)certificate.PrivateKey).Private)));
 
             return xmlDocument;
+        }
+
+        /// <summary>
+        /// The certificate with its private key as a password-less PFX, written by BouncyCastle: Mono can't set
+        /// X509Certificate2.PrivateKey, and its CopyWithPrivateKey and PFX export lose a key part that starts
+        /// with a zero byte.
+        /// </summary>
+        private static byte[] CreatePfx(X509Certificate2 certificate, AsymmetricKeyParameter privateKey)
+        {
+            Pkcs12Store store = new Pkcs12StoreBuilder().Build();
+            store.SetKeyEntry("key", new AsymmetricKeyEntry(privateKey), new[] { new X509CertificateEntry(DotNetUtilities.FromX509Certificate(certificate)) });
+            MemoryStream pfx = new MemoryStream();
+            store.Save(pfx, new char[0], new SecureRandom());
+            return pfx.ToArray();
         }
 
         private void InsertCertificateChildNodes(ref XmlDocument certificateXml, ref XmlElement xmlElement, string certificateBase64)
