@@ -87,9 +87,9 @@ namespace CurrencyWebservice
                 replaceOne = DateTime.Now.Year.ToString() + "-" + DateTime.Now.ToString("MM") + "-" + DateTime.Now.ToString("dd");
                 replaceTwo = DateTime.Now.AddDays(1).Year.ToString() + "-" + DateTime.Now.AddDays(1).ToString("MM") + "-" + DateTime.Now.AddDays(1).ToString("dd");
             }
-            else if (DateTime.Now.Hour <= 16 && (DateTime.Now.DayOfWeek == DayOfWeek.Saturday || DateTime.Now.DayOfWeek == DayOfWeek.Sunday || DateTime.Now.DayOfWeek == DayOfWeek.Monday))
+            else if (DateTime.Now.DayOfWeek == DayOfWeek.Saturday || DateTime.Now.DayOfWeek == DayOfWeek.Sunday || (DateTime.Now.Hour <= 16 && DateTime.Now.DayOfWeek == DayOfWeek.Monday))
             {
-                DateTime fridayDate = Formatters.GetDayOfWeek(DateTime.Now, DayOfWeek.Friday);
+                DateTime fridayDate = Formatters.GetDayOfWeek(DateTime.Now, DayOfWeek.Friday, -1);
                 replaceOne = fridayDate.Year.ToString() + "-" + fridayDate.ToString("MM") + "-" + fridayDate.ToString("dd");
                 replaceTwo = fridayDate.AddDays(1).Year.ToString() + "-" + fridayDate.AddDays(1).ToString("MM") + "-" + fridayDate.AddDays(1).ToString("dd");
             }

@@ -61,6 +61,326 @@ namespace CurrencyWebservice.SweaWebService {
     /// <remarks/>
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getInterestAndExchangeNames", WrapperNamespace="http://swea.riksbank.se/xsd", IsWrapped=true)]
+    public partial class getInterestAndExchangeNamesRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public int groupid;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=1)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public CurrencyWebservice.SweaWebService.LanguageType languageid;
+        
+        public getInterestAndExchangeNamesRequest() {
+        }
+        
+        public getInterestAndExchangeNamesRequest(int groupid, CurrencyWebservice.SweaWebService.LanguageType languageid) {
+            this.groupid = groupid;
+            this.languageid = languageid;
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getMonthlyAverageExchangeRates", WrapperNamespace="http://swea.riksbank.se/xsd", IsWrapped=true)]
+    public partial class getMonthlyAverageExchangeRatesRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public int year;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=1)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public int month;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=2)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public CurrencyWebservice.SweaWebService.LanguageType languageid;
+        
+        public getMonthlyAverageExchangeRatesRequest() {
+        }
+        
+        public getMonthlyAverageExchangeRatesRequest(int year, int month, CurrencyWebservice.SweaWebService.LanguageType languageid) {
+            this.year = year;
+            this.month = month;
+            this.languageid = languageid;
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getInterestAndExchangeGroupNames", WrapperNamespace="http://swea.riksbank.se/xsd", IsWrapped=true)]
+    public partial class getInterestAndExchangeGroupNamesRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public CurrencyWebservice.SweaWebService.LanguageType languageid;
+        
+        public getInterestAndExchangeGroupNamesRequest() {
+        }
+        
+        public getInterestAndExchangeGroupNamesRequest(CurrencyWebservice.SweaWebService.LanguageType languageid) {
+            this.languageid = languageid;
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getCrossRates", WrapperNamespace="http://swea.riksbank.se/xsd", IsWrapped=true)]
+    public partial class getCrossRatesRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public CurrencyWebservice.SweaWebService.CrossRequestParameters crossRequestParameters;
+        
+        public getCrossRatesRequest() {
+        }
+        
+        public getCrossRatesRequest(CurrencyWebservice.SweaWebService.CrossRequestParameters crossRequestParameters) {
+            this.crossRequestParameters = crossRequestParameters;
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getAllCrossNames", WrapperNamespace="http://swea.riksbank.se/xsd", IsWrapped=true)]
+    public partial class getAllCrossNamesRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public CurrencyWebservice.SweaWebService.LanguageType languageid;
+        
+        public getAllCrossNamesRequest() {
+        }
+        
+        public getAllCrossNamesRequest(CurrencyWebservice.SweaWebService.LanguageType languageid) {
+            this.languageid = languageid;
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getCalendarDays", WrapperNamespace="http://swea.riksbank.se/xsd", IsWrapped=true)]
+    public partial class getCalendarDaysRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified, DataType="date")]
+        public System.DateTime datefrom;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=1)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified, DataType="date")]
+        public System.DateTime dateto;
+        
+        public getCalendarDaysRequest() {
+        }
+        
+        public getCalendarDaysRequest(System.DateTime datefrom, System.DateTime dateto) {
+            this.datefrom = datefrom;
+            this.dateto = dateto;
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getAnnualAverageExchangeRates", WrapperNamespace="http://swea.riksbank.se/xsd", IsWrapped=true)]
+    public partial class getAnnualAverageExchangeRatesRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public int year;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=1)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public int month;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=2)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public CurrencyWebservice.SweaWebService.LanguageType languageid;
+        
+        public getAnnualAverageExchangeRatesRequest() {
+        }
+        
+        public getAnnualAverageExchangeRatesRequest(int year, int month, CurrencyWebservice.SweaWebService.LanguageType languageid) {
+            this.year = year;
+            this.month = month;
+            this.languageid = languageid;
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getInterestAndExchangeRates", WrapperNamespace="http://swea.riksbank.se/xsd", IsWrapped=true)]
+    public partial class getInterestAndExchangeRatesRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public CurrencyWebservice.SweaWebService.SearchRequestParameters searchRequestParameters;
+        
+        public getInterestAndExchangeRatesRequest() {
+        }
+        
+        public getInterestAndExchangeRatesRequest(CurrencyWebservice.SweaWebService.SearchRequestParameters searchRequestParameters) {
+            this.searchRequestParameters = searchRequestParameters;
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getLatestInterestAndExchangeRates", WrapperNamespace="http://swea.riksbank.se/xsd", IsWrapped=true)]
+    public partial class getLatestInterestAndExchangeRatesRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public CurrencyWebservice.SweaWebService.LanguageType languageid;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=1)]
+        [System.Xml.Serialization.XmlElementAttribute("seriesid", Form=System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public string[] seriesid;
+        
+        public getLatestInterestAndExchangeRatesRequest() {
+        }
+        
+        public getLatestInterestAndExchangeRatesRequest(CurrencyWebservice.SweaWebService.LanguageType languageid, string[] seriesid) {
+            this.languageid = languageid;
+            this.seriesid = seriesid;
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getInterestAndExchangeNamesResponse", WrapperNamespace="http://swea.riksbank.se/xsd", IsWrapped=true)]
+    public partial class getInterestAndExchangeNamesResponse {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute("return", Form=System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable=true)]
+        public CurrencyWebservice.SweaWebService.GroupSeries[] @return;
+        
+        public getInterestAndExchangeNamesResponse() {
+        }
+        
+        public getInterestAndExchangeNamesResponse(CurrencyWebservice.SweaWebService.GroupSeries[] @return) {
+            this.@return = @return;
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getMonthlyAverageExchangeRatesResponse", WrapperNamespace="http://swea.riksbank.se/xsd", IsWrapped=true)]
+    public partial class getMonthlyAverageExchangeRatesResponse {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute("return", Form=System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable=true)]
+        public CurrencyWebservice.SweaWebService.Result @return;
+        
+        public getMonthlyAverageExchangeRatesResponse() {
+        }
+        
+        public getMonthlyAverageExchangeRatesResponse(CurrencyWebservice.SweaWebService.Result @return) {
+            this.@return = @return;
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getCrossRatesResponse", WrapperNamespace="http://swea.riksbank.se/xsd", IsWrapped=true)]
+    public partial class getCrossRatesResponse {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute("return", Form=System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable=true)]
+        public CurrencyWebservice.SweaWebService.CrossResult @return;
+        
+        public getCrossRatesResponse() {
+        }
+        
+        public getCrossRatesResponse(CurrencyWebservice.SweaWebService.CrossResult @return) {
+            this.@return = @return;
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getAnnualAverageExchangeRatesResponse", WrapperNamespace="http://swea.riksbank.se/xsd", IsWrapped=true)]
+    public partial class getAnnualAverageExchangeRatesResponse {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute("return", Form=System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable=true)]
+        public CurrencyWebservice.SweaWebService.Result @return;
+        
+        public getAnnualAverageExchangeRatesResponse() {
+        }
+        
+        public getAnnualAverageExchangeRatesResponse(CurrencyWebservice.SweaWebService.Result @return) {
+            this.@return = @return;
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getInterestAndExchangeRatesResponse", WrapperNamespace="http://swea.riksbank.se/xsd", IsWrapped=true)]
+    public partial class getInterestAndExchangeRatesResponse {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute("return", Form=System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable=true)]
+        public CurrencyWebservice.SweaWebService.Result @return;
+        
+        public getInterestAndExchangeRatesResponse() {
+        }
+        
+        public getInterestAndExchangeRatesResponse(CurrencyWebservice.SweaWebService.Result @return) {
+            this.@return = @return;
+        }
+    }
+    
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="getLatestInterestAndExchangeRatesResponse", WrapperNamespace="http://swea.riksbank.se/xsd", IsWrapped=true)]
+    public partial class getLatestInterestAndExchangeRatesResponse {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://swea.riksbank.se/xsd", Order=0)]
+        [System.Xml.Serialization.XmlElementAttribute("return", Form=System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable=true)]
+        public CurrencyWebservice.SweaWebService.Result @return;
+        
+        public getLatestInterestAndExchangeRatesResponse() {
+        }
+        
+        public getLatestInterestAndExchangeRatesResponse(CurrencyWebservice.SweaWebService.Result @return) {
+            this.@return = @return;
+        }
+    }
+
+    /// <remarks/>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public partial class SweaWebServicePortTypeClient : System.ServiceModel.ClientBase<CurrencyWebservice.SweaWebService.SweaWebServicePortType>, CurrencyWebservice.SweaWebService.SweaWebServicePortType {
         
         public SweaWebServicePortTypeClient() {

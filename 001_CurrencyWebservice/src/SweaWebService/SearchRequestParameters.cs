@@ -563,4 +563,366 @@ namespace CurrencyWebservice.SweaWebService
             }
         }
     }
+
+    /// <remarks/>
+    [GeneratedCode("System.Xml", "4.8.3761.0")]
+    [Serializable()]
+    [DebuggerStepThrough()]
+    [DesignerCategory("code")]
+    [XmlType(Namespace = "http://swea.riksbank.se/xsd")]
+    public partial class GroupSeries : object, System.ComponentModel.INotifyPropertyChanged
+    {
+
+        private string seriesidField;
+
+        private string shortdescriptionField;
+
+        /// <remarks/>
+        [XmlElement(Form = System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable = true, Order = 0)]
+        public string seriesid
+        {
+            get
+            {
+                return this.seriesidField;
+            }
+            set
+            {
+                this.seriesidField = value;
+                this.RaisePropertyChanged("seriesid");
+            }
+        }
+
+        /// <remarks/>
+        [XmlElement(Form = System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable = true, Order = 1)]
+        public string shortdescription
+        {
+            get
+            {
+                return this.shortdescriptionField;
+            }
+            set
+            {
+                this.shortdescriptionField = value;
+                this.RaisePropertyChanged("shortdescription");
+            }
+        }
+
+        /// <remarks/>
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        /// <remarks/>
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+            if ((propertyChanged != null))
+            {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+
+    /// <remarks/>
+    [GeneratedCode("System.Xml", "4.8.3761.0")]
+    [Serializable()]
+    [DebuggerStepThrough()]
+    [DesignerCategory("code")]
+    [XmlType(Namespace = "http://swea.riksbank.se/xsd")]
+    public partial class Group : object, System.ComponentModel.INotifyPropertyChanged
+    {
+
+        private string groupdescriptionField;
+
+        private string groupidField;
+
+        private string groupnameField;
+
+        /// <remarks/>
+        [XmlElement(Form = System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable = true, Order = 0)]
+        public string groupdescription
+        {
+            get
+            {
+                return this.groupdescriptionField;
+            }
+            set
+            {
+                this.groupdescriptionField = value;
+                this.RaisePropertyChanged("groupdescription");
+            }
+        }
+
+        /// <remarks/>
+        [XmlElement(Form = System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable = true, Order = 1)]
+        public string groupid
+        {
+            get
+            {
+                return this.groupidField;
+            }
+            set
+            {
+                this.groupidField = value;
+                this.RaisePropertyChanged("groupid");
+            }
+        }
+
+        /// <remarks/>
+        [XmlElement(Form = System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable = true, Order = 2)]
+        public string groupname
+        {
+            get
+            {
+                return this.groupnameField;
+            }
+            set
+            {
+                this.groupnameField = value;
+                this.RaisePropertyChanged("groupname");
+            }
+        }
+
+        /// <remarks/>
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        /// <remarks/>
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+            if ((propertyChanged != null))
+            {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+
+    /// <remarks/>
+    [GeneratedCode("System.Xml", "4.8.3761.0")]
+    [Serializable()]
+    [DebuggerStepThrough()]
+    [DesignerCategory("code")]
+    [XmlType(Namespace = "http://swea.riksbank.se/xsd")]
+    public partial class Result : object, System.ComponentModel.INotifyPropertyChanged
+    {
+
+        private ResultGroup[] groupsField;
+
+        /// <remarks/>
+        [XmlElement("groups", Form = System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable = true, Order = 0)]
+        public ResultGroup[] groups
+        {
+            get
+            {
+                return this.groupsField;
+            }
+            set
+            {
+                this.groupsField = value;
+                this.RaisePropertyChanged("groups");
+            }
+        }
+
+        /// <remarks/>
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        /// <remarks/>
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+            if ((propertyChanged != null))
+            {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+
+    /// <remarks/>
+    [GeneratedCode("System.Xml", "4.8.3761.0")]
+    [Serializable()]
+    [DebuggerStepThrough()]
+    [DesignerCategory("code")]
+    [XmlType(Namespace = "http://swea.riksbank.se/xsd")]
+    public partial class ResultGroup : object, System.ComponentModel.INotifyPropertyChanged
+    {
+
+        private ResultSeries[] seriesField;
+
+        /// <remarks/>
+        [XmlElement("series", Form = System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable = true, Order = 0)]
+        public ResultSeries[] series
+        {
+            get
+            {
+                return this.seriesField;
+            }
+            set
+            {
+                this.seriesField = value;
+                this.RaisePropertyChanged("series");
+            }
+        }
+
+        /// <remarks/>
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        /// <remarks/>
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+            if ((propertyChanged != null))
+            {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+
+    /// <remarks/>
+    [GeneratedCode("System.Xml", "4.8.3761.0")]
+    [Serializable()]
+    [DebuggerStepThrough()]
+    [DesignerCategory("code")]
+    [XmlType(Namespace = "http://swea.riksbank.se/xsd")]
+    public partial class ResultSeries : object, System.ComponentModel.INotifyPropertyChanged
+    {
+
+        private string seriesidField;
+
+        private System.Nullable<double> unitField;
+
+        private ResultRow[] resultrowsField;
+
+        /// <remarks/>
+        [XmlElement(Form = System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable = true, Order = 0)]
+        public string seriesid
+        {
+            get
+            {
+                return this.seriesidField;
+            }
+            set
+            {
+                this.seriesidField = value;
+                this.RaisePropertyChanged("seriesid");
+            }
+        }
+
+        /// <remarks/>
+        [XmlElement(Form = System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable = true, Order = 1)]
+        public System.Nullable<double> unit
+        {
+            get
+            {
+                return this.unitField;
+            }
+            set
+            {
+                this.unitField = value;
+                this.RaisePropertyChanged("unit");
+            }
+        }
+
+        /// <remarks/>
+        [XmlElement("resultrows", Form = System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable = true, Order = 2)]
+        public ResultRow[] resultrows
+        {
+            get
+            {
+                return this.resultrowsField;
+            }
+            set
+            {
+                this.resultrowsField = value;
+                this.RaisePropertyChanged("resultrows");
+            }
+        }
+
+        /// <remarks/>
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        /// <remarks/>
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+            if ((propertyChanged != null))
+            {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+
+    /// <remarks/>
+    [GeneratedCode("System.Xml", "4.8.3761.0")]
+    [Serializable()]
+    [DebuggerStepThrough()]
+    [DesignerCategory("code")]
+    [XmlType(Namespace = "http://swea.riksbank.se/xsd")]
+    public partial class ResultRow : object, System.ComponentModel.INotifyPropertyChanged
+    {
+
+        private System.Nullable<System.DateTime> dateField;
+
+        private System.Nullable<double> valueField;
+
+        /// <remarks/>
+        [XmlElement(Form = System.Xml.Schema.XmlSchemaForm.Unqualified, DataType = "date", IsNullable = true, Order = 0)]
+        public System.Nullable<System.DateTime> date
+        {
+            get
+            {
+                return this.dateField;
+            }
+            set
+            {
+                this.dateField = value;
+                this.RaisePropertyChanged("date");
+            }
+        }
+
+        /// <remarks/>
+        [XmlElement(Form = System.Xml.Schema.XmlSchemaForm.Unqualified, IsNullable = true, Order = 1)]
+        public System.Nullable<double> value
+        {
+            get
+            {
+                return this.valueField;
+            }
+            set
+            {
+                this.valueField = value;
+                this.RaisePropertyChanged("value");
+            }
+        }
+
+        /// <remarks/>
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        /// <remarks/>
+        protected void RaisePropertyChanged(string propertyName)
+        {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+            if ((propertyChanged != null))
+            {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+
+    /// <remarks/>
+    [GeneratedCode("System.Xml", "4.8.3761.0")]
+    [Serializable()]
+    [DebuggerStepThrough()]
+    [DesignerCategory("code")]
+    [XmlType(Namespace = "http://swea.riksbank.se/xsd")]
+    public partial class CrossResult
+    {
+    }
+
+    /// <remarks/>
+    [GeneratedCode("System.Xml", "4.8.3761.0")]
+    [Serializable()]
+    [DebuggerStepThrough()]
+    [DesignerCategory("code")]
+    [XmlType(Namespace = "http://swea.riksbank.se/xsd")]
+    public partial class CrossRequestParameters
+    {
+    }
 }
