@@ -417,7 +417,7 @@ namespace CurrencyWebservice.SweaWebService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<CurrencyWebservice.SweaWebService.getInterestAndExchangeNamesResponse> CurrencyWebservice.SweaWebService.SweaWebServicePortType.getInterestAndExchangeNamesAsync(CurrencyWebservice.SweaWebService.getInterestAndExchangeNamesRequest request) {
-            return base.Channel.getInterestAndExchangeNamesAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.getInterestAndExchangeNames(request));
         }
         
         public System.Threading.Tasks.Task<CurrencyWebservice.SweaWebService.getInterestAndExchangeNamesResponse> getInterestAndExchangeNamesAsync(int groupid, CurrencyWebservice.SweaWebService.LanguageType languageid) {
@@ -468,7 +468,7 @@ namespace CurrencyWebservice.SweaWebService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<CurrencyWebservice.SweaWebService.getInterestAndExchangeGroupNamesResponse> CurrencyWebservice.SweaWebService.SweaWebServicePortType.getInterestAndExchangeGroupNamesAsync(CurrencyWebservice.SweaWebService.getInterestAndExchangeGroupNamesRequest request) {
-            return base.Channel.getInterestAndExchangeGroupNamesAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.getInterestAndExchangeGroupNames(request));
         }
         
         public System.Threading.Tasks.Task<CurrencyWebservice.SweaWebService.getInterestAndExchangeGroupNamesResponse> getInterestAndExchangeGroupNamesAsync(CurrencyWebservice.SweaWebService.LanguageType languageid) {
@@ -514,7 +514,7 @@ namespace CurrencyWebservice.SweaWebService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<CurrencyWebservice.SweaWebService.getAllCrossNamesResponse> CurrencyWebservice.SweaWebService.SweaWebServicePortType.getAllCrossNamesAsync(CurrencyWebservice.SweaWebService.getAllCrossNamesRequest request) {
-            return base.Channel.getAllCrossNamesAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.getAllCrossNames(request));
         }
         
         public System.Threading.Tasks.Task<CurrencyWebservice.SweaWebService.getAllCrossNamesResponse> getAllCrossNamesAsync(CurrencyWebservice.SweaWebService.LanguageType languageid) {
@@ -613,7 +613,7 @@ namespace CurrencyWebservice.SweaWebService {
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
         System.Threading.Tasks.Task<CurrencyWebservice.SweaWebService.getLatestInterestAndExchangeRatesResponse> CurrencyWebservice.SweaWebService.SweaWebServicePortType.getLatestInterestAndExchangeRatesAsync(CurrencyWebservice.SweaWebService.getLatestInterestAndExchangeRatesRequest request) {
-            return base.Channel.getLatestInterestAndExchangeRatesAsync(request);
+            return System.Threading.Tasks.Task.Run(() => base.Channel.getLatestInterestAndExchangeRates(request));
         }
         
         public System.Threading.Tasks.Task<CurrencyWebservice.SweaWebService.getLatestInterestAndExchangeRatesResponse> getLatestInterestAndExchangeRatesAsync(CurrencyWebservice.SweaWebService.LanguageType languageid, string[] seriesid) {

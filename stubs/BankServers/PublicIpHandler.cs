@@ -1,0 +1,14 @@
+namespace BankServers
+{
+    /// <summary>
+    /// icanhazip.com: answers the caller's own address.
+    /// </summary>
+    public class PublicIpHandler : HostHandler
+    {
+        public override void Handle(Request request, Response response)
+        {
+            response.ContentType = "text/plain";
+            response.Text(request.RemoteAddress + "\n");
+        }
+    }
+}
