@@ -1,0 +1,135 @@
+namespace Tests.CurrencyWebservice
+{
+    using System;
+    using System.Globalization;
+    using System.Linq;
+    using System.Threading.Tasks;
+    using System.Xml;
+    using global::CurrencyWebservice;
+    using Xunit;
+
+    /// <summary>
+    /// Each rate job as the ERP starts it, through the sources' stand-in.
+    /// </summary>
+    public class CurrencyServiceTests : IClassFixture<RateServers>
+    {
+        private static string Rate(XmlDocument rates, string code)
+        {
+            XmlNode model = rates.SelectSingleNode("/CurrencyModelList/CurrencyModels/CurrencyModel[CountryCode='" + code + "']");
+            return model == null ? null : model["Unit"].InnerText + " " + code + " = " + model["Value"].InnerText + " at " + model["ExchangeRateDate"].InnerText;
+        }
+
+        private static string Header(XmlDocument rates)
+        {
+            return rates.DocumentElement.GetAttribute("BaseCurrency") + " " + rates.DocumentElement.GetAttribute("Direction");
+        }
+
+        [Fact]
+        public async Task NorgesBankGivesTheLastRateOfEachCurrency()
+        {
+            foreach (XmlDocument rates in new[] { new CurrencyService("NO").GetExchangeRates(), await new CurrencyService("NO").GetExchangeRatesAsync() })
+            {
+                Assert.Equal("NOK From", Header(rates));
+                Assert.Equal("1 USD = 9.3214 at 03/04/2020 00:00:00", Rate(rates, "USD"));
+                Assert.Equal("100 SEK = 97.12 at 03/04/2020 00:00:00", Rate(rates, "SEK"));
+            }
+        }
+
+        [Fact]
+        public async Task NationalbankenGivesTheRatesPerHundred()
+        {
+            foreach (XmlDocument rates in new[] { new CurrencyService("DK").GetExchangeRates(), await new CurrencyService("DK").GetExchangeRatesAsync() })
+            {
+                Assert.Equal("DKK From", Header(rates));
+                Assert.Equal("0 EUR = 746.61 at 03/04/2020 00:00:00", Rate(rates, "EUR"));
+                Assert.Equal("0 USD = 665.12 at 03/04/2020 00:00:00", Rate(rates, "USD"));
+            }
+        }
+
+        [Fact]
+        public async Task EcbGivesTheFirstRateOfTheLastDaysWindow()
+        {
+            foreach (XmlDocument rates in new[] { new CurrencyService("ECB").GetExchangeRates(), await new CurrencyService("ECB").GetExchangeRatesAsync() })
+            {
+                Assert.Equal("EUR To", Header(rates));
+                XmlNode usd = rates.SelectSingleNode("//CurrencyModel[CountryCode='USD']");
+                int daysBack = (DateTime.Today - DateTime.Parse(usd["ExchangeRateDate"].InnerText, CultureInfo.InvariantCulture)).Days;
+                Assert.InRange(daysBack, 0, 3);
+                Assert.Equal(1.1m + daysBack / 1000m, decimal.Parse(usd["Value"].InnerText, CultureInfo.InvariantCulture));
+            }
+        }
+
+        [Fact]
+        public async Task DnbGivesTheCsvListsRates()
+        {
+            foreach (XmlDocument rates in new[] { new CurrencyService("DNBNO").GetExchangeRates(), await new CurrencyService("DNBNO").GetExchangeRatesAsync() })
+            {
+                Assert.Equal("NOK ", Header(rates));
+                Assert.Equal("1 USD = 9.35 at " + new DateTime(2020, 3, 4, 15, 0, 0), Rate(rates, "USD"));
+                Assert.Equal("100 SEK = 97.5 at " + new DateTime(2020, 3, 4, 15, 0, 0), Rate(rates, "SEK"));
+            }
+        }
+
+        [Fact]
+        public async Task RiksbankGivesTheLatestRatesOfTheExchangeRateGroup()
+        {
+            foreach (XmlDocument rates in new[] { new CurrencyService("SE").GetExchangeRates(), await new CurrencyService("SE").GetExchangeRatesAsync() })
+            {
+                Assert.Equal("SEK From", Header(rates));
+                Assert.Equal("1 USD = 9.5123 at 03/04/2020 00:00:00", Rate(rates, "USD"));
+                Assert.Equal("1 EUR = 10.6531 at 03/04/2020 00:00:00", Rate(rates, "EUR"));
+            }
+        }
+
+        [Fact]
+        public async Task AnUnknownCodeIsRefused()
+        {
+            Assert.Equal("Unknown country code supplied", Assert.Throws<Exception>(() => new CurrencyService("no").GetExchangeRates()).Message);
+            Assert.Equal("Unknown country code supplied", (await Assert.ThrowsAsync<Exception>(() => new CurrencyService(null).GetExchangeRatesAsync())).Message);
+        }
+
+        [Fact]
+        public async Task RiksbankNamesTheSeriesOfAGroup()
+        {
+            using (SECurrencyService service = new SECurrencyService())
+            {
+                Assert.Equal(new[] { "SEKUSDPMI USD", "SEKEURPMI EUR" }, service.GetInterestAndExchangeNames(130).SelectNodes("//GroupSeries").Cast<XmlNode>().Select(s => s["seriesid"].InnerText + " " + s["shortdescription"].InnerText));
+                Assert.Equal(new[] { "SEKUSDPMI", "SEKEURPMI" }, (await service.GetInterestAndExchangeNamesAsync(130)).SelectNodes("/getInterestAndExchangeNamesResponse/return/seriesid").Cast<XmlNode>().Select(s => s.InnerText));
+                Assert.Empty(service.GetInterestAndExchangeNames(1).SelectNodes("//GroupSeries"));
+            }
+        }
+
+        [Fact]
+        public async Task RiksbankNamesItsGroups()
+        {
+            using (SECurrencyService service = new SECurrencyService())
+            {
+                Assert.Equal("130", service.GetInterestAndExchangeGroupNames().SelectSingleNode("/ArrayOfGroup/Group/groupid").InnerText);
+                Assert.Equal("130", (await service.GetInterestAndExchangeGroupNamesAsync()).SelectSingleNode("/getInterestAndExchangeGroupNamesResponse/return/groupid").InnerText);
+            }
+        }
+
+        [Fact]
+        public async Task RiksbankNamesTheCrossRateSeries()
+        {
+            using (SECurrencyService service = new SECurrencyService())
+            {
+                Assert.Equal("1 USD", service.GetAllCrossNames().SelectSingleNode("/ArrayOfSeries/Series[seriesid='SEKUSDPMI']/seriesname").InnerText);
+                Assert.Equal("1 EUR", (await service.GetAllCrossNamesAsync()).SelectSingleNode("/getAllCrossNamesResponse/return[seriesid='SEKEURPMI']/seriesname").InnerText);
+            }
+        }
+
+        [Fact]
+        public async Task RiksbankGivesTheLatestRatesOfTheSeriesAskedFor()
+        {
+            using (SECurrencyService service = new SECurrencyService())
+            {
+                service.GetExchangeRates();
+                XmlDocument rates = service.GetLatestInterestAndExhangeRates(new[] { "SEKEURPMI" });
+                Assert.Equal("1 EUR = 10.6531 at 03/04/2020 00:00:00", Rate(rates, "EUR"));
+                Assert.Null(Rate(rates, "USD"));
+                Assert.Equal("1 USD = 9.5123 at 03/04/2020 00:00:00", Rate(await service.GetLatestInterestAndExhangeRatesAsync(new[] { "SEKUSDPMI" }), "USD"));
+            }
+        }
+    }
+}
