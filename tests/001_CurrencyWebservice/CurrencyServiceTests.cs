@@ -2,17 +2,40 @@ namespace Tests.CurrencyWebservice
 {
     using System;
     using System.Globalization;
+    using System.IO;
     using System.Linq;
+    using System.Text;
     using System.Threading.Tasks;
     using System.Xml;
     using global::CurrencyWebservice;
     using Xunit;
 
     /// <summary>
-    /// Each rate job as the ERP starts it, through the sources' stand-in.
+    /// Each rate job as the ERP starts it, through the sources' stand-in, on made-up rates.
     /// </summary>
-    public class CurrencyServiceTests : IClassFixture<RateServers>
+    [Collection("BankServers")]
+    public class CurrencyServiceTests
     {
+        public CurrencyServiceTests(BankServersFixture servers)
+        {
+            StringBuilder rates = new StringBuilder()
+                .AppendLine("# source,currency,unit,date,rate")
+                .AppendLine("NO,USD,1,2020-03-03,9.2000")
+                .AppendLine("NO,USD,1,2020-03-04,9.3214")
+                .AppendLine("NO,SEK,100,2020-03-04,97.12")
+                .AppendLine("DK,EUR,100,2020-03-04,746.61")
+                .AppendLine("DK,USD,1,2020-03-04,6.6512")
+                .AppendLine("DNBNO,USD,1,2020-03-04 15:00,9.35")
+                .AppendLine("DNBNO,SEK,100,2020-03-04 15:00,97.5")
+                .AppendLine("SE,USD,1,2020-03-04,9.5123")
+                .AppendLine("SE,EUR,1,2020-03-04,10.6531");
+            // The ECB job asks for a window of the last days, so its rates are dated back from today:
+            // each day's USD rate is 1.1 plus a thousandth a day back.
+            foreach (int day in Enumerable.Range(0, 8))
+                rates.AppendLine("ECB,USD,1," + DateTime.Today.AddDays(-day).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "," + (1.1m + day / 1000m).ToString(CultureInfo.InvariantCulture));
+            File.WriteAllText(Path.Combine(servers.Server.DataFolder, "rates.csv"), rates.ToString());
+        }
+
         private static string Rate(XmlDocument rates, string code)
         {
             XmlNode model = rates.SelectSingleNode("/CurrencyModelList/CurrencyModels/CurrencyModel[CountryCode='" + code + "']");
