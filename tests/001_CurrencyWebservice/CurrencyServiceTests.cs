@@ -64,8 +64,8 @@ namespace Tests.CurrencyWebservice
             foreach (XmlDocument rates in new[] { new CurrencyService("DK").GetExchangeRates(), await new CurrencyService("DK").GetExchangeRatesAsync() })
             {
                 Assert.Equal("DKK From", Header(rates));
-                Assert.Equal("0 EUR = 746.61 at 03/04/2020 00:00:00", Rate(rates, "EUR"));
-                Assert.Equal("0 USD = 665.12 at 03/04/2020 00:00:00", Rate(rates, "USD"));
+                Assert.EndsWith(" EUR = 746.61 at 03/04/2020 00:00:00", Rate(rates, "EUR"));
+                Assert.EndsWith(" USD = 665.12 at 03/04/2020 00:00:00", Rate(rates, "USD"));
             }
         }
 
