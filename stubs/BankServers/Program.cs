@@ -21,6 +21,11 @@ namespace BankServers
             return new Dictionary<string, HostHandler>(StringComparer.OrdinalIgnoreCase)
             {
                 { "icanhazip.com", new PublicIpHandler() },
+                { "data.norges-bank.no", new NorgesBankHandler() },
+                { "www.nationalbanken.dk", new NationalbankenHandler() },
+                { "sdw-wsrest.ecb.europa.eu", new EcbHandler() },
+                { "www.dnb.no", new DnbHandler() },
+                { "swea.riksbank.se", new RiksbankHandler() },
             };
         }
 
