@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Xml;
 
 namespace QUAMEREN
@@ -26,18 +27,20 @@ namespace QUAMEREN
                 objQuamerenXmlConverter.Compose();
                 foreach (var quamerenXmlConveter in objQuamerenXmlConverter.QUAMERENPlugins)
                 {
-                    XmlElement bankName = resultXml.CreateElement("BankName");
-                    XmlElement description = resultXml.CreateElement("Description");
-                    XmlElement channel = resultXml.CreateElement("Channel");
-                    // Every plug-in must export "Bank", "Description" and "Channel" metadata; a
-                    // missing key throws, ends the listing early and leaves only the banks added
-                    // so far.
-                    bankName.SetAttribute("Bank", quamerenXmlConveter.Metadata["Bank"].ToString());
-                    description.InnerText = quamerenXmlConveter.Metadata["Description"].ToString();
-                    channel.InnerText = quamerenXmlConveter.Metadata["Channel"].ToString();
-                    bankName.AppendChild(description);
-                    bankName.AppendChild(channel);
-                    root.AppendChild(bankName);
+                    // A plug-in that lists several channels gets one entry for each.
+                    foreach (string channelName in quamerenXmlConveter.Metadata["Channel"] as string[] ?? new[] { quamerenXmlConveter.Metadata["Channel"].ToString() })
+                    {
+                        XmlElement bankName = resultXml.CreateElement("BankName");
+                        XmlElement description = resultXml.CreateElement("Description");
+                        XmlElement channel = resultXml.CreateElement("Channel");
+                        // A plug-in that exports no "Bank" metadata is listed with an empty bank name.
+                        bankName.SetAttribute("Bank", Bank(quamerenXmlConveter.Metadata));
+                        description.InnerText = quamerenXmlConveter.Metadata["Description"].ToString();
+                        channel.InnerText = channelName;
+                        bankName.AppendChild(description);
+                        bankName.AppendChild(channel);
+                        root.AppendChild(bankName);
+                    }
                 }
 
                 // The plain converters get the same BankName shape, so callers cannot tell from
@@ -49,7 +52,7 @@ namespace QUAMEREN
                     XmlElement bankName = resultXml.CreateElement("BankName");
                     XmlElement description = resultXml.CreateElement("Description");
                     XmlElement channel = resultXml.CreateElement("Channel");
-                    bankName.SetAttribute("Bank", quamerenConveter.Metadata["Bank"].ToString());
+                    bankName.SetAttribute("Bank", Bank(quamerenConveter.Metadata));
                     description.InnerText = quamerenConveter.Metadata["Description"].ToString();
                     channel.InnerText = quamerenConveter.Metadata["Channel"].ToString();
                     bankName.AppendChild(description);
@@ -66,6 +69,12 @@ namespace QUAMEREN
             }
 
             return resultXml;
+        }
+
+        private static string Bank(IDictionary<string, object> metadata)
+        {
+            object bank;
+            return metadata.TryGetValue("Bank", out bank) ? bank.ToString() : "";
         }
     }
 }

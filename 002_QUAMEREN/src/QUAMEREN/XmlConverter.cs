@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Xml;
 using QUAMEREN.Common;
@@ -34,7 +35,7 @@ namespace QUAMEREN
             {
                 foreach (var quamerenXmlConveter in objQuamerenXmlConverter.QUAMERENPlugins)
                 {
-                    if (quamerenXmlConveter.Metadata["Channel"].Equals(channel))
+                    if (HasChannel(quamerenXmlConveter.Metadata, channel))
                     {
                         return quamerenXmlConveter.Value.Version(ref resultXml);
                     }
@@ -55,7 +56,7 @@ namespace QUAMEREN
             {
                 foreach (var quamerenXmlConveter in objQuamerenXmlConverter.QUAMERENPlugins)
                 {
-                    if (quamerenXmlConveter.Metadata["Channel"].Equals(channel))
+                    if (HasChannel(quamerenXmlConveter.Metadata, channel))
                     {
                         return quamerenXmlConveter.Value.ConvertAccountStatement(accountStatement, ref resultXml);
                     }
@@ -76,20 +77,7 @@ namespace QUAMEREN
             {
                 foreach (var quamerenXmlConveter in objQuamerenXmlConverter.QUAMERENPlugins)
                 {
-                    bool foundChannel = false;
-
-                    // A plug-in may list several channels as a string array; it matches when the
-                    // requested channel contains any one of them as a substring, so "ABC-X"
-                    // matches "ABC".
-                    if (quamerenXmlConveter.Metadata["Channel"] != null && quamerenXmlConveter.Metadata["Channel"] is string[])
-                    {
-                        if ((quamerenXmlConveter.Metadata["Channel"] as string[]).Any(channel.Contains))
-                            foundChannel = true;
-                    }
-                    else if (quamerenXmlConveter.Metadata["Channel"].Equals(channel))
-                        foundChannel = true;
-
-                    if (foundChannel)
+                    if (HasChannel(quamerenXmlConveter.Metadata, channel))
                     {
                         return quamerenXmlConveter.Value.ConvertPayment(paymentXml, ref result, channel, batch);
                     }
@@ -102,6 +90,18 @@ namespace QUAMEREN
                 result.LoadXml("<error>" + e.Message + "</error>");
                 return false;
             }
+        }
+
+        /// <summary>
+        /// True when the plug-in serves the channel. A plug-in may list several channels as a string
+        /// array; it matches when the requested channel contains any one of them as a substring, so
+        /// "ABC-X" matches "ABC".
+        /// </summary>
+        private static bool HasChannel(IDictionary<string, object> metadata, string channel)
+        {
+            if (metadata["Channel"] != null && metadata["Channel"] is string[])
+                return (metadata["Channel"] as string[]).Any(channel.Contains);
+            return metadata["Channel"].Equals(channel);
         }
 
         /// <summary>

@@ -71,8 +71,9 @@ namespace XTLINK01
                     // "a","b,c" splits into a and b,c.
                     separator = Char.ConvertFromUtf32(34) + "," + Char.ConvertFromUtf32(34);
 
-                    // ParseXT fills both field and messageLines through ref. The same field array
-                    // is handed in for every record.
+                    // ParseXT fills both field and messageLines through ref. It sets only the fields
+                    // the record holds, so each record starts from empty fields.
+                    for (int k = 0; k < field.Length; k++) field[k] = "";
                     Utility.ParseXT(record, separator, ref field, ref messageLines);
 
                     // 1
@@ -1009,7 +1010,7 @@ namespace XTLINK01
                     {
                         // The cheque codes STA2CQ and STA2ICQ are built by CreateCheckTransfer.
                         // Every other value goes to CreateTransfer.
-                        switch (xmlNodeBetaling.InnerText)
+                        switch (xmlNodeBetaling.SelectSingleNode("Betalingsmetode").InnerText)
                         {
                             case "STA2CQ":
                             case "STA2ICQ":
