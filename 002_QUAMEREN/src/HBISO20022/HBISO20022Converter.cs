@@ -12,7 +12,6 @@ using QUAMEREN;
 
     public class HBISO20022Converter : IXmlConverter{
         bool IXmlConverter.ConvertAccountStatement(XmlDocument accXml, ref XmlDocument resultXml){
-            Boolean isNoIban = false;
             // Only camt.053.001.02 is accepted, because all XPath queries below are bound to that
             // exact namespace URI. Any other version would match nothing, so it is rejected up
             // front.
@@ -41,6 +40,8 @@ using QUAMEREN;
             // uses the x: prefix bound to camt.053.001.02. This relies on the root check above.
             XmlNodeList Stmts = accXml.GetElementsByTagName("Stmt");
             foreach (XmlNode stmt in Stmts){
+                // Each statement's own account decides the Norwegian-IBAN rule.
+                Boolean isNoIban = false;
                 // Kontoudtog
                 workingNode = resultXml.DocumentElement;
                 tmpNode = resultXml.CreateNode(XmlNodeType.Element, "Kontoudtog", NSURI);

@@ -188,13 +188,13 @@ namespace QUAMEREN
                             {
                                 prmInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PmtMtd", "CHK"));
                             }
-                            // Every PmtInf repeats the total payment count and the header CtrlSum,
-                            // not values for its own single transaction.
-                            prmInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "NbOfTxs", paymentNodes.Count.ToString()));
+                            // Each PmtInf holds one transaction: its count is 1 and its CtrlSum
+                            // is this payment's amount.
+                            prmInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "NbOfTxs", "1"));
 
                             if (paymentXmlRoot["GrpHdr"]["CtrlSum"] != null && !String.IsNullOrEmpty(paymentXmlRoot["GrpHdr"]["CtrlSum"].InnerText))
                             {
-                                prmInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CtrlSum", CommonTools.GetAmountFixedLength(paymentXmlRoot["GrpHdr"]["CtrlSum"].InnerText)));
+                                prmInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CtrlSum", CommonTools.GetAmount(node["Belob"].InnerText)));
                             }
                             XmlElement pmtTpInf = sepaXmlDoc.CreateElement("PmtTpInf");
 

@@ -99,11 +99,11 @@ namespace QUAMEREN
                         // NbOfTxs is the number of "Betaling" elements found, so it matches the
                         // number of PmtInf blocks written below.
                         groupHeader.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "NbOfTxs", nodes.Count.ToString()));
-                        // CtrlSum is copied as given and not recomputed, so it is only correct if
-                        // the input's sum agrees with the individual Belob values.
+                        // CtrlSum is copied through GetAmount and not recomputed, so it is only
+                        // correct if the input's sum agrees with the individual Belob values.
                         if (header["GrpHdr"]["CtrlSum"] != null && header["GrpHdr"]["CtrlSum"].InnerText != string.Empty)
                         {
-                            groupHeader.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CtrlSum", header["GrpHdr"]["CtrlSum"].InnerText));
+                            groupHeader.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CtrlSum", CommonTools.GetAmount(header["GrpHdr"]["CtrlSum"].InnerText)));
                         }
                         XmlElement initiatingParty = sepaXmlDoc.CreateElement("InitgPty");
 

@@ -57,11 +57,11 @@ namespace QUAMEREN
                     GrpHdr.AppendChild(Authstn);
                 }
                 // NbOfTxs is the number of nodes in objNodeList. CtrlSum is copied from the input
-                // as it stands and is not checked against the amounts.
+                // through GetAmount and is not checked against the amounts.
                 GrpHdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "NbOfTxs", objNodeList.Count.ToString()));
                 if ((paymentXmlRoot["GrpHdr"]["CtrlSum"] != null) && (paymentXmlRoot["GrpHdr"]["CtrlSum"].InnerText != ""))
                 {
-                    GrpHdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CtrlSum", paymentXmlRoot["GrpHdr"]["CtrlSum"].InnerText));
+                    GrpHdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CtrlSum", CommonTools.GetAmount(paymentXmlRoot["GrpHdr"]["CtrlSum"].InnerText)));
                 }
                 nm = sepaXmlDoc.CreateElement("InitgPty");
                 // InitgPty is always appended, even when neither the name nor the id is present;

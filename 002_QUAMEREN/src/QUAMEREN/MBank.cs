@@ -604,6 +604,18 @@ namespace QUAMEREN
                                 eAmt.AppendChild(eInstdAmt);
                                 eCdtTrfTxInf.AppendChild(eAmt);
                             }
+                            else
+                            {
+                                // Belob in Valutakode is an equivalent amount; CcyOfTrf names the
+                                // currency actually transferred.
+                                XmlElement eEqvtAmt = sepaXmlDoc.CreateElement("EqvtAmt");
+                                XmlElement eEqvtAmtAmt = CommonTools.CreateNode(sepaXmlDoc, "Amt", CommonTools.GetAmount(xPayment["Belob"].InnerText));
+                                eEqvtAmtAmt.SetAttribute("Ccy", xPayment["Valutakode"].InnerText);
+                                eEqvtAmt.AppendChild(eEqvtAmtAmt);
+                                eEqvtAmt.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CcyOfTrf", xPayment["Modvaerdivalutakode"].InnerText));
+                                eAmt.AppendChild(eEqvtAmt);
+                                eCdtTrfTxInf.AppendChild(eAmt);
+                            }
 
                             //ChargeBearer
                             if (xPayment["Omkostningskode1"].InnerText != "")

@@ -688,10 +688,6 @@ namespace QUAMEREN
                                 debtorPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", tempPaymentNode["Afsenderlandekode"].InnerText));
                                 Dbtr.AppendChild(debtorPstlAdr);
                             }
-                            // The test reads this payment's Bankaftalenummer, but the value
-                            // written comes from the first Betaling in the file
-                            // (parentNode["Betaling"]). Every payment with an agreement gets that
-                            // first value.
                             if (tempPaymentNode["Bankaftalenummer"] != null && !string.IsNullOrEmpty(tempPaymentNode["Bankaftalenummer"].InnerText))
                             {
                                 XmlElement Id = sepaXmlDoc.CreateElement("Id");
@@ -699,7 +695,7 @@ namespace QUAMEREN
                                 XmlElement OrgId = sepaXmlDoc.CreateElement("OrgId");
                                 Id.AppendChild(OrgId);
                                 XmlElement Othr = sepaXmlDoc.CreateElement("Othr");
-                                Othr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", CommonTools.GetStringBeforePipe(parentNode["Betaling"]["Bankaftalenummer"].InnerText)));
+                                Othr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", CommonTools.GetStringBeforePipe(tempPaymentNode["Bankaftalenummer"].InnerText)));
                                 OrgId.AppendChild(Othr);
                             }
                             PmtInf.AppendChild(Dbtr);

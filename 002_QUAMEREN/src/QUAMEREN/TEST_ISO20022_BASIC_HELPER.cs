@@ -47,16 +47,14 @@ namespace QUAMEREN
                     ISO_BASIC20022_Helper.createGroupHeader(paymentXml, ref sepaXmlDoc, paymentElements, Betaling, Document, PmtInf, usedChannel, Controls);
 
 
-                    // CreditTransferTransactionInformation
-                    XmlElement CdtTrfTxInf = sepaXmlDoc.CreateElement("CdtTrfTxInf");
-
-                    // PaymentInstructionInformation
-                    XmlElement PmtInfNodes = sepaXmlDoc.CreateElement("PmtInf");
-
-                    // Every payment writes into the same PmtInfNodes and CdtTrfTxInf elements, so
-                    // the helper calls for each payment add to shared nodes.
+                    // Each payment gets its own PmtInf with its one CdtTrfTxInf.
                     foreach (XmlNode paymentElement in paymentElements)
                     {
+                        // CreditTransferTransactionInformation
+                        XmlElement CdtTrfTxInf = sepaXmlDoc.CreateElement("CdtTrfTxInf");
+
+                        // PaymentInstructionInformation
+                        XmlElement PmtInfNodes = sepaXmlDoc.CreateElement("PmtInf");
 
                         // Timing covers only this payment's build steps, not the database write.
                         executeTimeStart = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
