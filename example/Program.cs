@@ -37,7 +37,7 @@ namespace Example
                     object[] values = null;
                     MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
                         .Where(m => m.Name == call[0])
-                        .OrderBy(m => m.GetParameters().Length)
+                        .OrderBy(m => m.GetParameters().Length).ToList()
                         .FirstOrDefault(m => TryConvert(m.GetParameters(), callArgs, out values));
                     if (method == null)
                         throw new MissingMethodException(type.FullName, call[0] + " taking " + callArgs.Length + " argument(s)");
@@ -106,7 +106,7 @@ namespace Example
         {
             object[] values = null;
             ConstructorInfo constructor = type.GetConstructors()
-                .OrderBy(c => c.GetParameters().Length)
+                .OrderBy(c => c.GetParameters().Length).ToList()
                 .FirstOrDefault(c => TryConvert(c.GetParameters(), ctorArgs, out values));
             if (constructor == null)
                 throw new MissingMethodException(type.FullName, "constructor taking " + ctorArgs.Length + " argument(s)");

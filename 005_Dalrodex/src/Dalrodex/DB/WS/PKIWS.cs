@@ -986,16 +986,16 @@ namespace Dalrodex.DB.WS
         //---------------------------------------------------------------------------------------------
         private string CreatePKRequest(string friendlyName)//---------------------------------------------------------------------------------------------
         {
-            CCspInformation objCSP = (CCspInformation)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("884E2007-217D-11DA-B2A4-000E7BBB2B09")));
-            CCspInformations objCSPs = (CCspInformations)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("884E2008-217D-11DA-B2A4-000E7BBB2B09")));
-            IX509CertificateRequestPkcs10 objPKCS10 = (IX509CertificateRequestPkcs10)Activator.CreateInstance(Type.GetTypeFromProgID("X509Enrollment.CX509CertificateRequestPkcs10"));
-            CX500DistinguishedName objDN = (CX500DistinguishedName)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("884E2003-217D-11DA-B2A4-000E7BBB2B09")));
-            CX509Enrollment objEnroll = (CX509Enrollment)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("884E2046-217D-11DA-B2A4-000E7BBB2B09")));
-            CX509CertificateRequestPkcs10 objPkcs10 = (CX509CertificateRequestPkcs10)Activator.CreateInstance(Type.GetTypeFromProgID("X509Enrollment.CX509CertificateRequestPkcs10"));
+            CCspInformation objCSP = new CCspInformation();
+            CCspInformations objCSPs = new CCspInformations();
+            IX509CertificateRequestPkcs10 objPKCS10 = new CX509CertificateRequestPkcs10();
+            CX500DistinguishedName objDN = new CX500DistinguishedName();
+            CX509Enrollment objEnroll = new CX509Enrollment();
+            CX509CertificateRequestPkcs10 objPkcs10 = new CX509CertificateRequestPkcs10();
 
             objCSP.InitializeFromName("Microsoft Enhanced Cryptographic Provider v1.0");
             objCSPs.Add(objCSP);
-            IX509PrivateKey objKey = (IX509PrivateKey)Activator.CreateInstance(Type.GetTypeFromProgID("X509Enrollment.CX509PrivateKey"));
+            IX509PrivateKey objKey = new CX509PrivateKey();
 
             // The 2048-bit RSA key is exportable and stored in the user's key container, not the
             // machine's.
@@ -1036,7 +1036,7 @@ namespace Dalrodex.DB.WS
         //---------------------------------------------------------------------------------------------
         private void InstallCert(string strCert)//---------------------------------------------------------------------------------------------
         {
-            CX509Enrollment objEnrollment = (CX509Enrollment)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("884E2046-217D-11DA-B2A4-000E7BBB2B09")));
+            CX509Enrollment objEnrollment = new CX509Enrollment();
 
             try
             {
