@@ -115,8 +115,15 @@ namespace Example
 
         /// <summary>
         /// Converts the arguments to the parameters' types; optional parameters left over keep their defaults.
+        /// A ref/out parameter of a class (a document, a StringBuilder) starts as a new instance, unless the
+        /// call gives each ref parameter an argument (such as "@file" for a document).
         /// </summary>
         private static bool TryConvert(ParameterInfo[] parameters, string[] args, out object[] values)
+        {
+            return TryConvert(parameters, args, false, out values) || TryConvert(parameters, args, true, out values);
+        }
+
+        private static bool TryConvert(ParameterInfo[] parameters, string[] args, bool refTakesArgument, out object[] values)
         {
             values = new object[parameters.Length];
             int next = 0;
@@ -125,8 +132,8 @@ namespace Example
                 foreach (ParameterInfo parameter in parameters)
                 {
                     Type type = parameter.ParameterType.IsByRef ? parameter.ParameterType.GetElementType() : parameter.ParameterType;
-                    if (parameter.ParameterType.IsByRef && (parameter.IsOut || IsDocument(type)))
-                        values[parameter.Position] = IsDocument(type) ? Activator.CreateInstance(type) : null;
+                    if (parameter.ParameterType.IsByRef && (parameter.IsOut || (!refTakesArgument && IsNewable(type))))
+                        values[parameter.Position] = IsNewable(type) ? Activator.CreateInstance(type) : null;
                     else if (next < args.Length)
                         values[parameter.Position] = Convert(args[next++], type);
                     else if (parameter.IsOptional)
@@ -140,6 +147,11 @@ namespace Example
                 return false;
             }
             return next == args.Length;
+        }
+
+        private static bool IsNewable(Type type)
+        {
+            return type.IsClass && type != typeof(string) && type.GetConstructor(Type.EmptyTypes) != null;
         }
 
         private static bool IsDocument(Type type)

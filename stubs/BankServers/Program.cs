@@ -21,6 +21,7 @@ namespace BankServers
             return new Dictionary<string, HostHandler>(StringComparer.OrdinalIgnoreCase)
             {
                 { "icanhazip.com", new PublicIpHandler() },
+                { "businessws.danskebank.com", new DanskeBankPkiHandler() },
             };
         }
 

@@ -148,9 +148,14 @@ namespace CERTENROLLLib
                     throw new CryptographicException("Cannot find the original certificate request.");
                 pending.Remove(modulus);
             }
-            RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(new CspParameters { KeyNumber = (int)key.KeySpec });
+            // Mono's store gives a certificate back with the key kept in the container named by its thumbprint.
+            CspParameters container = new CspParameters { KeyContainerName = certificate.Thumbprint };
+            if (context != X509CertificateEnrollmentContext.ContextUser)
+                container.Flags = CspProviderFlags.UseMachineKeyStore;
+            RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(container);
             rsa.ImportParameters(DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)key.KeyPair.Private));
-            X509Store store = new X509Store(StoreName.My, context == X509CertificateEnrollmentContext.ContextUser ? StoreLocation.CurrentUser : StoreLocation.LocalMachine);
+            rsa.PersistKeyInCsp = true;
+            X509Store store = new X509Store(context == X509CertificateEnrollmentContext.ContextUser ? StoreLocation.CurrentUser : StoreLocation.LocalMachine);
             store.Open(OpenFlags.ReadWrite);
             store.Add(certificate.CopyWithPrivateKey(rsa));
             store.Close();

@@ -123,7 +123,7 @@ namespace Dalrodex.DB.WS
             string initiateKeyPath = string.Empty;
             if (path.Replace(" ", "") != "")
             {
-                initiateKeyPath = path + @"\" + customerId + @".xml";
+                initiateKeyPath = Path.Combine(path, customerId + @".xml");
                 certXml.Load(initiateKeyPath);
             }
             logBuilder.AppendLine(DateTime.Now.ToLongTimeString() + " - " + "EDIWS DownloadFileList started");
@@ -278,7 +278,7 @@ namespace Dalrodex.DB.WS
                 string initiateKeyPath = string.Empty;
                 if (path.Replace(" ", "") != "")
                 {
-                    initiateKeyPath = path + @"\" + customerId + @".xml";
+                    initiateKeyPath = Path.Combine(path, customerId + @".xml");
                     certXml.Load(initiateKeyPath);
                 }
                 string[] fileReferences = fileReferenceStr.Split(',');
@@ -442,7 +442,7 @@ namespace Dalrodex.DB.WS
                 string initiateKeyPath = string.Empty;
                 if (path != "")
                 {
-                    initiateKeyPath = path + @"\" + customerId + @".xml";
+                    initiateKeyPath = Path.Combine(path, customerId + @".xml");
                     certXml.Load(initiateKeyPath);
                 }
                 CustomBinding binding = CreateMutualDualCertificateBinding();

@@ -55,7 +55,7 @@ namespace Dalrodex.DB.WS
             if (path.Replace(" ", "") != "")
             {
                 // The settings file is expected at <path>\<customerId>.xml.
-                string fileName = path + "\\" + customerId + ".xml";
+                string fileName = Path.Combine(path, customerId + ".xml");
                 rslt = System.IO.File.Exists(fileName);
                 logBuilder.AppendLine(DateTime.Now.ToLongTimeString() + " - " + string.Format("Verified {0} exists for {1} with result {2}", fileName, customerId, rslt));
             }
@@ -876,7 +876,7 @@ namespace Dalrodex.DB.WS
         private string GetDirectoryPath()//---------------------------------------------------------------------------------------------
         {
             // Shared per-machine data folder, created on first use.
-            string directoryPath = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Dalrodex";
+            string directoryPath = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dalrodex");
             if (!Directory.Exists(directoryPath))
                 Directory.CreateDirectory(directoryPath);
             return directoryPath;
@@ -1075,7 +1075,8 @@ namespace Dalrodex.DB.WS
         //---------------------------------------------------------------------------------------------
         internal void SignXml(XmlDocument Doc, X509Certificate2 signX509Certificate)//---------------------------------------------------------------------------------------------
         {
-            RSACryptoServiceProvider cryptoServiceProviderKey = signX509Certificate.PrivateKey as RSACryptoServiceProvider;
+            // Mono's store gives a certificate back without its key, which Mono keeps in the container named by the thumbprint.
+            RSACryptoServiceProvider cryptoServiceProviderKey = (signX509Certificate.PrivateKey ?? new RSACryptoServiceProvider(new CspParameters { KeyContainerName = signX509Certificate.Thumbprint, Flags = CspProviderFlags.UseExistingKey })) as RSACryptoServiceProvider;
 
             // Create an XML Signature object
             SignedXml signedXml = new SignedXml(Doc);
