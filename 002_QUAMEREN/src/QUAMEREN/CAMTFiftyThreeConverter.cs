@@ -302,8 +302,7 @@ namespace QUAMEREN
             bed.RecordSubType = RecordSubType.Line;
             bed.MessageId = bedHeader.MessageId + "-" + index.ToString();
 
-            // This reads EntryRef, whereas the batch path reads NtryRef.
-            XmlNode xnode = node.SelectSingleNode(".//ns:EntryRef", nsm);
+            XmlNode xnode = node.SelectSingleNode(".//ns:NtryRef", nsm);
             if (xnode != null && !string.IsNullOrEmpty(xnode.InnerText)) CAMT053LineHelper.GetLineNo(channel, xnode, ref bed);
 
             xnode = node.SelectSingleNode(".//ns:CdtDbtInd", nsm);

@@ -204,8 +204,8 @@ namespace QUAMEREN
                         currStatement.BankReference = line.SafeSubstring(actualEnd + 4, line.Length - (actualEnd + 4));
                         if (currStatement.BankReference.Contains("//"))
                         {
-                            currStatement.PostingDescription = currStatement.BankReference.SafeSubstring(0, currStatement.BankReference.IndexOf("//") - 1);
-                            currStatement.BankReference = currStatement.BankReference.SafeSubstring(0, currStatement.BankReference.IndexOf("//") + 2);
+                            currStatement.PostingDescription = currStatement.BankReference.SafeSubstring(0, currStatement.BankReference.IndexOf("//"));
+                            currStatement.BankReference = currStatement.BankReference.SafeSubstring(currStatement.BankReference.IndexOf("//") + 2, currStatement.BankReference.Length);
                         }
                         else
                         {

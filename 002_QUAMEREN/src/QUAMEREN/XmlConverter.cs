@@ -118,7 +118,7 @@ namespace QUAMEREN
                 XmlHttp.open("POST", WebserviceURL, false);
 
                 //***Set-up the header
-                XmlHttp.setRequestHeader("Content-Type", "text/cml");
+                XmlHttp.setRequestHeader("Content-Type", "text/xml");
                 XmlHttp.setRequestHeader("Content-encoding", "utf-8");
                 XmlHttp.setRequestHeader("Max-forwards", "0");
 

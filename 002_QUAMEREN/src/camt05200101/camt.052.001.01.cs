@@ -344,4 +344,103 @@ namespace camt05200101
             set { itemsField = value; }
         }
     }
+
+    [System.Serializable]
+    [System.CodeDom.Compiler.GeneratedCode("xsd", "4.8.3928.0")]
+    [System.Diagnostics.DebuggerStepThrough]
+    [System.ComponentModel.DesignerCategory("code")]
+    [XmlType(Namespace = "urn:iso:std:iso:20022:tech:xsd:camt.052.001.01")]
+    public class DateTimePeriodDetails
+    {
+    }
+
+    [System.Serializable]
+    [System.CodeDom.Compiler.GeneratedCode("xsd", "4.8.3928.0")]
+    [System.Diagnostics.DebuggerStepThrough]
+    [System.ComponentModel.DesignerCategory("code")]
+    [XmlType(Namespace = "urn:iso:std:iso:20022:tech:xsd:camt.052.001.01")]
+    public class CashAccount13
+    {
+    }
+
+    [System.Serializable]
+    [System.CodeDom.Compiler.GeneratedCode("xsd", "4.8.3928.0")]
+    [System.Diagnostics.DebuggerStepThrough]
+    [System.ComponentModel.DesignerCategory("code")]
+    [XmlType(Namespace = "urn:iso:std:iso:20022:tech:xsd:camt.052.001.01")]
+    public class CashAccount7
+    {
+    }
+
+    [System.Serializable]
+    [System.CodeDom.Compiler.GeneratedCode("xsd", "4.8.3928.0")]
+    [System.Diagnostics.DebuggerStepThrough]
+    [System.ComponentModel.DesignerCategory("code")]
+    [XmlType(Namespace = "urn:iso:std:iso:20022:tech:xsd:camt.052.001.01")]
+    public class AccountInterest1
+    {
+    }
+
+    [System.Serializable]
+    [System.CodeDom.Compiler.GeneratedCode("xsd", "4.8.3928.0")]
+    [System.Diagnostics.DebuggerStepThrough]
+    [System.ComponentModel.DesignerCategory("code")]
+    [XmlType(Namespace = "urn:iso:std:iso:20022:tech:xsd:camt.052.001.01")]
+    public class CashBalance1
+    {
+    }
+
+    [System.Serializable]
+    [System.CodeDom.Compiler.GeneratedCode("xsd", "4.8.3928.0")]
+    [System.Diagnostics.DebuggerStepThrough]
+    [System.ComponentModel.DesignerCategory("code")]
+    [XmlType(Namespace = "urn:iso:std:iso:20022:tech:xsd:camt.052.001.01")]
+    public class TotalTransactions1
+    {
+    }
+
+    [System.Serializable]
+    [System.CodeDom.Compiler.GeneratedCode("xsd", "4.8.3928.0")]
+    [System.Diagnostics.DebuggerStepThrough]
+    [System.ComponentModel.DesignerCategory("code")]
+    [XmlType(Namespace = "urn:iso:std:iso:20022:tech:xsd:camt.052.001.01")]
+    public class ReportEntry1
+    {
+    }
+
+    [System.Serializable]
+    [System.CodeDom.Compiler.GeneratedCode("xsd", "4.8.3928.0")]
+    [System.Diagnostics.DebuggerStepThrough]
+    [System.ComponentModel.DesignerCategory("code")]
+    [XmlType(Namespace = "urn:iso:std:iso:20022:tech:xsd:camt.052.001.01")]
+    public class GenericIdentification3
+    {
+    }
+
+    [System.Serializable]
+    [System.CodeDom.Compiler.GeneratedCode("xsd", "4.8.3928.0")]
+    [XmlType(Namespace = "urn:iso:std:iso:20022:tech:xsd:camt.052.001.01")]
+    public enum CopyDuplicate1Code
+    {
+        CODU,
+        COPY,
+        DUPL,
+    }
+
+    [System.Serializable]
+    [System.CodeDom.Compiler.GeneratedCode("xsd", "4.8.3928.0")]
+    [XmlType(Namespace = "urn:iso:std:iso:20022:tech:xsd:camt.052.001.01", IncludeInSchema = false)]
+    public enum ItemChoiceType
+    {
+        AlnRegnNb,
+        CstmrNb,
+        DrvrsLicNb,
+        DtAndPlcOfBirth,
+        IdntyCardNb,
+        MplyrIdNb,
+        OthrId,
+        PsptNb,
+        SclSctyNb,
+        TaxIdNb,
+    }
 }
