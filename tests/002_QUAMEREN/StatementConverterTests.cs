@@ -88,7 +88,7 @@ namespace Tests.QUAMEREN
         public void ConvertCamtFiftyThreeNumbersEveryEntryByItsNtryRef()
         {
             XmlDocument result = new XmlDocument();
-            Assert.True(new global::QUAMEREN.CAMTFiftyThreeConverter().ConvertCamtFiftyThree("", Load("camt053.xml"), ref result));
+            Assert.True(new global::QUAMEREN.CAMTFiftyThreeConverter().ConvertCamtFiftyThree("", Load("camt053_statements.xml"), ref result));
 
             XmlNode first = result.SelectSingleNode("/CAMT53/Entry");
             Assert.Equal("MSG5301-1-R1", first.SelectSingleNode("Message_ID").InnerText);
