@@ -26,6 +26,7 @@ namespace BankServers
                 { "sdw-wsrest.ecb.europa.eu", new EcbHandler() },
                 { "www.dnb.no", new DnbHandler() },
                 { "swea.riksbank.se", new RiksbankHandler() },
+                { "businessws.danskebank.com", new DanskeBankPkiHandler() },
             };
         }
 
