@@ -221,6 +221,25 @@ namespace Tests.QUAMEREN
         }
 
         [Fact]
+        public void ControlSumsStayIsoDecimalsInTheErpsCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("da-DK");
+            try
+            {
+                XmlDocument result = new XmlDocument();
+                Assert.True(new XmlConverter().ConvertPayment("ISO-DEUBDE", Load("payments.xml"), ref result));
+                XmlNamespaceManager ns = Reparse(ref result);
+                Assert.Equal("1484.50", result.SelectSingleNode("//p:GrpHdr/p:CtrlSum", ns).InnerText);
+                Assert.Equal(new[] { "1234.50", "250.00" }, result.SelectNodes("//p:PmtInf/p:CtrlSum", ns).Cast<XmlNode>().Select(n => n.InnerText));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void SparebDebtorIdComesFromEachPaymentsAgreement()
         {
             XmlDocument result = new XmlDocument();

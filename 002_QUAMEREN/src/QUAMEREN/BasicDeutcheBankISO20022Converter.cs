@@ -102,9 +102,9 @@ namespace QUAMEREN
 
                         if (paymentXmlRoot["GrpHdr"]["CtrlSum"] != null && paymentXmlRoot["GrpHdr"]["CtrlSum"].InnerText != "")
                         {
-                            // CtrlSum comes from the input header as given and is not summed from
-                            // the individual Belob values.
-                            group_header.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CtrlSum", CommonTools.GetAmountFixedLength(paymentXmlRoot["GrpHdr"]["CtrlSum"].InnerText)));
+                            // CtrlSum comes from the input header through GetAmount and is not
+                            // summed from the individual Belob values.
+                            group_header.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CtrlSum", CommonTools.GetAmount(paymentXmlRoot["GrpHdr"]["CtrlSum"].InnerText)));
                         }
 
                         XmlElement initgpty;
