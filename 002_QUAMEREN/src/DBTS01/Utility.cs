@@ -86,7 +86,7 @@ namespace DBTS01
             dataline.RecordSubType = QUAMEREN.Models.Enum.RecordSubType.Line;
             dataline.StatusCode = dataLine[8];
             dataline.MessageId = dataLine[1];
-            dataline.CreatedDate = QUAMEREN.CommonTools.ParseSpecificDateStringToInvariantCulture(dataLine[2], "yyyyMMddhhmm");
+            dataline.CreatedDate = QUAMEREN.CommonTools.ParseSpecificDateStringToInvariantCulture(dataLine[2], "yyyyMMddHHmm");
             dataline.OwnReference = dataLine[4];
 
             //Create bank texts

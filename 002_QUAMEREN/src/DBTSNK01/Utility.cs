@@ -103,9 +103,7 @@ namespace DBTSNK01
             bankExportData.RecordSubType = QUAMEREN.Models.Enum.RecordSubType.Line;
             bankExportData.StatusCode = splitedLine[8];
             bankExportData.MessageId = splitedLine[1];
-            // The "hh" in the format is a 12-hour clock, so whether an hour of 13 to 23 parses
-            // depends on ParseSpecificDateStringToInvariantCulture.
-            bankExportData.CreatedDate = CommonTools.ParseSpecificDateStringToInvariantCulture(splitedLine[2], "yyyyMMddhhmm");
+            bankExportData.CreatedDate = CommonTools.ParseSpecificDateStringToInvariantCulture(splitedLine[2], "yyyyMMddHHmm");
             bankExportData.OwnReference = splitedLine[4];
             // A bank message text is attached only when field 9 is not empty, so lines without
             // text add no text record.

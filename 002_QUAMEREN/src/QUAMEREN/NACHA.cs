@@ -55,8 +55,8 @@ namespace QUAMEREN
         /// </summary>
         private XmlNode grpHdr;
         /// <summary>
-        /// These counters and totals are set only when the instance is created; ConvertPayment adds
-        /// to them and never resets them.
+        /// These counters and totals belong to the file being written; ConvertPayment starts them
+        /// afresh, as the router hands the same instance to every call.
         /// </summary>
         private int batchNo = 1;
         private bool headerCreated;
@@ -82,6 +82,7 @@ namespace QUAMEREN
             try
             {
                 StringBuilder sbDoc = new StringBuilder();
+                batchNo = 1; headerCreated = false; paymentLineNo = 1001; totalPaymentLinesInFile = 0; fileHash = 0; fileTotal = 0; totalLines = 0;
                 // TodaySeq and TodaySeqDate are read from the GrpHdr element, so it must be
                 // present.
                 grpHdr = paymentXml.SelectSingleNode("//GrpHdr");
@@ -147,7 +148,7 @@ namespace QUAMEREN
             lineContent += (" " + GetValueFromNode(currNode, "Plusbankgirotnummer", 9)).PadLeft(10);
             lineContent += GetValueFromNode(currNode, "Afsenderbankkontonr", 10).PadLeft(10);
             lineContent += DateTime.UtcNow.ToString("yyMMdd");
-            lineContent += DateTime.UtcNow.ToString("hhmm");
+            lineContent += DateTime.UtcNow.ToString("HHmm");
             // The file ID modifier is exactly one character. An empty TodaySeq makes the record 93
             // long, and the check below throws.
             lineContent += GetValueFromNode(grpHdr, "TodaySeq", 1);
