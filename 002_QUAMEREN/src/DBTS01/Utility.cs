@@ -17,7 +17,7 @@ namespace DBTS01
         internal static bool ConvertStatusFile(string statusFile, ref System.Xml.XmlDocument resultXml)
         {
             dbts = new QUAMEREN.Models.DBTS();
-            var lines = statusFile.Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+            var lines = statusFile.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             if (lines != null && lines.Count() > 0)
             {
                 string[] str = lines[0].Split(',');

@@ -30,7 +30,7 @@ namespace DBTSNK01
             // Splitting on both CR and LF with RemoveEmptyEntries yields one entry per text line
             // whether the file uses CRLF or LF, because the empty pieces between CR and LF are
             // dropped.
-            var lines = statusFile.Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+            var lines = statusFile.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             if (lines != null && lines.Count() > 0)
             {
                 //first line is a header

@@ -51,6 +51,8 @@ namespace JB01
 
             string pn;
             string[] pSplit = new string[11];
+            // The file gives no buying or selling rate (slots 8 and 9): they stay empty.
+            pSplit[8] = pSplit[9] = "";
             // The first and last lines are skipped; each remaining line is parsed and added to the
             // rate list.
             for (int i = 1; i < linecount - 1; i++)
