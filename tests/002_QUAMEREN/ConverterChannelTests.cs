@@ -33,35 +33,36 @@ namespace Tests.QUAMEREN
         }
 
         [Theory]
-        [InlineData("BD01", "BD01.xml", new[] { "\"IB030202000005\",\"0002\"", "\"IB030207000002\",\"0001\",\"20240315\",\"0000000009995+\"", "\"IB030204000004\",\"0002\"", "\"IB999999999999\",", "\"000005\",\"0000000210970+\"" })]
-        [InlineData("BD01-DALRAVIK", "BD01-DALRAVIK.xml", new[] { "\"IB030202000006\",\"0001\",\"20240315\",\"0000000020000+\"", "\"NKV\"", "\"000004\",\"0000000087520+\"" })]
-        [InlineData("BD01-JB", "BD01.xml", new[] { "\"IB030202000005\",\"0002\",\"Dalrodex A/S", "\"IB030204000003\",\"0002\"", "\"000005\",\"0000000210970+\"" })]
-        [InlineData("BDNK01", "BDNK01.xml", new[] { "\"NKC\",\"0101701234", "\"NKR\",\"M1/12345678", "\"000002\",\"0000000143450+\"" })]
-        [InlineData("BEC01", "BEC01.xml", new[] { "\"ERH100\",\"12340001234567\",\"REF1\",\"12340009999999\"", "\"ERH351\",\"12340001234567\",\"REF1\",\"FI  12345678\"", "\"DK2\"", "\"ERH400\",\"12340001234567\",\"REF1\",\"DE89370400440532013000\"", "\"ERH401\"" })]
-        [InlineData("DBTS01", "DBTS01.xml", new[] { "\"CMBO\",\"12340001234567\",\"56780007654321\",\"1234.50\",\"15032024\"", "\"CMBO\",\"GIRO0001234567\"", "\"CMUONO\"", "\"CMUOSE\"", "\"CMDE\",\"DK5000400440116243\"", "\"CMUOGB\"", "\"CMUS\"", "\"CMOO\"" })]
-        [InlineData("DBTSNK01", "DBTS01.xml", new[] { "\"CMBO\",\"12340001234567\",\"CHECK\"", "\"CMNI\"", "\"CMSI\"", "\"CMGB\"", "\"CMFI\"", "\"CMOO0400\"" })]
-        [InlineData("HB01", "HB01.xml", new[] { ":20:", ":32B:DKK1234.50\r\n:59:/56780007654321", ":23E:URGP", ":23E:OTHR/EKON", ":57A:COBADEFFXXX", ":71A:SHA" })]
-        [InlineData("HB-MT101-N", "HB01.xml", new[] { ":21R:NOLI", ":23E:CHQB", ":77B://DE" })]
-        [InlineData("TORLARA", "HB01.xml", new[] { "{-\r\nHYVEDEMMGAT\r\nHANDDKKK\r\n101\r\n", ":28D:1/1\r\n:50H:/DK5000400440116243", ":59:/DE89370400440532013000", "-}" })]
-        [InlineData("JB01", "JB01.xml", new[] { "\"001\",\"1234.50\",\"Müller GmbH\"", "\"005\",", "\"006\",", "\"008\",", "\"009\",", "\"010\",", "\"019\"," })]
-        [InlineData("SDC01", "SDC01.xml", new[] { "312340001234567150324        1234.50Faktura 1001", "K106", "K0061234000123456715032024", "K075", "K037150320241234000123456", "K086" })]
-        [InlineData("SE_BNKG", "SE_BNKG.xml", new[] { "110055551234", "LEVERANTÖRSBETALNINGAR                   SEK", "540056781234Faktura 1001             000000123450240315", "16000000000 1234567890               000000020000240315", "29005555123400000004000000173450", "60000000Faktura 1001             00001300000          EUR240315" })]
-        [InlineData("SE_BNKGHB", "SE_BNKG.xml", new[] { "LEVERANTÖRSBETALNINGAR                   EUR", "29005555123400000002000000128450", "9000AFT1000001311000" })]
-        [InlineData("SE_BNKGSEB", "SE_BNKG.xml", new[] { "26000000000 HANSEN APS", "40000000COBADEFFXXX" })]
-        [InlineData("SE_NCFP", "SE_NCFP.xml", new[] { "MH10        12345678     SEK", "PI0000     56781234     2024031500000000100001234567890\r\n", "PI00098327 9912345", "MT00                         0000006000000000210000", "PI0003                  202403150000000123450                          EUR  2   ", "BE00                  CHK" })]
-        [InlineData("SVB-GB", "SVB-GB.xml", new[] { "3,0001234567,Hansen ApS,5678,0007654321,1234.50,15032024,Faktura 1001\r\n3,0001234567,Hansen ApS,5678,0007654321,200.00," })]
-        [InlineData("UNITEL02", "UNITEL02.xml", new[] { "\"\",\"45\",", "\"\",\"46\",", "\"\",\"47\",", "\"\",\"48\",", "\"\",\"54\",", "\"\",\"43\"," })]
-        [InlineData("DEUB-DTAZV", "DEUB-DTAZV.xml", new[] { "0256Q50070010  50070010Dalrodex GmbH", "0768T50070010EUR0123456789240315", "/DE89370400440532013000", "/987654321", "0256Z000000000001484000000000000002" })]
-        public void PaymentsConvertToTheChannelsFormat(string channel, string file, string[] expected)
+        [InlineData("BD01", "BD01.xml", 10, new[] { "\"IB030202000005\",\"0002\"", "\"IB030207000002\",\"0001\",\"20240315\",\"0000000009995+\"", "\"IB030204000004\",\"0002\"", "\"IB999999999999\",", "\"000005\",\"0000000210970+\"" })]
+        [InlineData("BD01-DALRAVIK", "BD01.xml", 10, new[] { "\"IB030202000006\",\"0001\",\"20240315\",\"0000000020000+\"", "\"NKV\"", "\"000005\",\"0000000210970+\"" })]
+        [InlineData("BD01-JB", "BD01.xml", 10, new[] { "\"IB030202000005\",\"0002\",\"Dalrodex A/S", "\"IB030204000003\",\"0002\"", "\"000005\",\"0000000210970+\"" })]
+        [InlineData("BDNK01", "BDNK01.xml", 5, new[] { "\"NKC\",\"0101701234", "\"NKR\",\"M1/12345678", "\"000002\",\"0000000143450+\"" })]
+        [InlineData("BEC01", "BEC01.xml", 15, new[] { "\"ERH100\",\"12340001234567\",\"REF1\",\"12340009999999\"", "\"ERH351\",\"12340001234567\",\"REF1\",\"FI  12345678\"", "\"DK2\"", "\"ERH400\",\"12340001234567\",\"REF1\",\"DE89370400440532013000\"", "\"ERH355\"", "\"ERH756\"", "\"ERH500\"", "\"ERH401\"" })]
+        [InlineData("DBTS01", "DBTS01.xml", 38, new[] { "\"CMBO\",\"12340001234567\",\"56780007654321\",\"1234.50\",\"15032024\"", "\"CMBO\",\"GIRO0001234567\"", "\"CMUONO\"", "\"CMUOSE\"", "\"CMDE\",\"DK5000400440116243\"", "\"CMUOGB\"", "\"CMUS\"", "\"CMOO\"" })]
+        [InlineData("DBTSNK01", "DBTS01.xml", 38, new[] { "\"CMBO\",\"12340001234567\",\"CHECK\"", "\"CMNI\"", "\"CMSI\"", "\"CMGB\"", "\"CMFI\"", "\"CMOO0400\"" })]
+        [InlineData("HB01", "HB01.xml", 60, new[] { ":20:", ":32B:DKK1234.50\r\n:59:/56780007654321", ":23E:URGP", ":23E:OTHR/EKON", ":57A:COBADEFFXXX", ":71A:SHA" })]
+        [InlineData("HB-MT101-N", "HB01.xml", 62, new[] { ":21R:NOLI", ":23E:CHQB", ":77B://DE" })]
+        [InlineData("TORLARA", "HB01.xml", 52, new[] { "{-\r\nHYVEDEMMGAT\r\nHANDDKKK\r\n101\r\n", ":28D:1/1\r\n:50H:/DK5000400440116243", ":59:/DE89370400440532013000", "-}" })]
+        [InlineData("JB01", "JB01.xml", 7, new[] { "\"001\",\"1234.50\",\"Müller GmbH\"", "\"005\",", "\"006\",", "\"008\",", "\"009\",", "\"010\",", "\"019\"," })]
+        [InlineData("SDC01", "SDC01.xml", 18, new[] { "312340001234567150324        1234.50Faktura 1001", "K106", "K0061234000123456715032024", "K075", "K037150320241234000123456", "K086" })]
+        [InlineData("SE_BNKG", "SE_BNKG.xml", 37, new[] { "110055551234", "LEVERANTÖRSBETALNINGAR                   SEK", "540056781234Faktura 1001             000000123450240315", "16000000000 1234567890               000000020000240315", "29005555123400000004000000173450", "60000000Faktura 1001             00001300000          EUR240315" })]
+        [InlineData("SE_BNKGHB", "SE_BNKG.xml", 37, new[] { "LEVERANTÖRSBETALNINGAR                   EUR", "29005555123400000002000000128450", "9000AFT1000001311000" })]
+        [InlineData("SE_BNKGSEB", "SE_BNKG.xml", 37, new[] { "26000000000 HANSEN APS", "40000000COBADEFFXXX" })]
+        [InlineData("SE_NCFP", "SE_NCFP.xml", 51, new[] { "MH10        12345678     SEK", "PI0000     56781234     2024031500000000100001234567890\r\n", "PI00098327 9912345", "MT00                         0000006000000000210000", "PI0003                  202403150000000123450                          EUR  2   ", "BE00                  CHK" })]
+        [InlineData("SVB-GB", "SVB-GB.xml", 2, new[] { "3,0001234567,Hansen ApS,5678,0007654321,1234.50,15032024,Faktura 1001\r\n3,0001234567,Hansen ApS,5678,0007654321,200.00," })]
+        [InlineData("UNITEL02", "UNITEL02.xml", 13, new[] { "\"\",\"45\",", "\"\",\"46\",", "\"\",\"47\",", "\"\",\"48\",", "\"\",\"54\",", "\"\",\"43\"," })]
+        [InlineData("DEUB-DTAZV", "DEUB-DTAZV.xml", 4, new[] { "0256Q50070010  50070010Dalrodex GmbH", "0768T50070010EUR0123456789240315", "/DE89370400440532013000", "/987654321", "0256Z000000000001484000000000000002" })]
+        public void PaymentsConvertToTheChannelsFormat(string channel, string file, int lines, string[] expected)
         {
             string text = Converted(channel, Payments(file)).Replace("\r\n", "\n").Replace("\n", "\r\n");
+            Assert.Equal(lines, text.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Length);
             foreach (string part in expected)
                 Assert.Contains(part, text);
         }
 
         [Theory]
         [InlineData("BD01", "BD01.xml")]
-        [InlineData("BD01-DALRAVIK", "BD01-DALRAVIK.xml")]
+        [InlineData("BD01-DALRAVIK", "BD01.xml")]
         [InlineData("BD01-JB", "BD01.xml")]
         [InlineData("BDNK01", "BDNK01.xml")]
         [InlineData("BEC01", "BEC01.xml")]
