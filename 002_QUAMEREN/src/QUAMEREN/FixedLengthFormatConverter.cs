@@ -22,7 +22,7 @@ namespace QUAMEREN
                 // Splitting on both CR and LF with empty entries removed means CRLF, LF or CR
                 // endings all work and blank lines are dropped, so lines[0] is the first line with
                 // text.
-                string[] lines = input.Split(Environment.NewLine.ToArray(), StringSplitOptions.RemoveEmptyEntries);
+                string[] lines = input.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
                 if (lines != null && lines.Length > 0)
                 {

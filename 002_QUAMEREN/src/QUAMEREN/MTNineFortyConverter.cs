@@ -33,7 +33,7 @@ namespace QUAMEREN
                 // CR and LF each act as a separator and blank pieces are dropped, so both CRLF and
                 // LF files split into lines. Empty or all-blank content leaves no lines, and
                 // lines[0] throws.
-                string[] lines = fileContent.Split(Environment.NewLine.ToArray(), StringSplitOptions.RemoveEmptyEntries);
+                string[] lines = fileContent.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 // A leading "{" marks a SWIFT-enveloped file; only its {4: text blocks carry the
                 // statement tags.
                 if (lines[0].SafeSubstring(0, 1).Equals("{", StringComparison.OrdinalIgnoreCase))
@@ -52,7 +52,7 @@ namespace QUAMEREN
                     {
                         // The blocks are split into lines again and flattened, so statements from
                         // all blocks are parsed as one sequence.
-                        var linesInFile = file.Split(Environment.NewLine.ToArray(), StringSplitOptions.RemoveEmptyEntries).ToList();
+                        var linesInFile = file.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                         tmpList.AddRange(linesInFile);
                     }
                     lines = tmpList.ToArray();

@@ -37,7 +37,7 @@ namespace SE_BNKGUtility
             bnkg = new BNKG();
             // Splitting on both CR and LF with RemoveEmptyEntries lets both CRLF and bare LF files
             // work, and blank lines drop out.
-            foreach (string line in statusFile.Split(Environment.NewLine.ToArray(), StringSplitOptions.RemoveEmptyEntries))
+            foreach (string line in statusFile.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 switch (line.SafeSubstring(0, 2))
                 {
