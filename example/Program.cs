@@ -130,8 +130,8 @@ namespace Example
                 foreach (ParameterInfo parameter in parameters)
                 {
                     Type type = parameter.ParameterType.IsByRef ? parameter.ParameterType.GetElementType() : parameter.ParameterType;
-                    if (parameter.ParameterType.IsByRef && (parameter.IsOut || (IsDocument(type) && !refDocumentsGiven)))
-                        values[parameter.Position] = IsDocument(type) ? Activator.CreateInstance(type) : null;
+                    if (parameter.ParameterType.IsByRef && (parameter.IsOut || (StartsNew(type) && !refDocumentsGiven)))
+                        values[parameter.Position] = StartsNew(type) ? Activator.CreateInstance(type) : null;
                     else if (next < args.Length)
                         values[parameter.Position] = Convert(args[next++], type);
                     else if (parameter.IsOptional)
@@ -145,6 +145,14 @@ namespace Example
                 return false;
             }
             return next == args.Length;
+        }
+
+        /// <summary>
+        /// A ref/out document, or another class with a parameterless constructor (a StringBuilder log), starts new.
+        /// </summary>
+        private static bool StartsNew(Type type)
+        {
+            return IsDocument(type) || (type.IsClass && type != typeof(string) && type.GetConstructor(Type.EmptyTypes) != null);
         }
 
         private static bool IsDocument(Type type)

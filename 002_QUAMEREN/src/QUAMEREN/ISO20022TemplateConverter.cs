@@ -11,6 +11,14 @@ namespace QUAMEREN
     public partial class ISO20022TemplateConverter : QUAMEREN.IXmlConverter
     {
         /// <summary>
+        /// Account statements are not handled by this converter.
+        /// </summary>
+        public bool ConvertAccountStatement(XmlDocument accountStatement, ref XmlDocument resultXml)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
         /// Builds one pain.001.001.03 document from every "Betaling" element in paymentXml and puts
         /// it in sepaXmlDoc, replacing whatever the caller passed in. Each payment becomes its own
         /// PmtInf holding exactly one CdtTrfTxInf. If there are no "Betaling" elements, sepaXmlDoc
@@ -91,11 +99,11 @@ namespace QUAMEREN
                         // NbOfTxs is the number of "Betaling" elements found, so it matches the
                         // number of PmtInf blocks written below.
                         groupHeader.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "NbOfTxs", nodes.Count.ToString()));
-                        // CtrlSum is copied as given and not recomputed, so it is only correct if
-                        // the input's sum agrees with the individual Belob values.
+                        // CtrlSum is copied through GetAmount and not recomputed, so it is only
+                        // correct if the input's sum agrees with the individual Belob values.
                         if (header["GrpHdr"]["CtrlSum"] != null && header["GrpHdr"]["CtrlSum"].InnerText != string.Empty)
                         {
-                            groupHeader.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CtrlSum", header["GrpHdr"]["CtrlSum"].InnerText));
+                            groupHeader.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CtrlSum", CommonTools.GetAmount(header["GrpHdr"]["CtrlSum"].InnerText)));
                         }
                         XmlElement initiatingParty = sepaXmlDoc.CreateElement("InitgPty");
 

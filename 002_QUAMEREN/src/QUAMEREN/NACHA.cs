@@ -14,14 +14,49 @@ namespace QUAMEREN
     public partial class NACHA : IConverter
     {
         /// <summary>
+        /// ConvertPayment writes every payment as an ACH credit entry (transaction code 22), whatever
+        /// its method, so one method is listed.
+        /// </summary>
+        public bool GetPaymentMethods(ref XmlDocument resultXml)
+        {
+            resultXml.LoadXml("<result></result>");
+            XmlNode methods = resultXml.CreateNode(XmlNodeType.Element, "methods", "");
+            methods.InnerXml = "<paymentmethod>1110100</paymentmethod><branchcode>NACHA</branchcode><maxadvis></maxadvis><method></method>" +
+                               "<channel></channel><channel2></channel2><description>ACH credit transfer</description>";
+            resultXml.DocumentElement.AppendChild(methods);
+            return true;
+        }
+
+        public bool ConvertAccountStatement(string accountStatement, ref XmlDocument resultXml)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ConvertCurrencyList(string exchangeRates, ref XmlDocument resultXml)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ConvertPaymentForm(string paymentForm, ref XmlDocument resultXml)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool Version(ref XmlDocument resultXml)
+        {
+            resultXml.LoadXml("<result><version>Dalrodex NACHA Converter 1.00.00 (NACHA)</version></result>");
+            return true;
+        }
+
+        /// <summary>
         /// Builds 94-character NACHA records. The order is one file header, then per due date a
         /// batch header, entry lines and batch control, then the file control, padded to a multiple
         /// of ten lines.
         /// </summary>
         private XmlNode grpHdr;
         /// <summary>
-        /// These counters and totals are set only when the instance is created; ConvertPayment adds
-        /// to them and never resets them.
+        /// These counters and totals belong to the file being written; ConvertPayment starts them
+        /// afresh, as the router hands the same instance to every call.
         /// </summary>
         private int batchNo = 1;
         private bool headerCreated;
@@ -47,6 +82,7 @@ namespace QUAMEREN
             try
             {
                 StringBuilder sbDoc = new StringBuilder();
+                batchNo = 1; headerCreated = false; paymentLineNo = 1001; totalPaymentLinesInFile = 0; fileHash = 0; fileTotal = 0; totalLines = 0;
                 // TodaySeq and TodaySeqDate are read from the GrpHdr element, so it must be
                 // present.
                 grpHdr = paymentXml.SelectSingleNode("//GrpHdr");
@@ -112,7 +148,7 @@ namespace QUAMEREN
             lineContent += (" " + GetValueFromNode(currNode, "Plusbankgirotnummer", 9)).PadLeft(10);
             lineContent += GetValueFromNode(currNode, "Afsenderbankkontonr", 10).PadLeft(10);
             lineContent += DateTime.UtcNow.ToString("yyMMdd");
-            lineContent += DateTime.UtcNow.ToString("hhmm");
+            lineContent += DateTime.UtcNow.ToString("HHmm");
             // The file ID modifier is exactly one character. An empty TodaySeq makes the record 93
             // long, and the check below throws.
             lineContent += GetValueFromNode(grpHdr, "TodaySeq", 1);
