@@ -99,7 +99,7 @@ namespace BankServers
             XmlElement body = Add(response, root, "soapenv:Body", SoapNs);
             string bodyId = "id-" + Guid.NewGuid().ToString("N");
             body.SetAttribute("Id", WsuNs, bodyId);
-            XmlElement output = Add(response, body, "cor:" + operation.LocalName.Replace("in", "out"), FileServiceNs);
+            XmlElement output = Add(response, body, "cor:" + operation.LocalName.Substring(0, operation.LocalName.Length - 2) + "out", FileServiceNs);
             XmlElement header = Add(response, output, "mod:ResponseHeader", ModelNs);
             Add(response, header, "mod:SenderId", ModelNs, operation.SelectSingleNode("mod:RequestHeader/mod:SenderId", ns)?.InnerText);
             Add(response, header, "mod:RequestId", ModelNs, operation.SelectSingleNode("mod:RequestHeader/mod:RequestId", ns)?.InnerText);
