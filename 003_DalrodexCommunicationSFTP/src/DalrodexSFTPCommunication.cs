@@ -225,7 +225,7 @@ namespace Dalrodex.Communication.SFTP
                 {
                     return CreateErrorMessage_NET("10");
                 }
-                var fileName = file.Substring(file.LastIndexOf("\\") + 1);
+                var fileName = file.Substring(file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
                 if (string.IsNullOrEmpty(sftpDirectory))
                 {
                     var realPath = sftp.RealPath(".", "");
