@@ -30,7 +30,7 @@ namespace DBTSNK01
             // Splitting on both CR and LF with RemoveEmptyEntries yields one entry per text line
             // whether the file uses CRLF or LF, because the empty pieces between CR and LF are
             // dropped.
-            var lines = statusFile.Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+            var lines = statusFile.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             if (lines != null && lines.Count() > 0)
             {
                 //first line is a header
@@ -103,9 +103,7 @@ namespace DBTSNK01
             bankExportData.RecordSubType = QUAMEREN.Models.Enum.RecordSubType.Line;
             bankExportData.StatusCode = splitedLine[8];
             bankExportData.MessageId = splitedLine[1];
-            // The "hh" in the format is a 12-hour clock, so whether an hour of 13 to 23 parses
-            // depends on ParseSpecificDateStringToInvariantCulture.
-            bankExportData.CreatedDate = CommonTools.ParseSpecificDateStringToInvariantCulture(splitedLine[2], "yyyyMMddhhmm");
+            bankExportData.CreatedDate = CommonTools.ParseSpecificDateStringToInvariantCulture(splitedLine[2], "yyyyMMddHHmm");
             bankExportData.OwnReference = splitedLine[4];
             // A bank message text is attached only when field 9 is not empty, so lines without
             // text add no text record.

@@ -33,7 +33,7 @@ namespace QUAMEREN
                 // CR and LF each act as a separator and blank pieces are dropped, so both CRLF and
                 // LF files split into lines. Empty or all-blank content leaves no lines, and
                 // lines[0] throws.
-                string[] lines = fileContent.Split(Environment.NewLine.ToArray(), StringSplitOptions.RemoveEmptyEntries);
+                string[] lines = fileContent.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 // A leading "{" marks a SWIFT-enveloped file; only its {4: text blocks carry the
                 // statement tags.
                 if (lines[0].SafeSubstring(0, 1).Equals("{", StringComparison.OrdinalIgnoreCase))
@@ -52,7 +52,7 @@ namespace QUAMEREN
                     {
                         // The blocks are split into lines again and flattened, so statements from
                         // all blocks are parsed as one sequence.
-                        var linesInFile = file.Split(Environment.NewLine.ToArray(), StringSplitOptions.RemoveEmptyEntries).ToList();
+                        var linesInFile = file.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                         tmpList.AddRange(linesInFile);
                     }
                     lines = tmpList.ToArray();
@@ -86,7 +86,7 @@ namespace QUAMEREN
             int messageTagType = 0;
             string messageTag = string.Empty;
             string msgId = string.Empty;
-            BankExportData currStatement = new BankExportData();
+            BankExportData currStatement = new BankExportData(false);
             BankExportData currEntry;
             BankExportDataText currText;
             // dupNo and statementNo live for the whole file and are never reset between
@@ -107,7 +107,7 @@ namespace QUAMEREN
                         break;
                     case ":25":
                         messageTag = messageTagLine;
-                        currStatement = new BankExportData(isStatement: true);
+                        currStatement = new BankExportData(createEntries: true);
                         currStatement.RecordType = RecordType.AccStmnt;
                         currStatement.RecordSubType = RecordSubType.Header;
                         currStatement.CreatedDate = DateTime.Now;
@@ -158,7 +158,7 @@ namespace QUAMEREN
                         // file-wide counter, e.g. "ABC-1", "ABC-2", then "XYZ-3" for the next
                         // statement.
                         currEntry = mtNineForty.Lines.Where(x => x.RecordSubType == RecordSubType.Header).LastOrDefault();
-                        currStatement = new BankExportData(isStatement: false);
+                        currStatement = new BankExportData(createEntries: false);
                         currStatement.RecordType = RecordType.AccStmnt;
                         currStatement.RecordSubType = RecordSubType.Line;
                         currStatement.MessageId = currEntry.MessageId + "-" + statementNo.ToString();
@@ -204,8 +204,8 @@ namespace QUAMEREN
                         currStatement.BankReference = line.SafeSubstring(actualEnd + 4, line.Length - (actualEnd + 4));
                         if (currStatement.BankReference.Contains("//"))
                         {
-                            currStatement.PostingDescription = currStatement.BankReference.SafeSubstring(0, currStatement.BankReference.IndexOf("//") - 1);
-                            currStatement.BankReference = currStatement.BankReference.SafeSubstring(0, currStatement.BankReference.IndexOf("//") + 2);
+                            currStatement.PostingDescription = currStatement.BankReference.SafeSubstring(0, currStatement.BankReference.IndexOf("//"));
+                            currStatement.BankReference = currStatement.BankReference.SafeSubstring(currStatement.BankReference.IndexOf("//") + 2, currStatement.BankReference.Length);
                         }
                         else
                         {
