@@ -6,8 +6,8 @@ namespace Tests.DalrodexCommunicationSFTP
     using System.Text;
     using System.Xml;
     using Chilkat;
-    using Dalrodex.Communication.SFTP;
-    using Dalrodex.Communication.SFTP.Helpers;
+    using global::Dalrodex.Communication.SFTP;
+    using global::Dalrodex.Communication.SFTP.Helpers;
     using Ionic.Zip;
     using Xunit;
 
@@ -264,6 +264,23 @@ namespace Tests.DalrodexCommunicationSFTP
         public void GetVersionGivesTheAssemblyVersion()
         {
             Assert.Equal(typeof(DalrodexSFTPCommunication).Assembly.GetName().Version.ToString(), Sftp().GetVersion().DocumentElement.InnerText);
+        }
+    }
+
+    /// <summary>
+    /// GetPublicIP through the stand-in servers' proxy, where icanhazip.com answers the caller's address.
+    /// </summary>
+    [Collection("BankServers")]
+    public class PublicIpTests
+    {
+        public PublicIpTests(BankServersFixture servers)
+        {
+        }
+
+        [Fact]
+        public void GetPublicIPGivesTheCallersAddress()
+        {
+            Assert.Equal("127.0.0.1", new DalrodexSFTPCommunication(22, "127.0.0.1", "user", "password", false).GetPublicIP());
         }
     }
 }
