@@ -9,13 +9,12 @@ namespace Tests.DalrodexCommunicationSFTP
 
     /// <summary>
     /// Debian's sshd on 127.0.0.1 and a free port, started by data/003_DalrodexCommunicationSFTP/sshd.sh with
-    /// the chrooted test account; stopped when the tests are done.
+    /// the chrooted test account in a folder of its own under /srv; stopped and removed when the tests are done.
     /// </summary>
     public class SshdServer : IDisposable
     {
         public const string User = "sftptest";
         public const string Password = "sftptest-pw";
-        public const string Base = "/srv/dalrodex-sftp-tests";
 
         private readonly Process process;
 
@@ -25,6 +24,7 @@ namespace Tests.DalrodexCommunicationSFTP
             probe.Start();
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
+            Base = "/srv/dalrodex-sftp-" + Port;
             string script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "003_DalrodexCommunicationSFTP", "sshd.sh");
             process = Process.Start(new ProcessStartInfo("bash", script + " " + Base + " " + Port) { UseShellExecute = false });
             for (int i = 0; i < 100; i++)
@@ -46,6 +46,8 @@ namespace Tests.DalrodexCommunicationSFTP
 
         public int Port { get; }
 
+        public string Base { get; }
+
         /// <summary>
         /// A folder of the account's chroot: "in" or "out".
         /// </summary>
@@ -59,6 +61,7 @@ namespace Tests.DalrodexCommunicationSFTP
             if (!process.HasExited)
                 process.Kill();
             process.WaitForExit();
+            Directory.Delete(Base, true);
         }
     }
 }

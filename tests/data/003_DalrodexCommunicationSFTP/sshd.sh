@@ -6,7 +6,7 @@
 set -euo pipefail
 base=${1:-/srv/dalrodex-sftp}
 port=${2:-2222}
-id sftptest >/dev/null 2>&1 || useradd -M -d / -s /usr/sbin/nologin sftptest
+id sftptest >/dev/null 2>&1 || useradd -M -d / -s /usr/sbin/nologin sftptest || id sftptest >/dev/null
 echo 'sftptest:sftptest-pw' | chpasswd
 mkdir -p "$base/etc" "$base/root/in" "$base/root/out" /run/sshd
 chown root:root "$base" "$base/root"
