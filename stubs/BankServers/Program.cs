@@ -23,6 +23,12 @@ namespace BankServers
                 { "icanhazip.com", new PublicIpHandler() },
                 { "filetransfer.nordea.com", new NordeaHandler() },
                 { "ws.ebridge.prod.nordea.com", new NordeaHandler() },
+                { "data.norges-bank.no", new NorgesBankHandler() },
+                { "www.nationalbanken.dk", new NationalbankenHandler() },
+                { "sdw-wsrest.ecb.europa.eu", new EcbHandler() },
+                { "www.dnb.no", new DnbHandler() },
+                { "swea.riksbank.se", new RiksbankHandler() },
+                { "businessws.danskebank.com", new DanskeBankPkiHandler() },
             };
         }
 
