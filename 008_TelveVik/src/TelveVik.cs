@@ -651,7 +651,7 @@ namespace TelveVik
                     if (handle == null)
                         return CreateErrorMessage_NET("10");
 
-                    var fileName = file.Substring(file.LastIndexOf("\\") + 1);
+                    var fileName = file.Substring(file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
 
                     var orignPath = ftp.RealPath(".", "");
 
@@ -738,7 +738,7 @@ namespace TelveVik
                     if (handle == null)
                         return CreateErrorMessage("10");
 
-                    var fileName = file.Substring(file.LastIndexOf("\\") + 1);
+                    var fileName = file.Substring(file.LastIndexOfAny(new[] { '\\', '/' }) + 1);
 
                     var orignPath = ftp.RealPath(".", "");
 

@@ -19,11 +19,16 @@ namespace Tests.DalrodexCommunicationSFTP
         private readonly Process process;
 
         public SshdServer()
+            : this(FreePort())
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+        }
+
+        /// <summary>
+        /// On a given port (008's is fixed by the tests' App.config).
+        /// </summary>
+        protected SshdServer(int port)
+        {
+            Port = port;
             Base = "/srv/dalrodex-sftp-" + Port;
             string script = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "003_DalrodexCommunicationSFTP", "sshd.sh");
             process = Process.Start(new ProcessStartInfo("bash", script + " " + Base + " " + Port) { UseShellExecute = false });
@@ -54,6 +59,15 @@ namespace Tests.DalrodexCommunicationSFTP
         public string Folder(string name)
         {
             return Path.Combine(Base, "root", name);
+        }
+
+        private static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         public void Dispose()

@@ -1,41 +1,54 @@
 namespace Tests.TelveVik
 {
     using System;
+    using System.Configuration;
+    using System.Diagnostics;
     using System.IO;
     using System.Linq;
     using System.Text;
     using System.Xml;
     using Chilkat;
     using MSXML2;
+    using Tests.DalrodexCommunicationSFTP;
     using Xunit;
 
     /// <summary>
-    /// Each SFTP job, _NET and COM form, against the tests' sshd (which the tests' App.config points 008 at),
+    /// 003's sshd, on the port the tests' App.config gives 008 (TelveVik.SftpPort).
+    /// </summary>
+    public class TelveVikSshdServer : SshdServer
+    {
+        public TelveVikSshdServer()
+            : base(int.Parse(ConfigurationManager.AppSettings["TelveVik.SftpPort"]))
+        {
+        }
+    }
+
+    /// <summary>
+    /// Each SFTP job, _NET and COM form, against 003's sshd on the port the tests' App.config points 008 at,
     /// with a key made by CreateRSAKey_NET. Only the test's own call opens the Chilkat stand-in's licence check.
     /// </summary>
-    [Collection("Sshd")]
-    public class TelveVikSftpTests : IDisposable
+    public class TelveVikSftpTests : IClassFixture<TelveVikSshdServer>, IDisposable
     {
         private const string Passphrase = "key-secret";
+        private const string User = SshdServer.User;
         private static readonly Lazy<XmlDocument> Key = new Lazy<XmlDocument>(() => new global::TelveVik.TelveVik().CreateRSAKey_NET(Passphrase));
 
-        private readonly SshdFixture sshd;
-        private readonly string user;
+        private readonly TelveVikSshdServer sshd;
         private readonly global::TelveVik.TelveVik vik = new global::TelveVik.TelveVik();
         private readonly string local = Path.Combine(Path.GetTempPath(), "telvevik-" + Guid.NewGuid().ToString("N")) + "/";
 
-        // The code cuts the remote name at the last '\\' (a Windows path's), so a file here is named bare, in the current folder.
-        private readonly string bareName = "telvevik-" + Guid.NewGuid().ToString("N") + ".txt";
-
-        public TelveVikSftpTests(SshdFixture sshd)
+        public TelveVikSftpTests(TelveVikSshdServer sshd)
         {
             this.sshd = sshd;
-            user = sshd.UserName;
-            sshd.Authorize(Key.Value.GetElementsByTagName("publickey")[0].InnerText);
             Directory.CreateDirectory(local);
             foreach (string sub in new[] { "in", "out" })
-                foreach (string file in Directory.GetFiles(Path.Combine(sshd.Root, sub)))
+                foreach (string file in Directory.GetFiles(sshd.Folder(sub)))
                     File.Delete(file);
+            // The key's RFC 4716 public key, as OpenSSH's authorized_keys takes it.
+            File.WriteAllText(local + "key.pub", Key.Value.GetElementsByTagName("publickey")[0].InnerText);
+            using (Process convert = Process.Start(new ProcessStartInfo("ssh-keygen", "-i -m RFC4716 -f " + local + "key.pub") { UseShellExecute = false, RedirectStandardOutput = true }))
+                File.WriteAllText(Path.Combine(sshd.Base, "etc", "authorized_keys"), convert.StandardOutput.ReadToEnd());
+            File.Delete(local + "key.pub");
             File.WriteAllText(Remote("out", "a.xml"), "<invoice id=\"1\"><amount>10</amount></invoice>");
             File.WriteAllText(Remote("out", "b.xml"), "<invoice id=\"2\"><amount>20</amount></invoice>");
             File.WriteAllText(Remote("out", "README"), "no extension");
@@ -44,7 +57,6 @@ namespace Tests.TelveVik
         public void Dispose()
         {
             Directory.Delete(local, true);
-            File.Delete(bareName);
         }
 
         private static DOMDocument30 ComKey()
@@ -56,7 +68,7 @@ namespace Tests.TelveVik
 
         private string Remote(string sub, string name)
         {
-            return Path.Combine(sshd.Root, sub, name);
+            return Path.Combine(sshd.Folder(sub), name);
         }
 
         private static T Open<T>(Func<T> job)
@@ -83,15 +95,15 @@ namespace Tests.TelveVik
         [Fact]
         public void TheLicenceCheckRefusesTheCodesUnlockCode()
         {
-            Assert.Equal("4", vik.GetFileListFromSFTP_NET(Key.Value, user, Passphrase).DocumentElement.InnerText);
-            Assert.Contains("<error>4</error>", vik.GetFileListFromSFTP(ComKey(), user, Passphrase).xml);
+            Assert.Equal("4", vik.GetFileListFromSFTP_NET(Key.Value, User, Passphrase).DocumentElement.InnerText);
+            Assert.Contains("<error>4</error>", vik.GetFileListFromSFTP(ComKey(), User, Passphrase).xml);
         }
 
         [Fact]
         public void AWrongKeyPassphraseGivesError7()
         {
-            Assert.Equal("7", Open(() => vik.GetFileListFromSFTP_NET(Key.Value, user, "wrong")).DocumentElement.InnerText);
-            Assert.Contains("<error>7</error>", Open(() => vik.GetFileListFromSFTP(ComKey(), user, "wrong")).xml);
+            Assert.Equal("7", Open(() => vik.GetFileListFromSFTP_NET(Key.Value, User, "wrong")).DocumentElement.InnerText);
+            Assert.Contains("<error>7</error>", Open(() => vik.GetFileListFromSFTP(ComKey(), User, "wrong")).xml);
         }
 
         [Fact]
@@ -99,7 +111,7 @@ namespace Tests.TelveVik
         {
             File.WriteAllText(local + "pay1.txt", "one");
             File.WriteAllText(local + "pay2", "two");
-            Succeeds(Open(() => vik.UploadMultipleFilesToSFTP_NET(Key.Value, user, Passphrase, local)));
+            Succeeds(Open(() => vik.UploadMultipleFilesToSFTP_NET(Key.Value, User, Passphrase, local)));
             Assert.Equal("one", File.ReadAllText(Remote("in", "pay1.txt")));
             Assert.Equal("two", File.ReadAllText(Remote("in", "pay2")));
         }
@@ -109,7 +121,7 @@ namespace Tests.TelveVik
         {
             File.WriteAllText(local + "pay1.txt", "one");
             File.WriteAllText(local + "pay2", "two");
-            Succeeds(Open(() => vik.UploadMultipleFilesToSFTP(ComKey(), user, Passphrase, local)));
+            Succeeds(Open(() => vik.UploadMultipleFilesToSFTP(ComKey(), User, Passphrase, local)));
             Assert.Equal("one", File.ReadAllText(Remote("in", "pay1.txt")));
             Assert.Equal("two", File.ReadAllText(Remote("in", "pay2")));
         }
@@ -117,17 +129,17 @@ namespace Tests.TelveVik
         [Fact]
         public void UploadFileToSFTP_NETUploadsTheFile()
         {
-            File.WriteAllText(bareName, "payment");
-            Succeeds(Open(() => vik.UploadFileToSFTP_NET(Key.Value, user, Passphrase, bareName)));
-            Assert.Equal("payment", File.ReadAllText(Remote("in", bareName)));
+            File.WriteAllText(local + "pay.txt", "payment");
+            Succeeds(Open(() => vik.UploadFileToSFTP_NET(Key.Value, User, Passphrase, local + "pay.txt")));
+            Assert.Equal("payment", File.ReadAllText(Remote("in", "pay.txt")));
         }
 
         [Fact]
         public void UploadFileToSFTPUploadsTheFile()
         {
-            File.WriteAllText(bareName, "payment");
-            Succeeds(Open(() => vik.UploadFileToSFTP(ComKey(), user, Passphrase, bareName)));
-            Assert.Equal("payment", File.ReadAllText(Remote("in", bareName)));
+            File.WriteAllText(local + "pay.txt", "payment");
+            Succeeds(Open(() => vik.UploadFileToSFTP(ComKey(), User, Passphrase, local + "pay.txt")));
+            Assert.Equal("payment", File.ReadAllText(Remote("in", "pay.txt")));
         }
 
         [Fact]
@@ -135,7 +147,7 @@ namespace Tests.TelveVik
         {
             XmlDocument doc = new XmlDocument();
             doc.LoadXml("<payment>Åse</payment>");
-            Succeeds(Open(() => vik.UploadFileToSFTPXML_NET(Key.Value, user, Passphrase, doc, "pay.xml", "ISO-8859-1")));
+            Succeeds(Open(() => vik.UploadFileToSFTPXML_NET(Key.Value, User, Passphrase, doc, "pay.xml", "ISO-8859-1")));
             Assert.Equal("<payment>Åse</payment>", File.ReadAllText(Remote("in", "pay.xml"), Encoding.GetEncoding("iso-8859-1")));
         }
 
@@ -144,8 +156,8 @@ namespace Tests.TelveVik
         {
             DOMDocument30 doc = new DOMDocument30();
             doc.loadXML("<payment>1</payment>");
-            Succeeds(Open(() => vik.UploadFileToSFTPXML(ComKey(), user, Passphrase, doc)));
-            string uploaded = Directory.GetFiles(Path.Combine(sshd.Root, "in")).Single();
+            Succeeds(Open(() => vik.UploadFileToSFTPXML(ComKey(), User, Passphrase, doc)));
+            string uploaded = Directory.GetFiles(sshd.Folder("in")).Single();
             Assert.EndsWith(".xml", uploaded);
             Assert.Equal("<payment>1</payment>", File.ReadAllText(uploaded));
         }
@@ -153,14 +165,14 @@ namespace Tests.TelveVik
         [Fact]
         public void GetFileListFromSFTP_NETListsOut()
         {
-            XmlDocument list = Open(() => vik.GetFileListFromSFTP_NET(Key.Value, user, Passphrase));
+            XmlDocument list = Open(() => vik.GetFileListFromSFTP_NET(Key.Value, User, Passphrase));
             Assert.Equal(new[] { "README", "a.xml", "b.xml" }, list.SelectNodes("/files/file").Cast<XmlNode>().Select(n => n.InnerText).OrderBy(n => n, StringComparer.Ordinal));
         }
 
         [Fact]
         public void GetFileListFromSFTPListsOut()
         {
-            string list = Open(() => vik.GetFileListFromSFTP(ComKey(), user, Passphrase)).xml;
+            string list = Open(() => vik.GetFileListFromSFTP(ComKey(), User, Passphrase)).xml;
             Assert.Contains("<file>README</file>", list);
             Assert.Contains("<file>a.xml</file>", list);
             Assert.Contains("<file>b.xml</file>", list);
@@ -169,7 +181,7 @@ namespace Tests.TelveVik
         [Fact]
         public void GetAllFilesFromSFTP_NETDownloadsEveryFileAlsoOneWithoutExtension()
         {
-            Succeeds(Open(() => vik.GetAllFilesFromSFTP_NET(Key.Value, user, Passphrase, local)));
+            Succeeds(Open(() => vik.GetAllFilesFromSFTP_NET(Key.Value, User, Passphrase, local)));
             Assert.Equal(new[] { "README", "a.xml", "b.xml" }, SavedFiles());
             Assert.Equal("no extension", File.ReadAllText(local + "README"));
         }
@@ -177,28 +189,28 @@ namespace Tests.TelveVik
         [Fact]
         public void GetAllFilesFromSFTPDownloadsEveryFileAlsoOneWithoutExtension()
         {
-            Succeeds(Open(() => vik.GetAllFilesFromSFTP(ComKey(), user, Passphrase, local)));
+            Succeeds(Open(() => vik.GetAllFilesFromSFTP(ComKey(), User, Passphrase, local)));
             Assert.Equal(new[] { "README", "a.xml", "b.xml" }, SavedFiles());
         }
 
         [Fact]
         public void GetFilesFromSFTPWithFilter_NETDownloadsTheMatches()
         {
-            Succeeds(Open(() => vik.GetFilesFromSFTPWithFilter_NET(Key.Value, user, Passphrase, local, "b.")));
+            Succeeds(Open(() => vik.GetFilesFromSFTPWithFilter_NET(Key.Value, User, Passphrase, local, "b.")));
             Assert.Equal(new[] { "b.xml" }, SavedFiles());
         }
 
         [Fact]
         public void GetFilesFromSFTPWithFilterDownloadsTheMatches()
         {
-            Succeeds(Open(() => vik.GetFilesFromSFTPWithFilter(ComKey(), user, Passphrase, local, "READ")));
+            Succeeds(Open(() => vik.GetFilesFromSFTPWithFilter(ComKey(), User, Passphrase, local, "READ")));
             Assert.Equal(new[] { "README" }, SavedFiles());
         }
 
         [Fact]
         public void GetFilesWithFilterFromSFTPXML_NETGivesEachMatchAsXmlOrItsError()
         {
-            XmlDocument files = Open(() => vik.GetFilesWithFilterFromSFTPXML_NET(Key.Value, user, Passphrase, "a.|READ"));
+            XmlDocument files = Open(() => vik.GetFilesWithFilterFromSFTPXML_NET(Key.Value, User, Passphrase, "a.|READ"));
             Assert.Equal("10", files.SelectSingleNode("/files/file[text()='a.xml']/content/invoice[@id='1']/amount").InnerText);
             Assert.NotNull(files.SelectSingleNode("/files/file[text()='README']/content/error"));
             Assert.Equal(2, files.SelectNodes("/files/file").Count);
@@ -208,7 +220,7 @@ namespace Tests.TelveVik
         public void GetFilesWithFilterFromSFTPXMLGivesEachMatchWithoutItsRoot()
         {
             XmlDocument files = new XmlDocument();
-            files.LoadXml(Open(() => vik.GetFilesWithFilterFromSFTPXML(ComKey(), user, Passphrase, ".xml")).xml);
+            files.LoadXml(Open(() => vik.GetFilesWithFilterFromSFTPXML(ComKey(), User, Passphrase, ".xml")).xml);
             Assert.Equal("10", files.SelectSingleNode("/files/file[text()='a.xml']/content/amount").InnerText);
             Assert.Equal("20", files.SelectSingleNode("/files/file[text()='b.xml']/content/amount").InnerText);
         }
@@ -216,7 +228,7 @@ namespace Tests.TelveVik
         [Fact]
         public void GetFilesWithFilterFromSFTPXMLBase64_NETGivesEachMatchInBase64()
         {
-            XmlDocument files = Open(() => vik.GetFilesWithFilterFromSFTPXMLBase64_NET(Key.Value, user, Passphrase, "READ|b.x"));
+            XmlDocument files = Open(() => vik.GetFilesWithFilterFromSFTPXMLBase64_NET(Key.Value, User, Passphrase, "READ|b.x"));
             Assert.Equal("no extension", Encoding.UTF8.GetString(Convert.FromBase64String(files.SelectSingleNode("/files/file[@filename='README']").InnerText)));
             Assert.Equal(File.ReadAllBytes(Remote("out", "b.xml")), Convert.FromBase64String(files.SelectSingleNode("/files/file[@filename='b.xml']").InnerText));
             Assert.Equal(2, files.SelectNodes("/files/file").Count);
@@ -225,29 +237,29 @@ namespace Tests.TelveVik
         [Fact]
         public void GetSpecificFileFromSFTPXML_NETGivesTheDocument()
         {
-            XmlDocument doc = Open(() => vik.GetSpecificFileFromSFTPXML_NET(Key.Value, user, Passphrase, "b.xml"));
+            XmlDocument doc = Open(() => vik.GetSpecificFileFromSFTPXML_NET(Key.Value, User, Passphrase, "b.xml"));
             Assert.Equal("<invoice id=\"2\"><amount>20</amount></invoice>", doc.OuterXml);
         }
 
         [Fact]
         public void GetSpecificFileFromSFTPXMLGivesTheDocumentOrTheParseError()
         {
-            Assert.Equal("<invoice id=\"2\"><amount>20</amount></invoice>", Open(() => vik.GetSpecificFileFromSFTPXML(ComKey(), user, Passphrase, "b.xml")).xml);
-            Assert.Contains("<error>", Open(() => vik.GetSpecificFileFromSFTPXML(ComKey(), user, Passphrase, "README")).xml);
+            Assert.Equal("<invoice id=\"2\"><amount>20</amount></invoice>", Open(() => vik.GetSpecificFileFromSFTPXML(ComKey(), User, Passphrase, "b.xml")).xml);
+            Assert.Contains("<error>", Open(() => vik.GetSpecificFileFromSFTPXML(ComKey(), User, Passphrase, "README")).xml);
         }
 
         [Fact]
         public void GetSpecificFileFromSFTP_NETSavesTheFileAlsoOneWithoutExtension()
         {
-            Succeeds(Open(() => vik.GetSpecificFileFromSFTP_NET(Key.Value, user, Passphrase, "README", local)));
+            Succeeds(Open(() => vik.GetSpecificFileFromSFTP_NET(Key.Value, User, Passphrase, "README", local)));
             Assert.Equal("no extension", File.ReadAllText(local + "README"));
-            Assert.Equal("11", Open(() => vik.GetSpecificFileFromSFTP_NET(Key.Value, user, Passphrase, "none.xml", local)).DocumentElement.InnerText);
+            Assert.Equal("11", Open(() => vik.GetSpecificFileFromSFTP_NET(Key.Value, User, Passphrase, "none.xml", local)).DocumentElement.InnerText);
         }
 
         [Fact]
         public void GetSpecificFileFromSFTPSavesTheFile()
         {
-            Succeeds(Open(() => vik.GetSpecificFileFromSFTP(ComKey(), user, Passphrase, "a.xml", local)));
+            Succeeds(Open(() => vik.GetSpecificFileFromSFTP(ComKey(), User, Passphrase, "a.xml", local)));
             Assert.Equal(new[] { "a.xml" }, SavedFiles());
         }
     }
