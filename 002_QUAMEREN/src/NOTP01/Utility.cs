@@ -174,7 +174,7 @@ namespace NOTP01
                 FixedStr("", 6) + //Status
                 FixedNumericStr(PaymentNode.SelectSingleNode("Modtagerbankkontonr").InnerText, 11) +
                 FixedStr(PaymentNode.SelectSingleNode("Modtagernavn").InnerText, 30) +
-                FixedNumericStr(PaymentNode.SelectSingleNode("Belob").InnerText, 15) +
+                FixedNumericStr(PaymentNode.SelectSingleNode("Belob").InnerText.Replace(char.ConvertFromUtf32(46), ""), 15) +
                 FixedStr("", 1) + //Faktura/Kredit-Markering
                 FixedStr(PaymentNode.SelectSingleNode("Afsenderreference").InnerText, 35) +
                 FixedStr("", 110) + //Abservering
@@ -289,7 +289,7 @@ namespace NOTP01
                 FixedStr("", 5) +
                 FixedNumericStr("", 6) + FixedStr("", 6) + FixedStr("", 1) + FixedStr("", 1) + FixedNumericStr("", 6) + FixedNumericStr("", 9) + FixedNumericStr("", 12) +
                 FixedStr("", 1) +
-                FixedNumericStr(PaymentNode.SelectSingleNode("Belob").InnerText, 16) +
+                FixedNumericStr(PaymentNode.SelectSingleNode("Belob").InnerText.Replace(char.ConvertFromUtf32(46), ""), 16) +
                 FixedStr("", 1) + //Eksportforsikring
                 FixedStr("", 10);
         }
@@ -365,7 +365,7 @@ namespace NOTP01
                     if (I == 1)
                     {
                         //It's the first line, so we put the Total here
-                        CorrAmount = FixedNumericStr(PaymentNode.SelectSingleNode("Belob").InnerText, 15);
+                        CorrAmount = FixedNumericStr(PaymentNode.SelectSingleNode("Belob").InnerText.Replace(char.ConvertFromUtf32(46), ""), 15);
                     }
                     else
                     {
@@ -412,7 +412,7 @@ namespace NOTP01
                     FixedStr("", 6) + //Status
                     FixedStr(LineAdvis, 35) + //Advisoryline1
                     FixedStr(PaymentNode.SelectSingleNode("Afsenderreference").InnerText, 35) + //Advisoryline2
-                    FixedNumericStr(PaymentNode.SelectSingleNode("Belob").InnerText, 15) + //Corramount
+                    FixedNumericStr(PaymentNode.SelectSingleNode("Belob").InnerText.Replace(char.ConvertFromUtf32(46), ""), 15) + //Corramount
                     FixedStr("D", 1) + //Sumpostmedlemsmærke
                     FixedStr(PaymentNode.SelectSingleNode("Kategorikode").InnerText, 6) + //Visualisering
                     FixedStr(PaymentNode.SelectSingleNode("Suppanmeldelse1").InnerText, 60) + //Felt1
