@@ -51,6 +51,7 @@ namespace Tests.QUAMEREN
         [InlineData("SE_NCFP", "SE_NCFP.xml", 51, new[] { "MH10        12345678     SEK", "PI0000     56781234     2024031500000000100001234567890\r\n", "PI00098327 9912345", "MT00                         0000006000000000210000", "PI0003                  202403150000000123450                          EUR  2   ", "BE00                  CHK" })]
         [InlineData("SVB-GB", "SVB-GB.xml", 2, new[] { "3,0001234567,Hansen ApS,5678,0007654321,1234.50,15032024,Faktura 1001\r\n3,0001234567,Hansen ApS,5678,0007654321,200.00," })]
         [InlineData("UNITEL02", "UNITEL02.xml", 13, new[] { "\"\",\"45\",", "\"\",\"46\",", "\"\",\"47\",", "\"\",\"48\",", "\"\",\"54\",", "\"\",\"43\"," })]
+        [InlineData("NOTP01", "NOTP01.xml", 16, new[] { "04BETFOR0000987654321DNBANOKKXXX0001      ", "000000000000000000F 000000000123450", "11112233334Kari Nordmann                 000000000050000 LONN MARS", "000000000030000D2001", "000000000005000KK2002", "000300000000019845000009", "AH200TBIU", "EURBENOUR", "0000000000100000", "Rechnung 1001                      REF2                               000000000100000D", "04BETFOR9900987654321000000000000007", "                   00007" })]
         [InlineData("DEUB-DTAZV", "DEUB-DTAZV.xml", 4, new[] { "0256Q50070010  50070010Dalrodex GmbH", "0768T50070010EUR0123456789240315", "/DE89370400440532013000", "/987654321", "0256Z000000000001484000000000000002" })]
         public void PaymentsConvertToTheChannelsFormat(string channel, string file, int lines, string[] expected)
         {
@@ -71,6 +72,7 @@ namespace Tests.QUAMEREN
         [InlineData("JB01", "JB01.xml")]
         [InlineData("SDC01", "SDC01.xml")]
         [InlineData("SVB-GB", "SVB-GB.xml")]
+        [InlineData("NOTP01", "NOTP01.xml")]
         [InlineData("UNITEL02", "UNITEL02.xml")]
         public void AnUnsupportedPaymentMethodFailsTheFile(string channel, string file)
         {
@@ -208,6 +210,7 @@ namespace Tests.QUAMEREN
         [InlineData("SE_BNKGSEB", "10", "(SE_BNKGSEB)")]
         [InlineData("SE_NCFP", "10", "(SE_NCFP)")]
         [InlineData("SVB-GB", "45", "(UNITEL02)")]
+        [InlineData("NOTP01", "TRFD", "(NOTP01)")]
         [InlineData("UNITEL02", "45", "(UNITEL02)")]
         public void PaymentMethodsAndVersionOfEachChannel(string channel, string method, string version)
         {

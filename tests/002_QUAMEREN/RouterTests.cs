@@ -25,7 +25,7 @@ namespace Tests.QUAMEREN
             XmlDocument result = new XmlDocument();
             Assert.True(new Converter().GetChannels(ref result));
             string[] channels = result.SelectNodes("/result/channel/text()").Cast<XmlNode>().Select(n => n.Value).ToArray();
-            Assert.Equal(20, channels.Length);
+            Assert.Equal(21, channels.Length);
             Assert.Contains("SE_BNKG", channels);
             Assert.Contains("NACHA", channels);
         }

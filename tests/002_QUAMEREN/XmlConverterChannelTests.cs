@@ -213,8 +213,8 @@ namespace Tests.QUAMEREN
             XmlDocument result = new XmlDocument();
             new SupportedBanksController().GeTAllBank(ref result);
             string[] channels = result.SelectNodes("/Document/BankName/Channel").Cast<XmlNode>().Select(n => n.InnerText).ToArray();
-            // 33 XML plug-ins, one of them with two channels, and the 20 converters.
-            Assert.Equal(54, channels.Length);
+            // 33 XML plug-ins, one of them with two channels, and the 21 converters.
+            Assert.Equal(55, channels.Length);
             Assert.Contains("SPAREB-ISO", channels);
             Assert.Contains("SDC-NORWAY", channels);
             Assert.Equal("", result.SelectSingleNode("/Document/BankName[Channel='HB-MT101-N']/@Bank").Value);
