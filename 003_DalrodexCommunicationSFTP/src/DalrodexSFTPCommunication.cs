@@ -1579,8 +1579,8 @@ namespace Dalrodex.Communication.SFTP
         /// <para/>Filter: "*.png" --&gt; Result: ".*\.png"
         /// <para/>Filter: "*.xml" --&gt; Result: ".*\.xml"
         /// <para/>Filter: "Prometheus*" --&gt; Result: "Prometheus.*"
-        /// <para/>Filter: "*Test*" --&gt; Result: ".*Test.*"
-        /// <para/>Filter: "*ABC*.xml" --&gt; Result: ".*ABC.*\.xml"
+        /// <para/>Filter: "*Test*" --&gt; Result: "Test.*"
+        /// <para/>Filter: "*ABC*.xml" --&gt; Result: ".*ABC|.*\.xml"
         /// </returns>
         private Regex BuildRegexFilter(string filter)
         {
@@ -1590,15 +1590,30 @@ namespace Dalrodex.Communication.SFTP
             {
                 for (int i = 0; i < splittedStrings.Length; i++)
                 {
-                    if (i > 0 || filter.StartsWith("*"))
+                    string part = Regex.Escape(splittedStrings[i]);
+                    filterString.Append(part);
+                    if (filter.EndsWith("*"))
                     {
                         filterString.Append(".*");
                     }
-                    filterString.Append(Regex.Escape(splittedStrings[i]));
-                }
-                if (filter.EndsWith("*"))
-                {
-                    filterString.Append(".*");
+                    else if (filter.StartsWith("*"))
+                    {
+                        if (i == 0)
+                        {
+                            filterString.Insert(i, ".*");
+                        }
+                        else
+                        {
+                            filterString.Insert(filterString.Length - part.Length, "|.*");
+                        }
+                    }
+                    else
+                    {
+                        if (i + 1 < splittedStrings.Length)
+                        {
+                            filterString.Append(".*");
+                        }
+                    }
                 }
             }
             else if (filter.Equals("*"))
