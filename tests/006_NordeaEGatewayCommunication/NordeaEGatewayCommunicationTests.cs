@@ -14,68 +14,18 @@ namespace Tests.NordeaEGatewayCommunication
     /// certificate (isThreeSixtyFive) unless a test says otherwise.
     /// </summary>
     [Collection("BankServers")]
-    public class NordeaEGatewayCommunicationTests
+    public class NordeaEGatewayCommunicationTests : NordeaTestBase
     {
-        private const string Code = "1234567890123456";
-        private const string Payment = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Document xmlns=\"urn:iso:std:iso:20022:tech:xsd:pain.001.001.03\"><MsgId>PAY-1</MsgId></Document>";
-        private const string Statement = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Document xmlns=\"urn:iso:std:iso:20022:tech:xsd:camt.053.001.02\"><Id>STMT-1</Id></Document>";
-
-        private readonly BankServersFixture fixture;
-        private readonly string customer = Guid.NewGuid().ToString("N").Substring(0, 8);
         private readonly Module module = new Module(true);
 
         public NordeaEGatewayCommunicationTests(BankServersFixture fixture)
+            : base(fixture)
         {
-            this.fixture = fixture;
-        }
-
-        private string Bank(params string[] names)
-        {
-            string path = Path.Combine(fixture.Server.DataFolder, "nordea", customer);
-            foreach (string name in names)
-                path = Path.Combine(path, name);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            return path;
-        }
-
-        /// <summary>
-        /// A certificate the bank's CA issued to the customer, valid for the given days.
-        /// </summary>
-        private X509Certificate2 Certificate(int days)
-        {
-            var key = fixture.Server.Ca.NewKey(1024);
-            return fixture.Server.Ca.WithKey(fixture.Server.Ca.Issue(new X509Name("CN=Test Holder, C=DK, SERIALNUMBER=" + customer), key.Public, DateTime.UtcNow.AddDays(days), false, null, KeyUsage.DigitalSignature), key.Private);
         }
 
         private XmlDocument Key(int days = 365)
         {
             return module.BuildCertificateXml(Certificate(days), Code);
-        }
-
-        private static DOMDocument30 Com(XmlDocument document)
-        {
-            DOMDocument30 com = new DOMDocument30();
-            com.loadXML(document.OuterXml);
-            return com;
-        }
-
-        private static XmlDocument Net(DOMDocument30 document)
-        {
-            XmlDocument net = new XmlDocument();
-            net.LoadXml(document.xml);
-            return net;
-        }
-
-        private static XmlDocument Xml(string text)
-        {
-            XmlDocument document = new XmlDocument();
-            document.LoadXml(text);
-            return document;
-        }
-
-        private static string Text(XmlDocument document, string name)
-        {
-            return document.GetElementsByTagName(name)[0]?.InnerText;
         }
 
         [Fact]

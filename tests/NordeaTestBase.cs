@@ -1,0 +1,72 @@
+namespace Tests
+{
+    using System;
+    using System.IO;
+    using System.Security.Cryptography.X509Certificates;
+    using System.Xml;
+    using MSXML2;
+    using Org.BouncyCastle.Asn1.X509;
+
+    /// <summary>
+    /// What the 006 and 007 tests share: a customer of the Nordea stand-in, its folder at the bank,
+    /// certificates from the bank's CA, and the documents the jobs take and give.
+    /// </summary>
+    public abstract class NordeaTestBase
+    {
+        protected const string Code = "1234567890123456";
+        protected const string Payment = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Document xmlns=\"urn:iso:std:iso:20022:tech:xsd:pain.001.001.03\"><MsgId>PAY-1</MsgId></Document>";
+        protected const string Statement = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Document xmlns=\"urn:iso:std:iso:20022:tech:xsd:camt.053.001.02\"><Id>STMT-1</Id></Document>";
+
+        protected readonly BankServersFixture fixture;
+        protected readonly string customer = Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        protected NordeaTestBase(BankServersFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        protected string Bank(params string[] names)
+        {
+            string path = Path.Combine(fixture.Server.DataFolder, "nordea", customer);
+            foreach (string name in names)
+                path = Path.Combine(path, name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            return path;
+        }
+
+        /// <summary>
+        /// A certificate the bank's CA issued to the customer, valid for the given days.
+        /// </summary>
+        protected X509Certificate2 Certificate(int days)
+        {
+            var key = fixture.Server.Ca.NewKey(1024);
+            return fixture.Server.Ca.WithKey(fixture.Server.Ca.Issue(new X509Name("CN=Test Holder, C=DK, SERIALNUMBER=" + customer), key.Public, DateTime.UtcNow.AddDays(days), false, null, KeyUsage.DigitalSignature), key.Private);
+        }
+
+        protected static DOMDocument30 Com(XmlDocument document)
+        {
+            DOMDocument30 com = new DOMDocument30();
+            com.loadXML(document.OuterXml);
+            return com;
+        }
+
+        protected static XmlDocument Net(DOMDocument30 document)
+        {
+            XmlDocument net = new XmlDocument();
+            net.LoadXml(document.xml);
+            return net;
+        }
+
+        protected static XmlDocument Xml(string text)
+        {
+            XmlDocument document = new XmlDocument();
+            document.LoadXml(text);
+            return document;
+        }
+
+        protected static string Text(XmlDocument document, string name)
+        {
+            return document.GetElementsByTagName(name)[0]?.InnerText;
+        }
+    }
+}
