@@ -1,3 +1,5 @@
+// Part of the BankServers stand-in (the bank and rate servers, which can't be had here): its test CA,
+// which issues the certificates of the hosts the proxy plays and those its handlers hand out.
 namespace BankServers
 {
     using System;

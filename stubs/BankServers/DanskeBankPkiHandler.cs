@@ -1,3 +1,4 @@
+// Stand-in for Danske Bank's PKI service businessws.danskebank.com (part of stubs/BankServers).
 namespace BankServers
 {
     using System;

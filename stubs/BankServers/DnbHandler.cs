@@ -1,3 +1,4 @@
+// Stand-in for DNB's rate list at www.dnb.no (part of stubs/BankServers), from the data file's rates.
 namespace BankServers
 {
     using System;

@@ -1,3 +1,4 @@
+// Stand-in for the ECB's SDMX rate service sdw-wsrest.ecb.europa.eu (part of stubs/BankServers).
 namespace BankServers
 {
     using System;

@@ -1,3 +1,5 @@
+// Part of the BankServers stand-in (the bank and rate servers, which can't be had here): the base of the
+// handlers, each doing one server's work, and the request and response they are handed.
 namespace BankServers
 {
     using System;

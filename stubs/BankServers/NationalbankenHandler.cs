@@ -1,3 +1,4 @@
+// Stand-in for Nationalbanken's rate service at www.nationalbanken.dk (part of stubs/BankServers).
 namespace BankServers
 {
     using System;

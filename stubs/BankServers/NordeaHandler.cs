@@ -1,3 +1,4 @@
+// Stand-in for Nordea's file and certificate services (part of stubs/BankServers).
 namespace BankServers
 {
     using System;

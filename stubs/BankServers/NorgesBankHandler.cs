@@ -1,3 +1,4 @@
+// Stand-in for Norges Bank's SDMX rate service data.norges-bank.no (part of stubs/BankServers).
 namespace BankServers
 {
     using System;

@@ -1,3 +1,4 @@
+// Stand-in for icanhazip.com (part of stubs/BankServers): answers the caller's own address.
 namespace BankServers
 {
     /// <summary>

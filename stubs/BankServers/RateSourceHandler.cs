@@ -1,3 +1,5 @@
+// Part of the BankServers stand-in (the bank and rate servers, which can't be had here): the base of the
+// currency-rate servers' handlers, which serve the rates of the data folder's rates.csv.
 namespace BankServers
 {
     using System;

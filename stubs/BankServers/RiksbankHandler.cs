@@ -1,3 +1,4 @@
+// Stand-in for the Riksbank's SWEA web service swea.riksbank.se (part of stubs/BankServers).
 namespace BankServers
 {
     using System;

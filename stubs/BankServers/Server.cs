@@ -1,3 +1,5 @@
+// Part of the BankServers stand-in (the bank and rate servers, which can't be had here): the HTTP(S)
+// proxy that ends CONNECT tunnels with its test CA and routes each request by host to a handler.
 namespace BankServers
 {
     using System;

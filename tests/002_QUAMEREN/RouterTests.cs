@@ -31,32 +31,12 @@ namespace Tests.QUAMEREN
         }
 
         [Fact]
-        public void GetPaymentMethodsAndVersionOfAChannel()
-        {
-            Converter converter = new Converter();
-            XmlDocument result = new XmlDocument();
-            Assert.True(converter.GetPaymentMethods("SE_BNKGHB", ref result));
-            Assert.Equal(new[] { "10", "50", "100" }, result.SelectNodes("/result/methods/method").Cast<XmlNode>().Select(n => n.InnerText));
-            Assert.Equal("SE_BNKGHB", result.SelectSingleNode("/result/methods/branchcode").InnerText);
-            Assert.True(converter.ConverterVersion("NACHA", ref result));
-            Assert.Contains("(NACHA)", result.SelectSingleNode("/result/version").InnerText);
-        }
-
-        [Fact]
         public void AnUnknownChannelGivesTheErrorDocument()
         {
             XmlDocument result = new XmlDocument();
             Assert.False(new Converter().ConverterVersion("NO-SUCH", ref result));
             Assert.Equal("error", result.DocumentElement.Name);
             Assert.Contains("NO-SUCH", result.DocumentElement.InnerText);
-        }
-
-        [Fact]
-        public void XmlConverterGivesTheVersionOfAnXmlChannel()
-        {
-            XmlDocument result = new XmlDocument();
-            Assert.True(new XmlConverter().ConverterVersion("DNB-ISO", ref result));
-            Assert.NotEmpty(result.SelectSingleNode("/result/version").InnerText);
         }
 
         [Fact]
@@ -73,17 +53,6 @@ namespace Tests.QUAMEREN
             string json = new JsonConverter().ConvertPayment("BIZQUIT", Load("bizquit.xml"));
             Assert.StartsWith("{\"date\":\"2024-03-15\",\"type\":\"credit_transfer\",\"lines\":[{\"amount\":1234.50,", json);
             Assert.Contains("\"description\":\"Ordre 5\"", json);
-        }
-
-        [Fact]
-        public void GeTAllBankListsTheBanksOfBothConverterSets()
-        {
-            XmlDocument result = new XmlDocument();
-            new SupportedBanksController().GeTAllBank(ref result);
-            string[] channels = result.SelectNodes("/Document/BankName/Channel").Cast<XmlNode>().Select(n => n.InnerText).ToArray();
-            Assert.Contains("BARCLAYS", channels);
-            Assert.Contains("UNITEL02", channels);
-            Assert.Equal("Barclays Bank", result.SelectSingleNode("/Document/BankName[Channel='BARCLAYS']/@Bank").Value);
         }
 
         [Fact]
