@@ -177,8 +177,9 @@ namespace Tests.QUAMEREN
             XmlDocument result = new XmlDocument();
             Assert.True(new global::QUAMEREN.NETS().ConvertStandardFormat(ref file, ref result));
 
-            Assert.Equal(new[] { "Leverancestart", "Sektionstart", "Betaling", "Betaling", "Sektionslut" },
-                result.DocumentElement.ChildNodes.Cast<XmlNode>().Select(n => n.Name).Take(5));
+            Assert.Equal(new[] { "Leverancestart", "Sektionstart", "Betaling", "Betaling", "Sektionslut", "Leveranceslut" },
+                result.DocumentElement.ChildNodes.Cast<XmlNode>().Select(n => n.Name));
+            Assert.Equal(new[] { "00001234567890", "00009876543210" }, Texts(result, "/result/Sektionstart/Kontonummer | /result/Sektionstart/Gebyrkontonummer"));
             XmlNode payment = result.SelectSingleNode("/result/Betaling");
             Assert.Equal("06032024", payment.SelectSingleNode("Bogføringsdato").InnerText);
             Assert.Equal("000000000012550", payment.SelectSingleNode("Kreditbeløb").InnerText);

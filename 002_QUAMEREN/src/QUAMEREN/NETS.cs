@@ -26,8 +26,7 @@ namespace QUAMEREN
 			// namespace URI.
 			docXMLIn.LoadXml("<result></result>");
 			
-			// The loop runs only to intRecords - 1, so the last line read is never converted.
-			for (i = 0; i < intRecords - 1; i++) {
+			for (i = 0; i < intRecords; i++) {
 				CreateXMLStandardFormat(ref strDocument[i], ref docXMLIn);
 			}
 			
@@ -89,12 +88,10 @@ namespace QUAMEREN
 					Node.InnerText = strDocument.Substring(5, 8);
 					SektionStart.AppendChild(Node);
 					Node = objXMLdoc.CreateNode(XmlNodeType.Element, "Kontonummer", strNamespaceURI);
-					// Kontonummer and Gebyrkontonummer are both read from the same 27 characters
-					// at offset 13.
-					Node.InnerText = strDocument.Substring(13, 27);
+					Node.InnerText = strDocument.Substring(13, 14);
 					SektionStart.AppendChild(Node);
 					Node = objXMLdoc.CreateNode(XmlNodeType.Element, "Gebyrkontonummer", strNamespaceURI);
-					Node.InnerText = strDocument.Substring(13, 27);
+					Node.InnerText = strDocument.Substring(27, 14);
 					SektionStart.AppendChild(Node);
 					break;
 				case "FI030":
