@@ -109,9 +109,9 @@ namespace QUAMEREN
                     bankExportDataEntry.Amount = Convert.ToDecimal(CommonTools.GetAmountFixedLength(line.SafeSubstring(32, 17)));
                     // The field carries minor units, so a parsed 12345 becomes 123.45.
                     bankExportDataEntry.Amount = bankExportDataEntry.Amount / 100;
-                    // Unless column 30 holds "-", the amount is negated and the entry is marked
-                    // CRDT; a "-" keeps it positive and marks it DBIT.
-                    if (!line.SafeSubstring(30, 1).Equals("-", StringComparison.OrdinalIgnoreCase))
+                    // Unless position 32 (index 31) holds "-", the amount is negated and the entry
+                    // is marked CRDT; a "-" keeps it positive and marks it DBIT.
+                    if (!line.SafeSubstring(31, 1).Equals("-", StringComparison.OrdinalIgnoreCase))
                     {
                         bankExportDataEntry.Amount = bankExportDataEntry.Amount * -1;
                         bankExportDataEntry.CreditDebitIdentifier = "CRDT";
