@@ -224,6 +224,7 @@ namespace QUAMEREN
                             if (transferLines != null && transferLines.Count > 0)
                             {
                                 BankExportData combinedEntry = null;
+                                isAllLinesDeleted = false;
                                 // A summary record is created only when one NtryDtls holds two or
                                 // more TxDtls. It copies the entry line and takes the next message
                                 // id, so the counter advances even if no child is added later.
@@ -570,10 +571,8 @@ namespace QUAMEREN
                                             cBankJournalLineEntry.MessageId = lastHeaderLine.MessageId + "-" + msgIdCounter.ToString();
                                             msgIdCounter++;
                                             lastHeaderLine.Entries.Add(cBankJournalLineEntry);
-                                            // Set once any child is added during this call and
-                                            // never reset afterwards. Later multi-transaction
-                                            // entries therefore add their summary even if none of
-                                            // their own children matched.
+                                            // Set when a child of this entry is added, so its
+                                            // summary is added only then.
                                             isAllLinesDeleted = true;
                                         }
                                     }
