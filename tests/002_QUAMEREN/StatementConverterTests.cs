@@ -137,6 +137,9 @@ namespace Tests.QUAMEREN
             Assert.Equal("-1250.50", debit.SelectSingleNode("Amount").InnerText);
             Assert.Equal(new[] { "Rent March", "second text line" }, Texts(debit, "Bank_Export_Texts/Bank_Export_Text/Text"));
             Assert.Equal("BANKREF10", headers[1].SelectSingleNode("Entries/ChildEntry/Own_Reference").InnerText);
+            // In the SWIFT envelope the text block ends at "-}", and a '-' inside it is text.
+            Assert.Equal(new[] { "DK5000400440116243", "12345678" }, Texts(new global::QUAMEREN.MTNineFortyConverter().ConvertFile("{1:F01DABADKKKAXXX0000000000}{2:O940DABADKKKXXXXN}{4:\r\n"
+                + File.ReadAllText(Data("mt940.txt")).Replace("Rent March", "Rent March-April") + "-}{5:{CHK:123456789ABC}}"), "/MT940/Entry/IBANBBAN"));
 
             Exception error = Assert.Throws<Exception>(() => new global::QUAMEREN.MTNineFortyConverter().ConvertFile(":20:X\n:25:1\n:61:2403050305C500,00XXXX\n"));
             Assert.StartsWith("Unknown posting type", error.Message);

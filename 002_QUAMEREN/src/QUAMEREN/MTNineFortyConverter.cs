@@ -38,13 +38,13 @@ namespace QUAMEREN
                 // statement tags.
                 if (lines[0].SafeSubstring(0, 1).Equals("{", StringComparison.OrdinalIgnoreCase))
                 {
-                    // '-' and '}' are each separators here. Only pieces starting with "{4:" are
-                    // kept, and that prefix is stripped below.
-                    lines = fileContent.Split("-}".ToArray(), StringSplitOptions.RemoveEmptyEntries).Where(x => x.StartsWith("{4:")).ToArray();
+                    // Each text block ends at "-}". Only pieces holding "{4:" are kept, and the
+                    // blocks before the text and that prefix are stripped below.
+                    lines = fileContent.Split(new[] { "-}" }, StringSplitOptions.RemoveEmptyEntries).Where(x => x.Contains("{4:")).ToArray();
                     for (int i = 0; i < lines.Length; i++)
                     {
                         var fileLine = lines[i];
-                        fileLine = fileLine.Replace("{4:", "");
+                        fileLine = fileLine.Substring(fileLine.IndexOf("{4:") + 3);
                         lines[i] = fileLine;
                     }
                     var tmpList = new List<string>();
