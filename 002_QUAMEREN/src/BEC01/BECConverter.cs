@@ -323,7 +323,7 @@ namespace BEC01
                                 // record. If no "20" record came before this line, these nodes are
                                 // null.
                                 valutakodeNode.InnerText = strDocument[j].Substring(34, 3);
-                                valutakursNode.InnerText = strDocument[j].Substring(17, 12).Replace("0", "") + "," + strDocument[j].Substring(29, 6);
+                                valutakursNode.InnerText = strDocument[j].Substring(16, 12).TrimStart(new char[] { '0' }) + "," + strDocument[j].Substring(28, 6);
                                 break;
                             case "00050":
                                 // Lines of this subtype are skipped without output.

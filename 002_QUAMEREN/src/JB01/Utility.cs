@@ -741,9 +741,8 @@ namespace JB01
                         objCurrNode.AppendChild(objChildNode);
 
                         objChildNode = resultXml.CreateNode(XmlNodeType.Element, "Kontonummer", strXmlSpace);
-                        // Every zero is removed, not only leading ones, so "0001020304" becomes
-                        // "1234". Account numbers that contain inner zeros lose them.
-                        objChildNode.InnerText = strDocument[intLine].Substring(15, 10).Replace("0", "");
+                        // Leading zeros are stripped, so "0001020304" becomes "1020304".
+                        objChildNode.InnerText = strDocument[intLine].Substring(15, 10).TrimStart('0');
                         objCurrNode.AppendChild(objChildNode);
 
                         // startsaldo
@@ -829,11 +828,10 @@ namespace JB01
                             case "00040":
                                 // 21.00040 kan rumme en valutakode og kurs, som udfylder Valutakode og Valutakurs på posteringen
                                 objValutakodeNode.InnerText = strDocument[intLine].Substring(34, 3);
-                                // The rate is built as text: the 12-character integer part has
-                                // every zero removed, a comma is added, then the 6 decimals follow
-                                // as read. For example "000000000745" and "123400" give
-                                // "745,123400", but "000000001000" gives "1,…".
-                                objValutakursNode.InnerText = strDocument[intLine].Substring(16, 12).Replace("0", "") + "," + strDocument[intLine].Substring(28, 6);
+                                // The rate is built as text: the 12-character integer part without
+                                // its leading zeros, a comma, then the 6 decimals as read. For
+                                // example "000000000745" and "123400" give "745,123400".
+                                objValutakursNode.InnerText = strDocument[intLine].Substring(16, 12).TrimStart('0') + "," + strDocument[intLine].Substring(28, 6);
                                 break;
 
                             case "00050":
