@@ -209,7 +209,7 @@ namespace Tests.QUAMEREN
         [InlineData("SE_BNKG", "10", "(SE_BNKG)")]
         [InlineData("SE_BNKGSEB", "10", "(SE_BNKGSEB)")]
         [InlineData("SE_NCFP", "10", "(SE_NCFP)")]
-        [InlineData("SVB-GB", "45", "(UNITEL02)")]
+        [InlineData("SVB-GB", "43", "(UNITEL02)")]
         [InlineData("NOTP01", "TRFD", "(NOTP01)")]
         [InlineData("UNITEL02", "45", "(UNITEL02)")]
         public void PaymentMethodsAndVersionOfEachChannel(string channel, string method, string version)

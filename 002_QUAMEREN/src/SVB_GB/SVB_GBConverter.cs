@@ -25,7 +25,7 @@ namespace SVB_GB
 
         /// <summary>
         /// Replaces any content of resultXml with a single methods entry. The method code listed
-        /// here is "45", while ConvertPayment only accepts "43", so the two need to be changed
+        /// here, "43", is the only one ConvertPayment accepts, so the two need to be changed
         /// together.
         /// </summary>
         public bool GetPaymentMethods(ref System.Xml.XmlDocument resultXml)
@@ -33,7 +33,7 @@ namespace SVB_GB
             resultXml.LoadXml("<result></result>");
             System.Xml.XmlNode objNode;
             objNode = resultXml.CreateNode(XmlNodeType.Element, "methods", "");
-            objNode.InnerXml = "<paymentmethod>1110100</paymentmethod><branchcode>SVB-GB</branchcode><maxadvis></maxadvis><method>45</method><channel>3</channel><channel2>100</channel2><description>Dansk kontooverførsel med kort konto advis</description>";
+            objNode.InnerXml = "<paymentmethod>1110100</paymentmethod><branchcode>SVB-GB</branchcode><maxadvis></maxadvis><method>43</method><channel>3</channel><channel2>100</channel2><description>Dansk kontooverførsel med kort konto advis</description>";
             resultXml.DocumentElement.AppendChild(objNode);
 
             return true;
