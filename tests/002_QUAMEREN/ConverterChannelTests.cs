@@ -293,6 +293,7 @@ namespace Tests.QUAMEREN
             Assert.StartsWith("101", lines[0]);
             Assert.Equal(new[] { "0000001", "0000002" }, lines.Where(l => l.StartsWith("5220")).Select(l => l.Substring(87)));
             Assert.Equal("1001", lines[2].Substring(39, 4));
+            Assert.Equal("0004200004", lines[4].Substring(10, 10));
             Assert.Equal("9000002000001000000030006300006000000000000000000173450", lines[8].Substring(0, 55));
             Assert.Equal(first.Substring(0, 29), second.Substring(0, 29));
         }

@@ -231,10 +231,10 @@ namespace QUAMEREN
                 paymentLineNo++;
                 paymentLineBatchNo++;
                 totalPaymentLinesInFile++;
-                // The entry hash adds the first eight characters of Plusbankgirotnummer per entry.
-                // That value and Belob must parse as Int32, or the conversion throws with the line
-                // already appended.
-                batchHash += Convert.ToInt32(GetValueFromNode(currNode, "Plusbankgirotnummer", 8));
+                // The entry hash adds the first eight characters of Modtagerbanknummer (the
+                // receiving bank) per entry. That value and Belob must parse as Int32, or the
+                // conversion throws with the line already appended.
+                batchHash += Convert.ToInt32(GetValueFromNode(currNode, "Modtagerbanknummer", 8));
                 // Amounts are summed in an int, and Convert.ToInt32 throws for a value above
                 // Int32.MaxValue (2147483647).
                 batchTotal += Convert.ToInt32(GetWholeNumberFromString(currNode, "Belob"));
