@@ -97,8 +97,8 @@ namespace Tests.QUAMEREN
         [InlineData("BD01", "BD01-statement.txt", "BD", new[] { "<Regnummer>1234</Regnummer><Kontonummer>0001234567</Kontonummer>", "<Belob>-200,00</Belob>", "<Saldo>10234,50</Saldo>", "<Tekst>Faktura 1001</Tekst>", "<Kontonummer>0009999999</Kontonummer>" })]
         [InlineData("BD01-DALRAVIK", "BD01-statement.txt", "BD", new[] { "<Kontonummer>1234567</Kontonummer>", "<Bankreference>B002</Bankreference>" })]
         [InlineData("BD01-JB", "BD01-statement.txt", "BD", new[] { "<Posteringstekst>Husleje</Posteringstekst>", "<Kontonummer>0009999999</Kontonummer>" })]
-        [InlineData("BEC01", "BEC01-statement.txt", "BEC", new[] { "<Dannelsestidspunkt>20240315</Dannelsestidspunkt><Regnummer>1234</Regnummer><Kontonummer>1234567</Kontonummer>", "<Posteringstype>102</Posteringstype>", "<Posteringstekst>Husleje</Posteringstekst>", "<Tekst>Faktura 1001</Tekst>", "<Kontonummer>9999999</Kontonummer>" })]
-        [InlineData("JB01", "BEC01-statement.txt", "JB", new[] { "<Kontonummer>1234567</Kontonummer>", "<Posteringstype>101</Posteringstype>", "<Tekst>Faktura 1001</Tekst>", "<Kontonummer>9999999</Kontonummer>" })]
+        [InlineData("BEC01", "BEC01-statement.txt", "BEC", new[] { "<Dannelsestidspunkt>20240315</Dannelsestidspunkt><Regnummer>1234</Regnummer><Kontonummer>1234567</Kontonummer>", "<Posteringstype>102</Posteringstype>", "<Posteringstekst>Husleje</Posteringstekst>", "<Tekst>Faktura 1001</Tekst>", "<Valutakode>GBP</Valutakode><Valutakurs>870,350000</Valutakurs>", "<Kontonummer>40300507</Kontonummer>" })]
+        [InlineData("JB01", "BEC01-statement.txt", "JB", new[] { "<Kontonummer>1234567</Kontonummer>", "<Posteringstype>101</Posteringstype>", "<Tekst>Faktura 1001</Tekst>", "<Valutakode>GBP</Valutakode><Valutakurs>870,350000</Valutakurs>", "<Kontonummer>40300507</Kontonummer>" })]
         [InlineData("SDC01", "SDC01-statement.txt", "SDC", new[] { "<Regnummer>1234</Regnummer><Kontonummer>1234567</Kontonummer>", "<Belob>1234,50</Belob>", "<Belob>-200,00</Belob>", "<Saldo>10034,50</Saldo>", "<Tekst>Rente marts                        </Tekst>" })]
         [InlineData("DBTS01", "DBTS01-statement.txt", null, new[] { "<Dannelsestidspunkt>240315</Dannelsestidspunkt><Regnummer></Regnummer><Kontonummer>1234001234567</Kontonummer><Startsaldo>9000,00</Startsaldo>", "<Posteringsdato>140324</Posteringsdato>", "<Belob>-200,00</Belob>", "<Egenreference>REF2</Egenreference><Afsenderreference></Afsenderreference><Bankreference>B002</Bankreference>" })]
         [InlineData("DBTSNK01", "DBTS01-statement.txt", null, new[] { "<Kontonummer>1234009999999</Kontonummer><Startsaldo>500,00</Startsaldo>", "<Posteringstekst>Rente</Posteringstekst>" })]
@@ -209,7 +209,7 @@ namespace Tests.QUAMEREN
         [InlineData("SE_BNKG", "10", "(SE_BNKG)")]
         [InlineData("SE_BNKGSEB", "10", "(SE_BNKGSEB)")]
         [InlineData("SE_NCFP", "10", "(SE_NCFP)")]
-        [InlineData("SVB-GB", "45", "(UNITEL02)")]
+        [InlineData("SVB-GB", "43", "(UNITEL02)")]
         [InlineData("NOTP01", "TRFD", "(NOTP01)")]
         [InlineData("UNITEL02", "45", "(UNITEL02)")]
         public void PaymentMethodsAndVersionOfEachChannel(string channel, string method, string version)
@@ -293,6 +293,7 @@ namespace Tests.QUAMEREN
             Assert.StartsWith("101", lines[0]);
             Assert.Equal(new[] { "0000001", "0000002" }, lines.Where(l => l.StartsWith("5220")).Select(l => l.Substring(87)));
             Assert.Equal("1001", lines[2].Substring(39, 4));
+            Assert.Equal("0004200004", lines[4].Substring(10, 10));
             Assert.Equal("9000002000001000000030006300006000000000000000000173450", lines[8].Substring(0, 55));
             Assert.Equal(first.Substring(0, 29), second.Substring(0, 29));
         }

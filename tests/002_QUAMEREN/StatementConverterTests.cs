@@ -137,6 +137,9 @@ namespace Tests.QUAMEREN
             Assert.Equal("-1250.50", debit.SelectSingleNode("Amount").InnerText);
             Assert.Equal(new[] { "Rent March", "second text line" }, Texts(debit, "Bank_Export_Texts/Bank_Export_Text/Text"));
             Assert.Equal("BANKREF10", headers[1].SelectSingleNode("Entries/ChildEntry/Own_Reference").InnerText);
+            // In the SWIFT envelope the text block ends at "-}", and a '-' inside it is text.
+            Assert.Equal(new[] { "DK5000400440116243", "12345678" }, Texts(new global::QUAMEREN.MTNineFortyConverter().ConvertFile("{1:F01DABADKKKAXXX0000000000}{2:O940DABADKKKXXXXN}{4:\r\n"
+                + File.ReadAllText(Data("mt940.txt")).Replace("Rent March", "Rent March-April") + "-}{5:{CHK:123456789ABC}}"), "/MT940/Entry/IBANBBAN"));
 
             Exception error = Assert.Throws<Exception>(() => new global::QUAMEREN.MTNineFortyConverter().ConvertFile(":20:X\n:25:1\n:61:2403050305C500,00XXXX\n"));
             Assert.StartsWith("Unknown posting type", error.Message);
@@ -177,8 +180,9 @@ namespace Tests.QUAMEREN
             XmlDocument result = new XmlDocument();
             Assert.True(new global::QUAMEREN.NETS().ConvertStandardFormat(ref file, ref result));
 
-            Assert.Equal(new[] { "Leverancestart", "Sektionstart", "Betaling", "Betaling", "Sektionslut" },
-                result.DocumentElement.ChildNodes.Cast<XmlNode>().Select(n => n.Name).Take(5));
+            Assert.Equal(new[] { "Leverancestart", "Sektionstart", "Betaling", "Betaling", "Sektionslut", "Leveranceslut" },
+                result.DocumentElement.ChildNodes.Cast<XmlNode>().Select(n => n.Name));
+            Assert.Equal(new[] { "00001234567890", "00009876543210" }, Texts(result, "/result/Sektionstart/Kontonummer | /result/Sektionstart/Gebyrkontonummer"));
             XmlNode payment = result.SelectSingleNode("/result/Betaling");
             Assert.Equal("06032024", payment.SelectSingleNode("Bogføringsdato").InnerText);
             Assert.Equal("000000000012550", payment.SelectSingleNode("Kreditbeløb").InnerText);
