@@ -47,6 +47,7 @@ namespace CurrencyWebservice
                     CurrencyModel model = new CurrencyModel()
                     {
                         CountryCode = currency.Attributes["code"].Value,
+                        Unit = 100,
                         ExchangeRateDate = exchangeRateDate,
                         Value = Convert.ToDecimal(currency.Attributes["rate"].Value, CultureInfo.InvariantCulture)
                     };
@@ -86,6 +87,7 @@ namespace CurrencyWebservice
                     CurrencyModel model = new CurrencyModel()
                     {
                         CountryCode = currency.Attributes["code"].Value,
+                        Unit = 100,
                         ExchangeRateDate = exchangeRateDate,
                         Value = Convert.ToDecimal(currency.Attributes["rate"].Value, CultureInfo.InvariantCulture)
                     };

@@ -1,5 +1,6 @@
 using CurrencyWebservice.Common;
 using CurrencyWebservice.Models;
+using CurrencyWebservice.Models.Enum;
 using LumenWorks.Framework.IO.Csv;
 using System;
 using System.Globalization;
@@ -23,6 +24,7 @@ namespace CurrencyWebservice
                 XmlDocument result = new XmlDocument();
                 CurrencyModelList resultList = new CurrencyModelList();
                 resultList.BaseCurrency = "NOK";
+                resultList.Direction = DirectionEnum.From.ToString();
 
                 // A new HttpClient is created on every call and is never disposed.
                 var client = new HttpClient();
@@ -38,7 +40,7 @@ namespace CurrencyWebservice
                         // "dd.MM.yyyy HH:mm". Every later currency row takes that date.
                         if (offset == 0)
                         {
-                            exchangeRateDate = DateTime.ParseExact(csv[0], "dd.MM.yyyy HH:mm", CultureInfo.InvariantCulture).ToString();
+                            exchangeRateDate = DateTime.ParseExact(csv[0], "dd.MM.yyyy HH:mm", CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
                         }
 
                         // Row 1 is skipped and currency data starts at row 2. If row 0 cannot be
@@ -80,6 +82,7 @@ namespace CurrencyWebservice
                 XmlDocument result = new XmlDocument();
                 CurrencyModelList resultList = new CurrencyModelList();
                 resultList.BaseCurrency = "NOK";
+                resultList.Direction = DirectionEnum.From.ToString();
 
                 var client = new HttpClient();
                 using (CsvReader csv = new CsvReader(client.GetStreamAsync("https://www.dnb.no/portalfront/datafiles/miscellaneous/csv/kursliste_EN.csv").Result, false, Encoding.UTF8))
@@ -90,9 +93,7 @@ namespace CurrencyWebservice
                     {
                         if (offset == 0)
                         {
-                            // ToString() without a culture formats the date in the server's
-                            // current culture, unlike the other sources.
-                            exchangeRateDate = DateTime.ParseExact(csv[0], "dd.MM.yyyy HH:mm", CultureInfo.InvariantCulture).ToString();
+                            exchangeRateDate = DateTime.ParseExact(csv[0], "dd.MM.yyyy HH:mm", CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
                         }
 
                         if (offset > 1)

@@ -64,8 +64,8 @@ namespace Tests.CurrencyWebservice
             foreach (XmlDocument rates in new[] { new CurrencyService("DK").GetExchangeRates(), await new CurrencyService("DK").GetExchangeRatesAsync() })
             {
                 Assert.Equal("DKK From", Header(rates));
-                Assert.EndsWith(" EUR = 746.61 at 03/04/2020 00:00:00", Rate(rates, "EUR"));
-                Assert.EndsWith(" USD = 665.12 at 03/04/2020 00:00:00", Rate(rates, "USD"));
+                Assert.Equal("100 EUR = 746.61 at 03/04/2020 00:00:00", Rate(rates, "EUR"));
+                Assert.Equal("100 USD = 665.12 at 03/04/2020 00:00:00", Rate(rates, "USD"));
             }
         }
 
@@ -85,11 +85,13 @@ namespace Tests.CurrencyWebservice
         [Fact]
         public async Task DnbGivesTheCsvListsRates()
         {
+            // In the ERP's culture (an async test's culture ends with it), the date stays invariant like the other sources'.
+            CultureInfo.CurrentCulture = new CultureInfo("nb-NO");
             foreach (XmlDocument rates in new[] { new CurrencyService("DNBNO").GetExchangeRates(), await new CurrencyService("DNBNO").GetExchangeRatesAsync() })
             {
-                Assert.Equal("NOK ", Header(rates));
-                Assert.Equal("1 USD = 9.35 at " + new DateTime(2020, 3, 4, 15, 0, 0), Rate(rates, "USD"));
-                Assert.Equal("100 SEK = 97.5 at " + new DateTime(2020, 3, 4, 15, 0, 0), Rate(rates, "SEK"));
+                Assert.Equal("NOK From", Header(rates));
+                Assert.Equal("1 USD = 9.35 at 03/04/2020 15:00:00", Rate(rates, "USD"));
+                Assert.Equal("100 SEK = 97.5 at 03/04/2020 15:00:00", Rate(rates, "SEK"));
             }
         }
 
