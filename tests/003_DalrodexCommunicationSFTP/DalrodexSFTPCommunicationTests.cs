@@ -9,6 +9,7 @@ namespace Tests.DalrodexCommunicationSFTP
     using global::Dalrodex.Communication.SFTP;
     using global::Dalrodex.Communication.SFTP.Helpers;
     using Ionic.Zip;
+    using Org.BouncyCastle.Bcpg.OpenPgp;
     using Xunit;
 
     /// <summary>
@@ -106,7 +107,7 @@ namespace Tests.DalrodexCommunicationSFTP
         public void UploadFileToSFTPXMLWithPGPWritesASignedMessage()
         {
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml("<payment>100</payment>");
+            doc.LoadXml("<payment>Blåbærsyltetøy</payment>");
             using (SFtp.OpenForTest())
                 Success(PgpSftp().UploadFileToSFTPXML_NET(doc, "in"));
             string uploaded = Directory.GetFiles(server.Folder("in")).Single();
@@ -254,6 +255,7 @@ namespace Tests.DalrodexCommunicationSFTP
         {
             XmlDocument pair = Sftp().CreatePGPKeyPair("ERP <erp@example.com>", "secret");
             Assert.Equal("secret", new PGPKeyHelper().GetPassword(pair));
+            Assert.Equal(BitConverter.ToString(new PgpPublicKeyRing(PgpUtilities.GetDecoderStream(new PGPKeyHelper().GetPublicKey(pair))).GetPublicKey().GetFingerprint()).Replace("-", ""), pair.SelectSingleNode("/keys/fingerprint").InnerText);
             MemoryStream signed = new MemoryStream();
             new PGPSigningHelper().SignFile("<pay/>", new PGPKeyHelper().GetPrivateKey(pair), signed, "secret".ToCharArray(), false, false);
             signed.Position = 0;

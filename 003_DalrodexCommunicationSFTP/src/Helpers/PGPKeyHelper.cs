@@ -94,7 +94,7 @@ namespace Dalrodex.Communication.SFTP.Helpers
             var fingerPrintStringBuilder = new StringBuilder();
 
             for (int i = 0; i < fingerPrintByteArray.Length; i++)
-                fingerPrintStringBuilder.Append(fingerPrintByteArray[i].ToString("X"));
+                fingerPrintStringBuilder.Append(fingerPrintByteArray[i].ToString("X2"));
             fingerPrint = fingerPrintStringBuilder.ToString();
 
             key = SignPublicKey(secretKey, passPhrase, key, true, identity);

@@ -46,7 +46,7 @@ namespace Dalrodex.Communication.SFTP.Helpers
                 var fingerPrintStringBuilder = new StringBuilder();
 
                 for (int i = 0; i < fingerPrint.Length; i++)
-                    fingerPrintStringBuilder.Append(fingerPrint[i].ToString("X"));
+                    fingerPrintStringBuilder.Append(fingerPrint[i].ToString("X2"));
                 string fingerPrintString = fingerPrintStringBuilder.ToString();
 
                 MemoryStream inputStreamCopy = new MemoryStream();
@@ -115,7 +115,7 @@ namespace Dalrodex.Communication.SFTP.Helpers
 
                 PgpLiteralDataGenerator literalDataGenerator = new PgpLiteralDataGenerator();
 
-                Stream literalDataStream = literalDataGenerator.Open(bcpgOutputStream, PgpLiteralData.Text, "", file.Length, DateTime.Now);
+                Stream literalDataStream = literalDataGenerator.Open(bcpgOutputStream, PgpLiteralData.Text, "", Encoding.UTF8.GetByteCount(file), DateTime.Now);
 
                 MemoryStream inputMemStream = new MemoryStream(Encoding.UTF8.GetBytes(file));
                 int ch = 0;
