@@ -63,7 +63,7 @@ namespace Chilkat
             StringWriter text = new StringWriter();
             PemWriter pem = new PemWriter(text);
             if (bEncrypt)
-                pem.WriteObject(generated.Private, "DES-EDE3-CBC", Password.ToCharArray(), new SecureRandom());
+                pem.WriteObject(generated.Private, "DES-EDE3-CBC", Array.ConvertAll(Encoding.UTF8.GetBytes(Password), b => (char)b), new SecureRandom());
             else
                 pem.WriteObject(generated.Private);
             // SSH.NET reads the DEK-Info IV in upper-case hex only.

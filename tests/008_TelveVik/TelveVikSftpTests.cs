@@ -29,7 +29,7 @@ namespace Tests.TelveVik
     /// </summary>
     public class TelveVikSftpTests : IClassFixture<TelveVikSshdServer>, IDisposable
     {
-        private const string Passphrase = "key-secret";
+        private const string Passphrase = "Blåbær";
         private const string User = SshdServer.User;
         private static readonly Lazy<XmlDocument> Key = new Lazy<XmlDocument>(() => new global::TelveVik.TelveVik().CreateRSAKey_NET(Passphrase));
 
