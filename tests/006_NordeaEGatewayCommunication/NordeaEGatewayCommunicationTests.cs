@@ -50,10 +50,12 @@ namespace Tests.NordeaEGatewayCommunication
         public void GetCertificateComPutsTheCertificateInTheStore()
         {
             File.WriteAllText(Bank("activationcode"), Code);
-            string serial = Text(Net(module.GetCertificate_COM(customer, "Test Holder", Code, "DK")), "custcertificate");
+            DOMDocument30 key = module.GetCertificate_COM(customer, "Test Holder", Code, "DK");
+            string serial = Text(Net(key), "custcertificate");
             X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadOnly);
             Assert.Single(store.Certificates.Find(X509FindType.FindBySerialNumber, serial, false));
+            Assert.Contains("camt.053.001.02", new Module().GetUserInfo_COM(ref key, customer, "NORDEA").xml);
         }
 
         [Fact]

@@ -995,8 +995,9 @@ namespace NordeaEGatewayCommunication
                     parms.KeyNumber = 1;
                     parms.Flags = CspProviderFlags.UseMachineKeyStore;
 
-                    RSACryptoServiceProvider rsaKey = new RSACryptoServiceProvider(parms);
+                    RSACryptoServiceProvider rsaKey = new RSACryptoServiceProvider(StoreKeyContainer(custCer, parms));
                     rsaKey.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(cerKp.Private as Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters));
+                    rsaKey.PersistKeyInCsp = true;
 
                     custCer = new X509Certificate2(CreatePfx(custCer, cerKp.Private), "", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
@@ -1074,8 +1075,9 @@ namespace NordeaEGatewayCommunication
                     parms.KeyNumber = 1;
                     parms.Flags = CspProviderFlags.UseMachineKeyStore;
 
-                    RSACryptoServiceProvider rsaKey = new RSACryptoServiceProvider(parms);
+                    RSACryptoServiceProvider rsaKey = new RSACryptoServiceProvider(StoreKeyContainer(custCer, parms));
                     rsaKey.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(cerKp.Private as Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters));
+                    rsaKey.PersistKeyInCsp = true;
 
                     custCer = new X509Certificate2(CreatePfx(custCer, cerKp.Private), "", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
@@ -1287,8 +1289,9 @@ namespace NordeaEGatewayCommunication
                     parms.KeyNumber = 1;
                     parms.Flags = CspProviderFlags.UseMachineKeyStore;
 
-                    RSACryptoServiceProvider rsaKey = new RSACryptoServiceProvider(parms);
+                    RSACryptoServiceProvider rsaKey = new RSACryptoServiceProvider(StoreKeyContainer(custCer, parms));
                     rsaKey.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(cerKp.Private as Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters));
+                    rsaKey.PersistKeyInCsp = true;
 
                     custCer = new X509Certificate2(CreatePfx(custCer, cerKp.Private), "", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
@@ -1408,6 +1411,21 @@ namespace NordeaEGatewayCommunication
             MemoryStream pfx = new MemoryStream();
             store.Save(pfx, new char[0], new SecureRandom());
             return pfx.ToArray();
+        }
+
+        /// <summary>
+        /// The key container for a certificate put in CurrentUser\My: the one given, or on Mono, whose X509Store.Add
+        /// keeps the certificate without its key, the user container Mono's store finds that certificate's key in,
+        /// named by the hex hash of its to-be-signed part (with the hash of its signature algorithm).
+        /// </summary>
+        private static CspParameters StoreKeyContainer(X509Certificate2 certificate, CspParameters parms)
+        {
+            if (Type.GetType("Mono.Runtime") == null)
+            {
+                return parms;
+            }
+            HashAlgorithm hash = HashAlgorithm.Create(certificate.SignatureAlgorithm.FriendlyName.Replace("RSA", ""));
+            return new CspParameters { KeyContainerName = BitConverter.ToString(hash.ComputeHash(DotNetUtilities.FromX509Certificate(certificate).GetTbsCertificate())).Replace("-", "") };
         }
 
         private void InsertCertificateChildNodes(ref XmlDocument certificateXml, ref XmlElement xmlElement, string certificateBase64)

@@ -883,8 +883,9 @@ namespace NordeaCorporateAccessCommunication
                     string cer = responseCerNode.InnerText;
                     custCer = new X509Certificate2(Convert.FromBase64String(cer), activationCode, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
-                    RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(new CspParameters() { KeyContainerName = Guid.NewGuid().ToString(), KeyNumber = 1, Flags = CspProviderFlags.UseMachineKeyStore });
+                    RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(StoreKeyContainer(custCer, new CspParameters() { KeyContainerName = Guid.NewGuid().ToString(), KeyNumber = 1, Flags = CspProviderFlags.UseMachineKeyStore }));
                     rsaProvider.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(cerKp.Private as RsaPrivateCrtKeyParameters));
+                    rsaProvider.PersistKeyInCsp = true;
                     custCer = new X509Certificate2(CreatePfx(custCer, cerKp.Private), "", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
                     if (isThreeSixtyFive) {
@@ -946,8 +947,9 @@ namespace NordeaCorporateAccessCommunication
                     // activation code is cpw
                     custCer = new X509Certificate2(Convert.FromBase64String(cer), activationCode, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
-                    RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(new CspParameters() { KeyContainerName = Guid.NewGuid().ToString(), KeyNumber = 1, Flags = CspProviderFlags.UseMachineKeyStore });
+                    RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(StoreKeyContainer(custCer, new CspParameters() { KeyContainerName = Guid.NewGuid().ToString(), KeyNumber = 1, Flags = CspProviderFlags.UseMachineKeyStore }));
                     rsaProvider.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(cerKp.Private as RsaPrivateCrtKeyParameters));
+                    rsaProvider.PersistKeyInCsp = true;
                     custCer = new X509Certificate2(CreatePfx(custCer, cerKp.Private), "", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
                     if (isThreeSixtyFive) {
@@ -1009,8 +1011,9 @@ namespace NordeaCorporateAccessCommunication
                     // activation code is cpw
                     custCer = new X509Certificate2(Convert.FromBase64String(cer), activationCode, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
-                    RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(new CspParameters() { KeyContainerName = Guid.NewGuid().ToString(), KeyNumber = 1, Flags = CspProviderFlags.UseMachineKeyStore });
+                    RSACryptoServiceProvider rsaProvider = new RSACryptoServiceProvider(StoreKeyContainer(custCer, new CspParameters() { KeyContainerName = Guid.NewGuid().ToString(), KeyNumber = 1, Flags = CspProviderFlags.UseMachineKeyStore }));
                     rsaProvider.ImportParameters(Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(cerKp.Private as RsaPrivateCrtKeyParameters));
+                    rsaProvider.PersistKeyInCsp = true;
                     custCer = new X509Certificate2(CreatePfx(custCer, cerKp.Private), "", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
 
                     X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
@@ -1641,6 +1644,20 @@ namespace NordeaCorporateAccessCommunication
             MemoryStream pfx = new MemoryStream();
             store.Save(pfx, new char[0], new SecureRandom());
             return pfx.ToArray();
+        }
+
+        /// <summary>
+        /// The key container for a certificate put in CurrentUser\My: the one given, or on Mono, whose X509Store.Add
+        /// keeps the certificate without its key, the user container Mono's store finds that certificate's key in,
+        /// named by the hex hash of its to-be-signed part (with the hash of its signature algorithm).
+        /// </summary>
+        private static CspParameters StoreKeyContainer(X509Certificate2 certificate, CspParameters cspParameters)
+        {
+            if (Type.GetType("Mono.Runtime") == null) {
+                return cspParameters;
+            }
+            HashAlgorithm hash = HashAlgorithm.Create(certificate.SignatureAlgorithm.FriendlyName.Replace("RSA", ""));
+            return new CspParameters() { KeyContainerName = BitConverter.ToString(hash.ComputeHash(DotNetUtilities.FromX509Certificate(certificate).GetTbsCertificate())).Replace("-", "") };
         }
 
         private void InsertCertificateChildNodes(ref XmlDocument certificateXml, ref XmlElement xmlElement, string certificateBase64)
