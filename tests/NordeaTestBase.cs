@@ -35,12 +35,15 @@ namespace Tests
         }
 
         /// <summary>
-        /// A certificate the bank's CA issued to the customer, valid for the given days.
+        /// A certificate the bank's CA issued to the customer, valid for the given days; the bank keeps its serial
+        /// number with the customer's.
         /// </summary>
         protected X509Certificate2 Certificate(int days)
         {
             var key = fixture.Server.Ca.NewKey(1024);
-            return fixture.Server.Ca.WithKey(fixture.Server.Ca.Issue(new X509Name("CN=Test Holder, C=DK, SERIALNUMBER=" + customer), key.Public, DateTime.UtcNow.AddDays(days), false, null, KeyUsage.DigitalSignature), key.Private);
+            X509Certificate2 certificate = fixture.Server.Ca.WithKey(fixture.Server.Ca.Issue(new X509Name("CN=Test Holder, C=DK, SERIALNUMBER=" + customer), key.Public, DateTime.UtcNow.AddDays(days), false, null, KeyUsage.DigitalSignature), key.Private);
+            File.AppendAllText(Bank("certificates"), certificate.SerialNumber + Environment.NewLine);
+            return certificate;
         }
 
         protected static DOMDocument30 Com(XmlDocument document)

@@ -19,9 +19,11 @@ namespace BankServers
     /// Nordea's web services: the file service (filetransfer.nordea.com/services/CorporateFileService,
     /// ws.ebridge.prod.nordea.com/ws/CorporateFileService) and the certificate service
     /// (filetransfer.nordea.com/services/CertificateService). Requests must carry a WS-Security signature
-    /// and a signed ApplicationRequest by a customer certificate this stand-in's CA issued; answers are
-    /// signed with its own bank certificate. Its data, under nordea/ of the data folder:
+    /// and a signed ApplicationRequest by a customer certificate this stand-in's CA issued for the request's
+    /// CustomerId; answers are signed with its own bank certificate. Its data, under nordea/ of the data folder:
     ///   &lt;CustomerId&gt;/activationcode          the activation code the bank gave the customer (a run writes it)
+    ///   &lt;CustomerId&gt;/certificates            the serial numbers (hex, one a line) of the certificates issued for the
+    ///                                      customer: those it issues, and those a run makes with its CA
     ///   &lt;CustomerId&gt;/&lt;FileType&gt;/&lt;FileReference&gt;.xml   the files it holds: uploads, gunzipped, and files a run puts there
     ///   &lt;FileReference&gt;.downloaded beside a file   once the file was downloaded
     /// </summary>
@@ -125,7 +127,7 @@ namespace BankServers
             string code = "00";
             string text = "OK";
             XmlElement signature = (XmlElement)request.SelectSingleNode("/c2b:ApplicationRequest/ds:Signature", ns);
-            if (signature == null || !Verify(request, signature, customer))
+            if (signature == null || !Verify(request, signature, customer) || !IssuedFor(customerId, customer))
             {
                 code = "30";
                 text = "Authentication failed";
@@ -252,7 +254,7 @@ namespace BankServers
                 XmlElement signature = (XmlElement)request.SelectSingleNode("/bxd:CertApplicationRequest/ds:Signature", ns);
                 XmlNode current = request.SelectSingleNode("//ds:X509Certificate", ns);
                 X509Certificate2 customer = current == null ? null : Issued(Convert.FromBase64String(current.InnerText));
-                granted = customer != null && signature != null && Verify(request, signature, customer);
+                granted = customer != null && signature != null && Verify(request, signature, customer) && IssuedFor(customerId, customer);
             }
 
             XmlDocument answer = new XmlDocument();
@@ -264,6 +266,7 @@ namespace BankServers
             if (granted && csr.Verify())
             {
                 BcCertificate issued = Server.Ca.Issue(csr.GetCertificationRequestInfo().Subject, csr.GetPublicKey(), DateTime.UtcNow.AddYears(2), false, null, KeyUsage.DigitalSignature | KeyUsage.NonRepudiation);
+                File.AppendAllText(Path.Combine(Server.DataFolder, "nordea", customerId, "certificates"), new X509Certificate2(issued.GetEncoded()).SerialNumber + Environment.NewLine);
                 XmlElement certificate = Add(answer, Add(answer, root, "Certificates", CertificateDataNs), "Certificate", CertificateDataNs);
                 Add(answer, certificate, "Name", CertificateDataNs, issued.SubjectDN.ToString());
                 Add(answer, certificate, "Certificate", CertificateDataNs, Convert.ToBase64String(issued.GetEncoded()));
@@ -297,6 +300,15 @@ namespace BankServers
             {
                 return null;
             }
+        }
+
+        /// <summary>
+        /// Whether the bank issued the certificate for the customer.
+        /// </summary>
+        private bool IssuedFor(string customerId, X509Certificate2 certificate)
+        {
+            string serials = Path.Combine(Server.DataFolder, "nordea", customerId, "certificates");
+            return File.Exists(serials) && File.ReadAllLines(serials).Contains(certificate.SerialNumber, StringComparer.OrdinalIgnoreCase);
         }
 
         /// <summary>

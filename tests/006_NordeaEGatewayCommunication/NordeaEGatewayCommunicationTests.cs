@@ -90,6 +90,8 @@ namespace Tests.NordeaEGatewayCommunication
             XmlDocument keyXml = module.BuildCertificateXml(fixture.Server.Ca.WithKey(fixture.Server.Ca.Issue(name, key.Public, DateTime.UtcNow.AddDays(365), false, null, null, name, key.Private), key.Private), Code);
             Assert.Contains("500", Text(module.SendFile_NET(ref keyXml, customer, Xml(Payment), "T1", "pain.001.001.03", "NORDEA"), "message"));
             Assert.False(Directory.Exists(Bank("pain.001.001.03")));
+            XmlDocument anotherCustomers = Key();
+            Assert.Equal("30", Text(module.SendFile_NET(ref anotherCustomers, Guid.NewGuid().ToString("N").Substring(0, 8), Xml(Payment), "T1", "pain.001.001.03", "NORDEA"), "message"));
         }
 
         [Fact]

@@ -92,6 +92,8 @@ namespace Tests.NordeaCorporateAccessCommunication
             XmlDocument keyXml = module.BuildCertificateXml(fixture.Server.Ca.WithKey(fixture.Server.Ca.Issue(name, key.Public, DateTime.UtcNow.AddDays(365), false, null, null, name, key.Private), key.Private), Code);
             Assert.Contains("Authentication failed", Text(module.SendFile_NET(ref keyXml, customer, CustId, Xml(Payment), "T1", "pain.001.001.03", "NORDEA"), "message"));
             Assert.False(Directory.Exists(Bank("pain.001.001.03")));
+            XmlDocument anotherCustomers = Key();
+            Assert.Equal("30: Authentication failed", Text(module.SendFile_NET(ref anotherCustomers, Guid.NewGuid().ToString("N").Substring(0, 8), CustId, Xml(Payment), "T1", "pain.001.001.03", "NORDEA"), "message"));
         }
 
         [Fact]
