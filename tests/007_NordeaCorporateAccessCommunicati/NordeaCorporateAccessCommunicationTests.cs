@@ -52,10 +52,12 @@ namespace Tests.NordeaCorporateAccessCommunication
         public void GetCertificateComPutsTheCertificateInTheStore()
         {
             File.WriteAllText(Bank("activationcode"), Code);
-            string serial = Text(Net(module.GetCertificate_COM(customer, CustId, "Test Holder", Code, "DK")), "custcertificate");
+            DOMDocument30 key = module.GetCertificate_COM(customer, CustId, "Test Holder", Code, "DK");
+            string serial = Text(Net(key), "custcertificate");
             X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadOnly);
             Assert.Single(store.Certificates.Find(X509FindType.FindBySerialNumber, serial, false));
+            Assert.Contains("camt.053.001.02", new Module().GetUserInfo_COM(ref key, CustId, customer, "NORDEA", "T1").xml);
         }
 
         [Fact]
@@ -90,6 +92,8 @@ namespace Tests.NordeaCorporateAccessCommunication
             XmlDocument keyXml = module.BuildCertificateXml(fixture.Server.Ca.WithKey(fixture.Server.Ca.Issue(name, key.Public, DateTime.UtcNow.AddDays(365), false, null, null, name, key.Private), key.Private), Code);
             Assert.Contains("Authentication failed", Text(module.SendFile_NET(ref keyXml, customer, CustId, Xml(Payment), "T1", "pain.001.001.03", "NORDEA"), "message"));
             Assert.False(Directory.Exists(Bank("pain.001.001.03")));
+            XmlDocument anotherCustomers = Key();
+            Assert.Equal("30: Authentication failed", Text(module.SendFile_NET(ref anotherCustomers, Guid.NewGuid().ToString("N").Substring(0, 8), CustId, Xml(Payment), "T1", "pain.001.001.03", "NORDEA"), "message"));
         }
 
         [Fact]
