@@ -222,8 +222,8 @@ namespace CurrencyWebservice
                                 s.resultrows[0]
                                 .date
                                 .Value
-                                .ToString("dd-MM-yyyy hh:mm:ss"),
-                               "dd-MM-yyyy hh:mm:ss", CultureInfo.InvariantCulture)
+                                .ToString("dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture),
+                               "dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture)
                             .ToString(CultureInfo.InvariantCulture),
 
                             Value = Convert.ToDecimal(
@@ -276,8 +276,8 @@ namespace CurrencyWebservice
                                 s.resultrows[0]
                                 .date
                                 .Value
-                                .ToString("dd-MM-yyyy hh:mm:ss"),
-                               "dd-MM-yyyy hh:mm:ss", CultureInfo.InvariantCulture)
+                                .ToString("dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture),
+                               "dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture)
                             .ToString(CultureInfo.InvariantCulture),
 
                             Value = Convert.ToDecimal(
