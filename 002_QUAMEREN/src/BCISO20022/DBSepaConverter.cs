@@ -290,8 +290,8 @@ namespace BCISO20022
 
         /// <summary>
         /// Builds one pain.001.001.03 file from all Betaling nodes and logs the header and each
-        /// payment; with no Betaling nodes sepaXmlDoc is left untouched. It returns true in every
-        /// case.
+        /// payment; with no Betaling nodes sepaXmlDoc is left untouched. It returns true unless a
+        /// payment fails, in which case the exception is rethrown.
         /// </summary>
         public bool ConvertPayment(XmlDocument paymentXml, ref XmlDocument sepaXmlDoc, string usedChannel, bool batch = false)
         {
@@ -988,6 +988,9 @@ namespace BCISO20022
 
                     }
 
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     // The whole transaction log is written in one call, and only after every
                     // payment has been built, so the log is written only if all payments in the
                     // file were built without an exception.
@@ -995,6 +998,7 @@ namespace BCISO20022
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
 
