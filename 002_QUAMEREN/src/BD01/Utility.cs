@@ -392,9 +392,9 @@ namespace BD01
                 }
                 strBetaling = strBetaling + strSep + strEmpty.PadRight(32) + str34;
 
-                // Line 0003 is written only when there are more than 23 texts. With 0 to 23 texts,
+                // Line 0003 is written only when there are more than 22 texts. With 0 to 22 texts,
                 // intCount is already 22 at this point.
-                if (xNodeList.Count > 23)
+                if (xNodeList.Count > 22)
                 {
                     strBetaling = strBetaling + char.ConvertFromUtf32(13) + char.ConvertFromUtf32(10);
                     strBetaling = strBetaling + str34 + objNode.SelectSingleNode("Betalingsmetode").InnerText + str34;
