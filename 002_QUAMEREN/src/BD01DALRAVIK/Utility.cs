@@ -172,9 +172,9 @@ namespace BD01DALRAVIK
                 }
                 
                 strBetaling = strBetaling + strKomma + strBlanco.PadRight(32) + strCita;
-                // Record 0003 is written only when there are more than 23 advice texts. With
-                // exactly 23, the record ends after 0002.
-                if (objThisNodeList.Count > 23)
+                // Record 0003 is written only when there are more than 22 advice texts. With
+                // 22 or fewer, the record ends after 0002.
+                if (objThisNodeList.Count > 22)
                 {
                     strBetaling = strBetaling + Char.ConvertFromUtf32(13) + Char.ConvertFromUtf32(10);
                     strBetaling = strBetaling + strCita + objNode.SelectSingleNode("Betalingsmetode").InnerText + strCita;
@@ -369,23 +369,21 @@ namespace BD01DALRAVIK
                             i++;
                         }while(i<6);
 
-                        // Texts from index 6 up to the last one are written. There is no cap here,
-                        // so more than 28 texts produce more than 22 fields.
+                        // Texts from index 6 up to index 27 are written, so record 0002 holds at
+                        // most 22 text fields.
                         do
                         {
                             var objTekstNode = objThisNodeList.Item(i);
                             strBetaling = strBetaling + strKomma + objTekstNode.InnerText.PadRight(35) + strCita;
                             i++;
-                        }while(i<objThisNodeList.Count);
+                        }while(i<objThisNodeList.Count && i<28);
                
-                        // This is a do-while loop, so at least one blank field is added even when
-                        // i has already reached 28. With fewer texts, the blanks pad the fields up
-                        // to index 28.
-                        do
+                        // With fewer texts, the blanks pad the fields up to index 28.
+                        while(i<28)
                         {
                             strBetaling = strBetaling + strKomma + strBlanco.PadRight(35) + strCita;
                             i++;
-                        }while(i<28);
+                        }
 
                     strBetaling = strBetaling + strKomma + strBlanco.PadRight(32) + strCita; 
                     }
