@@ -9,7 +9,7 @@ namespace BD01JB
     {
         /// <summary>
         /// Replaces strBetaling with a record 0001, plus a 0002 record when Kanal is not "1" and a
-        /// 0003 record when there are more than 23 advice lines. Every element read here must
+        /// 0003 record when there are more than 22 advice lines. Every element read here must
         /// exist, or SelectSingleNode or the indexer yields null and InnerText throws.
         /// </summary>
         internal static void CreateDomesticTransfer(ref string strBetaling, XmlNode objNode)
@@ -144,8 +144,8 @@ namespace BD01JB
 
                 strBetaling += cs + es.PadRight(32) + ds;
 
-                // The third record is opened only when there are more than 23 advice lines.
-                if (p.Count > 23)
+                // The third record is opened only when there are more than 22 advice lines.
+                if (p.Count > 22)
                 {
                     strBetaling += ((char)13).ToString() + (char)10;
                     strBetaling += ds + objNode.SelectSingleNode("Betalingsmetode").InnerText + ds;
@@ -308,7 +308,7 @@ namespace BD01JB
                 case "01":
                 case "41":
                     // Kanal 01 and 41 get record 0002 only when there are more than six advice
-                    // lines. It holds lines 6 onward, padded until the index reaches 28.
+                    // lines. It holds lines 6 to 27, padded until the index reaches 28.
                     if (p.Count > 6)
                     {
                         strBetaling += ((char)13).ToString() + (char)10;
@@ -328,19 +328,19 @@ namespace BD01JB
                             x = p.Item(iTmp);
                             strBetaling += cs + x.InnerText.PadRight(35) + ds;
                             iTmp++;
-                        } while (!(iTmp >= p.Count));
-                        do
+                        } while (!(iTmp >= p.Count || iTmp >= 28));
+                        while (iTmp < 28)
                         {
                             strBetaling += cs + sS.PadRight(35) + ds;
                             iTmp++;
-                        } while (!(iTmp >= 28));
+                        }
                         strBetaling += cs + sS.PadRight(32) + ds;
                     }
                     break;
                 case "73":
                 case "75":
                     // For Kanal 73 and 75, record 0002 takes advice lines 6 to 27. Record 0003
-                    // below takes lines 28 onward, padded until the index reaches 50.
+                    // below takes lines 28 to 49, padded until the index reaches 50.
                     if (p.Count > 6)
                     {
                         strBetaling += ((char)13).ToString() + (char)10;
@@ -398,12 +398,12 @@ namespace BD01JB
                             x = p.Item(iTmp);
                             strBetaling += cs + x.InnerText.PadRight(35) + ds;
                             iTmp++;
-                        } while (!(iTmp >= p.Count));
-                        do
+                        } while (!(iTmp >= p.Count || iTmp >= 50));
+                        while (iTmp < 50)
                         {
                             strBetaling += cs + sS.PadRight(35) + ds;
                             iTmp++;
-                        } while (!(iTmp >= 50));
+                        }
                         strBetaling += cs + sS.PadRight(32) + ds;
                     }
                     break;
@@ -448,8 +448,7 @@ namespace BD01JB
         strBetaling += cs + objNode.SelectSingleNode("Kanal").InnerText.PadRight(2) + ds;
         iTmp = 0;
         p = objNode.SelectSingleNode("Advisering").SelectNodes("Tekst");
-        // Every advice line is written, and only a shortfall below four is padded. More than four
-        // lines add fields and shift the rest of the record.
+        // At most four advice lines are written, and a shortfall below four is padded.
         if (p.Count > 0)
         {
             iTmp = 0;
@@ -458,7 +457,7 @@ namespace BD01JB
                 x = p.Item(iTmp);
                 strBetaling += cs + x.InnerText.PadRight(35) + ds;
                 iTmp++;
-            } while (!(iTmp >= p.Count));
+            } while (!(iTmp >= p.Count || iTmp >= 4));
             if (p.Count < 4)
             {
                 iTmp = 0;
@@ -656,7 +655,7 @@ namespace BD01JB
                 x = p.Item(iTmp);
                 strBetaling += cs + x.InnerText.PadRight(35) + ds;
                 iTmp++;
-            } while (!(iTmp >= p.Count));
+            } while (!(iTmp >= p.Count || iTmp >= 4));
             if (p.Count < 4)
             {
                 iTmp = 0;
