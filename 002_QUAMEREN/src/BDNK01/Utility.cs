@@ -226,8 +226,8 @@ namespace BDNK01
 
         /// <summary>
         /// Prefixes a 3-digit post code with "0" ("800" becomes "0800") and joins it to the city
-        /// with one space. When the untrimmed code had extra room, trailing spaces are added: "800
-        /// " with "Aarhus" gives "0800 Aarhus ".
+        /// with one space. When the untrimmed code had extra room, trailing spaces are added:
+        /// "800   " with "Aarhus" gives "0800 Aarhus ".
         /// </summary>
         private static string TrimPostnrBy(string strPostnr, string strBy)
         {
@@ -248,7 +248,7 @@ namespace BDNK01
             }
             else
             {
-                return strPostnr + " " + strBy;
+                return strHoldPostNr + " " + strBy;
             }
         }
     }
