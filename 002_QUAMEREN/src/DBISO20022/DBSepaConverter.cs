@@ -695,9 +695,8 @@ namespace DBISO20022
               }
 
               XmlElement filePmtId = sepaXmlDoc.CreateElement("PmtId");
-              // This condition is true for any element that is present, so InstrId is always
-              // written, even when the reference is empty.
-              if (node["Afsenderreference"].InnerText != null || node["Afsenderreference"].InnerText != "")
+              // InstrId is written only when the sender reference has text.
+              if (node["Afsenderreference"].InnerText != null && node["Afsenderreference"].InnerText != "")
               {
                 filePmtId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "InstrId", node["Afsenderreference"].InnerText));
               }
@@ -1249,6 +1248,7 @@ namespace DBISO20022
         }
         catch (Exception)
         {
+          throw;
         }
       }
       return true;
