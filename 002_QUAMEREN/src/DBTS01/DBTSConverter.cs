@@ -80,6 +80,11 @@ namespace DBTS01
             {
                 if (fileLines[intReadLine] != "")
                 {
+                    for (int intField = 0; intField < strFields.Length; intField++)
+                    {
+                        strFields[intField] = "";
+                    }
+
                     intFields = ParseAccRecord(fileLines[intReadLine], ",", strFields, false);
 
                     // A new Kontoudtog block starts whenever field 3 differs from the previous
