@@ -49,8 +49,7 @@ namespace DBTSNK01
 
             string strKontonr = "";
 
-            // strFields is shared by every line, so a short line sees fields left over from the
-            // line before it.
+            // strFields is shared by every line, so it is cleared before each line is parsed.
             intLines = CommonTools.ReadFileLine(accountStatement, ref strFileSource);
             intFields = strFields.Length;
             // Only the first line is parsed here, as a format check. Its field 0 must read CMKXKSX
@@ -70,6 +69,10 @@ namespace DBTSNK01
             {
                 if (strFileSource[j] != "")
                 {
+                    for (int k = 0; k < strFields.Length; k++)
+                    {
+                        strFields[k] = "";
+                    }
                     intFields = ParseAccRecord(strFileSource[j], ",", strFields, false);
                     // A new Kontoudtog group starts whenever field 3 (the account number) differs
                     // from the line before. Rows must arrive grouped by account: if an account
@@ -128,6 +131,10 @@ namespace DBTSNK01
 
             for (int i = 0; i < intLines; i++)
             {
+                if (strFileLines[i] == "")
+                {
+                    continue;
+                }
                 // Parse is given strFileLines[i] by ref, so each line is emptied as it is read.
                 intFieldCount = Parse(ref strFileLines[i], ",", ref strFields, false);
                 CreateXMLCurrList(intFieldCount, strFields, ref resultXml);
