@@ -435,7 +435,7 @@ namespace DBTSNK01
             strBetaling = strBetaling + strComma + chrQuote;
 
             // i still holds its value after the advice block, so the check below only pads when
-            // that block was skipped or was short. Either way, the advice area ends up 41 fields
+            // that block was skipped. Either way, the advice area ends up 41 fields
             // wide.
             int i = 0;
             //Advisering
@@ -456,12 +456,12 @@ namespace DBTSNK01
                     if (Tekst.Count < 41)
                     {
                         // Fill
-                        i = 0;
+                        i = Tekst.Count;
                         do
                         {
                             strBetaling = strBetaling + strComma + chrQuote;
                             i = i + 1;
-                        } while (i < 41 - Tekst.Count);
+                        } while (i < 41);
                     }
                 }
                 else
@@ -611,12 +611,12 @@ namespace DBTSNK01
                     if (Tekst.Count < 41)
                     {
                         // Fill
-                        i = 0;
+                        i = Tekst.Count;
                         do
                         {
                             strBetaling = strBetaling + strComma + chrQuote;
                             i = i + 1;
-                        } while (i < 41 - Tekst.Count);
+                        } while (i < 41);
                     }
                 }
                 else
