@@ -115,7 +115,7 @@ namespace HB01
                         string s5 = strTxtRow[i].Substring(15, intTransCodePos - 15);
                         string sTransType = strTxtRow[i].Substring(intTransCodePos + 1, 3);
                         string sText = strTxtRow[i].Substring(intTransCodePos + 4, intBankrefPos - intTransCodePos - 4);
-                        string sOurRef = strTxtRow[i].Substring(intBankrefPos + 2);
+                        string sOurRef = intBankrefPos + 2 <= strTxtRow[i].Length ? strTxtRow[i].Substring(intBankrefPos + 2) : "";
                         string sAmountOut = "";
                         string sAmountIn = "";
                         strTranslateTag = ":61";
@@ -408,8 +408,7 @@ namespace HB01
         }
         /// <summary>
         /// Returns the index of the first "/" of the first "//" after intPos, or the string length
-        /// if there is none; a "/" as the last character makes Substring throw before the length
-        /// check is reached.
+        /// if there is none.
         /// </summary>
         private int GetBankrefPos(int intPos, string strDocument)
         {
@@ -421,12 +420,13 @@ namespace HB01
             while (!SlashSlash)
             {
                 intCounter++;
-                if ((strDocument.Substring(intCounter, 1) == "/") && (strDocument.Substring(intCounter + 1, 1) == "/"))
+                if (intCounter + 1 < strDocument.Length && (strDocument.Substring(intCounter, 1) == "/") && (strDocument.Substring(intCounter + 1, 1) == "/"))
                 {
                     SlashSlash = true;
                 }
-                if (intCounter == strDocument.Length)
+                if (intCounter >= strDocument.Length)
                 {
+                    intCounter = strDocument.Length;
                     SlashSlash = true;
                 }
             }
