@@ -815,6 +815,7 @@ using QUAMEREN;
                                 AmountAttr.SetAttribute("Ccy", payment1["Valutakode"].InnerText);
                                 AmoundEquivalence.AppendChild(AmountAttr);
                                 AmoundEquivalence.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CcyOfTrf", payment1["Modvaerdivalutakode"].InnerText));
+                                amount.RemoveChild(instAmount);
                                 amount.AppendChild(AmoundEquivalence);
                                 kredit.AppendChild(amount);
                             }
@@ -1106,6 +1107,7 @@ using QUAMEREN;
                     // one batch at the end.
                     DBConnection.ExecuteTransactionFromString(commandString);
                 } catch (Exception) {
+                    throw;
                 }
             }
             return true;
