@@ -124,7 +124,7 @@ namespace HBMT101H
                         // Searches from four characters past the transaction-code letter for a
                         // "//" pair. The text between is the entry text and the remainder after
                         // "//" is the bank reference. Without "//", the scan runs to the end of
-                        // the line and Substring throws there.
+                        // the line and the bank reference stays empty.
                         var iBankrefPos = GetBankrefPos(iTransCodePos + 4, arrFile[iLoop]);
                         // Example: ":61:2301150115D1234,56NTRF..." gives the date "230115" at
                         // index 4, the short date "0115" at index 10, "D" at index 14, and
@@ -132,7 +132,7 @@ namespace HBMT101H
                         string belob = arrFile[iLoop].Substring(15, iTransCodePos - 15);
                         string posteringstype = arrFile[iLoop].Substring(iTransCodePos + 1, 3);
                         string akontonummer = arrFile[iLoop].Substring(iTransCodePos + 4, iBankrefPos - iTransCodePos - 4);
-                        string banknummer = arrFile[iLoop].Substring(iBankrefPos + 2);
+                        string banknummer = iBankrefPos + 2 <= arrFile[iLoop].Length ? arrFile[iLoop].Substring(iBankrefPos + 2) : "";
                         string egenReferenfor = "";
                         string afsenderReferencefor = "";
                         sPrevTag = ":61";
@@ -452,8 +452,7 @@ namespace HBMT101H
 
         /// <summary>
         /// Returns the index of the first "//" at or after intPos+1. If there is none, it returns
-        /// the string length. It throws if no "//" comes before the last character, since the
-        /// second Substring runs past the end.
+        /// the string length.
         /// </summary>
         private int GetBankrefPos(int intPos, string strDocument)
         {
@@ -462,12 +461,13 @@ namespace HBMT101H
             while (!boShow)
             {
                 retValue += 1;
-                if (strDocument.Substring(retValue, 1) == "/" && strDocument.Substring(retValue + 1, 1) == "/")
+                if (retValue + 1 < strDocument.Length && strDocument.Substring(retValue, 1) == "/" && strDocument.Substring(retValue + 1, 1) == "/")
                 {
                     boShow = true;
                 }
-                if (retValue == strDocument.Length)
+                else if (retValue + 1 >= strDocument.Length)
                 {
+                    retValue = strDocument.Length;
                     boShow = true;
                 }
             }
