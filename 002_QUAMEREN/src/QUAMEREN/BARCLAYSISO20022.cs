@@ -1011,7 +1011,7 @@ namespace QUAMEREN
 
                             if (adr.HasChildNodes)
                                 trfPersonNode.AppendChild(adr);
-                            if (paymentNode["Kanal"].InnerText == "SUPP")
+                            if (paymentNode["Kanal"].InnerText == "SUPP" && id.HasChildNodes)
                                 trfPersonNode.AppendChild(id);
 
                             pTINode.AppendChild(trfPersonNode);
@@ -1040,7 +1040,8 @@ namespace QUAMEREN
                                     iDNum.AppendChild(othr);
 
                                     XmlElement shcmeNmNode = sepaXmlDoc.CreateElement("SchmeNm");
-                                    othr.AppendChild(shcmeNmNode);
+                                    if (shcmeNmNode.HasChildNodes)
+                                        othr.AppendChild(shcmeNmNode);
 
                                     dbtAccInf.AppendChild(iDNum);
 
@@ -1289,6 +1290,7 @@ namespace QUAMEREN
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
             return true;
