@@ -783,6 +783,7 @@ namespace QUAMEREN
 						catch (Exception ex)
 						{
 							CustomExceptionHandler.ExceptionHandlerDebitorAccountInformation(channel, ex, pmtInf_loopVariable);
+							throw ex;
 						}
 						#endregion DbtrAcct
 
@@ -1475,6 +1476,7 @@ namespace QUAMEREN
 				}
 				catch (Exception)
 				{
+					throw;
 				}
 
 			} // if (node.Count > 0)
