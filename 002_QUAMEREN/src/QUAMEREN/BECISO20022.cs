@@ -1221,6 +1221,7 @@ namespace QUAMEREN {
                 // batch is logged.
                 DBConnection.ExecuteTransactionFromString(strSeperator);
                 } catch (Exception) {
+                    throw;
                 }
                 #endregion
             }
