@@ -103,13 +103,17 @@ namespace QUAMEREN
                 if (!string.IsNullOrEmpty(line.SafeSubstring(37, 8)))
                 {
                     header.PostingDate = DateTime.ParseExact(line.SafeSubstring(37, 8), "yyyyMMdd", CultureInfo.InvariantCulture);
+                    foreach (BankExportData entry in header.Entries)
+                    {
+                        entry.PostingDate = header.PostingDate;
+                    }
                 }
             }
         }
         private void BGMPayment(string line)
         {
-            // Payments read the header's date, account and id at this moment, so a date arriving
-            // after the payment is not copied to it.
+            // Payments read the header's date, account and id at this moment; a date arriving
+            // after the payment is copied to it when the date record is read.
             BankExportData header = bgMax.Lines.Where(x => x.RecordSubType == RecordSubType.Header).LastOrDefault();
             if (header != null)
             {
