@@ -746,9 +746,8 @@ namespace QUAMEREN
                             }
 
                             // UltmtDbtr is written for PLUS, or for TRFD with no Kanal and Kanal2
-                            // NO, and only when Afsender1 is filled. It is appended to PmtInf
-                            // after the transaction block is created, but PmtInf receives
-                            // CdtTrfTxInf only at the end.
+                            // NO, and only when Afsender1 is filled. It is put into PmtInf ahead
+                            // of ChrgBr; PmtInf receives CdtTrfTxInf only at the end.
                             if (node["Kanal"].InnerText == "PLUS" || ((node["Kanal"].InnerText == "") && node["Kanal2"].InnerText == "NO" && paymentKind == "TRFD"))
                             {
                                 if (node["Afsender1"].InnerText != "")
@@ -772,7 +771,7 @@ namespace QUAMEREN
                                     postalAddress.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "TwnNm", node["Afsenderby"].InnerText));
                                     postalAddress.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", node["Afsenderlandekode"].InnerText));
                                     ultimateDebitor.AppendChild(postalAddress);
-                                    paymentInformation.AppendChild(ultimateDebitor);
+                                    paymentInformation.InsertBefore(ultimateDebitor, paymentInformation["ChrgBr"]);
                                 }
                             }
                         }
@@ -1233,6 +1232,7 @@ namespace QUAMEREN
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
 
