@@ -21,8 +21,8 @@ namespace QUAMEREN
         }
 
         /// <summary>
-        /// Returns true in every path. When the input holds no "Betaling" element, sepaXmlDoc is
-        /// left exactly as the caller passed it.
+        /// Returns true; a failed conversion is rethrown. When the input holds no "Betaling" element,
+        /// sepaXmlDoc is left exactly as the caller passed it.
         /// </summary>
         public Boolean ConvertPayment(XmlDocument paymentXml, ref XmlDocument sepaXmlDoc, String usedChannel, Boolean batch = false)
         {
@@ -44,8 +44,8 @@ namespace QUAMEREN
                 var root = sepaXmlDoc.CreateElement("Document");
                 root.SetAttribute("xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
                 // Sets the default namespace as a plain attribute. Elements created later with
-                // CreateElement(name) carry no namespace URI of their own, so the pain.001.001.03
-                // namespace shows up when the document is serialized to text.
+                // CreateElement(name) carry no namespace URI of their own, so the finished document
+                // is read back to put them in the pain.001.001.03 namespace.
                 root.SetAttribute("xmlns", "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03");
                 sepaXmlDoc.AppendChild(root);
 
@@ -612,6 +612,8 @@ namespace QUAMEREN
                         dbLogStartTime = "";
                     }
 
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     // All log rows are written in one call after the loop. If any payment throws,
                     // that exception is rethrown before this line is reached, so no log rows from
                     // the batch are written.
@@ -619,6 +621,7 @@ namespace QUAMEREN
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
             return true;
