@@ -25,7 +25,7 @@ namespace QUAMEREN
         {
             try
             {
-                if (!camt.DocumentElement.Name.Equals("Document"))
+                if (!camt.DocumentElement.LocalName.Equals("Document"))
                 {
                     string version = camt.DocumentElement.NamespaceURI;
                     if (string.IsNullOrEmpty(version)) throw new Exception("Namespace is blank. Unable to resolve version");
@@ -33,14 +33,14 @@ namespace QUAMEREN
                     var ele = camt.CreateElement("Document", version);
 
                     // The XML declaration, when present, is the first child and cannot be moved
-                    // into an element, so the root is taken from the second child instead.
+                    // into an element, so the root element itself is taken instead.
                     if (camt.FirstChild.NodeType != XmlNodeType.XmlDeclaration)
                     {
-                        ele.AppendChild(camt.FirstChild);
+                        ele.AppendChild(camt.DocumentElement);
                     }
                     else
                     {
-                        ele.AppendChild(camt.ChildNodes[1]);
+                        ele.AppendChild(camt.DocumentElement);
                     }
 
                     camt = new XmlDocument();
