@@ -513,6 +513,7 @@ namespace QUAMEREN
         }
         catch (Exception)
         {
+          throw;
         }
       }
       return true;
