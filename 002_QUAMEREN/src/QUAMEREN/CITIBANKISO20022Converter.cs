@@ -1191,6 +1191,7 @@ namespace QUAMEREN
 					// if any payment throws, nothing from this batch is logged.
 					DBConnection.ExecuteTransactionFromString(sqlInsert);
 				} catch (Exception exc) {
+					throw;
 				}
 			}
 
