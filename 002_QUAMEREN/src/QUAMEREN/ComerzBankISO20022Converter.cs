@@ -498,6 +498,7 @@ namespace QUAMEREN
 
                 }catch (Exception)
                 {
+                    throw;
                 }
 
             }
