@@ -421,7 +421,7 @@ namespace QUAMEREN.Common
             {
                 decimal amnt = 0;
                 XmlNode textNode = textNodes[i];
-                currNode = textNode.SelectSingleNode(".//ns:RfrfDocAmt/ns:RmtdAmt", nsm);
+                currNode = textNode.SelectSingleNode(".//ns:RfrdDocAmt/ns:RmtdAmt", nsm);
                 if (currNode != null && !string.IsNullOrEmpty(currNode.InnerText))
                 {
                     amnt = CommonTools.ConvertToInvariantCulture(currNode.InnerText);
