@@ -35,8 +35,8 @@ namespace QUAMEREN
                     // Each plug-in yields <channel>name<description>text</description></channel>.
                     // A missing Channel or Description key throws KeyNotFoundException, because ?.
                     // only covers a null value.
-                    xml += "<channel>" + objModule.Metadata["Channel"]?.ToString() + "<description>" +
-                           objModule.Metadata["Description"]?.ToString() + "</description></channel>";
+                    xml += "<channel>" + System.Security.SecurityElement.Escape(objModule.Metadata["Channel"]?.ToString()) + "<description>" +
+                           System.Security.SecurityElement.Escape(objModule.Metadata["Description"]?.ToString()) + "</description></channel>";
                 }
 
                 resultXml.LoadXml("<result>" + xml + "</result>");
