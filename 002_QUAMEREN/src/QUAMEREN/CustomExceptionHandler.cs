@@ -32,13 +32,13 @@ namespace QUAMEREN
         /// </summary>
         internal static void ExceptionInsertSatementGroupHeader(string channel, string placeOfOccurrence, Exception e, XmlNode paymentXmlRoot)
         {
-            // The indexers return null when "Betaling" or "GrpHdr" is missing, and the next
-            // indexer then throws; only the leaf element is checked for null here.
-            string paymentMethod = paymentXmlRoot["Betaling"]["Betalingsmetode"] != null && paymentXmlRoot["Betaling"]["Betalingsmetode"].InnerText != "" ? paymentXmlRoot["Betaling"]["Betalingsmetode"].InnerText.ToString() : "";
-            string channel1 = paymentXmlRoot["Betaling"]["Kanal"] != null && paymentXmlRoot["Betaling"]["Kanal"].InnerText != "" ? paymentXmlRoot["Betaling"]["Kanal"].InnerText.ToString() : "";
-            string channel2 = paymentXmlRoot["Betaling"]["Kanal2"] != null && paymentXmlRoot["Betaling"]["Kanal2"].InnerText != "" ? paymentXmlRoot["Betaling"]["Kanal2"].InnerText.ToString() : "";
-            string groupId = paymentXmlRoot["GrpHdr"]["MsgId"] != null && paymentXmlRoot["GrpHdr"]["MsgId"].InnerText != "" ? paymentXmlRoot["GrpHdr"]["MsgId"].InnerText.ToString() : "";
-            string paymentMethodCode = paymentXmlRoot["Betaling"]["Betmetodekode"] != null && paymentXmlRoot["Betaling"]["Betmetodekode"].InnerText != "" ? paymentXmlRoot["Betaling"]["Betmetodekode"].InnerText.ToString() : "";
+            // The indexers return null when "Betaling" or "GrpHdr" is missing; the null-conditional
+            // lookup then yields null, so the field falls back to an empty string.
+            string paymentMethod = paymentXmlRoot["Betaling"]?["Betalingsmetode"] != null && paymentXmlRoot["Betaling"]["Betalingsmetode"].InnerText != "" ? paymentXmlRoot["Betaling"]["Betalingsmetode"].InnerText.ToString() : "";
+            string channel1 = paymentXmlRoot["Betaling"]?["Kanal"] != null && paymentXmlRoot["Betaling"]["Kanal"].InnerText != "" ? paymentXmlRoot["Betaling"]["Kanal"].InnerText.ToString() : "";
+            string channel2 = paymentXmlRoot["Betaling"]?["Kanal2"] != null && paymentXmlRoot["Betaling"]["Kanal2"].InnerText != "" ? paymentXmlRoot["Betaling"]["Kanal2"].InnerText.ToString() : "";
+            string groupId = paymentXmlRoot["GrpHdr"]?["MsgId"] != null && paymentXmlRoot["GrpHdr"]["MsgId"].InnerText != "" ? paymentXmlRoot["GrpHdr"]["MsgId"].InnerText.ToString() : "";
+            string paymentMethodCode = paymentXmlRoot["Betaling"]?["Betmetodekode"] != null && paymentXmlRoot["Betaling"]["Betmetodekode"].InnerText != "" ? paymentXmlRoot["Betaling"]["Betmetodekode"].InnerText.ToString() : "";
             DBConnection.ExecuteErrorQueries(channel, e, paymentMethod, paymentMethodCode, placeOfOccurrence, channel1, channel2, groupId);
         }
 
