@@ -38,7 +38,8 @@ namespace QUAMEREN
                 if (string.IsNullOrEmpty(conn))
                     return;
 
-                SqlConnection con = new SqlConnection(conn);
+                using (SqlConnection con = new SqlConnection(conn))
+                {
                 con.Open();
 
                 SqlDataAdapter sda = new SqlDataAdapter();
@@ -69,6 +70,7 @@ namespace QUAMEREN
 
                 sqlComm.Dispose();
                 con.Close();
+                }
 
             }
             catch (Exception excep2)
