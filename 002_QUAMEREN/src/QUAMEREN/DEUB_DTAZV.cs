@@ -170,7 +170,7 @@ namespace QUAMEREN
                 {
                     XmlNode node2 = eleTekst[i];
                     if(node2 != null)
-                    finalText += node2.InnerText.PadLeft(35);
+                    finalText += (node2.InnerText.Length > 35 ? node2.InnerText.Substring(0, 35) : node2.InnerText).PadLeft(35);
                 }
                 // Each line is right-aligned within its own 35 characters before the joined text
                 // is padded to 140.
