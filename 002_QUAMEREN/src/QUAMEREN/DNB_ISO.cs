@@ -637,6 +637,7 @@ namespace QUAMEREN
                 }
                 catch (Exception)
                 {
+                    throw;
                     
                 }
 
