@@ -27,8 +27,8 @@ namespace QUAMEREN
 
         /// <summary>
         /// Builds a pain.001.001.03 Document from every "Betaling" element in paymentXml and hands
-        /// it back through sepaXmlDoc. The return value is always true, whether the batch was empty
-        /// or a section failed, so callers cannot use it to detect failure.
+        /// it back through sepaXmlDoc. The return value is true when the batch was empty or converted;
+        /// a failed section throws.
         /// </summary>
         public bool ConvertPayment(XmlDocument paymentXml, ref XmlDocument sepaXmlDoc, string usedChannel, bool batch = false)
         {
@@ -71,7 +71,7 @@ namespace QUAMEREN
                 //Groupheaderinformation
                 XmlElement cstmrCdtTrfInitnNode = sepaXmlDoc.CreateElement("CstmrCdtTrfInitn");
                 // The outer try covers the header, every payment and the final log write. An
-                // exception from any section ends up in the catch at the bottom, which discards
+                // exception from any section ends up in the catch at the bottom, which rethrows
                 // it.
                 try
                 {
@@ -590,13 +590,12 @@ namespace QUAMEREN
                 }
                 catch (Exception)
                 {
-                    //don't throw exception here, but continue with the rest of the method
+                    throw;
                 }
 
 
             }
-            // Reached both after success and after a swallowed exception. In the latter case,
-            // sepaXmlDoc holds whatever was built before the failure.
+            // Reached only after success or when there were no payments.
             return true;
         }
 
