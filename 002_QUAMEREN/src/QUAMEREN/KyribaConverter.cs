@@ -999,7 +999,7 @@ namespace QUAMEREN
                         PstlAdr_UltmtDbtr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrNode["Afsenderlandekode"].InnerText));
                         UltmtDbtr.AppendChild(PstlAdr_UltmtDbtr);
 
-                        PmtInf.AppendChild(UltmtDbtr);
+                        PmtInf.InsertBefore(UltmtDbtr, PmtInf["ChrgBr"]);
 
                     }
                 }
@@ -1365,7 +1365,7 @@ namespace QUAMEREN
                         strCdtrAcct.AppendChild(strId);
                         CdtTrfTxInf.AppendChild(strCdtrAcct);
                     }
-                    else if (kanal.Equals("SUPP", StringComparison.OrdinalIgnoreCase) && kanal2.Equals("NKC", StringComparison.OrdinalIgnoreCase) || kanal2.Equals("NKV", StringComparison.OrdinalIgnoreCase))
+                    else if (kanal.Equals("SUPP", StringComparison.OrdinalIgnoreCase) && (kanal2.Equals("NKC", StringComparison.OrdinalIgnoreCase) || kanal2.Equals("NKV", StringComparison.OrdinalIgnoreCase)))
                     {
                         XmlElement strCdtrAcct = sepaXmlDoc.CreateElement("CdtrAcct");
 
