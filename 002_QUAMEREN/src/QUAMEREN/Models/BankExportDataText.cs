@@ -24,10 +24,10 @@ namespace QUAMEREN.Models
         /// </param>
         public BankExportDataText (BankExportDataText original)
         {
-            // The copy keeps EntryNo and LineNo as they are. Type is not copied, so it keeps its
-            // default value.
+            // The copy keeps EntryNo, LineNo and Type as they are.
             EntryNo = original.EntryNo;
             LineNo = original.LineNo;
+            Type = original.Type;
             // The setter reads Length, so a null Text must become an empty string here to avoid a
             // throw.
             Text = original.Text ?? string.Empty;
