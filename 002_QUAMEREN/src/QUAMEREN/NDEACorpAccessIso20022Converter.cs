@@ -1471,14 +1471,14 @@ namespace QUAMEREN
                         CdtrAcct.AppendChild(Id);
                         CdtTrfTxInf.AppendChild(CdtrAcct);
                     }
-                    else if ((kanal.Equals("SUPP", StringComparison.OrdinalIgnoreCase) && kanal2.Equals("NKC", StringComparison.OrdinalIgnoreCase)) || kanal2.Equals("NKV", StringComparison.OrdinalIgnoreCase))
+                    else if (kanal.Equals("SUPP", StringComparison.OrdinalIgnoreCase) && (kanal2.Equals("NKC", StringComparison.OrdinalIgnoreCase) || kanal2.Equals("NKV", StringComparison.OrdinalIgnoreCase)))
                     {
                         XmlElement CdtrAcct = sepaXmlDoc.CreateElement("CdtrAcct");
 
                         XmlElement Id = sepaXmlDoc.CreateElement("Id");
                         XmlElement Othr = sepaXmlDoc.CreateElement("Othr");
                         XmlElement SchmeNm = sepaXmlDoc.CreateElement("Id");
-                        if (kanal == "SUPP")
+                        if (kanal.Equals("SUPP", StringComparison.OrdinalIgnoreCase))
                         {
                             Othr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", "NOTPROVIDED"));
                         }
