@@ -897,7 +897,7 @@ namespace QUAMEREN
                         UltmtDbtrAddr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "TwnNm", objCurrNode["Afsenderby"].InnerText));
                         UltmtDbtrAddr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrNode["Afsenderlandekode"].InnerText));
                         UltmtDbtr.AppendChild(UltmtDbtrAddr);
-                        PmtInf.AppendChild(UltmtDbtr);
+                        CdtTrfTxInf.AppendChild(UltmtDbtr);
                     }
                 }
                 #endregion
