@@ -385,7 +385,7 @@ namespace QUAMEREN
                 // This id is used only for the transaction log. When GrpHdr/MsgId is empty, the
                 // log gets this fixed text while the file's MsgId comes from
                 // CommonTools.GetMsgid(), so the two differ.
-                string sMessageId = rootNode["GrpHdr"]["MsgId"].InnerText != "" && rootNode["GrpHdr"]["MsgId"] != null ? rootNode["GrpHdr"]["MsgId"].InnerText : "No message id available";
+                string sMessageId = rootNode["GrpHdr"]["MsgId"] != null && rootNode["GrpHdr"]["MsgId"].InnerText != "" ? rootNode["GrpHdr"]["MsgId"].InnerText : "No message id available";
 
 
 
@@ -1269,6 +1269,7 @@ namespace QUAMEREN
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
             return true;
