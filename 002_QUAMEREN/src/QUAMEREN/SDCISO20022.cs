@@ -451,8 +451,9 @@ namespace QUAMEREN
                 XmlElement CstmrCreditTransferInit = sepaXmlDoc.CreateElement("CstmrCdtTrfInitn");
 
                 // Every exception thrown below, including those rethrown after a handler has run,
-                // ends in the empty catch at the end of this block. The log statement is then not
-                // executed, sepaXmlDoc keeps what was built so far, and the method returns true.
+                // ends in the catch at the end of this block. The log statement is then not
+                // executed, sepaXmlDoc keeps what was built so far, and the exception reaches the
+                // caller.
                 try
                 {
                 try
@@ -710,6 +711,7 @@ namespace QUAMEREN
                   catch (Exception EXP)
                   {
                     CustomExceptionHandler.ExceptionHandlerDebitorAccountInformation(usedChannel, EXP, Structure);
+                    throw EXP;
                   }
 
                   try
@@ -1300,6 +1302,7 @@ namespace QUAMEREN
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
           return true;
