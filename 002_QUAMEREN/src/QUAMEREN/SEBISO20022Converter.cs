@@ -915,11 +915,11 @@ namespace QUAMEREN
                             else
                             {
                                 // CHK, BOCR and POCR never get a creditor agent, and the other
-                                // channels get one only when a creditor bank SWIFT code is
-                                // present.
+                                // channels get one only when a creditor bank SWIFT code or
+                                // bank number is present.
                                 if (paymentType != "CHK" && recordNode["Kanal"].InnerText != "BOCR" && recordNode["Kanal"].InnerText != "POCR")
                                 {
-                                    if (recordNode["Modtagerbankswift"].InnerText != "")
+                                    if (recordNode["Modtagerbankswift"].InnerText != "" || recordNode["Modtagerbanknummer"].InnerText != "")
                                     {
                                         if (useFinSVC == false)
                                         {
@@ -1331,8 +1331,10 @@ namespace QUAMEREN
                             // line.
                             xmlRoot.AppendChild(xmlPmtInf);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            CustomExceptionHandler.ExceptionHandlerRemittanceInformation(usedChannel, ex, transaction);
+                            throw ex;
                         }
                         // One log row per payment, keyed by the timestamps taken at the start and
                         // end of that payment's work.
@@ -1349,6 +1351,7 @@ namespace QUAMEREN
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
             // Always true; success is not reported through the return value.
