@@ -662,8 +662,7 @@ namespace QUAMEREN
                     catch (Exception ex)
                     {
                         // The header failure is reported first, then rethrown. The outer catch
-                        // swallows it, so no payments are built, the log is not written, and the
-                        // method still returns true.
+                        // passes it on, so no payments are built and the log is not written.
                         CustomExceptionHandler.ExceptionHandlerGroupHeader(usedChannel, ex, paymentXml);
                         throw ex;
                     }
@@ -871,16 +870,15 @@ namespace QUAMEREN
                         try
                         {
                             XmlElement DbtrAcct = sepaXmlDoc.CreateElement("DbtrAcct");
-                            // For BANK or BOCR, the BGNR id is added first. A TRFD with an empty
-                            // Kanal2 then also adds an IBAN Id, which leaves two Id children in
-                            // DbtrAcct.
-                            if (canalCode.Equals("BANK") || canalCode.Equals("BOCR"))
+                            // For BANK or BOCR with a BGNR id, that id is used and no other Id is
+                            // added to DbtrAcct.
+                            if ((canalCode.Equals("BANK") || canalCode.Equals("BOCR")) && telCode.HasChildNodes)
                             {
                                 DbtrAcct.AppendChild(telCode);
                             }
                             // An IBAN debtor account is used in three cases: SEPA with an empty
                             // Kanal, TRFI with Kanal2 "SE", and TRFD with an empty Kanal2.
-                            if ((intPaymentMethod == "SEPA" && node["Afsenderbankiban"].InnerText != null && string.IsNullOrEmpty(canalCode)) || (intPaymentMethod == "TRFI" && canalCode2.Equals("SE")) || (intPaymentMethod.Equals("TRFD", StringComparison.OrdinalIgnoreCase) && string.IsNullOrEmpty(canalCode2)))
+                            else if ((intPaymentMethod == "SEPA" && node["Afsenderbankiban"].InnerText != null && string.IsNullOrEmpty(canalCode)) || (intPaymentMethod == "TRFI" && canalCode2.Equals("SE")) || (intPaymentMethod.Equals("TRFD", StringComparison.OrdinalIgnoreCase) && string.IsNullOrEmpty(canalCode2)))
                             {
                                 XmlElement Id = sepaXmlDoc.CreateElement("Id");
                                 Id.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "IBAN", node["Afsenderbankiban"].InnerText));
@@ -1281,17 +1279,18 @@ namespace QUAMEREN
                                 CdtTrfTxInf.AppendChild(RmtInf);
                             }
                             // The PmtInf and CstmrCdtTrfInitn are appended only at the end of this
-                            // block. If this block throws, the exception is swallowed, this
-                            // payment is missing from the file, and the loop moves on to the next
-                            // payment.
+                            // block. If this block throws, the error is reported and rethrown,
+                            // which ends the conversion.
                             PmtInf.AppendChild(CdtTrfTxInf);
                             CstmrCdtTrfInitn.AppendChild(PmtInf);
                             // Appending CstmrCdtTrfInitn again on each pass moves the same node,
                             // so Document keeps a single child.
                             document.AppendChild(CstmrCdtTrfInitn);
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            CustomExceptionHandler.ExceptionHandlerRemittanceInformation(usedChannel, ex, recordNode);
+                            throw ex;
                         }
                         if (recordNode.SelectSingleNode("Betalingsmetode").InnerText != "" && recordNode.SelectSingleNode("Betalingsmetode") != null)
                         {
@@ -1299,8 +1298,7 @@ namespace QUAMEREN
                         }
                         string paymentEndDateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
                         // Each payment adds its own log row, covering the time from its start to
-                        // the end of its processing, including payments dropped by the swallowed
-                        // exception above.
+                        // the end of its processing.
                         query = DBConnection.GenerateColumnValuesForTransactionLog(query, paymentMessageId, EnumTransactionType.Main(TransactionType.Payment), usedChannel, paymentStartDateTime, paymentEndDateTime, recordNode);
                         paymentEndDateTime = string.Empty;
                         paymentStartDateTime = string.Empty;
@@ -1310,9 +1308,10 @@ namespace QUAMEREN
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
-            // Return always true because error file is generated if any exception occurs
+            // Returns true when every payment converted; an exception reaches the caller.
             return true;
         }
 
