@@ -1470,13 +1470,14 @@ namespace QUAMEREN
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
 
             }
             #endregion
 
-            // This is reached even after a conversion error, because the outer catch absorbs it.
-            // The caller always receives true.
+            // This is reached only when conversion succeeds or there are no payments. A conversion
+            // error is passed on to the caller.
             return true;
         }
 
