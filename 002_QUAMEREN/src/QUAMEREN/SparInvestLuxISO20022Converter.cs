@@ -20,8 +20,8 @@ namespace QUAMEREN
         }
 
         /// <summary>
-        /// This builds one pain.001.001.03 document from a payment order. It always returns true,
-        /// so failures are reported only through the exception handlers.
+        /// This builds one pain.001.001.03 document from a payment order. It returns true, or
+        /// passes a failure in building the document or writing the log on to the caller.
         /// </summary>
         public bool ConvertPayment(XmlDocument paymentXml, ref XmlDocument sepaXmlDoc, string usedChannel, bool batch = false)
         {
@@ -53,10 +53,8 @@ namespace QUAMEREN
                 // and this line throws before the try blocks, so the exception reaches the caller.
                 string groupHeaderMessageId = (doc["GrpHdr"]["MsgId"] != null && doc["GrpHdr"]["MsgId"].InnerText != "") ? doc["GrpHdr"]["MsgId"].InnerText : "No message id available";
                 XmlElement cstmrCdtTrfInitn = sepaXmlDoc.CreateElement("CstmrCdtTrfInitn");
-                // Any exception from the header or from any payment ends up in the empty catch at
-                // the bottom, so the method still returns true. sepaXmlDoc is then left partly
-                // built, and callers cannot tell a failed conversion from a good one by the return
-                // value.
+                // Any exception from the header or from any payment ends up in the catch at the
+                // bottom, which rethrows it. sepaXmlDoc is then left partly built.
                 try
                 {
                     try
@@ -122,8 +120,7 @@ namespace QUAMEREN
                     foreach (XmlNode xmlNode in paymentList)
                     {
                         // Every Betaling must have a Betalingsmetode child, or this throws outside
-                        // any per-section handler. That failure is only swallowed by the outer
-                        // catch.
+                        // any per-section handler, straight to the outer catch.
                         string betalingsmetode = xmlNode.SelectSingleNode("Betalingsmetode").InnerText;
 
                         node = xmlNode;
@@ -590,11 +587,12 @@ namespace QUAMEREN
                     }
                     // The log rows for the header and every payment are only sent to the database
                     // here, after all payments were built. If any payment fails, the catch below
-                    // swallows the exception and nothing is logged, not even the header.
+                    // rethrows and nothing is logged, not even the header.
                     DBConnection.ExecuteTransactionFromString(sqlQuery);
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
 
