@@ -38,7 +38,8 @@ namespace QUAMEREN
             catch (Exception e)
             {
                 // if any errors, records the errors, and return false.
-                resultXml.LoadXml("<error>" + e.Message + "</error>");
+                resultXml.LoadXml("<error/>");
+                resultXml.DocumentElement.InnerText = e.Message;
 
                 return false;
             }
