@@ -62,10 +62,9 @@ namespace QUAMEREN
                 // can therefore differ.
                 string message_id = (objCurrNode["GrpHdr"]["MsgId"] != null && objCurrNode["GrpHdr"]["MsgId"].InnerText != "") ? objCurrNode["GrpHdr"]["MsgId"].InnerText : "No message id available";
                 XmlElement CstmrCdtTrfInitn = sepaXmlDoc.CreateElement("CstmrCdtTrfInitn");
-                // The outer catch is empty. A failure in any payment, after its section handler
-                // has run and rethrown, ends processing of the remaining payments. The method
-                // still returns true, and the document may hold only the payments built before the
-                // failure.
+                // The outer catch rethrows. A failure in any payment, after its section handler
+                // has run and rethrown, ends processing of the remaining payments and reaches the
+                // caller, and the document may hold only the payments built before the failure.
                 try
                 {
                     try
@@ -216,6 +215,7 @@ namespace QUAMEREN
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
 
@@ -952,7 +952,7 @@ namespace QUAMEREN
                         }
                         else
                         {
-                            CdtrRefInfTypeEle.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ref", objCurrNode["Debitoridentifikation"].InnerText)); //Debitoridentifikation - the betalings ID
+                            strdCdtrRefInfEle.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ref", objCurrNode["Debitoridentifikation"].InnerText)); //Debitoridentifikation - the betalings ID
                         }
 
                         if (RemittanceInformationEle.HasChildNodes)
