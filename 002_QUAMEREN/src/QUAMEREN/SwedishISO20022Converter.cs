@@ -27,8 +27,8 @@ namespace QUAMEREN
         }
 
         /// <summary>
-        /// Builds a pain.001.001.03 document from every "Betaling" element in paymentXml. It always
-        /// returns true. sepaXmlDoc is replaced only when at least one payment exists; with no
+        /// Builds a pain.001.001.03 document from every "Betaling" element in paymentXml. It returns
+        /// true when it completes; conversion or logging errors are rethrown. sepaXmlDoc is replaced only when at least one payment exists; with no
         /// payments, whatever the caller passed in is left as it was.
         /// </summary>
         public bool ConvertPayment(XmlDocument paymentXml, ref XmlDocument sepaXmlDoc, string usedChannel, bool batch = false)
@@ -687,6 +687,7 @@ namespace QUAMEREN
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
             return true;
