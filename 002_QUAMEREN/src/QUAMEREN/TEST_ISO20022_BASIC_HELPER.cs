@@ -105,10 +105,11 @@ namespace QUAMEREN
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
-            // Returns true even when no Betaling elements exist or a build step threw, so callers
-            // cannot tell from the result whether output was produced.
+            // Returns true even when no Betaling elements exist, so callers cannot tell from the
+            // result whether output was produced.
             return true;
         }
 
