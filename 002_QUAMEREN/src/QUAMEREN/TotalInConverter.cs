@@ -265,9 +265,9 @@ namespace QUAMEREN
             var tiLine = totalIn.Lines.LastOrDefault().Entries.LastOrDefault();
             if (tiLine != null)
             {
-                if (!string.IsNullOrEmpty(line.SafeSubstring(38, 15)))
+                if (!string.IsNullOrEmpty(line.SafeSubstring(37, 15)))
                 {
-                    tiLine.TransferredAmount = Convert.ToDecimal(CommonTools.GetAmountFixedLength(line.SafeSubstring(38, 15)));
+                    tiLine.TransferredAmount = Convert.ToDecimal(CommonTools.GetAmountFixedLength(line.SafeSubstring(37, 15)));
                     // Positive amounts become negative hundredths: 5000 gives -50.00. Zero or
                     // negative values are only divided, so a negative input keeps its sign.
                     if (tiLine.TransferredAmount > 0)
