@@ -144,8 +144,9 @@ namespace QUAMEREN
                 }
                 // Replaces the caller's document through the ref parameter, not the one passed in.
                 XMLResponseDoc = new XmlDocument();
-                // A message containing "<" or "&" makes this LoadXml throw out of the catch block.
-                XMLResponseDoc.LoadXml("<result><error>" + errorMessage + "</error></result>");
+                // The message is set as element text so markup characters are escaped.
+                XMLResponseDoc.LoadXml("<result><error></error></result>");
+                XMLResponseDoc.DocumentElement.FirstChild.InnerText = errorMessage;
                 return 9999;
             }
         }
