@@ -91,7 +91,7 @@ namespace SDC01 {
 					objNode.AppendChild(objNewNode);
 
 					objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Valutakode", strNamespace);
-					objNewNode.InnerText = strLine.Substring(65, 3);
+					objNewNode.InnerText = strLine.Substring(66, 3);
 					objNode.AppendChild(objNewNode);
 
 					objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Valutakurs", strNamespace);
@@ -134,8 +134,7 @@ namespace SDC01 {
 					objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Saldo", strNamespace);
 					// Saldo uses the same layout as Belob but shifted 16 characters, with the
 					// integer at 50-61, one digit at 62, decimals at 63-64 and the sign at 65.
-					// Position 65 is also the first character of Valutakode, which is read as
-					// 65-67 above.
+					// Valutakode follows the sign and is read as 66-68 above.
 					strBelob = strLine.Substring(50, 12).TrimStart('0') + strLine.Substring(62, 1) + "," + strLine.Substring(63, 2);
 					if (strLine.Substring(65, 1) == "-") {
 						objNewNode.InnerText = "-" + strBelob;
