@@ -321,9 +321,9 @@ namespace SE_BNKGUtility
         }
 
         /// <summary>
-        /// Euro variant: only Kanal 1 and 2 are handled, and there is no credit-memo sign handling.
-        /// A hyphenated amount is stripped by CreatePaymentAssignment before the sum is taken, so
-        /// it is added as positive.
+        /// Euro variant: only Kanal 1 and 2 are handled. A hyphenated amount is stripped by
+        /// CreatePaymentAssignment before the sum is taken, so the sign is taken from isCreditMemo
+        /// and it is subtracted, as in the domestic variant.
         /// </summary>
         internal static void DomesticEUROPayments(ref StringBuilder sb, XmlNodeList domesticList)
         {
@@ -356,12 +356,12 @@ namespace SE_BNKGUtility
                     case "1":
                         CreatePaymentAssignment(objNode, ref sb);
                         CreateInformationRecord(objNode, ref sb);
-                        sumAmount += decimal.Parse(CommonTools.GetAmountFixedLength(objNode.SelectSingleNode("Belob").InnerText));
+                        sumAmount += decimal.Parse(CommonTools.GetAmountFixedLength(objNode.SelectSingleNode("Belob").InnerText)) * (isCreditMemo ? -1 : 1);
                         break;
                     case "2":
                         CreateAccountNoRecord(objNode, ref sb);
                         CreatePaymentAssignment(objNode, ref sb);
-                        sumAmount += decimal.Parse(CommonTools.GetAmountFixedLength(objNode.SelectSingleNode("Belob").InnerText));
+                        sumAmount += decimal.Parse(CommonTools.GetAmountFixedLength(objNode.SelectSingleNode("Belob").InnerText)) * (isCreditMemo ? -1 : 1);
                         break;
                 }
             }
