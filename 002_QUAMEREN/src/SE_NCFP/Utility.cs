@@ -501,7 +501,7 @@ namespace SE_NCFP
             strFlatFile += "MT00".PadRight(4);
             strFlatFile = strFlatFile.PadRight(29);
             strFlatFile += noOfRecords.PadLeft(7, '0');
-            strFlatFile += (Convert.ToInt32(totalAmount * 100)).ToString().PadLeft(15, '0');
+            strFlatFile += (Convert.ToInt64(totalAmount * 100)).ToString().PadLeft(15, '0');
             strFlatFile = strFlatFile.PadRight(80);
             sb.AppendLine(strFlatFile);
         }
