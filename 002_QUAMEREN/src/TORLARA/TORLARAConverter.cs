@@ -188,7 +188,7 @@ namespace TORLARA
                         strPosteringsTekst = arrLine[i].Substring(intTransCodePos + 4, intBankRefPos - (intTransCodePos + 4));
                         // Skips the "//" that GetBankrefPos stops on. If no "//" was found, this
                         // yields an empty string.
-                        strBankRef = arrLine[i].Substring(intBankRefPos + 2);
+                        strBankRef = intBankRefPos < arrLine[i].Length ? arrLine[i].Substring(intBankRefPos + 2) : "";
 
                         InitAccXMLTags(ref strXMLTags);
                         rootNode = resultXml.DocumentElement;
@@ -572,9 +572,8 @@ namespace TORLARA
         #region Various methods
 
         /// <summary>
-        /// Scans forward from intPos + 1 for "//". If it is absent, the loop indexes one past the
-        /// end and Substring throws before the length check can stop it. Returns the index of the
-        /// first slash.
+        /// Scans forward from intPos + 1 for "//". If it is absent, the line length is returned.
+        /// Otherwise returns the index of the first slash.
         /// </summary>
         private int GetBankrefPos(int intPos, string strDocument)
         {
@@ -587,13 +586,14 @@ namespace TORLARA
             {
                 intCounter++;
 
-                if (strDocument.Substring(intCounter, 1) == "/" && strDocument.Substring(intCounter + 1, 1) == "/")
+                if (intCounter + 1 < strDocument.Length && strDocument.Substring(intCounter, 1) == "/" && strDocument.Substring(intCounter + 1, 1) == "/")
                 {
                     blnFound = true;
                 }
 
-                if (intCounter == strDocument.Length)
+                if (intCounter + 1 >= strDocument.Length)
                 {
+                    intCounter = strDocument.Length;
                     blnFound = true;
                 }
             }
