@@ -204,6 +204,10 @@ namespace UNITEL02 {
             return count;
         }
 
+        private static string AccField(string[] strFields, int intIndex) {
+            return intIndex < strFields.Length ? strFields[intIndex] : "";
+        }
+
         /// <summary>
         /// Appends one Postering under the current Kontoudtog node and maps fixed CSV positions to
         /// the element names set up by InitAccXMLTags. Amounts have "." turned into "," and "+"
@@ -275,58 +279,58 @@ namespace UNITEL02 {
             objPosteringNode.InnerText = strFields[35].Replace(".", ",").Replace("+", "");
             objNode.AppendChild(objPosteringNode);
 
-            // Records with more than 38 fields are read up to index 51 without a further length
-            // check, so a record with 39 to 51 fields throws IndexOutOfRangeException. Shorter
-            // records take the else branch, which writes the same elements with empty text so that
+            // Records with more than 38 fields are read up to index 51, and any of fields 40 to 51
+            // that a record lacks is written with empty text. Records with 38 fields or fewer
+            // take the else branch, which writes the same elements with empty text so that
             // every Postering has the same child layout.
             if (intFields > 38) {
 
                 objPosteringNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[12], tag);
-                objPosteringNode.InnerText = strFields[40].Replace(".", ",").Replace("+", "");
+                objPosteringNode.InnerText = AccField(strFields, 40).Replace(".", ",").Replace("+", "");
                 objNode.AppendChild(objPosteringNode);
 
                 objPosteringNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[13], tag);
-                objPosteringNode.InnerText = strFields[41].Replace(".", ",").Replace("+", "");
+                objPosteringNode.InnerText = AccField(strFields, 41).Replace(".", ",").Replace("+", "");
                 objNode.AppendChild(objPosteringNode);
 
                 objPosteringNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[14], tag);
-                objPosteringNode.InnerText = strFields[42].Replace(".", ",").Replace("+", "");
+                objPosteringNode.InnerText = AccField(strFields, 42).Replace(".", ",").Replace("+", "");
                 objNode.AppendChild(objPosteringNode);
 
                 objPosteringNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[15], tag);
-                objPosteringNode.InnerText = strFields[43].Replace(".", ",").Replace("+", "");
+                objPosteringNode.InnerText = AccField(strFields, 43).Replace(".", ",").Replace("+", "");
                 objNode.AppendChild(objPosteringNode);
 
                 objPosteringNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[16], tag);
-                objPosteringNode.InnerText = strFields[44].Replace(".", ",").Replace("+", "");
+                objPosteringNode.InnerText = AccField(strFields, 44).Replace(".", ",").Replace("+", "");
                 objNode.AppendChild(objPosteringNode);
 
                 objPosteringNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[17], tag);
-                objPosteringNode.InnerText = strFields[45].Replace(".", ",").Replace("+", "");
+                objPosteringNode.InnerText = AccField(strFields, 45).Replace(".", ",").Replace("+", "");
                 objNode.AppendChild(objPosteringNode);
 
                 objPosteringNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[18], tag);
-                objPosteringNode.InnerText = strFields[46].Replace(".", ",").Replace("+", "");
+                objPosteringNode.InnerText = AccField(strFields, 46).Replace(".", ",").Replace("+", "");
                 objNode.AppendChild(objPosteringNode);
 
                 objPosteringNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[19], tag);
-                objPosteringNode.InnerText = strFields[47].Replace(".", ",").Replace("+", "");
+                objPosteringNode.InnerText = AccField(strFields, 47).Replace(".", ",").Replace("+", "");
                 objNode.AppendChild(objPosteringNode);
 
                 objPosteringNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[20], tag);
-                objPosteringNode.InnerText = strFields[48].Replace(".", ",").Replace("+", "");
+                objPosteringNode.InnerText = AccField(strFields, 48).Replace(".", ",").Replace("+", "");
                 objNode.AppendChild(objPosteringNode);
 
                 objPosteringNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[21], tag);
-                objPosteringNode.InnerText = strFields[49].Replace(".", ",").Replace("+", "");
+                objPosteringNode.InnerText = AccField(strFields, 49).Replace(".", ",").Replace("+", "");
                 objNode.AppendChild(objPosteringNode);
 
                 objPosteringNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[22], tag);
-                objPosteringNode.InnerText = strFields[50].Replace(".", ",").Replace("+", "");
+                objPosteringNode.InnerText = AccField(strFields, 50).Replace(".", ",").Replace("+", "");
                 objNode.AppendChild(objPosteringNode);
 
                 objPosteringNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[23], tag);
-                objPosteringNode.InnerText = strFields[51].Replace(".", ",").Replace("+", "");
+                objPosteringNode.InnerText = AccField(strFields, 51).Replace(".", ",").Replace("+", "");
                 objNode.AppendChild(objPosteringNode);
 
                 objPosteringNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[24], tag);
@@ -394,6 +398,7 @@ namespace UNITEL02 {
                         objPosteringNode.InnerText = strFields[i];
                         objNode.AppendChild(objPosteringNode);
                     }
+                    objPosteringNode = objNode;
                 }
 
 
