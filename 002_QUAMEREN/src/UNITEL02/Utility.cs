@@ -850,7 +850,7 @@ namespace UNITEL02 {
 					if ((objAdvisering.Count > 0))
 					{
 						// Adviseringsfritekst
-						for (Index = 0; Index <= objAdvisering.Count - 1; Index++)
+						for (Index = 0; Index <= Math.Min(objAdvisering.Count, 4) - 1; Index++)
 						{
 							objTekst = objAdvisering.Item(Index);
 							strBetaling = strBetaling + strQuote + objTekst.InnerText + strBlank;
