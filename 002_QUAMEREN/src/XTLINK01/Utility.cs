@@ -211,12 +211,12 @@ namespace XTLINK01
             {
                 // One extra field per text line, so the record length varies with the number of
                 // lines. Each line is padded with spaces to exactly 35 characters, e.g. a
-                // 10-character text gets 25 spaces. A text longer than 35 characters makes the
-                // PadRight width negative, and PadRight then throws ArgumentOutOfRangeException.
+                // 10-character text gets 25 spaces. A text longer than 35 characters gets no
+                // padding and is sent as it is.
                 for (int i = 0; (i < xl_nodes.Count); i++)
                 {
                     objXlNode = xl_nodes.Item(i);
-                    strBetaling = strBetaling + strDelim + objXlNode.InnerText + strAdviceText.PadRight((35 - objXlNode.InnerText.Length), ' ') + strT;
+                    strBetaling = strBetaling + strDelim + objXlNode.InnerText + strAdviceText.PadRight(Math.Max(0, 35 - objXlNode.InnerText.Length), ' ') + strT;
                 }
             }
             // These three fields always close the record, after any variable-length text lines.
@@ -475,11 +475,11 @@ namespace XTLINK01
              if (xl_nodes.Count > 0)
             {
                 // Each line is padded to 35 characters, as in CreateCheckTransfer. A line longer
-                // than 35 characters makes PadRight throw.
+                // than 35 characters gets no padding.
                 for (int i = 0; (i < xl_nodes.Count); i++)
                 {
                     objXlNode = xl_nodes.Item(i);
-                    strBetaling = strBetaling + strDelim + objXlNode.InnerText + strAdviceText.PadRight((35 - objXlNode.InnerText.Length), ' ') + strT;
+                    strBetaling = strBetaling + strDelim + objXlNode.InnerText + strAdviceText.PadRight(Math.Max(0, 35 - objXlNode.InnerText.Length), ' ') + strT;
                 }
             }
             strBetaling = strBetaling + strDelim + objNode.SelectSingleNode("Testindikator").InnerText + strT;
@@ -685,11 +685,11 @@ namespace XTLINK01
             XmlNode objXlNode;
             if (xl_nodes.Count > 0)
             {
-                // The same 35-character padding rule applies. Over-long lines make PadRight throw.
+                // The same 35-character padding rule applies. Over-long lines get no padding.
                 for (int i = 0; (i < xl_nodes.Count); i++)
                 {
                     objXlNode = xl_nodes.Item(i);
-                    strBetaling = strBetaling + strDelim + objXlNode.InnerText + strAdviceText.PadRight((35 - objXlNode.InnerText.Length), ' ') + strT;
+                    strBetaling = strBetaling + strDelim + objXlNode.InnerText + strAdviceText.PadRight(Math.Max(0, 35 - objXlNode.InnerText.Length), ' ') + strT;
                 }
             }
             strBetaling = strBetaling + strDelim + objNode.SelectSingleNode("Testindikator").InnerText + strT;
