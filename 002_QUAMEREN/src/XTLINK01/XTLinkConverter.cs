@@ -959,11 +959,11 @@ namespace XTLINK01
 
             if (xmlNodeList.Count>0)
             {
-                // A fresh <result> root is only created when the caller passed an empty document.
+                // A fresh <result> root with a function element is only created when the caller passed an empty document.
                 if (resultXml.DocumentElement == null)
                 {
                     resultXml.CreateXmlDeclaration("1.0", "UTF-8", "");
-                    resultXml.LoadXml("<result></result>");
+                    resultXml.LoadXml("<result><function></function></result>");
                 }
 
                 // The body is placed under a function element beneath the root, which the caller
