@@ -158,6 +158,8 @@ namespace Dalrodex.DB.WS
                 DateTime dt = DateTime.Parse(xmlDocSettings.SelectSingleNode("//bankcertupdate").InnerText);
                 CleanLogs();
                 GetBankCertificates(customerId);
+                bankencr = GetCertificateSn(xmlDocSettings.SelectSingleNode("//bankencr").InnerText);
+                banksign = GetCertificateSn(xmlDocSettings.SelectSingleNode("//banksign").InnerText);
                 // certRecieved becomes true only when the fetch produced a different earliest
                 // expiry, so an unchanged bank set does not force a renewal.
                 if (dt != DateTime.Parse(xmlDocSettings.SelectSingleNode("//bankcertupdate").InnerText))
