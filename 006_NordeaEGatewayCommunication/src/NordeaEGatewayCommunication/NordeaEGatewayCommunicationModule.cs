@@ -717,7 +717,7 @@ namespace NordeaEGatewayCommunication
                     {
                         XmlDocument returnDoc = new XmlDocument();
                         XmlNode contentNode = appResponseDoc.SelectSingleNode("//c2b:Content", nsmgr);
-                        string decodedContent = Encoding.Default.GetString(Convert.FromBase64String(contentNode.InnerText));
+                        string decodedContent = Encoding.UTF8.GetString(Convert.FromBase64String(contentNode.InnerText));
                         string[] contentListTemp = decodedContent.Split(new string[] { "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" }, StringSplitOptions.RemoveEmptyEntries);
 
                         XmlElement filesElement = returnDoc.CreateElement("Files");
@@ -822,7 +822,7 @@ namespace NordeaEGatewayCommunication
                     if (responseCode.InnerText.Equals("00", StringComparison.OrdinalIgnoreCase))
                     {
                         XmlNode contentNode = appResponseDoc.SelectSingleNode("//c2b:Content", nsmgr);
-                        string decodedContent = Encoding.Default.GetString(Convert.FromBase64String(contentNode.InnerText));
+                        string decodedContent = Encoding.UTF8.GetString(Convert.FromBase64String(contentNode.InnerText));
                         string[] contentListTemp = decodedContent.Split(new string[] { "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" }, StringSplitOptions.RemoveEmptyEntries);
 
                         XmlDocument xmlResponse = new XmlDocument();
