@@ -661,7 +661,7 @@ namespace NordeaCorporateAccessCommunication
                     if (applicationResponseCode.InnerText.Equals("00", StringComparison.OrdinalIgnoreCase)) {
                         XmlDocument returnFiles = new XmlDocument();
                         XmlNode fileNode = downloadFileResponseXml.SelectSingleNode("//c2b:Content", nsManager);
-                        string[] contents = System.Text.Encoding.Default.GetString(System.Convert.FromBase64String(fileNode.InnerText)).Split(new string[] { "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] contents = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(fileNode.InnerText)).Split(new string[] { "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" }, StringSplitOptions.RemoveEmptyEntries);
                         XmlElement root = returnFiles.CreateElement("Files");
                         foreach (var content in contents) {
                             XmlElement file = returnFiles.CreateElement("File");
@@ -746,7 +746,7 @@ namespace NordeaCorporateAccessCommunication
                     XmlNode applicationResponseText = downloadFileResponseXml.SelectSingleNode("//c2b:ResponseText", nsManager);
                     if (applicationResponseCode.InnerText.Equals("00", StringComparison.OrdinalIgnoreCase)) {
                         XmlNode fileNode = downloadFileResponseXml.SelectSingleNode("//c2b:Content", nsManager);
-                        string[] contents = System.Text.Encoding.Default.GetString(System.Convert.FromBase64String(fileNode.InnerText)).Split(new string[] { "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] contents = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(fileNode.InnerText)).Split(new string[] { "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" }, StringSplitOptions.RemoveEmptyEntries);
                         XmlDocument returnFiles = new XmlDocument();
 
                         XmlElement filesNodeRoot = returnFiles.CreateElement("Files");
