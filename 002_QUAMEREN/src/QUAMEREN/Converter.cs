@@ -44,7 +44,8 @@ namespace QUAMEREN
             }
             catch (Exception ex)
             {
-                resultXml.LoadXml("<error>" + ex.Message + "</error>");
+                resultXml.LoadXml("<error/>");
+                resultXml.DocumentElement.InnerText = ex.Message;
                 return false;
             }
         }
@@ -71,7 +72,8 @@ namespace QUAMEREN
             }
             catch(Exception ex)
             {
-                resultXml.LoadXml("<error>" + ex.Message + "</error>");
+                resultXml.LoadXml("<error/>");
+                resultXml.DocumentElement.InnerText = ex.Message;
                 return false;
             }
         }
@@ -95,7 +97,8 @@ namespace QUAMEREN
             }
             catch (Exception ex)
             {
-                resultXml.LoadXml("<error>" + ex.Message + "</error>");
+                resultXml.LoadXml("<error/>");
+                resultXml.DocumentElement.InnerText = ex.Message;
                 return false;
             }
         }
@@ -117,7 +120,8 @@ namespace QUAMEREN
             }
             catch(Exception ex)
             {
-                resultXml.LoadXml("<error>" + ex.Message + "</error>");
+                resultXml.LoadXml("<error/>");
+                resultXml.DocumentElement.InnerText = ex.Message;
                 return false;
             }
         }
@@ -138,7 +142,8 @@ namespace QUAMEREN
             }
             catch(Exception ex)
             {
-                resultXml.LoadXml("<error>" + ex.Message + "</error>");
+                resultXml.LoadXml("<error/>");
+                resultXml.DocumentElement.InnerText = ex.Message;
                 return false;
             }
         }
@@ -160,7 +165,8 @@ namespace QUAMEREN
             catch(Exception ex)
             {
                 // Errors go to errorTxt, so xmlOut holds no error document on failure.
-                errorTxt.LoadXml("<error>" + ex.Message + "</error>");
+                errorTxt.LoadXml("<error/>");
+                errorTxt.DocumentElement.InnerText = ex.Message;
                 return false;
             }
         }
@@ -182,7 +188,8 @@ namespace QUAMEREN
             }
             catch(Exception ex)
             {
-                result.LoadXml("<error>" + ex.Message + "</error>");
+                result.LoadXml("<error/>");
+                result.DocumentElement.InnerText = ex.Message;
                 return false;
             }
         }
