@@ -45,7 +45,8 @@ namespace QUAMEREN
             catch (Exception e)
             {
                 // if any errors, records the errors, and return false.
-                resultXml.LoadXml("<error>" + e.Message + "</error>");
+                resultXml.LoadXml("<error/>");
+                resultXml.DocumentElement.InnerText = e.Message;
                 return false;
             }
         }
@@ -66,7 +67,8 @@ namespace QUAMEREN
             catch (Exception e)
             {
                 // if any errors, records the errors, and return false.
-                resultXml.LoadXml("<error>" + e.Message + "</error>");
+                resultXml.LoadXml("<error/>");
+                resultXml.DocumentElement.InnerText = e.Message;
                 return false;
             }
         }
@@ -87,7 +89,8 @@ namespace QUAMEREN
             catch (Exception e)
             {
                 // if any errors, records the errors, and return false.
-                result.LoadXml("<error>" + e.Message + "</error>");
+                result.LoadXml("<error/>");
+                result.DocumentElement.InnerText = e.Message;
                 return false;
             }
         }
