@@ -85,6 +85,16 @@ namespace Tests.QUAMEREN
         }
 
         [Fact]
+        public void ConvertCAMTFiftyTwoWrapsABareReportThatFollowsAComment()
+        {
+            XmlDocument bare = new XmlDocument();
+            bare.LoadXml("<!-- report -->" + Load("camt052_v03.xml").DocumentElement.FirstChild.OuterXml);
+            XmlDocument result = new XmlDocument();
+            Assert.True(new global::QUAMEREN.CAMTFiftyTwoConverter().ConvertCAMTFiftyTwo(bare, ref result));
+            Assert.Equal(5, result.SelectNodes("/CAMT52/Entry/Entries/ChildEntry").Count);
+        }
+
+        [Fact]
         public void ConvertCamtFiftyThreeNumbersEveryEntryByItsNtryRef()
         {
             XmlDocument result = new XmlDocument();
@@ -158,6 +168,20 @@ namespace Tests.QUAMEREN
             Assert.Equal(root, result.DocumentElement.Name);
             Assert.Equal(amounts.Select(a => decimal.Parse(a, CultureInfo.InvariantCulture)), Texts(result, "//ChildEntry/Amount").Select(a => decimal.Parse(a, CultureInfo.InvariantCulture)));
             Assert.Equal("FIKGIK", result.SelectSingleNode("//Entry/Record_Type").InnerText);
+        }
+
+        [Fact]
+        public void FixedLengthFormatConverterDatesBGMaxPaymentsByTheirDepositAndReadsTotalInForeignAmounts()
+        {
+            global::QUAMEREN.FixedLengthFormatConverter converter = new global::QUAMEREN.FixedLengthFormatConverter();
+            // In BGMax the deposit record with the date follows the payments of its section.
+            Assert.Equal(new[] { "2024-03-05", "2024-03-05" }, Texts(converter.Convert(File.ReadAllText(Data("bgmax.txt"))), "//ChildEntry/Posting_Date"));
+
+            // TotalIn record 70: the transferred amount at 37 and its currency at 52.
+            string totalIn = File.ReadAllText(Data("totalin.txt")).Replace("40Payment", "70" + new string(' ', 35) + "000000000005000EUR\n40Payment");
+            XmlNode foreign = converter.Convert(totalIn).SelectSingleNode("//ChildEntry");
+            Assert.Equal(-50m, decimal.Parse(foreign.SelectSingleNode("Transferred_Amount").InnerText, CultureInfo.InvariantCulture));
+            Assert.Equal("EUR", foreign.SelectSingleNode("Trans._Amt._Curr._Code").InnerText);
         }
 
         [Fact]
