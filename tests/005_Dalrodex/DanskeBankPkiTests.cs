@@ -175,6 +175,19 @@ namespace Tests.Dalrodex
         }
 
         [Fact]
+        public void InitRenewsWithTheBankCertificatesTheBankJustReturned()
+        {
+            XmlDocument certXml = Enroll("I5");
+            string bankEncr = Serial(certXml, "bankencr");
+            // The settings name an outdated bank encryption certificate (another one in the store)
+            // when the bank set is due; the renewal must be encrypted to the one the bank returns.
+            certXml.SelectSingleNode("/settings/bankencr").InnerText = Serial(certXml, "custencr");
+            certXml.SelectSingleNode("/settings/bankcertupdate").InnerText = DateTime.Now.AddDays(30).ToShortDateString();
+            Assert.True(Init(ref certXml, "I5"));
+            Assert.Equal(bankEncr, Serial(certXml, "bankencr"));
+        }
+
+        [Fact]
         public void RenewalSignedWithAnotherCertificateIsRefused()
         {
             XmlDocument certXml = Enroll("I4", 60);
