@@ -236,15 +236,13 @@ namespace BD01
                         objXmlNode = xNodeList.Item(intCount);
                         strBetaling = strBetaling + strSep + objXmlNode.InnerText.PadRight(35) + str34;
                         intCount++;
-                    } while (!(intCount >= xNodeList.Count));
-                    // Blank slots are added until intCount reaches 53. Because this is a do-while,
-                    // at least one blank slot is always written, even when intCount is already
-                    // past 53.
-                    do
+                    } while (!(intCount >= xNodeList.Count || intCount >= 53));
+                    // Blank slots are added until intCount reaches 53.
+                    while (!(intCount >= 53))
                     {
                         strBetaling = strBetaling + strSep + strEmpty.PadRight(35) + str34;
                         intCount++;
-                    } while (!(intCount >= 53));
+                    }
                     strBetaling = strBetaling + strSep + strEmpty.PadRight(32) + str34;
                 }
             }
@@ -596,16 +594,14 @@ namespace BD01
                             objXmlNode = xNodeList.Item(intCount);
                             strBetaling = strBetaling + strSep + objXmlNode.InnerText.PadRight(35) + str34;
                             intCount++;
-                        } while (!(intCount >= xNodeList.Count));
+                        } while (!(intCount >= xNodeList.Count || intCount >= 28));
                         // Pads until intCount reaches 28. For example, 10 texts give 4 written and
-                        // 18 blank slots, 22 in total. Because this is a do-while, at least one
-                        // blank slot is always added, so with more than 28 texts the line gets
-                        // more fields.
-                        do
+                        // 18 blank slots, 22 in total.
+                        while (!(intCount >= 28))
                         {
                             strBetaling = strBetaling + strSep + strEmpty.PadRight(35) + str34;
                             intCount++;
-                        } while (!(intCount >= 28));
+                        }
                         strBetaling = strBetaling + strSep + strEmpty.PadRight(32) + str34;
                     }
                     break;
@@ -671,12 +667,12 @@ namespace BD01
                             objXmlNode = xNodeList.Item(intCount);
                             strBetaling = strBetaling + strSep + objXmlNode.InnerText.PadRight(35) + str34;
                             intCount++;
-                        } while (!(intCount >= xNodeList.Count));
-                        do
+                        } while (!(intCount >= xNodeList.Count || intCount >= 50));
+                        while (!(intCount >= 50))
                         {
                             strBetaling = strBetaling + strSep + strEmpty.PadRight(35) + str34;
                             intCount++;
-                        } while (!(intCount >= 50));
+                        }
                         strBetaling = strBetaling + strSep + strEmpty.PadRight(32) + str34;
                     }
                     break;
