@@ -718,8 +718,7 @@ namespace BD01
             Int32 intCount = 0;
             intCount = 0;
             xNodeList = objNode.SelectSingleNode("Advisering").SelectNodes("Tekst");
-            // Every advice text is written, with no upper limit. At least 4 slots are always
-            // filled, so more than 4 texts means more fields on this line.
+            // At most 4 advice texts are written, and a shortfall below 4 is padded.
             if (xNodeList.Count > 0)
             {
                 intCount = 0;
@@ -728,7 +727,7 @@ namespace BD01
                     objXmlNode = xNodeList.Item(intCount);
                     strBetaling = strBetaling + strSep + objXmlNode.InnerText.PadRight(35) + str34;
                     intCount++;
-                } while (!(intCount >= xNodeList.Count));
+                } while (!(intCount >= xNodeList.Count || intCount >= 4));
 
                 // Pads to 4 slots. For example, 1 text gives 3 blank slots.
                 if (xNodeList.Count < 4)
@@ -917,7 +916,7 @@ namespace BD01
             Int32 intCount = 0;
             intCount = 0;
             xNodeList = objNode.SelectSingleNode("Advisering").SelectNodes("Tekst");
-            // As in CreateForeignTranfer, every text is written, with at least 4 slots.
+            // As in CreateForeignTranfer, at most 4 texts are written, in 4 slots.
             if (xNodeList.Count > 0)
             {
                 intCount = 0;
@@ -926,7 +925,7 @@ namespace BD01
                     objXmlNode = xNodeList.Item(intCount);
                     strBetaling = strBetaling + strSep + objXmlNode.InnerText.PadRight(35) + str34;
                     intCount++;
-                } while (!(intCount >= xNodeList.Count));
+                } while (!(intCount >= xNodeList.Count || intCount >= 4));
 
                 if (xNodeList.Count < 4)
                 {
