@@ -456,13 +456,13 @@ namespace BD01DALRAVIK
                             var objTekstNode = objThisNodeList.Item(i);
                             strBetaling = strBetaling + strKomma + objTekstNode.InnerText.PadRight(35) + strCita; 
                             i++;
-                        }while(i<objThisNodeList.Count);
+                        }while(i<objThisNodeList.Count && i<50);
                   
-                        do
+                        while(i<50)
                         {
                             strBetaling = strBetaling + strKomma + strBlanco.PadRight(35) + strCita;
                             i++;
-                        }while(i<50);
+                        }
 
                         strBetaling = strBetaling + strKomma + strBlanco.PadRight(32) + strCita;
                     }
