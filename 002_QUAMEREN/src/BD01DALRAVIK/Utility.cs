@@ -508,8 +508,8 @@ namespace BD01DALRAVIK
             int i = 0;
             XmlNodeList objThisNodeList = objNode.SelectSingleNode("Advisering").SelectNodes("Tekst"); 
 
-            // All advice texts are written, with no upper limit. Fewer than four are blank-filled
-            // to exactly four fields, and more than four widen the record.
+            // At most four advice texts are written. Fewer than four are blank-filled to exactly
+            // four fields.
             if (objThisNodeList.Count > 0)
             {
                 i = 0;
@@ -518,7 +518,7 @@ namespace BD01DALRAVIK
                     var objTekstNode = objThisNodeList.Item(i);
                     strBetaling = strBetaling + strKomma + objTekstNode.InnerText.PadRight(35) + strCita;  
                     i++;
-                }while(i<objThisNodeList.Count);
+                }while(i<objThisNodeList.Count && i<4);
 
                 if (objThisNodeList.Count < 4)
                 {
@@ -707,7 +707,7 @@ namespace BD01DALRAVIK
                     var objTekstNode = objThisNodeList.Item(i);
                     strBetaling = strBetaling + strKomma + objTekstNode.InnerText.PadRight(35) + strCita;
                     i++;
-                }while(i<objThisNodeList.Count);
+                }while(i<objThisNodeList.Count && i<4);
                 
 
                 if (objThisNodeList.Count < 4)
