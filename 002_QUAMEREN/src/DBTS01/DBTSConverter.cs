@@ -135,9 +135,8 @@ namespace DBTS01
         }
 
         /// <summary>
-        /// Each line of the file becomes one Valuta element. Parse keeps quotes, splits on the
-        /// comma and must not produce more than nine fields per line. An empty line still produces
-        /// one Valuta element, because Parse returns a single empty field for it.
+        /// Each non-empty line of the file becomes one Valuta element. Parse keeps quotes, splits on the
+        /// comma and must not produce more than nine fields per line.
         /// </summary>
         public bool ConvertCurrencyList(string exchangeRates, ref XmlDocument resultXml)
         {
@@ -155,6 +154,10 @@ namespace DBTS01
 
             for (intLine = 0; intLine < intReadLineCount; intLine++)
             {
+                if (fileLines[intLine] == "")
+                {
+                    continue;
+                }
                 intFields = Parse(ref fileLines[intLine], ",", ref strFields, false);
 
                 CreateXMLCurrList(intFields, strFields, ref resultXml);
