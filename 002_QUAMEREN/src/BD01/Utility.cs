@@ -1104,15 +1104,14 @@ namespace BD01
             // which leaves 10 - 4 - 1 = 5 trailing spaces after "8000 " and the city.
             intSpaces = intFieldLength - intCount - 1; //-1 like the " " before By
 
-            // When there is no room left over, the original untrimmed post number is used. In that
-            // case no leading zero is added and any surrounding spaces are kept.
+            // When there is no room left over, no trailing spaces are added.
             if (intSpaces > 0)
             {
                 return strReturnVal + " " + strBy + strRest.PadRight(intSpaces);
             }
             else
             {
-                return strPostnr + " " + strBy;
+                return strReturnVal + " " + strBy;
             }
         }
 
