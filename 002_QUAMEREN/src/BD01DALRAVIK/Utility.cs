@@ -835,7 +835,7 @@ namespace BD01DALRAVIK
 
         /// <summary>
         /// Returns the postal code, a space and the town. A 3-character postal code gets a leading
-        /// zero when the result can use the trimmed form. Trailing blanks are added so the result
+        /// zero. Trailing blanks are added so the result
         /// keeps roughly the width of the untrimmed postal code.
         /// </summary>
         private static string TrimPostnrBy(string strPostnr, string strBy)
@@ -860,16 +860,15 @@ namespace BD01DALRAVIK
             // difference is 6 - 4 - 1 = 1. The result is "0800 " + town + one blank.
             intPossitionDiff = lengthPostnr - intLengthRest-1;
 
-            // When the difference is 0 or less, the untrimmed original is returned without the
-            // added zero. For instance, "800" with no padding gives 3 - 4 - 1 = -2, and the result
-            // is "800 " + town.
+            // When the difference is 0 or less, no blanks are added. For instance, "800" gives
+            // 3 - 4 - 1 = -2, and the result is "0800 " + town.
             if (intPossitionDiff > 0)
             {
                     return strRetPostnrBy + " " + strBy + strRestLength.PadRight(intPossitionDiff);
             }
             else
             {
-                return strPostnr + " " + strBy;
+                return strRetPostnrBy + " " + strBy;
             }
         }        
     }
