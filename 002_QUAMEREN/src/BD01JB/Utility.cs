@@ -794,13 +794,13 @@ namespace BD01JB
             // Example: "2100" padded to 10 leaves iL = 10 - 4 - 1 = 5, giving "2100 " + city + 5
             // spaces.
             iL = iTotal - iLen - 1;
-            // Without at least two surplus characters, iL is not positive and the untrimmed input
-            // is returned, so a short 3-digit code is not zero-filled.
+            // Without at least two surplus characters, iL is not positive and no spaces follow
+            // the city.
             if (iL > 0)
             {
                 return strLen + " " + strBy + sS.PadRight(iL);
             }
-            return strPostnr + " " + strBy;
+            return strLen + " " + strBy;
         }
     }
 }
