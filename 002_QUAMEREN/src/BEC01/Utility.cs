@@ -649,9 +649,7 @@ namespace BEC01
             }
             else
             {
-                // When no padding is computed, the untrimmed postal code is returned as given,
-                // without the zero prefix.
-                return (strPostnr + " " + strBy);
+                return (strTal + " " + strBy);
             }
         }
     }
