@@ -1209,9 +1209,7 @@ namespace JB01
             }
             else
             {
-                // When no padding is needed the raw, untrimmed code is returned, so any spaces
-                // around it are kept and a three-digit code gets no leading zero.
-                return (strPostnr + " " + strBy);
+                return (strRetur + " " + strBy);
             }
         }
     }
