@@ -2985,7 +2985,7 @@ namespace DBTS01
             }
             else
             {
-                return strPostnr + " " + strBy;
+                return strTrim + " " + strBy;
             }
         }
 
