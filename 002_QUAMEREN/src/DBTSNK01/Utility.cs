@@ -3743,9 +3743,7 @@ namespace DBTSNK01
             }
             else
             {
-                // When there is nothing to pad, the original untrimmed postcode is used, so any
-                // spaces in it are kept.
-                return strPostnr + " " + strBy;
+                return strPostnrBlankeTilNull + " " + strBy;
             }
 
         }
