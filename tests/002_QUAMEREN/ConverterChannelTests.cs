@@ -62,6 +62,51 @@ namespace Tests.QUAMEREN
         }
 
         [Theory]
+        [InlineData("BD01")]
+        [InlineData("BD01-DALRAVIK")]
+        [InlineData("BD01-JB")]
+        public void ADomesticTransferWithTwentyThreeAdviceTextsKeepsTheLast(string channel)
+        {
+            XmlDocument payments = Payments("BD01.xml");
+            XmlNode payment = payments.SelectSingleNode("//Betaling[Betalingsmetode='IB030202000006']");
+            payment["Kanal"].InnerText = "2";
+            for (int i = 2; i <= 23; i++)
+                payment["Advisering"].AppendChild(payments.CreateElement("Tekst")).InnerText = "Advis " + i;
+            Assert.Contains("Advis 23", Converted(channel, payments));
+        }
+
+        [Theory]
+        [InlineData("IBK")]
+        [InlineData("PBS")]
+        public void Dbtsnk01AdviceTextsKeepTheRecordsFieldCount(string method)
+        {
+            XmlDocument payments = Payments("DBTS01.xml");
+            foreach (XmlNode other in payments.SelectNodes("//Betaling[Betalingsmetode!='" + method + "']"))
+                other.ParentNode.RemoveChild(other);
+            payments.SelectSingleNode("//Kanal").InnerText = "71";
+            int withoutAdvice = Converted("DBTSNK01", payments).Split(',').Length;
+            payments.SelectSingleNode("//Kanal").InnerText = "01";
+            Assert.Equal(withoutAdvice, Converted("DBTSNK01", payments).Split(',').Length);
+        }
+
+        [Theory]
+        [InlineData("BDNK01", "BDNK01.xml")]
+        [InlineData("BD01", "BD01.xml")]
+        [InlineData("BD01-DALRAVIK", "BD01.xml")]
+        [InlineData("BD01-JB", "BD01.xml")]
+        [InlineData("BEC01", "BEC01.xml")]
+        [InlineData("JB01", "JB01.xml")]
+        [InlineData("DBTS01", "DBTS01.xml")]
+        [InlineData("DBTSNK01", "DBTS01.xml")]
+        public void AThreeDigitPostCodeGetsItsLeadingZero(string channel, string file)
+        {
+            XmlDocument payments = Payments(file);
+            foreach (XmlNode postnr in payments.SelectNodes("//Afsenderpostnr | //Modtagerpostnr"))
+                postnr.InnerText = "800";
+            Assert.Contains("\"0800 ", Converted(channel, payments));
+        }
+
+        [Theory]
         [InlineData("BD01", "BD01.xml")]
         [InlineData("BD01-DALRAVIK", "BD01.xml")]
         [InlineData("BD01-JB", "BD01.xml")]
@@ -116,6 +161,25 @@ namespace Tests.QUAMEREN
             Assert.Equal(3, result.SelectNodes("/result/Kontoudtog/Postering").Count);
             foreach (string part in expected)
                 Assert.Contains(part, result.OuterXml);
+        }
+
+        [Theory]
+        [InlineData("DBTS01")]
+        [InlineData("DBTSNK01")]
+        public void AShortStatementLineTakesNoTextFromTheLineBefore(string channel)
+        {
+            string file = Path.Combine(Path.GetTempPath(), "statement-" + Guid.NewGuid().ToString("N") + ".txt");
+            System.IO.File.WriteAllText(file, "\"CMKXKSX\",240315093000,B001,1234001234567,240314,240314,DKK,1234.50,,,\"Indbetaling Hansen\",REF1,9000.00,,\"Faktura 1001\"\r\n\"CMKXKSX\",240315093000,B002,1234001234567,240315,240315,DKK,-200.00,,,\"Husleje\",REF2,9000.00,\r\n");
+            try
+            {
+                XmlDocument result = new XmlDocument();
+                Assert.True(new Converter().ConvertAccountStatement(channel, file, ref result), result.OuterXml);
+                Assert.Equal(1, result.SelectNodes("//Tekst[.='Faktura 1001']").Count);
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
         }
 
         [Theory]
