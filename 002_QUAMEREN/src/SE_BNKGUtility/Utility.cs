@@ -596,11 +596,11 @@ namespace SE_BNKGUtility
 
             if (totalAmount < 0)
             {
-                retValue += (Convert.ToInt32(totalAmount * 100) * -1).ToString().PadLeft(12, '0') + "-";
+                retValue += (Convert.ToInt64(totalAmount * 100) * -1).ToString().PadLeft(12, '0') + "-";
             }
             else
             {
-                retValue += (Convert.ToInt32(totalAmount * 100)).ToString().PadLeft(12, '0');
+                retValue += (Convert.ToInt64(totalAmount * 100)).ToString().PadLeft(12, '0');
             }
             retValue = retValue.PadRight(80);
             sb.AppendLine(retValue);
@@ -842,9 +842,9 @@ namespace SE_BNKGUtility
             string tmpSB = "";
             tmpSB += "9";
             tmpSB += bankAccountNo.PadLeft(7, '0');
-            tmpSB += Convert.ToInt32(totalAmountLCY * 100).ToString().PadLeft(12, '0');
+            tmpSB += Convert.ToInt64(totalAmountLCY * 100).ToString().PadLeft(12, '0');
             tmpSB = tmpSB.PadRight(63);
-            tmpSB += Convert.ToInt32(totalAmount * 100).ToString().PadLeft(15, '0');
+            tmpSB += Convert.ToInt64(totalAmount * 100).ToString().PadLeft(15, '0');
             tmpSB = tmpSB.PadRight(80);
             sb.AppendLine(tmpSB);
         }
