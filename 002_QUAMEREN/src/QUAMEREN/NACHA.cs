@@ -69,8 +69,8 @@ namespace QUAMEREN
         private int totalPaymentLinesInFile = 0;
         private int batchHash = 0;
         private int fileHash = 0;
-        private int batchTotal = 0;
-        private int fileTotal = 0;
+        private long batchTotal = 0;
+        private long fileTotal = 0;
         /// <summary>
         /// Counts file header, batch header, entry and batch control lines. The file control and
         /// filler lines are handled in CreateFileEnding.
@@ -235,7 +235,7 @@ namespace QUAMEREN
                 // receiving bank) per entry. That value and Belob must parse as Int32, or the
                 // conversion throws with the line already appended.
                 batchHash += Convert.ToInt32(GetValueFromNode(currNode, "Modtagerbanknummer", 8));
-                // Amounts are summed in an int, and Convert.ToInt32 throws for a value above
+                // Amounts are summed in a long, but Convert.ToInt32 throws for an amount above
                 // Int32.MaxValue (2147483647).
                 batchTotal += Convert.ToInt32(GetWholeNumberFromString(currNode, "Belob"));
                 totalLines++;
