@@ -439,10 +439,15 @@ namespace SVB_GB
             while (strSource != "");
             return intCounter;
         }
+        private static string AccField(string[] strFields, int intIndex)
+        {
+            return intIndex < strFields.Length ? strFields[intIndex] : "";
+        }
         /// <summary>
         /// Appends one Postering to objKontoudtogNode. Fields are read by fixed position, so every
-        /// line needs at least 36 fields or an index throws. Lines with more than 38 fields need at
-        /// least 52, and also up to 53 plus the text count when that count is used.
+        /// line needs at least 36 fields or an index throws. Lines with more than 38 fields get
+        /// empty text for any of fields 40 to 51 they lack, and need up to 53 plus the text count
+        /// when that count is used.
         /// </summary>
         private void CreateXMLAccStatement(int intFields, string[] strFields, ref System.Xml.XmlDocument resultXml, System.Xml.XmlNode objKontoudtogNode)
         {
@@ -533,62 +538,62 @@ namespace SVB_GB
                 objStatementNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[12], strURI);
                 // The point-to-comma and plus-removal steps are applied to text fields here too,
                 // so any "." or "+" in names, IBAN or references is altered as well.
-                objStatementNode.InnerText = strFields[40].Replace(".", ",").Replace("+", "");
+                objStatementNode.InnerText = AccField(strFields, 40).Replace(".", ",").Replace("+", "");
                 objStatementTempNode.AppendChild(objStatementNode);
 
                 //IBAN
                 objStatementNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[13], strURI);
-                objStatementNode.InnerText = strFields[41].Replace(".", ",").Replace("+", "");
+                objStatementNode.InnerText = AccField(strFields, 41).Replace(".", ",").Replace("+", "");
                 objStatementTempNode.AppendChild(objStatementNode);
 
                 //Tilbageforsel
                 objStatementNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[14], strURI);
-                objStatementNode.InnerText = strFields[42].Replace(".", ",").Replace("+", "");
+                objStatementNode.InnerText = AccField(strFields, 42).Replace(".", ",").Replace("+", "");
                 objStatementTempNode.AppendChild(objStatementNode);
 
                 //Indbetaler1
                 objStatementNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[15], strURI);
-                objStatementNode.InnerText = strFields[43].Replace(".", ",").Replace("+", "");
+                objStatementNode.InnerText = AccField(strFields, 43).Replace(".", ",").Replace("+", "");
                 objStatementTempNode.AppendChild(objStatementNode);
 
                 //Indbetaler2
                 objStatementNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[16], strURI);
-                objStatementNode.InnerText = strFields[44].Replace(".", ",").Replace("+", "");
+                objStatementNode.InnerText = AccField(strFields, 44).Replace(".", ",").Replace("+", "");
                 objStatementTempNode.AppendChild(objStatementNode);
 
                 //Indbetaler3
                 objStatementNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[17], strURI);
-                objStatementNode.InnerText = strFields[45].Replace(".", ",").Replace("+", "");
+                objStatementNode.InnerText = AccField(strFields, 45).Replace(".", ",").Replace("+", "");
                 objStatementTempNode.AppendChild(objStatementNode);
 
                 //Indbetaler4
                 objStatementNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[18], strURI);
-                objStatementNode.InnerText = strFields[46].Replace(".", ",").Replace("+", "");
+                objStatementNode.InnerText = AccField(strFields, 46).Replace(".", ",").Replace("+", "");
                 objStatementTempNode.AppendChild(objStatementNode);
 
                 //Indbetaler5
                 objStatementNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[19], strURI);
-                objStatementNode.InnerText = strFields[47].Replace(".", ",").Replace("+", "");
+                objStatementNode.InnerText = AccField(strFields, 47).Replace(".", ",").Replace("+", "");
                 objStatementTempNode.AppendChild(objStatementNode);
 
                 //Debitorident
                 objStatementNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[20], strURI);
-                objStatementNode.InnerText = strFields[48].Replace(".", ",").Replace("+", "");
+                objStatementNode.InnerText = AccField(strFields, 48).Replace(".", ",").Replace("+", "");
                 objStatementTempNode.AppendChild(objStatementNode);
 
                 //Refprimdok
                 objStatementNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[21], strURI);
-                objStatementNode.InnerText = strFields[49].Replace(".", ",").Replace("+", "");
+                objStatementNode.InnerText = AccField(strFields, 49).Replace(".", ",").Replace("+", "");
                 objStatementTempNode.AppendChild(objStatementNode);
 
                 //Meddelelsesnr
                 objStatementNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[22], strURI);
-                objStatementNode.InnerText = strFields[50].Replace(".", ",").Replace("+", "");
+                objStatementNode.InnerText = AccField(strFields, 50).Replace(".", ",").Replace("+", "");
                 objStatementTempNode.AppendChild(objStatementNode);
 
                 //Arkivopl
                 objStatementNode = resultXml.CreateNode(XmlNodeType.Element, xmlTags[23], strURI);
-                objStatementNode.InnerText = strFields[51].Replace(".", ",").Replace("+", "");
+                objStatementNode.InnerText = AccField(strFields, 51).Replace(".", ",").Replace("+", "");
                 objStatementTempNode.AppendChild(objStatementNode);
 
                 //Refkode1
