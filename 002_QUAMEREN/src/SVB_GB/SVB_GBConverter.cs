@@ -677,10 +677,10 @@ namespace SVB_GB
                         objStatementNode.InnerText = strFields[intCounter];
                         objStatementTempNode.AppendChild(objStatementNode);
                     }
+                    objStatementNode = objStatementTempNode;
                 }
 
-                // Field 28 gives a count of text lines starting at field 29. If the block above
-                // ran, these are nested under its last Tekst element rather than under Advisering.
+                // Field 28 gives a count of text lines starting at field 29, also under Advisering.
                 if (strFields[28] != "0" & int.TryParse(strFields[28], out intAntalTxt) == true)
                 {
                     objStatementTempNode = objStatementNode;
