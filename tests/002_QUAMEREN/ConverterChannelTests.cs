@@ -61,6 +61,14 @@ namespace Tests.QUAMEREN
                 Assert.Contains(part, text);
         }
 
+        [Fact]
+        public void ABankgirotEuroCreditMemoIsSubtractedFromTheTotal()
+        {
+            XmlDocument payments = Payments("SE_BNKG.xml");
+            payments.SelectSingleNode("//Betaling[Betalingsmetode='50' and Kanal='2']/Belob").InnerText = "-50.00";
+            Assert.Contains("29005555123400000002000000118450", Converted("SE_BNKG", payments));
+        }
+
         [Theory]
         [InlineData("BD01")]
         [InlineData("BD01-DALRAVIK")]
@@ -161,6 +169,36 @@ namespace Tests.QUAMEREN
             Assert.Equal(3, result.SelectNodes("/result/Kontoudtog/Postering").Count);
             foreach (string part in expected)
                 Assert.Contains(part, result.OuterXml);
+        }
+
+        private static string ChangedStatement(string file, string oldText, string newText)
+        {
+            string statement = Path.GetTempFileName();
+            System.IO.File.WriteAllText(statement, System.IO.File.ReadAllText(File(file)).Replace(oldText, newText));
+            return statement;
+        }
+
+        [Theory]
+        [InlineData("HB01")]
+        [InlineData("HB-MT101-N")]
+        [InlineData("TORLARA")]
+        public void AnMt940EntryWithoutBankReferenceIsConverted(string channel)
+        {
+            XmlDocument result = new XmlDocument();
+            Assert.True(new Converter().ConvertAccountStatement(channel, ChangedStatement("HB01-statement.txt", "REF3//B003", "REF3"), ref result), result.OuterXml);
+            XmlNode entry = result.SelectSingleNode("/result/Kontoudtog[2]/Postering");
+            Assert.Equal("REF3", entry["Posteringstekst"].InnerText);
+            Assert.Equal("", entry["Bankreference"].InnerText);
+        }
+
+        [Fact]
+        public void AnSdcPostingWithANegativeBalanceKeepsItsCurrency()
+        {
+            XmlDocument result = new XmlDocument();
+            Assert.True(new Converter().ConvertAccountStatement("SDC01", ChangedStatement("SDC01-statement.txt", "000000001003450DKK ", "000000001003450-DKK"), ref result), result.OuterXml);
+            XmlNode entry = result.SelectSingleNode("/result/Kontoudtog[1]/Postering[2]");
+            Assert.Equal("DKK", entry["Valutakode"].InnerText);
+            Assert.Equal("-10034,50", entry["Saldo"].InnerText);
         }
 
         [Theory]

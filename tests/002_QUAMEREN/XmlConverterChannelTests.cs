@@ -177,6 +177,14 @@ namespace Tests.QUAMEREN
         }
 
         [Fact]
+        public void XTendLinkPaymentsIntoAnEmptyDocumentGetTheirOwnRoot()
+        {
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment("XTLINK01", Load("xtlink-payments.xml"), ref result), result.OuterXml);
+            Assert.Equal(4, result.SelectNodes("/result/function/body/package/data/@record").Count);
+        }
+
+        [Fact]
         public void XTendLinkFeedbackRecordsAreReadEachOnItsOwn()
         {
             XmlDocument result = new XmlDocument();
