@@ -23,8 +23,8 @@ namespace QUAMEREN
         /// <summary>
         /// Builds a pain.001.001.03 document with one PmtInf block per Betaling element. When the
         /// input has no Betaling, sepaXmlDoc is left as passed in and true is returned. Each
-        /// section rethrows after its section-specific handler has run, and the outer catch then
-        /// absorbs it.
+        /// section rethrows after its section-specific handler has run, and the outer catch
+        /// rethrows it too.
         /// </summary>
         public bool ConvertPayment(XmlDocument paymentXml, ref XmlDocument sepaXmlDoc, string usedChannel, bool batch = false)
         {
@@ -631,10 +631,9 @@ namespace QUAMEREN
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
-            // True is returned even when the outer catch absorbed an exception. The caller then
-            // gets whatever partial document was built, and no log rows are written.
             return true;
 
         }
