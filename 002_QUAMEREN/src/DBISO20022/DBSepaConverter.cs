@@ -1241,6 +1241,9 @@ namespace DBISO20022
             paymentDtFrom = "";
           }
 
+          // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+          sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
           // The transaction log is written only after every payment has been converted; a failure
           // in any payment skips this write entirely, so no header or payment rows are recorded
           // for that file.
