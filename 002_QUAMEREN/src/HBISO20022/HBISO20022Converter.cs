@@ -1103,6 +1103,9 @@ using QUAMEREN;
                         logDateTime = "";
                         paymentDateTime = "";
                     }
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     // All queued rows go out together, so the header and payments are logged as
                     // one batch at the end.
                     DBConnection.ExecuteTransactionFromString(commandString);
