@@ -1282,6 +1282,9 @@ namespace QUAMEREN
                     }
 
 
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     #region <LOGGING> execute log string
                     // This is the single write of all rows built up for the header and the
                     // payments.
