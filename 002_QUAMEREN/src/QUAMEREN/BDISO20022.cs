@@ -1471,6 +1471,9 @@ namespace QUAMEREN
 						paymentStartDate = "";
 					} //pmtInf
 
+					// Read back, so every element is in the pain.001.001.03 namespace the root declares.
+					sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
 					// Final Transaction to the DB
 					DBConnection.ExecuteTransactionFromString(allTransactionsStringData);
 				}
