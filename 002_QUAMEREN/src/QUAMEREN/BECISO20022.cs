@@ -1216,6 +1216,9 @@ namespace QUAMEREN {
                     #endregion
                 }
                 #endregion
+                // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                 // The transaction log for the header and every payment is written in one call at
                 // the end, so a failure in any payment before this point means nothing from the
                 // batch is logged.
