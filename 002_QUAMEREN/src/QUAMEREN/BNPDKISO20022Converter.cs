@@ -344,8 +344,8 @@ namespace QUAMEREN
                     XmlElement rootNode = sepaXmlDoc.CreateElement("Document");
                     rootNode.SetAttribute("xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
                     // The namespace is set as a plain attribute while child elements are created
-                    // without a namespace, so in memory they do not belong to the pain namespace;
-                    // they get it only once the document is serialized and read back.
+                    // without a namespace, so in memory they do not belong to the pain namespace
+                    // until the finished document is read back below.
                     rootNode.SetAttribute("xmlns", "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03");
                     sepaXmlDoc.AppendChild(rootNode);
 
@@ -1224,6 +1224,9 @@ namespace QUAMEREN
                         endtime = "";
                         starttime = "";
                     }
+
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
 
                     // Every header and payment row is gathered into one query string and executed
                     // once, only after all payments have been built, so a failure in any section
