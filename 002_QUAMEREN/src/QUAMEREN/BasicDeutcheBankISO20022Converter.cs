@@ -50,8 +50,8 @@ namespace QUAMEREN
 
                 mainDocument.SetAttribute("xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
                 // The default namespace is set only as an attribute string. Elements created later
-                // with CreateElement(name) carry no namespace URI in the DOM, but they serialize
-                // under this xmlns.
+                // with CreateElement(name) carry no namespace URI in the DOM until the finished
+                // document is read back below.
                 mainDocument.SetAttribute("xmlns", "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03");
 
                 sepaXmlDoc.AppendChild(mainDocument);
@@ -624,6 +624,9 @@ namespace QUAMEREN
                         payment_logSqlInsertValues = "";
                         payTimestamp = "";
                     }
+
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
 
                     // This single call writes the header row and all payment rows together, and it
                     // runs only after every payment converted without an exception.
