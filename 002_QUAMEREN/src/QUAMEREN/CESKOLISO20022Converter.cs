@@ -508,6 +508,9 @@ namespace QUAMEREN
             entryEndTime = "";
             entryStartTime = "";
           }
+          // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+          sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
           // we execute the built sql string to those tables
           DBConnection.ExecuteTransactionFromString(transactionSqlString);
         }
