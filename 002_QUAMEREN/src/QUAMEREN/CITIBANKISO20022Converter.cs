@@ -1187,6 +1187,9 @@ namespace QUAMEREN
 					}
 
 
+					// Read back, so every element is in the pain.001.001.03 namespace the root declares.
+					sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
 					// The transaction log is written only after the whole document was built, so
 					// if any payment throws, nothing from this batch is logged.
 					DBConnection.ExecuteTransactionFromString(sqlInsert);
