@@ -738,6 +738,9 @@ namespace QUAMEREN
                         transStart = "";
 
                     }
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     // All log entries collected in this run are written in a single call, after
                     // the last payment.
                     DBConnection.ExecuteTransactionFromString(sqlInsertTxts);
