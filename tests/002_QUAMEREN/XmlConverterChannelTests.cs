@@ -107,6 +107,42 @@ namespace Tests.QUAMEREN
         }
 
         [Theory]
+        [InlineData("BARCLAYS", "payments.xml")]
+        [InlineData("BCISO20022", "payments-trf.xml")]
+        [InlineData("BD20022", "payments-trf.xml")]
+        [InlineData("BEC20022", "payments-trf.xml")]
+        [InlineData("C-SUISSE", "payments.xml")]
+        [InlineData("CITI-BANK", "payments.xml")]
+        [InlineData("DBISO20022", "payments-trf.xml")]
+        [InlineData("HBISO20022", "payments-trf.xml")]
+        [InlineData("ISO-BNPDK", "payments.xml")]
+        [InlineData("ISO-BOFAML", "payments.xml")]
+        [InlineData("ISO-CESKOL", "payments.xml")]
+        [InlineData("ISO-COMERZ", "payments.xml")]
+        [InlineData("ISO-DEUBDE", "payments.xml")]
+        public void APaymentThatCannotBeConvertedFailsTheFile(string channel, string file)
+        {
+            XmlDocument payments = Load(file);
+            XmlNode name = payments.SelectSingleNode("//Betaling[2]/Modtagernavn");
+            name.ParentNode.RemoveChild(name);
+            XmlDocument result = new XmlDocument();
+            Assert.False(new XmlConverter().ConvertPayment(channel, payments, ref result));
+            Assert.NotNull(result.SelectSingleNode("/error"));
+        }
+
+        [Fact]
+        public void DanskeBankWritesNoInstructionIdForAnEmptySenderReference()
+        {
+            XmlDocument payments = Load("payments-trf.xml");
+            payments.SelectSingleNode("//Betaling[2]/Afsenderreference").InnerText = "";
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment("DBISO20022", payments, ref result));
+            XmlNamespaceManager ns = Reparse(ref result);
+            Assert.Equal("AFS-1", result.SelectSingleNode("(//p:CdtTrfTxInf)[1]/p:PmtId/p:InstrId", ns).InnerText);
+            Assert.Null(result.SelectSingleNode("(//p:CdtTrfTxInf)[2]/p:PmtId/p:InstrId", ns));
+        }
+
+        [Theory]
         [InlineData("DNB-ISO")]
         [InlineData("NDEA-CORP")]
         [InlineData("NDEA-EGATE")]
@@ -268,6 +304,19 @@ namespace Tests.QUAMEREN
             Assert.Equal("250.00", equivalent.SelectSingleNode("p:Amt[@Ccy='DKK']", ns).InnerText);
             Assert.Equal("PLN", equivalent.SelectSingleNode("p:CcyOfTrf", ns).InnerText);
             Assert.NotNull(result.SelectSingleNode("(//p:CdtTrfTxInf)[1]/p:Amt/p:InstdAmt", ns));
+        }
+
+        [Fact]
+        public void HandelsbankenGivesTheEquivalentAmountInsteadOfTheInstructedAmount()
+        {
+            XmlDocument payments = Load("payments-trf.xml");
+            payments.SelectSingleNode("//Betaling[2]/Modvaerdivalutakode").InnerText = "SEK";
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment("HBISO20022", payments, ref result));
+            XmlNamespaceManager ns = Reparse(ref result);
+            XmlNode amount = result.SelectSingleNode("(//p:CdtTrfTxInf)[2]/p:Amt", ns);
+            Assert.Equal(new[] { "EqvtAmt" }, amount.ChildNodes.Cast<XmlNode>().Select(n => n.LocalName));
+            Assert.Equal("SEK", amount.SelectSingleNode("p:EqvtAmt/p:CcyOfTrf", ns).InnerText);
         }
 
         [Fact]
