@@ -1168,7 +1168,7 @@ namespace QUAMEREN
                             var schmeNm = sepaXmlDoc.CreateElement("Id");
                             // The only way into this branch requires Kanal SUPP, so the account id
                             // is always NOTPROVIDED here.
-                            if (channelTmp == "SUPP")
+                            if (channelTmp.Equals("SUPP", StringComparison.OrdinalIgnoreCase))
                             {
                                 Othr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", "NOTPROVIDED"));
                             }
