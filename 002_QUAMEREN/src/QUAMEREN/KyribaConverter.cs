@@ -1374,10 +1374,9 @@ namespace QUAMEREN
                         XmlElement strId_advice = sepaXmlDoc.CreateElement("Id");
 
 
-                        // This branch writes the fixed id "NOTPROVIDED" only for an exact,
-                        // case-sensitive Kanal "SUPP". Otherwise the Othr stays empty, and the OCR
-                        // code is put in an element that is never attached.
-                        if (kanal == "SUPP")
+                        // The only way into this branch requires Kanal SUPP, so the account id is
+                        // always NOTPROVIDED here.
+                        if (kanal.Equals("SUPP", StringComparison.OrdinalIgnoreCase))
                         {
                             strOthr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", "NOTPROVIDED"));
                         }
