@@ -1130,8 +1130,7 @@ namespace QUAMEREN
                 }
 
                 // Applies to PLUS, or to TRFD with empty Kanal and Kanal2 NO. UltmtDbtr is
-                // appended to PmtInf, so in batch mode every qualifying payment adds its own
-                // UltmtDbtr to the shared block.
+                // appended to the payment's CdtTrfTxInf.
                 if (kanal.Equals("PLUS", StringComparison.OrdinalIgnoreCase) || (String.IsNullOrEmpty(kanal) && kanal2.Equals("NO", StringComparison.OrdinalIgnoreCase) && strBetalingsmetode == "TRFD"))
                 {
                     #region Debitor via UltmtDbtr
@@ -1160,7 +1159,7 @@ namespace QUAMEREN
                         PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrNode["Afsenderlandekode"].InnerText));
                         UltmtDbtr.AppendChild(PstlAdr);
 
-                        PmtInf.AppendChild(UltmtDbtr);
+                        CdtTrfTxInf.AppendChild(UltmtDbtr);
                     }
                     #endregion UltmtDbtr
                 }
