@@ -829,7 +829,7 @@ namespace QUAMEREN
                                 ultmtDbtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "TwnNm", xnIFINVAL["Afsenderby"].InnerText));
                                 ultmtDbtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", xnIFINVAL["Afsenderlandekode"].InnerText));
                                 ultmtDbtr.AppendChild(ultmtDbtrPstlAdr);
-                                pmtInf.AppendChild(ultmtDbtr);
+                                pmtInf.InsertBefore(ultmtDbtr, pmtInf["ChrgBr"]);
                             }
                         }
                         XmlElement cdtrAgt = sepaXmlDoc.CreateElement("CdtrAgt");
