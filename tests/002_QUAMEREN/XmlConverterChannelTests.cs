@@ -144,6 +144,66 @@ namespace Tests.QUAMEREN
 
         [Theory]
         [InlineData("DNB-ISO")]
+        [InlineData("ISO-HSBC")]
+        [InlineData("ISO20022")]
+        [InlineData("M-BANK")]
+        [InlineData("NO-ISO")]
+        [InlineData("TEMPLATE")]
+        public void APaymentThatCannotBeConvertedFailsTheFile(string channel)
+        {
+            XmlDocument payments = Load("payments.xml");
+            XmlNode creditor = payments.SelectSingleNode("//Betaling[2]/Modtagernavn");
+            creditor.ParentNode.RemoveChild(creditor);
+            XmlDocument result = new XmlDocument();
+            Assert.False(new XmlConverter().ConvertPayment(channel, payments, ref result));
+            Assert.NotNull(result.SelectSingleNode("/error"));
+        }
+
+        [Fact]
+        public void NoIsoConvertsAFileWithoutMessageId()
+        {
+            XmlDocument payments = Load("payments.xml");
+            XmlNode messageId = payments.SelectSingleNode("//GrpHdr/MsgId");
+            messageId.ParentNode.RemoveChild(messageId);
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment("NO-ISO", payments, ref result));
+            XmlNamespaceManager ns = Reparse(ref result);
+            Assert.Equal(2, result.SelectNodes("//p:CdtTrfTxInf", ns).Count);
+        }
+
+        [Theory]
+        [InlineData("KYRIBA")]
+        [InlineData("NDEA-CORP")]
+        public void ANemKontoCodeOutsideSuppKeepsTheCreditorAccount(string channel)
+        {
+            XmlDocument payments = Load("payments.xml");
+            payments.SelectSingleNode("//Betaling[2]/Kanal2").InnerText = "NKV";
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment(channel, payments, ref result));
+            XmlNamespaceManager ns = Reparse(ref result);
+            Assert.Equal("DK2520000123456789", result.SelectSingleNode("(//p:CdtTrfTxInf)[2]/p:CdtrAcct/p:Id/p:IBAN", ns).InnerText);
+        }
+
+        [Theory]
+        [InlineData("KYRIBA")]
+        [InlineData("NDEA-CORP")]
+        [InlineData("NDEA-EGATE")]
+        [InlineData("NO-ISO")]
+        public void TheUltimateDebtorOfANorwegianTransferStaysInSchemaOrder(string channel)
+        {
+            XmlDocument payments = Load("payments.xml");
+            payments.SelectSingleNode("//Betaling[2]/Kanal2").InnerText = "NO";
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment(channel, payments, ref result));
+            XmlNamespaceManager ns = Reparse(ref result);
+            Assert.Equal("Dalrodex A/S", result.SelectSingleNode("(//p:PmtInf)[2]//p:UltmtDbtr/p:Nm", ns).InnerText);
+            // In PmtInf it comes before ChrgBr and the transfers; in a transfer, before the creditor agent.
+            Assert.Empty(result.SelectNodes("//p:PmtInf/p:UltmtDbtr[preceding-sibling::p:ChrgBr or preceding-sibling::p:CdtTrfTxInf]", ns).Cast<XmlNode>());
+            Assert.Empty(result.SelectNodes("//p:CdtTrfTxInf/p:UltmtDbtr[preceding-sibling::p:CdtrAgt]", ns).Cast<XmlNode>());
+        }
+
+        [Theory]
+        [InlineData("DNB-ISO")]
         [InlineData("NDEA-CORP")]
         [InlineData("NDEA-EGATE")]
         [InlineData("ISO-SWED")]
