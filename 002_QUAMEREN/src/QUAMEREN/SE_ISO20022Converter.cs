@@ -944,12 +944,13 @@ namespace QUAMEREN
                             }
                             else
                             {
-                                // Other channels get a BIC only when the method is not CHK, Kanal
-                                // is not BOCR or POCR, and Modtagerbankswift is filled.
+                                // Other channels get a creditor agent only when the method is not
+                                // CHK, Kanal is not BOCR or POCR, and Modtagerbankswift or
+                                // Modtagerbanknummer is filled.
                                 if (paymentmethod != "CHK" &&
                                     betaling["Kanal"].InnerText != "BOCR" &&
                                     betaling["Kanal"].InnerText != "POCR" &&
-                                    betaling["Modtagerbankswift"].InnerText != "")
+                                    (betaling["Modtagerbankswift"].InnerText != "" || betaling["Modtagerbanknummer"].InnerText != ""))
                                 {
                                     // OCR payments get no BIC, although they can still get the
                                     // bank's country below.
