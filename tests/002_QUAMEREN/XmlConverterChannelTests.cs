@@ -113,13 +113,29 @@ namespace Tests.QUAMEREN
         [InlineData("BEC20022", "payments-trf.xml")]
         [InlineData("C-SUISSE", "payments.xml")]
         [InlineData("CITI-BANK", "payments.xml")]
+        [InlineData("DALRAVIK-ISO", "payments.xml")]
         [InlineData("DBISO20022", "payments-trf.xml")]
+        [InlineData("DNB-ISO", "payments.xml")]
         [InlineData("HBISO20022", "payments-trf.xml")]
         [InlineData("ISO-BNPDK", "payments.xml")]
         [InlineData("ISO-BOFAML", "payments.xml")]
         [InlineData("ISO-CESKOL", "payments.xml")]
         [InlineData("ISO-COMERZ", "payments.xml")]
+        [InlineData("ISO-DALRAVIK", "payments.xml")]
         [InlineData("ISO-DEUBDE", "payments.xml")]
+        [InlineData("ISO-HSBC", "payments.xml")]
+        [InlineData("ISO-OPFI", "payments.xml")]
+        [InlineData("ISO-SPARLU", "payments.xml")]
+        [InlineData("ISO-SWE", "payments.xml")]
+        [InlineData("ISO-SWED", "payments.xml")]
+        [InlineData("ISO20022", "payments.xml")]
+        [InlineData("M-BANK", "payments.xml")]
+        [InlineData("NO-ISO", "payments.xml")]
+        [InlineData("SDC20022", "payments.xml")]
+        [InlineData("SE_ISO", "payments.xml")]
+        [InlineData("SPAREB-ISO", "payments.xml")]
+        [InlineData("TEMPLATE", "payments.xml")]
+        [InlineData("TEST-BASIC", "payments.xml")]
         public void APaymentThatCannotBeConvertedFailsTheFile(string channel, string file)
         {
             XmlDocument payments = Load(file);
@@ -140,23 +156,6 @@ namespace Tests.QUAMEREN
             XmlNamespaceManager ns = Reparse(ref result);
             Assert.Equal("AFS-1", result.SelectSingleNode("(//p:CdtTrfTxInf)[1]/p:PmtId/p:InstrId", ns).InnerText);
             Assert.Null(result.SelectSingleNode("(//p:CdtTrfTxInf)[2]/p:PmtId/p:InstrId", ns));
-        }
-
-        [Theory]
-        [InlineData("DNB-ISO")]
-        [InlineData("ISO-HSBC")]
-        [InlineData("ISO20022")]
-        [InlineData("M-BANK")]
-        [InlineData("NO-ISO")]
-        [InlineData("TEMPLATE")]
-        public void APaymentThatCannotBeConvertedFailsTheFile(string channel)
-        {
-            XmlDocument payments = Load("payments.xml");
-            XmlNode creditor = payments.SelectSingleNode("//Betaling[2]/Modtagernavn");
-            creditor.ParentNode.RemoveChild(creditor);
-            XmlDocument result = new XmlDocument();
-            Assert.False(new XmlConverter().ConvertPayment(channel, payments, ref result));
-            Assert.NotNull(result.SelectSingleNode("/error"));
         }
 
         [Fact]
@@ -200,6 +199,50 @@ namespace Tests.QUAMEREN
             // In PmtInf it comes before ChrgBr and the transfers; in a transfer, before the creditor agent.
             Assert.Empty(result.SelectNodes("//p:PmtInf/p:UltmtDbtr[preceding-sibling::p:ChrgBr or preceding-sibling::p:CdtTrfTxInf]", ns).Cast<XmlNode>());
             Assert.Empty(result.SelectNodes("//p:CdtTrfTxInf/p:UltmtDbtr[preceding-sibling::p:CdtrAgt]", ns).Cast<XmlNode>());
+        }
+
+        [Theory]
+        [InlineData("DALRAVIK-ISO")]
+        [InlineData("SE_ISO")]
+        public void ACreditorBankWithoutBicIsNamedByItsClearingMemberId(string channel)
+        {
+            XmlDocument payments = Load("payments.xml");
+            payments.SelectSingleNode("//Betaling[2]/Modtagerbankswift").InnerText = "";
+            payments.SelectSingleNode("//Betaling[2]/Modtagerbankkode").InnerText = "DKNCC";
+            payments.SelectSingleNode("//Betaling[2]/Modtagerbanknummer").InnerText = "2000";
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment(channel, payments, ref result));
+            XmlNamespaceManager ns = Reparse(ref result);
+            XmlNode member = result.SelectSingleNode("(//p:CdtTrfTxInf)[2]/p:CdtrAgt/p:FinInstnId/p:ClrSysMmbId", ns);
+            Assert.Equal("DKNCC", member.SelectSingleNode("p:ClrSysId/p:Cd", ns).InnerText);
+            Assert.Equal("2000", member.SelectSingleNode("p:MmbId", ns).InnerText);
+        }
+
+        [Fact]
+        public void ABankgiroPaymentOnSebHasOneDebtorAccountId()
+        {
+            XmlDocument payments = Load("payments.xml");
+            payments.SelectSingleNode("//Betaling[2]/Kanal").InnerText = "BANK";
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment("ISO-DALRAVIK", payments, ref result));
+            XmlNamespaceManager ns = Reparse(ref result);
+            XmlNode account = result.SelectSingleNode("(//p:PmtInf)[2]/p:DbtrAcct", ns);
+            Assert.Single(account.SelectNodes("p:Id", ns).Cast<XmlNode>());
+            Assert.Equal("22222222", account.SelectSingleNode("p:Id/p:Othr/p:Id", ns).InnerText);
+        }
+
+        [Fact]
+        public void ASwedbankPaymentReferenceSitsInItsCreditorReference()
+        {
+            XmlDocument payments = Load("payments.xml");
+            payments.SelectSingleNode("//Betaling[2]/Kanal2").InnerText = "EST";
+            payments.SelectSingleNode("//Betaling[2]/Debitoridentifikation").InnerText = "1234567890";
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment("ISO-SWED", payments, ref result));
+            XmlNamespaceManager ns = Reparse(ref result);
+            XmlNode reference = result.SelectSingleNode("(//p:CdtTrfTxInf)[2]/p:RmtInf/p:Strd/p:CdtrRefInf", ns);
+            Assert.Equal("SCOR", reference.SelectSingleNode("p:Tp/p:CdOrPrtry/p:Cd", ns).InnerText);
+            Assert.Equal("1234567890", reference.SelectSingleNode("p:Ref", ns).InnerText);
         }
 
         [Theory]
