@@ -836,8 +836,8 @@ namespace QUAMEREN
                         XmlElement finInstnId = sepaXmlDoc.CreateElement("FinInstnId");
 
                         // BACS and CHAPS identify the creditor agent by clearing system member.
-                        // Otherwise a BIC is used, but not for CHK, BOCR, POCR, an empty
-                        // Modtagerbankswift, or flag-set Kanal codes.
+                        // Otherwise a BIC or a clearing member is used, but not for CHK, BOCR,
+                        // POCR, empty Modtagerbankswift and Modtagerbanknummer, or flag-set Kanal codes.
                         if (xnIFINVAL["Kanal"].InnerText == "BACS" || xnIFINVAL["Kanal"].InnerText == "CHAPS")
                         {
                             XmlElement clrSysMmId = sepaXmlDoc.CreateElement("ClrSysMmbId");
@@ -848,7 +848,7 @@ namespace QUAMEREN
                             finInstnId.AppendChild(clrSysMmId);
                         }
                         else
-                            if (pmntMethod != "CHK" && xnIFINVAL["Kanal"].InnerText != "BOCR" && xnIFINVAL["Kanal"].InnerText != "POCR" && xnIFINVAL["Modtagerbankswift"].InnerText != "")
+                            if (pmntMethod != "CHK" && xnIFINVAL["Kanal"].InnerText != "BOCR" && xnIFINVAL["Kanal"].InnerText != "POCR" && (xnIFINVAL["Modtagerbankswift"].InnerText != "" || xnIFINVAL["Modtagerbanknummer"].InnerText != ""))
                         {
                             if (!isSwiftCodeOrSepaCode)
                             {
