@@ -800,7 +800,7 @@ namespace QUAMEREN
                             else if (paymentKind != "CHK"
                                 && node["Kanal"].InnerText != "BOCR"
                                 && node["Kanal"].InnerText != "POCR"
-                                && node["Modtagerbankswift"].InnerText != "")
+                                && (node["Modtagerbankswift"].InnerText != "" || node["Modtagerbanknummer"].InnerText != ""))
                             {
                                 if (!isASD)
                                 {
