@@ -1,4 +1,4 @@
-namespace Tests.QUAMEREN
+﻿namespace Tests.QUAMEREN
 {
     using System.Globalization;
     using System.Linq;
@@ -203,6 +203,8 @@ namespace Tests.QUAMEREN
 
         [Theory]
         [InlineData("DALRAVIK-ISO")]
+        [InlineData("ISO-BNPDK")]
+        [InlineData("NO-ISO")]
         [InlineData("SE_ISO")]
         public void ACreditorBankWithoutBicIsNamedByItsClearingMemberId(string channel)
         {
