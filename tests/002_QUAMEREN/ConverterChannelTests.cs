@@ -195,7 +195,7 @@ namespace Tests.QUAMEREN
         public void AnSdcPostingWithANegativeBalanceKeepsItsCurrency()
         {
             XmlDocument result = new XmlDocument();
-            Assert.True(new Converter().ConvertAccountStatement("SDC01", ChangedStatement("SDC01-statement.txt", "000000001003450DKK ", "000000001003450-DKK"), ref result), result.OuterXml);
+            Assert.True(new Converter().ConvertAccountStatement("SDC01", ChangedStatement("SDC01-statement.txt", "000000001003450+DKK", "000000001003450-DKK"), ref result), result.OuterXml);
             XmlNode entry = result.SelectSingleNode("/result/Kontoudtog[1]/Postering[2]");
             Assert.Equal("DKK", entry["Valutakode"].InnerText);
             Assert.Equal("-10034,50", entry["Saldo"].InnerText);
