@@ -436,7 +436,7 @@ namespace QUAMEREN
                 XmlElement xmlDocument = (sepaXmlDoc.CreateElement("Document"));
                 xmlDocument.SetAttribute("xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
                 // The namespace is set as a plain attribute, while the child elements are created
-                // with no namespace.
+                // with no namespace until the finished document is read back below.
                 xmlDocument.SetAttribute("xmlns", "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03");
                 sepaXmlDoc.AppendChild((XmlNode)xmlDocument);
 
@@ -634,6 +634,8 @@ namespace QUAMEREN
                             CreatePayment(ref objCurrNode, ref sepaXmlDoc, usedChannel, message_idString, insertString, ref xmlDocument, ref CstmrCdtTrfInitn, batch, null, true);
                         }
                     }
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
                 }
                 catch (Exception)
                 {
