@@ -41,7 +41,7 @@ namespace QUAMEREN
                 XmlElement root = sepaXmlDoc.CreateElement("Document");
                 root.SetAttribute("xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
                 // The default namespace is set as an attribute on Document, and child elements are
-                // created without a namespace.
+                // created without a namespace until the finished document is read back below.
                 root.SetAttribute("xmlns", "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03");
                 sepaXmlDoc.AppendChild(root);
                 string tranactionLog = "";
@@ -634,6 +634,9 @@ namespace QUAMEREN
                         tranactionLogEndDateTimeForPayment = "";
                         tranactionLogStartDateTimeForPayment = "";
                     }
+
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
 
                     // The log statements for the header and for every payment are collected in one
                     // string and run together here, after the last payment has been converted;
