@@ -45,9 +45,8 @@ namespace QUAMEREN
 
                     rootNode.SetAttribute("xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
                     // The default namespace is set as a plain attribute. Elements made with
-                    // CreateElement without a namespace still have an empty NamespaceURI in the
-                    // DOM, so any later namespace-aware query on this document must take that into
-                    // account.
+                    // CreateElement without a namespace have an empty NamespaceURI in the DOM
+                    // until the finished document is read back below.
                     rootNode.SetAttribute("xmlns", "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03");
                     sepaXmlDoc.AppendChild(rootNode);
 
@@ -645,6 +644,9 @@ namespace QUAMEREN
                                                                                             node);
                         GroupHeaderEndTime = string.Empty; endTimeForTable = string.Empty;
                     }
+
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
 
                     // All log rows, the header and every payment, are written in one database
                     // call, and only after the whole document has been built.
