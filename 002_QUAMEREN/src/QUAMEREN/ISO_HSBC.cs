@@ -58,8 +58,8 @@ namespace QUAMEREN
 
                 embKompDocumentNode.SetAttribute("xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
                 // The default namespace is written as a plain attribute, and child elements are
-                // created without a namespace URI. The output therefore only gains the namespace
-                // once it is serialised and read back as text.
+                // created without a namespace URI. They gain the namespace when the finished
+                // document is read back below.
                 embKompDocumentNode.SetAttribute("xmlns", "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03");
 
                 sepaXmlDoc.AppendChild(embKompDocumentNode);
@@ -583,6 +583,9 @@ namespace QUAMEREN
                         // Both times are cleared so the next payment starts with fresh values.
                         transactionDateTimeFrom = transactionDateTimeTo = "";
                     }
+
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
 
                     // The whole log, header plus one row per payment, is written in one call, and
                     // only when every payment converted.
