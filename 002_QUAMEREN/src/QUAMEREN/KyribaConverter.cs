@@ -466,6 +466,8 @@ namespace QUAMEREN
                         XmlNode paymentNode = H5payObject;
                         CreatePayment(ref paymentNode, ref sepaXmlDoc, usedChannel, message_id, columnValues, ref docRoot, ref CstmrCdtTrfInitn, batch);
                     }
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
                 }
                 catch (Exception exc)
                 {
