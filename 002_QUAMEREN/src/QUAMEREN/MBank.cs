@@ -831,6 +831,9 @@ namespace QUAMEREN
 
                     }
 
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     DBConnection.ExecuteTransactionFromString(rowSql);
                 }
                 catch (Exception)
