@@ -411,6 +411,8 @@ namespace QUAMEREN
                         }
                     }
                     #endregion
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
                 }
                 catch (Exception exc)
                 {
