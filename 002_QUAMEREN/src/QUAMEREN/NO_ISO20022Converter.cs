@@ -374,9 +374,8 @@ namespace QUAMEREN
                 DateTime dStartTime;
                 DateTime dFinishTime;
                 // All output elements are created without a namespace. The pain.001 namespace
-                // exists only as this xmlns attribute, so it applies when the saved text is parsed
-                // again, not to the in-memory nodes. XPath over sepaXmlDoc must use unprefixed
-                // names.
+                // exists only as this xmlns attribute until the finished document is read back
+                // below, which puts every element in it.
                 sepaRootElement = sepaXmlDoc.CreateElement("Document");
                 sepaRootElement.SetAttribute("xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
                 sepaRootElement.SetAttribute("xmlns", "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03");
@@ -1262,6 +1261,9 @@ namespace QUAMEREN
                     statusNameStopTime = "";
                     statusName = "";
                 }
+                // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                 // Log rows collect in one string and run in a single call, only after every
                 // payment has converted. An exception in any payment skips this call, and none of
                 // the header or payment rows are written.
