@@ -632,6 +632,9 @@ namespace QUAMEREN
                         EndTime = "";
                     }
 
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     // The transaction log is written in one call after the loop. Header and
                     // payment rows are only recorded when every payment converted; a throw in any
                     // step skips this call.
