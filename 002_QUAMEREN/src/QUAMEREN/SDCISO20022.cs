@@ -1295,6 +1295,9 @@ namespace QUAMEREN
                   TstampP = "";
                 }
 
+                // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                 // The log statement holds the header row followed by one row per payment. It is
                 // executed once, and only after every Betaling has converted, so an exception in
                 // any payment means no row is written.
