@@ -1346,6 +1346,9 @@ namespace QUAMEREN
                         subThisKey2 = "";
                         subThisKey = "";
                     }
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     // All collected log data is executed once, after the last payment.
                     DBConnection.ExecuteTransactionFromString(messageId);
                 }
