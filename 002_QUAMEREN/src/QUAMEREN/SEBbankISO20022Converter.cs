@@ -593,8 +593,8 @@ namespace QUAMEREN
 
                 XmlElement document = sepaXmlDoc.CreateElement("Document");
                 // xmlns is written as a plain attribute, and all elements are created without a
-                // namespace URI. They therefore serialize unprefixed under this default namespace
-                // declaration.
+                // namespace URI until the finished document is read back below. They serialize
+                // unprefixed under this default namespace declaration.
                 document.SetAttribute("xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
                 document.SetAttribute("xmlns", "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03");
                 sepaXmlDoc.AppendChild(document);
@@ -1303,6 +1303,9 @@ namespace QUAMEREN
                         paymentEndDateTime = string.Empty;
                         paymentStartDateTime = string.Empty;
                     }
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     // All the accumulated log rows are executed together in one call.
                     DBConnection.ExecuteTransactionFromString(query);
                 }
