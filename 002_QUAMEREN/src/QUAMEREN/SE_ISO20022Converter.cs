@@ -1466,6 +1466,9 @@ namespace QUAMEREN
                         eventTimeStart = "";
                     }
 
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     // Execute all generated SQL statements for transaction log
                     DBConnection.ExecuteTransactionFromString(sqlFLValues);
                 }
