@@ -405,7 +405,7 @@ namespace QUAMEREN
                 sepaXmlDoc.PreserveWhitespace = true;
                 // Children are created by local name only, so in this DOM they carry no namespace
                 // URI. The pain.001.001.03 namespace is present only as this xmlns attribute, and
-                // takes effect once the document is serialized and read back.
+                // takes effect once the finished document is read back below.
                 XmlElement sepaDocument = sepaXmlDoc.CreateElement("Document");
                 sepaDocument.SetAttribute("xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
                 sepaDocument.SetAttribute("xmlns", "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03");
@@ -1332,6 +1332,9 @@ namespace QUAMEREN
                         timePerConversionEnd = "";
                         timePerConversionStart = "";
                     }
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     // All header and payment rows are written in this single call.
                     DBConnection.ExecuteTransactionFromString(transactionLogQuery);
                 }
