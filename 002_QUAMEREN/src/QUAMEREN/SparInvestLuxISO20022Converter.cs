@@ -585,6 +585,9 @@ namespace QUAMEREN
                         sqlSendTime = "";
                         sqlPaymTime = "";
                     }
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     // The log rows for the header and every payment are only sent to the database
                     // here, after all payments were built. If any payment fails, the catch below
                     // rethrows and nothing is logged, not even the header.
