@@ -212,6 +212,8 @@ namespace QUAMEREN
                             CreatePayment(ref paymentNode, ref sepaXmlDoc, usedChannel, message_id, insertString, ref root, ref CstmrCdtTrfInitn, batch, null);
                         }
                     }
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
                 }
                 catch (Exception)
                 {
