@@ -54,7 +54,8 @@ namespace QUAMEREN
                 XmlElement root = sepaXmlDoc.CreateElement("Document");
                 root.SetAttribute("xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
                 // The pain.001.001.03 namespace is declared on the root element. Every element
-                // below it is created without a namespace argument.
+                // below it is created without a namespace argument, and gets the namespace when
+                // the finished document is read back below.
                 root.SetAttribute("xmlns", "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03");
                 sepaXmlDoc.AppendChild((XmlNode)root);
 
@@ -681,6 +682,9 @@ namespace QUAMEREN
                         lastQueryDate = "";
 
                     }
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     // All header and payment rows are written in one call, and only after every
                     // payment has been converted.
                     DBConnection.ExecuteTransactionFromString(lastQuery);
