@@ -100,6 +100,9 @@ namespace QUAMEREN
                         executeTimeStart = "";
                     }
 
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     // Create a database connection and save query from the C# program:
                     DBConnection.ExecuteTransactionFromString(Controls);
                 }
