@@ -61,6 +61,59 @@ namespace Tests.QUAMEREN
                 Assert.Contains(part, text);
         }
 
+        [Fact]
+        public void ABankgirotEuroCreditMemoIsSubtractedFromTheTotal()
+        {
+            XmlDocument payments = Payments("SE_BNKG.xml");
+            payments.SelectSingleNode("//Betaling[Betalingsmetode='50' and Kanal='2']/Belob").InnerText = "-50.00";
+            Assert.Contains("29005555123400000002000000118450", Converted("SE_BNKG", payments));
+        }
+
+        [Theory]
+        [InlineData("BD01")]
+        [InlineData("BD01-DALRAVIK")]
+        [InlineData("BD01-JB")]
+        public void ADomesticTransferWithTwentyThreeAdviceTextsKeepsTheLast(string channel)
+        {
+            XmlDocument payments = Payments("BD01.xml");
+            XmlNode payment = payments.SelectSingleNode("//Betaling[Betalingsmetode='IB030202000006']");
+            payment["Kanal"].InnerText = "2";
+            for (int i = 2; i <= 23; i++)
+                payment["Advisering"].AppendChild(payments.CreateElement("Tekst")).InnerText = "Advis " + i;
+            Assert.Contains("Advis 23", Converted(channel, payments));
+        }
+
+        [Theory]
+        [InlineData("IBK")]
+        [InlineData("PBS")]
+        public void Dbtsnk01AdviceTextsKeepTheRecordsFieldCount(string method)
+        {
+            XmlDocument payments = Payments("DBTS01.xml");
+            foreach (XmlNode other in payments.SelectNodes("//Betaling[Betalingsmetode!='" + method + "']"))
+                other.ParentNode.RemoveChild(other);
+            payments.SelectSingleNode("//Kanal").InnerText = "71";
+            int withoutAdvice = Converted("DBTSNK01", payments).Split(',').Length;
+            payments.SelectSingleNode("//Kanal").InnerText = "01";
+            Assert.Equal(withoutAdvice, Converted("DBTSNK01", payments).Split(',').Length);
+        }
+
+        [Theory]
+        [InlineData("BDNK01", "BDNK01.xml")]
+        [InlineData("BD01", "BD01.xml")]
+        [InlineData("BD01-DALRAVIK", "BD01.xml")]
+        [InlineData("BD01-JB", "BD01.xml")]
+        [InlineData("BEC01", "BEC01.xml")]
+        [InlineData("JB01", "JB01.xml")]
+        [InlineData("DBTS01", "DBTS01.xml")]
+        [InlineData("DBTSNK01", "DBTS01.xml")]
+        public void AThreeDigitPostCodeGetsItsLeadingZero(string channel, string file)
+        {
+            XmlDocument payments = Payments(file);
+            foreach (XmlNode postnr in payments.SelectNodes("//Afsenderpostnr | //Modtagerpostnr"))
+                postnr.InnerText = "800";
+            Assert.Contains("\"0800 ", Converted(channel, payments));
+        }
+
         [Theory]
         [InlineData("BD01", "BD01.xml")]
         [InlineData("BD01-DALRAVIK", "BD01.xml")]
@@ -116,6 +169,55 @@ namespace Tests.QUAMEREN
             Assert.Equal(3, result.SelectNodes("/result/Kontoudtog/Postering").Count);
             foreach (string part in expected)
                 Assert.Contains(part, result.OuterXml);
+        }
+
+        private static string ChangedStatement(string file, string oldText, string newText)
+        {
+            string statement = Path.GetTempFileName();
+            System.IO.File.WriteAllText(statement, System.IO.File.ReadAllText(File(file)).Replace(oldText, newText));
+            return statement;
+        }
+
+        [Theory]
+        [InlineData("HB01")]
+        [InlineData("HB-MT101-N")]
+        [InlineData("TORLARA")]
+        public void AnMt940EntryWithoutBankReferenceIsConverted(string channel)
+        {
+            XmlDocument result = new XmlDocument();
+            Assert.True(new Converter().ConvertAccountStatement(channel, ChangedStatement("HB01-statement.txt", "REF3//B003", "REF3"), ref result), result.OuterXml);
+            XmlNode entry = result.SelectSingleNode("/result/Kontoudtog[2]/Postering");
+            Assert.Equal("REF3", entry["Posteringstekst"].InnerText);
+            Assert.Equal("", entry["Bankreference"].InnerText);
+        }
+
+        [Fact]
+        public void AnSdcPostingWithANegativeBalanceKeepsItsCurrency()
+        {
+            XmlDocument result = new XmlDocument();
+            Assert.True(new Converter().ConvertAccountStatement("SDC01", ChangedStatement("SDC01-statement.txt", "000000001003450+DKK", "000000001003450-DKK"), ref result), result.OuterXml);
+            XmlNode entry = result.SelectSingleNode("/result/Kontoudtog[1]/Postering[2]");
+            Assert.Equal("DKK", entry["Valutakode"].InnerText);
+            Assert.Equal("-10034,50", entry["Saldo"].InnerText);
+        }
+
+        [Theory]
+        [InlineData("DBTS01")]
+        [InlineData("DBTSNK01")]
+        public void AShortStatementLineTakesNoTextFromTheLineBefore(string channel)
+        {
+            string file = Path.Combine(Path.GetTempPath(), "statement-" + Guid.NewGuid().ToString("N") + ".txt");
+            System.IO.File.WriteAllText(file, "\"CMKXKSX\",240315093000,B001,1234001234567,240314,240314,DKK,1234.50,,,\"Indbetaling Hansen\",REF1,9000.00,,\"Faktura 1001\"\r\n\"CMKXKSX\",240315093000,B002,1234001234567,240315,240315,DKK,-200.00,,,\"Husleje\",REF2,9000.00,\r\n");
+            try
+            {
+                XmlDocument result = new XmlDocument();
+                Assert.True(new Converter().ConvertAccountStatement(channel, file, ref result), result.OuterXml);
+                Assert.Equal(1, result.SelectNodes("//Tekst[.='Faktura 1001']").Count);
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
         }
 
         [Theory]

@@ -1,4 +1,4 @@
-namespace Tests.QUAMEREN
+﻿namespace Tests.QUAMEREN
 {
     using System.Globalization;
     using System.Linq;
@@ -107,6 +107,189 @@ namespace Tests.QUAMEREN
         }
 
         [Theory]
+        [InlineData("BARCLAYS", "payments.xml")]
+        [InlineData("BCISO20022", "payments-trf.xml")]
+        [InlineData("BD20022", "payments-trf.xml")]
+        [InlineData("BEC20022", "payments-trf.xml")]
+        [InlineData("C-SUISSE", "payments.xml")]
+        [InlineData("CITI-BANK", "payments.xml")]
+        [InlineData("DALRAVIK-ISO", "payments.xml")]
+        [InlineData("DBISO20022", "payments-trf.xml")]
+        [InlineData("DNB-ISO", "payments.xml")]
+        [InlineData("HBISO20022", "payments-trf.xml")]
+        [InlineData("ISO-BNPDK", "payments.xml")]
+        [InlineData("ISO-BOFAML", "payments.xml")]
+        [InlineData("ISO-CESKOL", "payments.xml")]
+        [InlineData("ISO-COMERZ", "payments.xml")]
+        [InlineData("ISO-DALRAVIK", "payments.xml")]
+        [InlineData("ISO-DEUBDE", "payments.xml")]
+        [InlineData("ISO-HSBC", "payments.xml")]
+        [InlineData("ISO-OPFI", "payments.xml")]
+        [InlineData("ISO-SPARLU", "payments.xml")]
+        [InlineData("ISO-SWE", "payments.xml")]
+        [InlineData("ISO-SWED", "payments.xml")]
+        [InlineData("ISO20022", "payments.xml")]
+        [InlineData("KYRIBA", "payments.xml")]
+        [InlineData("M-BANK", "payments.xml")]
+        [InlineData("NDEA-CORP", "payments.xml")]
+        [InlineData("NDEA-EGATE", "payments.xml")]
+        [InlineData("NO-ISO", "payments.xml")]
+        [InlineData("SDC20022", "payments.xml")]
+        [InlineData("SE_ISO", "payments.xml")]
+        [InlineData("SDC-NORWAY", "payments.xml")]
+        [InlineData("TEMPLATE", "payments.xml")]
+        [InlineData("TEST-BASIC", "payments.xml")]
+        public void Pain001ElementsAreInThePainNamespace(string channel, string file)
+        {
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment(channel, Load(file), ref result));
+            XmlNamespaceManager ns = new XmlNamespaceManager(result.NameTable);
+            ns.AddNamespace("p", Pain);
+            Assert.NotNull(result.SelectSingleNode("/p:Document/p:CstmrCdtTrfInitn/p:GrpHdr/p:MsgId", ns));
+        }
+
+        [Theory]
+        [InlineData("BARCLAYS", "payments.xml")]
+        [InlineData("BCISO20022", "payments-trf.xml")]
+        [InlineData("BD20022", "payments-trf.xml")]
+        [InlineData("BEC20022", "payments-trf.xml")]
+        [InlineData("C-SUISSE", "payments.xml")]
+        [InlineData("CITI-BANK", "payments.xml")]
+        [InlineData("DALRAVIK-ISO", "payments.xml")]
+        [InlineData("DBISO20022", "payments-trf.xml")]
+        [InlineData("DNB-ISO", "payments.xml")]
+        [InlineData("HBISO20022", "payments-trf.xml")]
+        [InlineData("ISO-BNPDK", "payments.xml")]
+        [InlineData("ISO-BOFAML", "payments.xml")]
+        [InlineData("ISO-CESKOL", "payments.xml")]
+        [InlineData("ISO-COMERZ", "payments.xml")]
+        [InlineData("ISO-DALRAVIK", "payments.xml")]
+        [InlineData("ISO-DEUBDE", "payments.xml")]
+        [InlineData("ISO-HSBC", "payments.xml")]
+        [InlineData("ISO-OPFI", "payments.xml")]
+        [InlineData("ISO-SPARLU", "payments.xml")]
+        [InlineData("ISO-SWE", "payments.xml")]
+        [InlineData("ISO-SWED", "payments.xml")]
+        [InlineData("ISO20022", "payments.xml")]
+        [InlineData("M-BANK", "payments.xml")]
+        [InlineData("NO-ISO", "payments.xml")]
+        [InlineData("SDC20022", "payments.xml")]
+        [InlineData("SE_ISO", "payments.xml")]
+        [InlineData("SPAREB-ISO", "payments.xml")]
+        [InlineData("TEMPLATE", "payments.xml")]
+        [InlineData("TEST-BASIC", "payments.xml")]
+        public void APaymentThatCannotBeConvertedFailsTheFile(string channel, string file)
+        {
+            XmlDocument payments = Load(file);
+            XmlNode name = payments.SelectSingleNode("//Betaling[2]/Modtagernavn");
+            name.ParentNode.RemoveChild(name);
+            XmlDocument result = new XmlDocument();
+            Assert.False(new XmlConverter().ConvertPayment(channel, payments, ref result));
+            Assert.NotNull(result.SelectSingleNode("/error"));
+        }
+
+        [Fact]
+        public void DanskeBankWritesNoInstructionIdForAnEmptySenderReference()
+        {
+            XmlDocument payments = Load("payments-trf.xml");
+            payments.SelectSingleNode("//Betaling[2]/Afsenderreference").InnerText = "";
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment("DBISO20022", payments, ref result));
+            XmlNamespaceManager ns = Reparse(ref result);
+            Assert.Equal("AFS-1", result.SelectSingleNode("(//p:CdtTrfTxInf)[1]/p:PmtId/p:InstrId", ns).InnerText);
+            Assert.Null(result.SelectSingleNode("(//p:CdtTrfTxInf)[2]/p:PmtId/p:InstrId", ns));
+        }
+
+        [Fact]
+        public void NoIsoConvertsAFileWithoutMessageId()
+        {
+            XmlDocument payments = Load("payments.xml");
+            XmlNode messageId = payments.SelectSingleNode("//GrpHdr/MsgId");
+            messageId.ParentNode.RemoveChild(messageId);
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment("NO-ISO", payments, ref result));
+            XmlNamespaceManager ns = Reparse(ref result);
+            Assert.Equal(2, result.SelectNodes("//p:CdtTrfTxInf", ns).Count);
+        }
+
+        [Theory]
+        [InlineData("KYRIBA")]
+        [InlineData("NDEA-CORP")]
+        public void ANemKontoCodeOutsideSuppKeepsTheCreditorAccount(string channel)
+        {
+            XmlDocument payments = Load("payments.xml");
+            payments.SelectSingleNode("//Betaling[2]/Kanal2").InnerText = "NKV";
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment(channel, payments, ref result));
+            XmlNamespaceManager ns = Reparse(ref result);
+            Assert.Equal("DK2520000123456789", result.SelectSingleNode("(//p:CdtTrfTxInf)[2]/p:CdtrAcct/p:Id/p:IBAN", ns).InnerText);
+        }
+
+        [Theory]
+        [InlineData("KYRIBA")]
+        [InlineData("NDEA-CORP")]
+        [InlineData("NDEA-EGATE")]
+        [InlineData("NO-ISO")]
+        public void TheUltimateDebtorOfANorwegianTransferStaysInSchemaOrder(string channel)
+        {
+            XmlDocument payments = Load("payments.xml");
+            payments.SelectSingleNode("//Betaling[2]/Kanal2").InnerText = "NO";
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment(channel, payments, ref result));
+            XmlNamespaceManager ns = Reparse(ref result);
+            Assert.Equal("Dalrodex A/S", result.SelectSingleNode("(//p:PmtInf)[2]//p:UltmtDbtr/p:Nm", ns).InnerText);
+            // In PmtInf it comes before ChrgBr and the transfers; in a transfer, before the creditor agent.
+            Assert.Empty(result.SelectNodes("//p:PmtInf/p:UltmtDbtr[preceding-sibling::p:ChrgBr or preceding-sibling::p:CdtTrfTxInf]", ns).Cast<XmlNode>());
+            Assert.Empty(result.SelectNodes("//p:CdtTrfTxInf/p:UltmtDbtr[preceding-sibling::p:CdtrAgt]", ns).Cast<XmlNode>());
+        }
+
+        [Theory]
+        [InlineData("DALRAVIK-ISO")]
+        [InlineData("ISO-BNPDK")]
+        [InlineData("NO-ISO")]
+        [InlineData("SE_ISO")]
+        public void ACreditorBankWithoutBicIsNamedByItsClearingMemberId(string channel)
+        {
+            XmlDocument payments = Load("payments.xml");
+            payments.SelectSingleNode("//Betaling[2]/Modtagerbankswift").InnerText = "";
+            payments.SelectSingleNode("//Betaling[2]/Modtagerbankkode").InnerText = "DKNCC";
+            payments.SelectSingleNode("//Betaling[2]/Modtagerbanknummer").InnerText = "2000";
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment(channel, payments, ref result));
+            XmlNamespaceManager ns = Reparse(ref result);
+            XmlNode member = result.SelectSingleNode("(//p:CdtTrfTxInf)[2]/p:CdtrAgt/p:FinInstnId/p:ClrSysMmbId", ns);
+            Assert.Equal("DKNCC", member.SelectSingleNode("p:ClrSysId/p:Cd", ns).InnerText);
+            Assert.Equal("2000", member.SelectSingleNode("p:MmbId", ns).InnerText);
+        }
+
+        [Fact]
+        public void ABankgiroPaymentOnSebHasOneDebtorAccountId()
+        {
+            XmlDocument payments = Load("payments.xml");
+            payments.SelectSingleNode("//Betaling[2]/Kanal").InnerText = "BANK";
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment("ISO-DALRAVIK", payments, ref result));
+            XmlNamespaceManager ns = Reparse(ref result);
+            XmlNode account = result.SelectSingleNode("(//p:PmtInf)[2]/p:DbtrAcct", ns);
+            Assert.Single(account.SelectNodes("p:Id", ns).Cast<XmlNode>());
+            Assert.Equal("22222222", account.SelectSingleNode("p:Id/p:Othr/p:Id", ns).InnerText);
+        }
+
+        [Fact]
+        public void ASwedbankPaymentReferenceSitsInItsCreditorReference()
+        {
+            XmlDocument payments = Load("payments.xml");
+            payments.SelectSingleNode("//Betaling[2]/Kanal2").InnerText = "EST";
+            payments.SelectSingleNode("//Betaling[2]/Debitoridentifikation").InnerText = "1234567890";
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment("ISO-SWED", payments, ref result));
+            XmlNamespaceManager ns = Reparse(ref result);
+            XmlNode reference = result.SelectSingleNode("(//p:CdtTrfTxInf)[2]/p:RmtInf/p:Strd/p:CdtrRefInf", ns);
+            Assert.Equal("SCOR", reference.SelectSingleNode("p:Tp/p:CdOrPrtry/p:Cd", ns).InnerText);
+            Assert.Equal("1234567890", reference.SelectSingleNode("p:Ref", ns).InnerText);
+        }
+
+        [Theory]
         [InlineData("DNB-ISO")]
         [InlineData("NDEA-CORP")]
         [InlineData("NDEA-EGATE")]
@@ -174,6 +357,14 @@ namespace Tests.QUAMEREN
             // Payment 3 gives one advice record for each of its two invoice lines.
             Assert.Contains("F-31", records[2]);
             Assert.Contains("F-32", records[3]);
+        }
+
+        [Fact]
+        public void XTendLinkPaymentsIntoAnEmptyDocumentGetTheirOwnRoot()
+        {
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment("XTLINK01", Load("xtlink-payments.xml"), ref result), result.OuterXml);
+            Assert.Equal(4, result.SelectNodes("/result/function/body/package/data/@record").Count);
         }
 
         [Fact]
@@ -260,6 +451,19 @@ namespace Tests.QUAMEREN
             Assert.Equal("250.00", equivalent.SelectSingleNode("p:Amt[@Ccy='DKK']", ns).InnerText);
             Assert.Equal("PLN", equivalent.SelectSingleNode("p:CcyOfTrf", ns).InnerText);
             Assert.NotNull(result.SelectSingleNode("(//p:CdtTrfTxInf)[1]/p:Amt/p:InstdAmt", ns));
+        }
+
+        [Fact]
+        public void HandelsbankenGivesTheEquivalentAmountInsteadOfTheInstructedAmount()
+        {
+            XmlDocument payments = Load("payments-trf.xml");
+            payments.SelectSingleNode("//Betaling[2]/Modvaerdivalutakode").InnerText = "SEK";
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment("HBISO20022", payments, ref result));
+            XmlNamespaceManager ns = Reparse(ref result);
+            XmlNode amount = result.SelectSingleNode("(//p:CdtTrfTxInf)[2]/p:Amt", ns);
+            Assert.Equal(new[] { "EqvtAmt" }, amount.ChildNodes.Cast<XmlNode>().Select(n => n.LocalName));
+            Assert.Equal("SEK", amount.SelectSingleNode("p:EqvtAmt/p:CcyOfTrf", ns).InnerText);
         }
 
         [Fact]

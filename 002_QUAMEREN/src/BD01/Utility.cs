@@ -236,15 +236,13 @@ namespace BD01
                         objXmlNode = xNodeList.Item(intCount);
                         strBetaling = strBetaling + strSep + objXmlNode.InnerText.PadRight(35) + str34;
                         intCount++;
-                    } while (!(intCount >= xNodeList.Count));
-                    // Blank slots are added until intCount reaches 53. Because this is a do-while,
-                    // at least one blank slot is always written, even when intCount is already
-                    // past 53.
-                    do
+                    } while (!(intCount >= xNodeList.Count || intCount >= 53));
+                    // Blank slots are added until intCount reaches 53.
+                    while (!(intCount >= 53))
                     {
                         strBetaling = strBetaling + strSep + strEmpty.PadRight(35) + str34;
                         intCount++;
-                    } while (!(intCount >= 53));
+                    }
                     strBetaling = strBetaling + strSep + strEmpty.PadRight(32) + str34;
                 }
             }
@@ -392,9 +390,9 @@ namespace BD01
                 }
                 strBetaling = strBetaling + strSep + strEmpty.PadRight(32) + str34;
 
-                // Line 0003 is written only when there are more than 23 texts. With 0 to 23 texts,
+                // Line 0003 is written only when there are more than 22 texts. With 0 to 22 texts,
                 // intCount is already 22 at this point.
-                if (xNodeList.Count > 23)
+                if (xNodeList.Count > 22)
                 {
                     strBetaling = strBetaling + char.ConvertFromUtf32(13) + char.ConvertFromUtf32(10);
                     strBetaling = strBetaling + str34 + objNode.SelectSingleNode("Betalingsmetode").InnerText + str34;
@@ -596,16 +594,14 @@ namespace BD01
                             objXmlNode = xNodeList.Item(intCount);
                             strBetaling = strBetaling + strSep + objXmlNode.InnerText.PadRight(35) + str34;
                             intCount++;
-                        } while (!(intCount >= xNodeList.Count));
+                        } while (!(intCount >= xNodeList.Count || intCount >= 28));
                         // Pads until intCount reaches 28. For example, 10 texts give 4 written and
-                        // 18 blank slots, 22 in total. Because this is a do-while, at least one
-                        // blank slot is always added, so with more than 28 texts the line gets
-                        // more fields.
-                        do
+                        // 18 blank slots, 22 in total.
+                        while (!(intCount >= 28))
                         {
                             strBetaling = strBetaling + strSep + strEmpty.PadRight(35) + str34;
                             intCount++;
-                        } while (!(intCount >= 28));
+                        }
                         strBetaling = strBetaling + strSep + strEmpty.PadRight(32) + str34;
                     }
                     break;
@@ -671,12 +667,12 @@ namespace BD01
                             objXmlNode = xNodeList.Item(intCount);
                             strBetaling = strBetaling + strSep + objXmlNode.InnerText.PadRight(35) + str34;
                             intCount++;
-                        } while (!(intCount >= xNodeList.Count));
-                        do
+                        } while (!(intCount >= xNodeList.Count || intCount >= 50));
+                        while (!(intCount >= 50))
                         {
                             strBetaling = strBetaling + strSep + strEmpty.PadRight(35) + str34;
                             intCount++;
-                        } while (!(intCount >= 50));
+                        }
                         strBetaling = strBetaling + strSep + strEmpty.PadRight(32) + str34;
                     }
                     break;
@@ -722,8 +718,7 @@ namespace BD01
             Int32 intCount = 0;
             intCount = 0;
             xNodeList = objNode.SelectSingleNode("Advisering").SelectNodes("Tekst");
-            // Every advice text is written, with no upper limit. At least 4 slots are always
-            // filled, so more than 4 texts means more fields on this line.
+            // At most 4 advice texts are written, and a shortfall below 4 is padded.
             if (xNodeList.Count > 0)
             {
                 intCount = 0;
@@ -732,7 +727,7 @@ namespace BD01
                     objXmlNode = xNodeList.Item(intCount);
                     strBetaling = strBetaling + strSep + objXmlNode.InnerText.PadRight(35) + str34;
                     intCount++;
-                } while (!(intCount >= xNodeList.Count));
+                } while (!(intCount >= xNodeList.Count || intCount >= 4));
 
                 // Pads to 4 slots. For example, 1 text gives 3 blank slots.
                 if (xNodeList.Count < 4)
@@ -921,7 +916,7 @@ namespace BD01
             Int32 intCount = 0;
             intCount = 0;
             xNodeList = objNode.SelectSingleNode("Advisering").SelectNodes("Tekst");
-            // As in CreateForeignTranfer, every text is written, with at least 4 slots.
+            // As in CreateForeignTranfer, at most 4 texts are written, in 4 slots.
             if (xNodeList.Count > 0)
             {
                 intCount = 0;
@@ -930,7 +925,7 @@ namespace BD01
                     objXmlNode = xNodeList.Item(intCount);
                     strBetaling = strBetaling + strSep + objXmlNode.InnerText.PadRight(35) + str34;
                     intCount++;
-                } while (!(intCount >= xNodeList.Count));
+                } while (!(intCount >= xNodeList.Count || intCount >= 4));
 
                 if (xNodeList.Count < 4)
                 {
@@ -1109,15 +1104,14 @@ namespace BD01
             // which leaves 10 - 4 - 1 = 5 trailing spaces after "8000 " and the city.
             intSpaces = intFieldLength - intCount - 1; //-1 like the " " before By
 
-            // When there is no room left over, the original untrimmed post number is used. In that
-            // case no leading zero is added and any surrounding spaces are kept.
+            // When there is no room left over, no trailing spaces are added.
             if (intSpaces > 0)
             {
                 return strReturnVal + " " + strBy + strRest.PadRight(intSpaces);
             }
             else
             {
-                return strPostnr + " " + strBy;
+                return strReturnVal + " " + strBy;
             }
         }
 

@@ -172,9 +172,9 @@ namespace BD01DALRAVIK
                 }
                 
                 strBetaling = strBetaling + strKomma + strBlanco.PadRight(32) + strCita;
-                // Record 0003 is written only when there are more than 23 advice texts. With
-                // exactly 23, the record ends after 0002.
-                if (objThisNodeList.Count > 23)
+                // Record 0003 is written only when there are more than 22 advice texts. With
+                // 22 or fewer, the record ends after 0002.
+                if (objThisNodeList.Count > 22)
                 {
                     strBetaling = strBetaling + Char.ConvertFromUtf32(13) + Char.ConvertFromUtf32(10);
                     strBetaling = strBetaling + strCita + objNode.SelectSingleNode("Betalingsmetode").InnerText + strCita;
@@ -369,23 +369,21 @@ namespace BD01DALRAVIK
                             i++;
                         }while(i<6);
 
-                        // Texts from index 6 up to the last one are written. There is no cap here,
-                        // so more than 28 texts produce more than 22 fields.
+                        // Texts from index 6 up to index 27 are written, so record 0002 holds at
+                        // most 22 text fields.
                         do
                         {
                             var objTekstNode = objThisNodeList.Item(i);
                             strBetaling = strBetaling + strKomma + objTekstNode.InnerText.PadRight(35) + strCita;
                             i++;
-                        }while(i<objThisNodeList.Count);
+                        }while(i<objThisNodeList.Count && i<28);
                
-                        // This is a do-while loop, so at least one blank field is added even when
-                        // i has already reached 28. With fewer texts, the blanks pad the fields up
-                        // to index 28.
-                        do
+                        // With fewer texts, the blanks pad the fields up to index 28.
+                        while(i<28)
                         {
                             strBetaling = strBetaling + strKomma + strBlanco.PadRight(35) + strCita;
                             i++;
-                        }while(i<28);
+                        }
 
                     strBetaling = strBetaling + strKomma + strBlanco.PadRight(32) + strCita; 
                     }
@@ -458,13 +456,13 @@ namespace BD01DALRAVIK
                             var objTekstNode = objThisNodeList.Item(i);
                             strBetaling = strBetaling + strKomma + objTekstNode.InnerText.PadRight(35) + strCita; 
                             i++;
-                        }while(i<objThisNodeList.Count);
+                        }while(i<objThisNodeList.Count && i<50);
                   
-                        do
+                        while(i<50)
                         {
                             strBetaling = strBetaling + strKomma + strBlanco.PadRight(35) + strCita;
                             i++;
-                        }while(i<50);
+                        }
 
                         strBetaling = strBetaling + strKomma + strBlanco.PadRight(32) + strCita;
                     }
@@ -510,8 +508,8 @@ namespace BD01DALRAVIK
             int i = 0;
             XmlNodeList objThisNodeList = objNode.SelectSingleNode("Advisering").SelectNodes("Tekst"); 
 
-            // All advice texts are written, with no upper limit. Fewer than four are blank-filled
-            // to exactly four fields, and more than four widen the record.
+            // At most four advice texts are written. Fewer than four are blank-filled to exactly
+            // four fields.
             if (objThisNodeList.Count > 0)
             {
                 i = 0;
@@ -520,7 +518,7 @@ namespace BD01DALRAVIK
                     var objTekstNode = objThisNodeList.Item(i);
                     strBetaling = strBetaling + strKomma + objTekstNode.InnerText.PadRight(35) + strCita;  
                     i++;
-                }while(i<objThisNodeList.Count);
+                }while(i<objThisNodeList.Count && i<4);
 
                 if (objThisNodeList.Count < 4)
                 {
@@ -709,7 +707,7 @@ namespace BD01DALRAVIK
                     var objTekstNode = objThisNodeList.Item(i);
                     strBetaling = strBetaling + strKomma + objTekstNode.InnerText.PadRight(35) + strCita;
                     i++;
-                }while(i<objThisNodeList.Count);
+                }while(i<objThisNodeList.Count && i<4);
                 
 
                 if (objThisNodeList.Count < 4)
@@ -837,7 +835,7 @@ namespace BD01DALRAVIK
 
         /// <summary>
         /// Returns the postal code, a space and the town. A 3-character postal code gets a leading
-        /// zero when the result can use the trimmed form. Trailing blanks are added so the result
+        /// zero. Trailing blanks are added so the result
         /// keeps roughly the width of the untrimmed postal code.
         /// </summary>
         private static string TrimPostnrBy(string strPostnr, string strBy)
@@ -862,16 +860,15 @@ namespace BD01DALRAVIK
             // difference is 6 - 4 - 1 = 1. The result is "0800 " + town + one blank.
             intPossitionDiff = lengthPostnr - intLengthRest-1;
 
-            // When the difference is 0 or less, the untrimmed original is returned without the
-            // added zero. For instance, "800" with no padding gives 3 - 4 - 1 = -2, and the result
-            // is "800 " + town.
+            // When the difference is 0 or less, no blanks are added. For instance, "800" gives
+            // 3 - 4 - 1 = -2, and the result is "0800 " + town.
             if (intPossitionDiff > 0)
             {
                     return strRetPostnrBy + " " + strBy + strRestLength.PadRight(intPossitionDiff);
             }
             else
             {
-                return strPostnr + " " + strBy;
+                return strRetPostnrBy + " " + strBy;
             }
         }        
     }

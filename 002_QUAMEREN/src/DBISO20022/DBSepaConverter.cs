@@ -695,9 +695,8 @@ namespace DBISO20022
               }
 
               XmlElement filePmtId = sepaXmlDoc.CreateElement("PmtId");
-              // This condition is true for any element that is present, so InstrId is always
-              // written, even when the reference is empty.
-              if (node["Afsenderreference"].InnerText != null || node["Afsenderreference"].InnerText != "")
+              // InstrId is written only when the sender reference has text.
+              if (node["Afsenderreference"].InnerText != null && node["Afsenderreference"].InnerText != "")
               {
                 filePmtId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "InstrId", node["Afsenderreference"].InnerText));
               }
@@ -1242,6 +1241,9 @@ namespace DBISO20022
             paymentDtFrom = "";
           }
 
+          // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+          sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
           // The transaction log is written only after every payment has been converted; a failure
           // in any payment skips this write entirely, so no header or payment rows are recorded
           // for that file.
@@ -1249,6 +1251,7 @@ namespace DBISO20022
         }
         catch (Exception)
         {
+          throw;
         }
       }
       return true;

@@ -815,6 +815,7 @@ using QUAMEREN;
                                 AmountAttr.SetAttribute("Ccy", payment1["Valutakode"].InnerText);
                                 AmoundEquivalence.AppendChild(AmountAttr);
                                 AmoundEquivalence.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CcyOfTrf", payment1["Modvaerdivalutakode"].InnerText));
+                                amount.RemoveChild(instAmount);
                                 amount.AppendChild(AmoundEquivalence);
                                 kredit.AppendChild(amount);
                             }
@@ -1102,10 +1103,14 @@ using QUAMEREN;
                         logDateTime = "";
                         paymentDateTime = "";
                     }
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     // All queued rows go out together, so the header and payments are logged as
                     // one batch at the end.
                     DBConnection.ExecuteTransactionFromString(commandString);
                 } catch (Exception) {
+                    throw;
                 }
             }
             return true;

@@ -783,6 +783,7 @@ namespace QUAMEREN
 						catch (Exception ex)
 						{
 							CustomExceptionHandler.ExceptionHandlerDebitorAccountInformation(channel, ex, pmtInf_loopVariable);
+							throw ex;
 						}
 						#endregion DbtrAcct
 
@@ -1470,11 +1471,15 @@ namespace QUAMEREN
 						paymentStartDate = "";
 					} //pmtInf
 
+					// Read back, so every element is in the pain.001.001.03 namespace the root declares.
+					sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
 					// Final Transaction to the DB
 					DBConnection.ExecuteTransactionFromString(allTransactionsStringData);
 				}
 				catch (Exception)
 				{
+					throw;
 				}
 
 			} // if (node.Count > 0)

@@ -344,8 +344,8 @@ namespace QUAMEREN
                     XmlElement rootNode = sepaXmlDoc.CreateElement("Document");
                     rootNode.SetAttribute("xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
                     // The namespace is set as a plain attribute while child elements are created
-                    // without a namespace, so in memory they do not belong to the pain namespace;
-                    // they get it only once the document is serialized and read back.
+                    // without a namespace, so in memory they do not belong to the pain namespace
+                    // until the finished document is read back below.
                     rootNode.SetAttribute("xmlns", "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03");
                     sepaXmlDoc.AppendChild(rootNode);
 
@@ -746,9 +746,8 @@ namespace QUAMEREN
                             }
 
                             // UltmtDbtr is written for PLUS, or for TRFD with no Kanal and Kanal2
-                            // NO, and only when Afsender1 is filled. It is appended to PmtInf
-                            // after the transaction block is created, but PmtInf receives
-                            // CdtTrfTxInf only at the end.
+                            // NO, and only when Afsender1 is filled. It is put into PmtInf ahead
+                            // of ChrgBr; PmtInf receives CdtTrfTxInf only at the end.
                             if (node["Kanal"].InnerText == "PLUS" || ((node["Kanal"].InnerText == "") && node["Kanal2"].InnerText == "NO" && paymentKind == "TRFD"))
                             {
                                 if (node["Afsender1"].InnerText != "")
@@ -772,7 +771,7 @@ namespace QUAMEREN
                                     postalAddress.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "TwnNm", node["Afsenderby"].InnerText));
                                     postalAddress.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", node["Afsenderlandekode"].InnerText));
                                     ultimateDebitor.AppendChild(postalAddress);
-                                    paymentInformation.AppendChild(ultimateDebitor);
+                                    paymentInformation.InsertBefore(ultimateDebitor, paymentInformation["ChrgBr"]);
                                 }
                             }
                         }
@@ -801,7 +800,7 @@ namespace QUAMEREN
                             else if (paymentKind != "CHK"
                                 && node["Kanal"].InnerText != "BOCR"
                                 && node["Kanal"].InnerText != "POCR"
-                                && node["Modtagerbankswift"].InnerText != "")
+                                && (node["Modtagerbankswift"].InnerText != "" || node["Modtagerbanknummer"].InnerText != ""))
                             {
                                 if (!isASD)
                                 {
@@ -1226,6 +1225,9 @@ namespace QUAMEREN
                         starttime = "";
                     }
 
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     // Every header and payment row is gathered into one query string and executed
                     // once, only after all payments have been built, so a failure in any section
                     // aborts the whole log write.
@@ -1233,6 +1235,7 @@ namespace QUAMEREN
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
 

@@ -23,8 +23,8 @@ namespace QUAMEREN
         /// <summary>
         /// Builds a pain.001.001.03 document with one PmtInf block per Betaling element. When the
         /// input has no Betaling, sepaXmlDoc is left as passed in and true is returned. Each
-        /// section rethrows after its section-specific handler has run, and the outer catch then
-        /// absorbs it.
+        /// section rethrows after its section-specific handler has run, and the outer catch
+        /// rethrows it too.
         /// </summary>
         public bool ConvertPayment(XmlDocument paymentXml, ref XmlDocument sepaXmlDoc, string usedChannel, bool batch = false)
         {
@@ -50,8 +50,8 @@ namespace QUAMEREN
 
                 mainDocument.SetAttribute("xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
                 // The default namespace is set only as an attribute string. Elements created later
-                // with CreateElement(name) carry no namespace URI in the DOM, but they serialize
-                // under this xmlns.
+                // with CreateElement(name) carry no namespace URI in the DOM until the finished
+                // document is read back below.
                 mainDocument.SetAttribute("xmlns", "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03");
 
                 sepaXmlDoc.AppendChild(mainDocument);
@@ -625,16 +625,18 @@ namespace QUAMEREN
                         payTimestamp = "";
                     }
 
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     // This single call writes the header row and all payment rows together, and it
                     // runs only after every payment converted without an exception.
                     DBConnection.ExecuteTransactionFromString(logSqlInsertValues);
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
-            // True is returned even when the outer catch absorbed an exception. The caller then
-            // gets whatever partial document was built, and no log rows are written.
             return true;
 
         }

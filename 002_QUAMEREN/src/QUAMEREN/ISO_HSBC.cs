@@ -27,8 +27,8 @@ namespace QUAMEREN
 
         /// <summary>
         /// Builds a pain.001.001.03 Document from every "Betaling" element in paymentXml and hands
-        /// it back through sepaXmlDoc. The return value is always true, whether the batch was empty
-        /// or a section failed, so callers cannot use it to detect failure.
+        /// it back through sepaXmlDoc. The return value is true when the batch was empty or converted;
+        /// a failed section throws.
         /// </summary>
         public bool ConvertPayment(XmlDocument paymentXml, ref XmlDocument sepaXmlDoc, string usedChannel, bool batch = false)
         {
@@ -58,8 +58,8 @@ namespace QUAMEREN
 
                 embKompDocumentNode.SetAttribute("xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
                 // The default namespace is written as a plain attribute, and child elements are
-                // created without a namespace URI. The output therefore only gains the namespace
-                // once it is serialised and read back as text.
+                // created without a namespace URI. They gain the namespace when the finished
+                // document is read back below.
                 embKompDocumentNode.SetAttribute("xmlns", "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03");
 
                 sepaXmlDoc.AppendChild(embKompDocumentNode);
@@ -71,7 +71,7 @@ namespace QUAMEREN
                 //Groupheaderinformation
                 XmlElement cstmrCdtTrfInitnNode = sepaXmlDoc.CreateElement("CstmrCdtTrfInitn");
                 // The outer try covers the header, every payment and the final log write. An
-                // exception from any section ends up in the catch at the bottom, which discards
+                // exception from any section ends up in the catch at the bottom, which rethrows
                 // it.
                 try
                 {
@@ -584,19 +584,21 @@ namespace QUAMEREN
                         transactionDateTimeFrom = transactionDateTimeTo = "";
                     }
 
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     // The whole log, header plus one row per payment, is written in one call, and
                     // only when every payment converted.
                     DBConnection.ExecuteTransactionFromString(sqlstatement);
                 }
                 catch (Exception)
                 {
-                    //don't throw exception here, but continue with the rest of the method
+                    throw;
                 }
 
 
             }
-            // Reached both after success and after a swallowed exception. In the latter case,
-            // sepaXmlDoc holds whatever was built before the failure.
+            // Reached only after success or when there were no payments.
             return true;
         }
 

@@ -466,6 +466,8 @@ namespace QUAMEREN
                         XmlNode paymentNode = H5payObject;
                         CreatePayment(ref paymentNode, ref sepaXmlDoc, usedChannel, message_id, columnValues, ref docRoot, ref CstmrCdtTrfInitn, batch);
                     }
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
                 }
                 catch (Exception exc)
                 {
@@ -999,7 +1001,7 @@ namespace QUAMEREN
                         PstlAdr_UltmtDbtr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrNode["Afsenderlandekode"].InnerText));
                         UltmtDbtr.AppendChild(PstlAdr_UltmtDbtr);
 
-                        PmtInf.AppendChild(UltmtDbtr);
+                        PmtInf.InsertBefore(UltmtDbtr, PmtInf["ChrgBr"]);
 
                     }
                 }
@@ -1365,7 +1367,7 @@ namespace QUAMEREN
                         strCdtrAcct.AppendChild(strId);
                         CdtTrfTxInf.AppendChild(strCdtrAcct);
                     }
-                    else if (kanal.Equals("SUPP", StringComparison.OrdinalIgnoreCase) && kanal2.Equals("NKC", StringComparison.OrdinalIgnoreCase) || kanal2.Equals("NKV", StringComparison.OrdinalIgnoreCase))
+                    else if (kanal.Equals("SUPP", StringComparison.OrdinalIgnoreCase) && (kanal2.Equals("NKC", StringComparison.OrdinalIgnoreCase) || kanal2.Equals("NKV", StringComparison.OrdinalIgnoreCase)))
                     {
                         XmlElement strCdtrAcct = sepaXmlDoc.CreateElement("CdtrAcct");
 
@@ -1374,10 +1376,9 @@ namespace QUAMEREN
                         XmlElement strId_advice = sepaXmlDoc.CreateElement("Id");
 
 
-                        // This branch writes the fixed id "NOTPROVIDED" only for an exact,
-                        // case-sensitive Kanal "SUPP". Otherwise the Othr stays empty, and the OCR
-                        // code is put in an element that is never attached.
-                        if (kanal == "SUPP")
+                        // The only way into this branch requires Kanal SUPP, so the account id is
+                        // always NOTPROVIDED here.
+                        if (kanal.Equals("SUPP", StringComparison.OrdinalIgnoreCase))
                         {
                             strOthr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", "NOTPROVIDED"));
                         }

@@ -555,6 +555,8 @@ namespace QUAMEREN
                             CreatePayment(ref _objCurrNode, ref sepaXmlDoc, usedChannel, message_id, insertString, ref Root, ref CstmrCdtTrfInitn, batch, null);
                         }
                     }
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
                 }
                 catch (Exception e)
                 {
@@ -1130,8 +1132,7 @@ namespace QUAMEREN
                 }
 
                 // Applies to PLUS, or to TRFD with empty Kanal and Kanal2 NO. UltmtDbtr is
-                // appended to PmtInf, so in batch mode every qualifying payment adds its own
-                // UltmtDbtr to the shared block.
+                // appended to the payment's CdtTrfTxInf.
                 if (kanal.Equals("PLUS", StringComparison.OrdinalIgnoreCase) || (String.IsNullOrEmpty(kanal) && kanal2.Equals("NO", StringComparison.OrdinalIgnoreCase) && strBetalingsmetode == "TRFD"))
                 {
                     #region Debitor via UltmtDbtr
@@ -1160,7 +1161,7 @@ namespace QUAMEREN
                         PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrNode["Afsenderlandekode"].InnerText));
                         UltmtDbtr.AppendChild(PstlAdr);
 
-                        PmtInf.AppendChild(UltmtDbtr);
+                        CdtTrfTxInf.AppendChild(UltmtDbtr);
                     }
                     #endregion UltmtDbtr
                 }
@@ -1471,14 +1472,14 @@ namespace QUAMEREN
                         CdtrAcct.AppendChild(Id);
                         CdtTrfTxInf.AppendChild(CdtrAcct);
                     }
-                    else if ((kanal.Equals("SUPP", StringComparison.OrdinalIgnoreCase) && kanal2.Equals("NKC", StringComparison.OrdinalIgnoreCase)) || kanal2.Equals("NKV", StringComparison.OrdinalIgnoreCase))
+                    else if (kanal.Equals("SUPP", StringComparison.OrdinalIgnoreCase) && (kanal2.Equals("NKC", StringComparison.OrdinalIgnoreCase) || kanal2.Equals("NKV", StringComparison.OrdinalIgnoreCase)))
                     {
                         XmlElement CdtrAcct = sepaXmlDoc.CreateElement("CdtrAcct");
 
                         XmlElement Id = sepaXmlDoc.CreateElement("Id");
                         XmlElement Othr = sepaXmlDoc.CreateElement("Othr");
                         XmlElement SchmeNm = sepaXmlDoc.CreateElement("Id");
-                        if (kanal == "SUPP")
+                        if (kanal.Equals("SUPP", StringComparison.OrdinalIgnoreCase))
                         {
                             Othr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", "NOTPROVIDED"));
                         }

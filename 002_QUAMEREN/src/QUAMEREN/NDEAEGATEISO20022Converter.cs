@@ -411,6 +411,8 @@ namespace QUAMEREN
                         }
                     }
                     #endregion
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
                 }
                 catch (Exception exc)
                 {
@@ -897,7 +899,7 @@ namespace QUAMEREN
                         UltmtDbtrAddr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "TwnNm", objCurrNode["Afsenderby"].InnerText));
                         UltmtDbtrAddr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrNode["Afsenderlandekode"].InnerText));
                         UltmtDbtr.AppendChild(UltmtDbtrAddr);
-                        PmtInf.AppendChild(UltmtDbtr);
+                        CdtTrfTxInf.AppendChild(UltmtDbtr);
                     }
                 }
                 #endregion
@@ -1168,7 +1170,7 @@ namespace QUAMEREN
                             var schmeNm = sepaXmlDoc.CreateElement("Id");
                             // The only way into this branch requires Kanal SUPP, so the account id
                             // is always NOTPROVIDED here.
-                            if (channelTmp == "SUPP")
+                            if (channelTmp.Equals("SUPP", StringComparison.OrdinalIgnoreCase))
                             {
                                 Othr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", "NOTPROVIDED"));
                             }

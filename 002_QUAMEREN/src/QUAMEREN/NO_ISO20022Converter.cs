@@ -374,9 +374,8 @@ namespace QUAMEREN
                 DateTime dStartTime;
                 DateTime dFinishTime;
                 // All output elements are created without a namespace. The pain.001 namespace
-                // exists only as this xmlns attribute, so it applies when the saved text is parsed
-                // again, not to the in-memory nodes. XPath over sepaXmlDoc must use unprefixed
-                // names.
+                // exists only as this xmlns attribute until the finished document is read back
+                // below, which puts every element in it.
                 sepaRootElement = sepaXmlDoc.CreateElement("Document");
                 sepaRootElement.SetAttribute("xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
                 sepaRootElement.SetAttribute("xmlns", "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03");
@@ -385,7 +384,7 @@ namespace QUAMEREN
                 // This id is used only for the transaction log. When GrpHdr/MsgId is empty, the
                 // log gets this fixed text while the file's MsgId comes from
                 // CommonTools.GetMsgid(), so the two differ.
-                string sMessageId = rootNode["GrpHdr"]["MsgId"].InnerText != "" && rootNode["GrpHdr"]["MsgId"] != null ? rootNode["GrpHdr"]["MsgId"].InnerText : "No message id available";
+                string sMessageId = rootNode["GrpHdr"]["MsgId"] != null && rootNode["GrpHdr"]["MsgId"].InnerText != "" ? rootNode["GrpHdr"]["MsgId"].InnerText : "No message id available";
 
 
 
@@ -829,15 +828,15 @@ namespace QUAMEREN
                                 ultmtDbtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "TwnNm", xnIFINVAL["Afsenderby"].InnerText));
                                 ultmtDbtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", xnIFINVAL["Afsenderlandekode"].InnerText));
                                 ultmtDbtr.AppendChild(ultmtDbtrPstlAdr);
-                                pmtInf.AppendChild(ultmtDbtr);
+                                pmtInf.InsertBefore(ultmtDbtr, pmtInf["ChrgBr"]);
                             }
                         }
                         XmlElement cdtrAgt = sepaXmlDoc.CreateElement("CdtrAgt");
                         XmlElement finInstnId = sepaXmlDoc.CreateElement("FinInstnId");
 
                         // BACS and CHAPS identify the creditor agent by clearing system member.
-                        // Otherwise a BIC is used, but not for CHK, BOCR, POCR, an empty
-                        // Modtagerbankswift, or flag-set Kanal codes.
+                        // Otherwise a BIC or a clearing member is used, but not for CHK, BOCR,
+                        // POCR, empty Modtagerbankswift and Modtagerbanknummer, or flag-set Kanal codes.
                         if (xnIFINVAL["Kanal"].InnerText == "BACS" || xnIFINVAL["Kanal"].InnerText == "CHAPS")
                         {
                             XmlElement clrSysMmId = sepaXmlDoc.CreateElement("ClrSysMmbId");
@@ -848,7 +847,7 @@ namespace QUAMEREN
                             finInstnId.AppendChild(clrSysMmId);
                         }
                         else
-                            if (pmntMethod != "CHK" && xnIFINVAL["Kanal"].InnerText != "BOCR" && xnIFINVAL["Kanal"].InnerText != "POCR" && xnIFINVAL["Modtagerbankswift"].InnerText != "")
+                            if (pmntMethod != "CHK" && xnIFINVAL["Kanal"].InnerText != "BOCR" && xnIFINVAL["Kanal"].InnerText != "POCR" && (xnIFINVAL["Modtagerbankswift"].InnerText != "" || xnIFINVAL["Modtagerbanknummer"].InnerText != ""))
                         {
                             if (!isSwiftCodeOrSepaCode)
                             {
@@ -1262,6 +1261,9 @@ namespace QUAMEREN
                     statusNameStopTime = "";
                     statusName = "";
                 }
+                // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                 // Log rows collect in one string and run in a single call, only after every
                 // payment has converted. An exception in any payment skips this call, and none of
                 // the header or payment rows are written.
@@ -1269,6 +1271,7 @@ namespace QUAMEREN
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
             return true;

@@ -944,12 +944,13 @@ namespace QUAMEREN
                             }
                             else
                             {
-                                // Other channels get a BIC only when the method is not CHK, Kanal
-                                // is not BOCR or POCR, and Modtagerbankswift is filled.
+                                // Other channels get a creditor agent only when the method is not
+                                // CHK, Kanal is not BOCR or POCR, and Modtagerbankswift or
+                                // Modtagerbanknummer is filled.
                                 if (paymentmethod != "CHK" &&
                                     betaling["Kanal"].InnerText != "BOCR" &&
                                     betaling["Kanal"].InnerText != "POCR" &&
-                                    betaling["Modtagerbankswift"].InnerText != "")
+                                    (betaling["Modtagerbankswift"].InnerText != "" || betaling["Modtagerbanknummer"].InnerText != ""))
                                 {
                                     // OCR payments get no BIC, although they can still get the
                                     // bank's country below.
@@ -1465,18 +1466,22 @@ namespace QUAMEREN
                         eventTimeStart = "";
                     }
 
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     // Execute all generated SQL statements for transaction log
                     DBConnection.ExecuteTransactionFromString(sqlFLValues);
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
 
             }
             #endregion
 
-            // This is reached even after a conversion error, because the outer catch absorbs it.
-            // The caller always receives true.
+            // This is reached only when conversion succeeds or there are no payments. A conversion
+            // error is passed on to the caller.
             return true;
         }
 

@@ -62,10 +62,9 @@ namespace QUAMEREN
                 // can therefore differ.
                 string message_id = (objCurrNode["GrpHdr"]["MsgId"] != null && objCurrNode["GrpHdr"]["MsgId"].InnerText != "") ? objCurrNode["GrpHdr"]["MsgId"].InnerText : "No message id available";
                 XmlElement CstmrCdtTrfInitn = sepaXmlDoc.CreateElement("CstmrCdtTrfInitn");
-                // The outer catch is empty. A failure in any payment, after its section handler
-                // has run and rethrown, ends processing of the remaining payments. The method
-                // still returns true, and the document may hold only the payments built before the
-                // failure.
+                // The outer catch rethrows. A failure in any payment, after its section handler
+                // has run and rethrown, ends processing of the remaining payments and reaches the
+                // caller, and the document may hold only the payments built before the failure.
                 try
                 {
                     try
@@ -213,9 +212,12 @@ namespace QUAMEREN
                             CreatePayment(ref paymentNode, ref sepaXmlDoc, usedChannel, message_id, insertString, ref root, ref CstmrCdtTrfInitn, batch, null);
                         }
                     }
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
 
@@ -952,7 +954,7 @@ namespace QUAMEREN
                         }
                         else
                         {
-                            CdtrRefInfTypeEle.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ref", objCurrNode["Debitoridentifikation"].InnerText)); //Debitoridentifikation - the betalings ID
+                            strdCdtrRefInfEle.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ref", objCurrNode["Debitoridentifikation"].InnerText)); //Debitoridentifikation - the betalings ID
                         }
 
                         if (RemittanceInformationEle.HasChildNodes)

@@ -100,15 +100,19 @@ namespace QUAMEREN
                         executeTimeStart = "";
                     }
 
+                    // Read back, so every element is in the pain.001.001.03 namespace the root declares.
+                    sepaXmlDoc.LoadXml(sepaXmlDoc.OuterXml);
+
                     // Create a database connection and save query from the C# program:
                     DBConnection.ExecuteTransactionFromString(Controls);
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
-            // Returns true even when no Betaling elements exist or a build step threw, so callers
-            // cannot tell from the result whether output was produced.
+            // Returns true even when no Betaling elements exist, so callers cannot tell from the
+            // result whether output was produced.
             return true;
         }
 

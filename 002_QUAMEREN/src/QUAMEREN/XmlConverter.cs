@@ -45,7 +45,8 @@ namespace QUAMEREN
             catch (Exception e)
             {
                 // if any errors, records the errors, and return false.
-                resultXml.LoadXml("<error>" + e.Message + "</error>");
+                resultXml.LoadXml("<error/>");
+                resultXml.DocumentElement.InnerText = e.Message;
                 return false;
             }
         }
@@ -66,7 +67,8 @@ namespace QUAMEREN
             catch (Exception e)
             {
                 // if any errors, records the errors, and return false.
-                resultXml.LoadXml("<error>" + e.Message + "</error>");
+                resultXml.LoadXml("<error/>");
+                resultXml.DocumentElement.InnerText = e.Message;
                 return false;
             }
         }
@@ -87,7 +89,8 @@ namespace QUAMEREN
             catch (Exception e)
             {
                 // if any errors, records the errors, and return false.
-                result.LoadXml("<error>" + e.Message + "</error>");
+                result.LoadXml("<error/>");
+                result.DocumentElement.InnerText = e.Message;
                 return false;
             }
         }
@@ -144,8 +147,9 @@ namespace QUAMEREN
                 }
                 // Replaces the caller's document through the ref parameter, not the one passed in.
                 XMLResponseDoc = new XmlDocument();
-                // A message containing "<" or "&" makes this LoadXml throw out of the catch block.
-                XMLResponseDoc.LoadXml("<result><error>" + errorMessage + "</error></result>");
+                // The message is set as element text so markup characters are escaped.
+                XMLResponseDoc.LoadXml("<result><error></error></result>");
+                XMLResponseDoc.DocumentElement.FirstChild.InnerText = errorMessage;
                 return 9999;
             }
         }

@@ -321,9 +321,9 @@ namespace SE_BNKGUtility
         }
 
         /// <summary>
-        /// Euro variant: only Kanal 1 and 2 are handled, and there is no credit-memo sign handling.
-        /// A hyphenated amount is stripped by CreatePaymentAssignment before the sum is taken, so
-        /// it is added as positive.
+        /// Euro variant: only Kanal 1 and 2 are handled. A hyphenated amount is stripped by
+        /// CreatePaymentAssignment before the sum is taken, so the sign is taken from isCreditMemo
+        /// and it is subtracted, as in the domestic variant.
         /// </summary>
         internal static void DomesticEUROPayments(ref StringBuilder sb, XmlNodeList domesticList)
         {
@@ -356,12 +356,12 @@ namespace SE_BNKGUtility
                     case "1":
                         CreatePaymentAssignment(objNode, ref sb);
                         CreateInformationRecord(objNode, ref sb);
-                        sumAmount += decimal.Parse(CommonTools.GetAmountFixedLength(objNode.SelectSingleNode("Belob").InnerText));
+                        sumAmount += decimal.Parse(CommonTools.GetAmountFixedLength(objNode.SelectSingleNode("Belob").InnerText)) * (isCreditMemo ? -1 : 1);
                         break;
                     case "2":
                         CreateAccountNoRecord(objNode, ref sb);
                         CreatePaymentAssignment(objNode, ref sb);
-                        sumAmount += decimal.Parse(CommonTools.GetAmountFixedLength(objNode.SelectSingleNode("Belob").InnerText));
+                        sumAmount += decimal.Parse(CommonTools.GetAmountFixedLength(objNode.SelectSingleNode("Belob").InnerText)) * (isCreditMemo ? -1 : 1);
                         break;
                 }
             }
@@ -596,11 +596,11 @@ namespace SE_BNKGUtility
 
             if (totalAmount < 0)
             {
-                retValue += (Convert.ToInt32(totalAmount * 100) * -1).ToString().PadLeft(12, '0') + "-";
+                retValue += (Convert.ToInt64(totalAmount * 100) * -1).ToString().PadLeft(12, '0') + "-";
             }
             else
             {
-                retValue += (Convert.ToInt32(totalAmount * 100)).ToString().PadLeft(12, '0');
+                retValue += (Convert.ToInt64(totalAmount * 100)).ToString().PadLeft(12, '0');
             }
             retValue = retValue.PadRight(80);
             sb.AppendLine(retValue);
@@ -842,9 +842,9 @@ namespace SE_BNKGUtility
             string tmpSB = "";
             tmpSB += "9";
             tmpSB += bankAccountNo.PadLeft(7, '0');
-            tmpSB += Convert.ToInt32(totalAmountLCY * 100).ToString().PadLeft(12, '0');
+            tmpSB += Convert.ToInt64(totalAmountLCY * 100).ToString().PadLeft(12, '0');
             tmpSB = tmpSB.PadRight(63);
-            tmpSB += Convert.ToInt32(totalAmount * 100).ToString().PadLeft(15, '0');
+            tmpSB += Convert.ToInt64(totalAmount * 100).ToString().PadLeft(15, '0');
             tmpSB = tmpSB.PadRight(80);
             sb.AppendLine(tmpSB);
         }
