@@ -47,8 +47,8 @@ namespace QUAMEREN
                 objCurrNode = resultXml.DocumentElement;
                 objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Kontoudtog", nsc);
 
-                objCurrNode.AppendChild((XmlNode)objNewNode);
-                objCurrNode = (XmlNode)objNewNode;
+                objCurrNode.AppendChild(objNewNode);
+                objCurrNode = objNewNode;
 
                 //ID
                 objNewNode = resultXml.CreateNode(XmlNodeType.Element, "ID", nsc);
@@ -56,17 +56,17 @@ namespace QUAMEREN
                 {
                     objNewNode.InnerText = child.SelectSingleNode("x:Id", ns).InnerText;
                 }
-                objCurrNode.AppendChild((XmlNode)objNewNode);
+                objCurrNode.AppendChild(objNewNode);
 
                 //Dannelsestidspunkt
                 objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Dannelsestidspunkt", nsc);
                 // CreDtTm is required, since its InnerText is read with no null check.
                 objNewNode.InnerText = CommonTools.FormatAccDate(child.SelectSingleNode("x:CreDtTm", ns).InnerText);
-                objCurrNode.AppendChild((XmlNode)objNewNode);
+                objCurrNode.AppendChild(objNewNode);
 
                 //Regnummer
                 objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Regnummer", nsc);
-                objCurrNode.AppendChild((XmlNode)objNewNode);
+                objCurrNode.AppendChild(objNewNode);
 
                 //Kontonummer
                 objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Kontonummer", nsc);
@@ -78,7 +78,7 @@ namespace QUAMEREN
                 {
                     objNewNode.InnerText = child.SelectSingleNode("x:Acct/x:Id/x:IBAN", ns).InnerText;
                 }
-                objCurrNode.AppendChild((XmlNode)objNewNode);
+                objCurrNode.AppendChild(objNewNode);
 
                 //Valutakode
                 objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Valutakode", nsc);
@@ -86,12 +86,12 @@ namespace QUAMEREN
                 {
                     objNewNode.InnerText = child.SelectSingleNode("x:Acct/x:Ccy", ns).InnerText;
                 }
-                objCurrNode.AppendChild((XmlNode)objNewNode);
+                objCurrNode.AppendChild(objNewNode);
 
                 //BalanceType
                 objNewNode = resultXml.CreateNode(XmlNodeType.Element, "BalanceType", nsc);
                 objNewNode.InnerText = "CLBD";
-                objCurrNode.AppendChild((XmlNode)objNewNode);
+                objCurrNode.AppendChild(objNewNode);
 
                 //Startsaldo
                 objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Startsaldo", nsc);
@@ -108,7 +108,7 @@ namespace QUAMEREN
                         objNewNode.InnerText = "-" + child.SelectSingleNode("x:Bal[x:Tp/x:CdOrPrtry/x:Cd='OPBD']", ns).SelectSingleNode("x:Amt", ns).InnerText.Replace('.', ',');
                     }
                 }
-                objCurrNode.AppendChild((XmlNode)objNewNode);
+                objCurrNode.AppendChild(objNewNode);
 
                 //Slutsaldo
                 objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Slutsaldo", nsc);
@@ -123,7 +123,7 @@ namespace QUAMEREN
                         objNewNode.InnerText = "-" + child.SelectSingleNode("x:Bal[x:Tp/x:CdOrPrtry/x:Cd='CLBD']", ns).SelectSingleNode("x:Amt", ns).InnerText.Replace('.', ',');
                     }
                 }
-                objCurrNode.AppendChild((XmlNode)objNewNode);
+                objCurrNode.AppendChild(objNewNode);
 
 
                 //CrdDbInd
@@ -132,13 +132,13 @@ namespace QUAMEREN
                 // not null-checked.
                 objNewNode.InnerText = child.SelectSingleNode("x:Bal[x:Tp/x:CdOrPrtry/x:Cd='CLBD']", ns).SelectSingleNode("x:CdtDbtInd", ns).InnerText;
 
-                objCurrNode.AppendChild((XmlNode)objNewNode);
+                objCurrNode.AppendChild(objNewNode);
 
 
                 //MessageId
                 objNewNode = resultXml.CreateNode(XmlNodeType.Element, "MessageId", nsc);
                 objNewNode.InnerText = msgidText;
-                objCurrNode.AppendChild((XmlNode)objNewNode);
+                objCurrNode.AppendChild(objNewNode);
 
                 //HeaderIBAN
                 objNewNode = resultXml.CreateNode(XmlNodeType.Element, "HeaderIBAN", nsc);
@@ -159,18 +159,18 @@ namespace QUAMEREN
                         objNewNode.InnerText = accXmlHeaderIBANNode.InnerText;
                     }
                 }
-                objCurrNode.AppendChild((XmlNode)objNewNode);
+                objCurrNode.AppendChild(objNewNode);
 
                 foreach (XmlNode entryChild in child.SelectNodes("x:Ntry", ns))
                 {
                     // Postering
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Postering", nsc);
-                    objCurrNode.AppendChild((XmlNode)objNewNode);
+                    objCurrNode.AppendChild(objNewNode);
                     XmlNode postCurrNode = objNewNode;
 
                     // Posteringstype
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Posteringstype", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
                     string type = "";
                     // The transaction type is the domain, family and sub-family codes joined with
                     // no separator, for example PMNT, RCDT and ESCT give "PMNTRCDTESCT". Missing
@@ -195,21 +195,21 @@ namespace QUAMEREN
                     // Booking date, value date and the Amt Ccy attribute are required on every
                     // entry.
                     objNewNode.InnerText = CommonTools.FormatAccDate(entryChild.SelectSingleNode("x:BookgDt/x:Dt", ns).InnerText);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
                     // Rentedato
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Rentedato", nsc);
                     objNewNode.InnerText = CommonTools.FormatAccDate(entryChild.SelectSingleNode("x:ValDt/x:Dt", ns).InnerText);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
                     // Valutakode
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Valutakode", nsc);
                     objNewNode.InnerText = entryChild.SelectSingleNode("x:Amt", ns).Attributes.GetNamedItem("Ccy").InnerText;
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
                     // Valutakurs
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Valutakurs", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
                     // Belob
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Belob", nsc);                    
@@ -221,7 +221,7 @@ namespace QUAMEREN
                     {
                         objNewNode.InnerText = "-" + entryChild.SelectSingleNode("x:Amt", ns).InnerText.Replace('.', ',');
                     }                    
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
                     // Posteringstekst
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Posteringstekst", nsc);                    
@@ -240,7 +240,7 @@ namespace QUAMEREN
                             objNewNode.InnerText = accXmlPosteringstekstChild.InnerText;
                         }
                     }
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     //Egenreference
@@ -249,12 +249,12 @@ namespace QUAMEREN
                     {
                         objNewNode.InnerText = entryChild.SelectSingleNode("x:NtryDtls/x:TxDtls/x:Refs/x:EndToEndId", ns).InnerText;
                     }
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Afsenderreference
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Afsenderreference", nsc);                    
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Bankreference 
@@ -263,17 +263,17 @@ namespace QUAMEREN
                     {
                         objNewNode.InnerText = entryChild.SelectSingleNode("x:AddtlInfInd/x:MsgNmId", ns).InnerText;
                     }
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Saldo 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Saldo", nsc);                    
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Kontonavn 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Kontonavn", nsc);                    
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // IBAN 
@@ -283,37 +283,37 @@ namespace QUAMEREN
                     {
                         objNewNode.InnerText = entryChild.SelectSingleNode("x:NtryDtls/x:TxDtls/x:RltdPties/x:CdtrAcct/x:Id/x:IBAN", ns).InnerText;
                     }
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Tilbageforsel
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Tilbageforsel", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Indbetaler1 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Indbetaler1", nsc);                    
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Indbetaler2 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Indbetaler2", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Indbetaler3 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Indbetaler3", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Indbetaler4 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Indbetaler4", nsc);                    
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Indbetaler5 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Indbetaler5", nsc);                    
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Debitorident 
@@ -323,87 +323,87 @@ namespace QUAMEREN
                     {
                         objNewNode.InnerText = entryChild.SelectSingleNode("x:NtryDtls/x:TxDtls/x:RmtInf/x:Strd/x:CdtrRefInf/x:Ref", ns).InnerText;
                     }
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Refprimdok 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Refprimdok", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Meddelelsesnr 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Meddelelsesnr", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Arkivopl 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Arkivopl", nsc);                    
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Refkode1 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Refkode1", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Reftekst1 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Reftekst1", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Refkode2 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Refkode2", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Reftekst2 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Reftekst2", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Refkode3 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Refkode3", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Reftekst3 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Reftekst3", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Refkode4 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Refkode4", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Reftekst4 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Reftekst4", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Refkode5 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Refkode5", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Reftekst5
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Reftekst5", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Refkode6 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Refkode6", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Reftekst6 
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Reftekst6", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
 
 
                     // Advisering
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Advisering", nsc);
-                    postCurrNode.AppendChild((XmlNode)objNewNode);
+                    postCurrNode.AppendChild(objNewNode);
                     // From here on postCurrNode points to Advisering, so each Ustrd line becomes a
                     // Tekst child of it.
                     postCurrNode = objNewNode;
@@ -412,7 +412,7 @@ namespace QUAMEREN
                     {
                         objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Tekst", nsc);
                         objNewNode.InnerText = tekstChild.InnerText;
-                        postCurrNode.AppendChild((XmlNode)objNewNode);
+                        postCurrNode.AppendChild(objNewNode);
                     }
                 }                
             }
@@ -428,7 +428,7 @@ namespace QUAMEREN
             if (root.Count > 0)
             {
                 sepaXmlDoc = new XmlDocument();
-                sepaXmlDoc.AppendChild((XmlNode)sepaXmlDoc.CreateXmlDeclaration("1.0", "UTF-8", ""));
+                sepaXmlDoc.AppendChild(sepaXmlDoc.CreateXmlDeclaration("1.0", "UTF-8", ""));
                 // Whitespace is preserved so the generated XML keeps exactly the text placed in
                 // each node.
                 sepaXmlDoc.PreserveWhitespace = true;
@@ -438,7 +438,7 @@ namespace QUAMEREN
                 // The namespace is set as a plain attribute, while the child elements are created
                 // with no namespace until the finished document is read back below.
                 xmlDocument.SetAttribute("xmlns", "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03");
-                sepaXmlDoc.AppendChild((XmlNode)xmlDocument);
+                sepaXmlDoc.AppendChild(xmlDocument);
 
                 string insertString = "";
 
@@ -460,36 +460,36 @@ namespace QUAMEREN
 
                         if (objRootNode["GrpHdr"]["MsgId"] != null && !string.IsNullOrEmpty(objRootNode["GrpHdr"]["MsgId"].InnerText))
                         {
-                            GrpHdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "MsgId", objRootNode["GrpHdr"]["MsgId"].InnerText));
+                            GrpHdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MsgId", objRootNode["GrpHdr"]["MsgId"].InnerText));
                         }
                         else
                         {
-                            GrpHdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "MsgId", CommonTools.GetMsgid()));
+                            GrpHdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MsgId", CommonTools.GetMsgid()));
                         }
-                        GrpHdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "CreDtTm", CommonTools.GetDateTime()));
+                        GrpHdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CreDtTm", CommonTools.GetDateTime()));
 
                         // Authorisation level
                         if (objRootNode["Betaling"]["Statusniveau"] != null && !string.IsNullOrEmpty(objRootNode["Betaling"]["Statusniveau"].InnerText))
                         {
                             XmlElement Authstn = sepaXmlDoc.CreateElement("Authstn");
-                            Authstn.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", objRootNode["Betaling"]["Statusniveau"].InnerText));
-                            GrpHdr.AppendChild((XmlNode)Authstn);
+                            Authstn.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", objRootNode["Betaling"]["Statusniveau"].InnerText));
+                            GrpHdr.AppendChild(Authstn);
                         }
 
                         // NbOfTxs counts every Betaling in the journal, even when the payments are
                         // later split into several PmtInf groups.
-                        GrpHdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "NbOfTxs", root.Count.ToString()));
+                        GrpHdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "NbOfTxs", root.Count.ToString()));
 
                         if (objRootNode["GrpHdr"]["CtrlSum"] != null && !string.IsNullOrEmpty(objRootNode["GrpHdr"]["CtrlSum"].InnerText))
                         {
-                            GrpHdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "CtrlSum", CommonTools.GetAmount(objRootNode["GrpHdr"]["CtrlSum"].InnerText)));
+                            GrpHdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CtrlSum", CommonTools.GetAmount(objRootNode["GrpHdr"]["CtrlSum"].InnerText)));
                         }
 
                         // Overwrite the initiating name from the ProcessingProfile with what is indicated on the originating payment journal
                         XmlElement InitgPty = sepaXmlDoc.CreateElement("InitgPty");
                         if (objRootNode["GrpHdr"]["InitgPtyNm"] != null && !string.IsNullOrEmpty(objRootNode["GrpHdr"]["InitgPtyNm"].InnerText))
                         {
-                            InitgPty.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Nm", objRootNode["GrpHdr"]["InitgPtyNm"].InnerText));
+                            InitgPty.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", objRootNode["GrpHdr"]["InitgPtyNm"].InnerText));
                         }
 
                         // ID
@@ -504,22 +504,22 @@ namespace QUAMEREN
                             // Bankaftalenummer is read as "customer id|bank id". The part before
                             // the pipe becomes the CUST id, and the part after it, if present,
                             // becomes the BANK id.
-                            Othr_One.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Id", CommonTools.GetStringBeforePipe(objRootNode["Betaling"]["Bankaftalenummer"].InnerText)));
-                            OrgId.AppendChild((XmlNode)Othr_One);
+                            Othr_One.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", CommonTools.GetStringBeforePipe(objRootNode["Betaling"]["Bankaftalenummer"].InnerText)));
+                            OrgId.AppendChild(Othr_One);
                             XmlElement cod = (sepaXmlDoc.CreateElement("SchmeNm"));
-                            cod.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "CUST"));
-                            Othr_One.AppendChild((XmlNode)cod);
+                            cod.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "CUST"));
+                            Othr_One.AppendChild(cod);
 
                             // Adding the Bank Customer ID
                             string BankOrgId = CommonTools.GetStringAfterPipe(objRootNode["Betaling"]["Bankaftalenummer"].InnerText);
                             if (!string.IsNullOrEmpty(BankOrgId))
                             {
                                 XmlElement Othr_Two = (sepaXmlDoc.CreateElement("Othr"));
-                                Othr_Two.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Id", BankOrgId));
+                                Othr_Two.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", BankOrgId));
                                 XmlElement code = (sepaXmlDoc.CreateElement("SchmeNm"));
-                                code.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "BANK"));
-                                Othr_Two.AppendChild((XmlNode)code);
-                                OrgId.AppendChild((XmlNode)Othr_Two);
+                                code.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "BANK"));
+                                Othr_Two.AppendChild(code);
+                                OrgId.AppendChild(Othr_Two);
 
                                 bankAgreementNumberAdded = true;
                             }
@@ -534,11 +534,11 @@ namespace QUAMEREN
                             if (!string.IsNullOrEmpty(BankOrgId))
                             {
                                 XmlElement Othr_Two = (sepaXmlDoc.CreateElement("Othr"));
-                                Othr_Two.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Id", BankOrgId));
+                                Othr_Two.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", BankOrgId));
                                 XmlElement code = (sepaXmlDoc.CreateElement("SchmeNm"));
-                                code.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "BANK"));
-                                Othr_Two.AppendChild((XmlNode)code);
-                                OrgId.AppendChild((XmlNode)Othr_Two);
+                                code.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "BANK"));
+                                Othr_Two.AppendChild(code);
+                                OrgId.AppendChild(Othr_Two);
                             }
                         }
 
@@ -546,12 +546,12 @@ namespace QUAMEREN
                         // an empty Id element under InitgPty.
                         if (OrgId.HasChildNodes)
                         {
-                            Id.AppendChild((XmlNode)OrgId);
-                            InitgPty.AppendChild((XmlNode)Id);
+                            Id.AppendChild(OrgId);
+                            InitgPty.AppendChild(Id);
                         }
-                        GrpHdr.AppendChild((XmlNode)InitgPty);
+                        GrpHdr.AppendChild(InitgPty);
 
-                        CstmrCdtTrfInitn.AppendChild((XmlNode)GrpHdr);
+                        CstmrCdtTrfInitn.AppendChild(GrpHdr);
 
                         //////////////////////////// DATABASE LOG ////////////////////////////
                         string logDT2 = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
@@ -682,14 +682,14 @@ namespace QUAMEREN
             {
                 // PmtInfId and EndToEndId are both UnikRegnskabsKode followed by TekniskReference.
                 // In a batch, PmtInfId comes from the first node of the group.
-                PmtInf.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "PmtInfId", objRootNode["UnikRegnskabsKode"].InnerText + objRootNode["TekniskReference"].InnerText));
+                PmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PmtInfId", objRootNode["UnikRegnskabsKode"].InnerText + objRootNode["TekniskReference"].InnerText));
                 if (strBetalingsmetode != "CHK")
                 {
-                    PmtInf.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "PmtMtd", "TRF"));
+                    PmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PmtMtd", "TRF"));
                 }
                 else
                 {
-                    PmtInf.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "PmtMtd", "CHK"));
+                    PmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PmtMtd", "CHK"));
                 }
 
                 //Afvikling med adviseringstegn i stedet for stempel
@@ -710,11 +710,11 @@ namespace QUAMEREN
                 // becomes "true". A missing or empty BtchBookg defaults to "false".
                 if (objRootNode.SelectSingleNode("BtchBookg") != null && !string.IsNullOrEmpty(objRootNode.SelectSingleNode("BtchBookg").InnerText))
                 {
-                    PmtInf.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "BtchBookg", objRootNode.SelectSingleNode("BtchBookg").InnerText.ToLower()));
+                    PmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "BtchBookg", objRootNode.SelectSingleNode("BtchBookg").InnerText.ToLower()));
                 }
                 else
                 {
-                    PmtInf.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "BtchBookg", "false"));
+                    PmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "BtchBookg", "false"));
                 }
 
                 // batch && !singleBatch identifies a true group call, where nodes holds the whole
@@ -723,15 +723,15 @@ namespace QUAMEREN
                 {
                     // NbOfTxs and CtrlSum are written only for a real group. A single payment
                     // (singleBatch) gets neither at PmtInf level.
-                    PmtInf.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "NbOfTxs", nodes.Count.ToString()));
+                    PmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "NbOfTxs", nodes.Count.ToString()));
                     // The sum uses Convert.ToDecimal under the current culture. It is then written
                     // with the invariant culture, so the output always uses a '.' decimal
                     // separator, for example 100.50 + 20 gives "120.50".
                     decimal totalAmount = nodes.Cast<XmlNode>().Select(x => Convert.ToDecimal(CommonTools.GetAmountFixedLength(x.SelectSingleNode("Belob").InnerText))).Sum();
-                    PmtInf.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "CtrlSum", totalAmount.ToString(CultureInfo.InvariantCulture)));
+                    PmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CtrlSum", totalAmount.ToString(CultureInfo.InvariantCulture)));
                 }
 
-                PmtInf.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "ReqdExctnDt", CommonTools.FormatDate(objRootNode["Betalingsdato"].InnerText)));
+                PmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "ReqdExctnDt", CommonTools.FormatDate(objRootNode["Betalingsdato"].InnerText)));
             }
             catch (Exception ex)
             {
@@ -742,14 +742,14 @@ namespace QUAMEREN
             try
             {
                 XmlElement Dbtr = sepaXmlDoc.CreateElement("Dbtr");
-                Dbtr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Nm", objRootNode["Firmanavn"].InnerText));
+                Dbtr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", objRootNode["Firmanavn"].InnerText));
                 if (objRootNode["Afsenderlandekode"] != null && objRootNode["Afsenderlandekode"].InnerText != "")
                 {
                     XmlElement PstlAdr = (sepaXmlDoc.CreateElement("PstlAdr"));
-                    PstlAdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Ctry", objRootNode["Afsenderlandekode"].InnerText));
-                    Dbtr.AppendChild((XmlNode)PstlAdr);
+                    PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", objRootNode["Afsenderlandekode"].InnerText));
+                    Dbtr.AppendChild(PstlAdr);
                 }
-                PmtInf.AppendChild((XmlNode)Dbtr);
+                PmtInf.AppendChild(Dbtr);
             }
             catch (Exception ex)
             {
@@ -771,23 +771,23 @@ namespace QUAMEREN
 
                     if (Kanal.Equals("POCR", StringComparison.OrdinalIgnoreCase))
                     {
-                        DbtrOthr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Id", objRootNode["Debitoridentifikation"].InnerText));
+                        DbtrOthr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", objRootNode["Debitoridentifikation"].InnerText));
                     }
                     else
                     {
-                        DbtrOthr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Id", objCurrNode["Afsenderbankregnr"].InnerText + objRootNode["Afsenderbankkontonr"].InnerText));
+                        DbtrOthr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", objCurrNode["Afsenderbankregnr"].InnerText + objRootNode["Afsenderbankkontonr"].InnerText));
                     }
                     XmlElement typ = (sepaXmlDoc.CreateElement("SchmeNm"));
-                    typ.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "BBAN"));
-                    DbtrOthr.AppendChild((XmlNode)typ);
-                    IdPrivate.AppendChild((XmlNode)DbtrOthr);
+                    typ.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "BBAN"));
+                    DbtrOthr.AppendChild(typ);
+                    IdPrivate.AppendChild(DbtrOthr);
                 }
                 else
                 {
-                    IdPrivate.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "IBAN", objCurrNode["Afsenderbankiban"].InnerText));
+                    IdPrivate.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "IBAN", objCurrNode["Afsenderbankiban"].InnerText));
                 }
-                DbtrAcct.AppendChild((XmlNode)IdPrivate);
-                PmtInf.AppendChild((XmlNode)DbtrAcct);
+                DbtrAcct.AppendChild(IdPrivate);
+                PmtInf.AppendChild(DbtrAcct);
             }
             catch (Exception ex)
             {
@@ -801,8 +801,8 @@ namespace QUAMEREN
                 if (objRootNode["Afsenderbankswift"].InnerText != "" && objRootNode["Afsenderbankswift"] != null)
                 {
                     XmlElement FinInstnIdDbtr = (sepaXmlDoc.CreateElement("FinInstnId"));
-                    FinInstnIdDbtr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "BIC", objRootNode["Afsenderbankswift"].InnerText));
-                    DbtrAgt.AppendChild((XmlNode)FinInstnIdDbtr);
+                    FinInstnIdDbtr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "BIC", objRootNode["Afsenderbankswift"].InnerText));
+                    DbtrAgt.AppendChild(FinInstnIdDbtr);
                 }
 
                 //Countrycode from the account where the instructed currency is active
@@ -810,14 +810,14 @@ namespace QUAMEREN
                 if (objRootNode["Afsenderbanklandekode"] != null && objRootNode["Afsenderbanklandekode"].InnerText != "" && Kanal.Equals("71", StringComparison.OrdinalIgnoreCase))
                 {
                     XmlElement PstlAdrBank = (sepaXmlDoc.CreateElement("PstlAdr"));
-                    PstlAdrBank.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Ctry", objRootNode["Afsenderbanklandekode"].InnerText));
-                    DbtrAgt.AppendChild((XmlNode)PstlAdrBank);
+                    PstlAdrBank.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", objRootNode["Afsenderbanklandekode"].InnerText));
+                    DbtrAgt.AppendChild(PstlAdrBank);
                 }
-                PmtInf.AppendChild((XmlNode)DbtrAgt);
+                PmtInf.AppendChild(DbtrAgt);
 
                 if (objRootNode["Omkostningskode1"].InnerText != "")
                 {
-                    PmtInf.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "ChrgBr", objRootNode["Omkostningskode1"].InnerText));
+                    PmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "ChrgBr", objRootNode["Omkostningskode1"].InnerText));
                 }
             }
             catch (Exception ex)
@@ -891,10 +891,10 @@ namespace QUAMEREN
                 XmlElement PmtId = sepaXmlDoc.CreateElement("PmtId");
                 if (objCurrNode["Afsenderreference"].InnerText != "")
                 {
-                    PmtId.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "InstrId", objCurrNode["Afsenderreference"].InnerText));
+                    PmtId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "InstrId", objCurrNode["Afsenderreference"].InnerText));
                 }
-                PmtId.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "EndToEndId", objCurrNode["UnikRegnskabsKode"].InnerText + objCurrNode["TekniskReference"].InnerText));
-                CdtTrfTxInf.AppendChild((XmlNode)PmtId);
+                PmtId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "EndToEndId", objCurrNode["UnikRegnskabsKode"].InnerText + objCurrNode["TekniskReference"].InnerText));
+                CdtTrfTxInf.AppendChild(PmtId);
 
                 // Payment Type Information
                 if (strBetalingsmetode == "SEPA")
@@ -903,18 +903,18 @@ namespace QUAMEREN
                     XmlElement SvcLvl = sepaXmlDoc.CreateElement("SvcLvl");
                     XmlElement LclInstrm = sepaXmlDoc.CreateElement("LclInstrm");
                     //SvcLvl
-                    SvcLvl.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "NURG"));
+                    SvcLvl.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "NURG"));
                     //LclInstrm
                     if (!Kanal2.Equals("SE", StringComparison.OrdinalIgnoreCase))
                     {
-                        LclInstrm.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "IN"));
+                        LclInstrm.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "IN"));
                     }
-                    PmtTpInf.AppendChild((XmlNode)SvcLvl);
+                    PmtTpInf.AppendChild(SvcLvl);
                     if (LclInstrm.HasChildNodes)
                     {
-                        PmtTpInf.AppendChild((XmlNode)LclInstrm);
+                        PmtTpInf.AppendChild(LclInstrm);
                     }
-                    CdtTrfTxInf.AppendChild((XmlNode)PmtTpInf);
+                    CdtTrfTxInf.AppendChild(PmtTpInf);
                 }
 
                 if (strBetalingsmetode == "TRFI")
@@ -930,46 +930,46 @@ namespace QUAMEREN
                         case "URGP":
                             if (Kanal2.Equals("GB", StringComparison.OrdinalIgnoreCase))
                             {
-                                SvcLvl.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "SDVA"));
+                                SvcLvl.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "SDVA"));
                             }
                             else
                             {
-                                SvcLvl.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "URGP"));
+                                SvcLvl.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "URGP"));
                                 if (!Kanal2.Equals("SE", StringComparison.OrdinalIgnoreCase) && !Kanal2.Equals("NO", StringComparison.OrdinalIgnoreCase))
                                 {
-                                    LclInstrm.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "IN"));
+                                    LclInstrm.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "IN"));
                                 }
                             }
 
                             break;
                         // Intra Company Transaction
                         case "ITC":
-                            SvcLvl.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "SDVA"));
+                            SvcLvl.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "SDVA"));
                             if (!Kanal2.Equals("SE", StringComparison.OrdinalIgnoreCase))
                             {
-                                LclInstrm.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "IN"));
-                                CtgyPurp.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "INTC"));
+                                LclInstrm.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "IN"));
+                                CtgyPurp.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "INTC"));
                             }
                             break;
 
                         default:
-                            SvcLvl.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "NURG"));
+                            SvcLvl.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "NURG"));
                             if (!Kanal2.Equals("SE", StringComparison.OrdinalIgnoreCase) && !Kanal2.Equals("NO", StringComparison.OrdinalIgnoreCase))
                             {
-                                LclInstrm.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "IN"));
+                                LclInstrm.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "IN"));
                             }
                             break;
                     }
-                    PmtTpInf.AppendChild((XmlNode)SvcLvl);
+                    PmtTpInf.AppendChild(SvcLvl);
                     if (LclInstrm.HasChildNodes)
                     {
-                        PmtTpInf.AppendChild((XmlNode)LclInstrm);
+                        PmtTpInf.AppendChild(LclInstrm);
                     }
                     if (CtgyPurp.HasChildNodes)
                     {
-                        PmtTpInf.AppendChild((XmlNode)CtgyPurp);
+                        PmtTpInf.AppendChild(CtgyPurp);
                     }
-                    CdtTrfTxInf.AppendChild((XmlNode)PmtTpInf);
+                    CdtTrfTxInf.AppendChild(PmtTpInf);
                 }
 
                 if (strBetalingsmetode == "TRFD")
@@ -983,7 +983,7 @@ namespace QUAMEREN
                     {
                         case "URGP":
                         case "CHAPS":
-                            SvcLvl.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "URGP"));
+                            SvcLvl.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "URGP"));
                             break;
                         case "POCR":
                         case "BOCR":
@@ -993,19 +993,19 @@ namespace QUAMEREN
                         case "OCR":
                         case "REF":
                             // Normal
-                            SvcLvl.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "NURG"));
+                            SvcLvl.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "NURG"));
                             break;
                         case "SAL":
-                            SvcLvl.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "NURG"));
-                            CtgyPurp.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "SALA"));
+                            SvcLvl.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "NURG"));
+                            CtgyPurp.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "SALA"));
                             break;
                         case "ITC":
-                            CtgyPurp.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "INTC"));
+                            CtgyPurp.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "INTC"));
                             break;
                         case "KID":
                             break;
                         default:
-                            SvcLvl.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "NURG"));
+                            SvcLvl.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "NURG"));
                             // Inside the default branch Kanal is never "URGP", because that case
                             // is handled above. So the local instrument here is always ONCL when
                             // it is set.
@@ -1013,11 +1013,11 @@ namespace QUAMEREN
                             {
                                 if (Kanal.Equals("URGP", StringComparison.OrdinalIgnoreCase))
                                 {
-                                    LclInstrm.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "SDCL"));
+                                    LclInstrm.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "SDCL"));
                                 }
                                 else
                                 {
-                                    LclInstrm.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "ONCL"));
+                                    LclInstrm.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "ONCL"));
                                 }
                             }
                             break;
@@ -1030,17 +1030,17 @@ namespace QUAMEREN
                         XmlElement pmtTpNode = sepaXmlDoc.CreateElement("PmtTpInf");
                         if (SvcLvl.HasChildNodes)
                         {
-                            pmtTpNode.AppendChild((XmlNode)SvcLvl);
+                            pmtTpNode.AppendChild(SvcLvl);
                         }
                         if (LclInstrm.HasChildNodes)
                         {
-                            pmtTpNode.AppendChild((XmlNode)LclInstrm);
+                            pmtTpNode.AppendChild(LclInstrm);
                         }
                         if (CtgyPurp.HasChildNodes)
                         {
-                            pmtTpNode.AppendChild((XmlNode)CtgyPurp);
+                            pmtTpNode.AppendChild(CtgyPurp);
                         }
-                        CdtTrfTxInf.AppendChild((XmlNode)pmtTpNode);
+                        CdtTrfTxInf.AppendChild(pmtTpNode);
                     }
                 }
                 if (danishInpaymentForm)
@@ -1050,10 +1050,10 @@ namespace QUAMEREN
                     // An advised payment carries a proprietary service level made of "IBK" plus
                     // the Kanal code, for example Kanal "71" gives "IBK71". It is added after any
                     // PmtTpInf built above.
-                    SvcLvl.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Prtry", "IBK" + Kanal));
+                    SvcLvl.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Prtry", "IBK" + Kanal));
                     //SvcLvl
-                    PmtTpInf.AppendChild((XmlNode)SvcLvl);
-                    CdtTrfTxInf.AppendChild((XmlNode)PmtTpInf);
+                    PmtTpInf.AppendChild(SvcLvl);
+                    CdtTrfTxInf.AppendChild(PmtTpInf);
                 }
 
                 // Amount
@@ -1063,12 +1063,12 @@ namespace QUAMEREN
                 // given in CcyOfTrf.
                 if (objCurrNode["Modvaerdivalutakode"].InnerText == "")
                 {
-                    XmlElement InstdAmt = (XmlElement)sepaXmlDoc.CreateElement("InstdAmt");
+                    XmlElement InstdAmt = sepaXmlDoc.CreateElement("InstdAmt");
                     InstdAmt.InnerText = CommonTools.GetAmount(objCurrNode["Belob"].InnerText);
                     InstdAmt.SetAttribute("Ccy", objCurrNode["Valutakode"].InnerText);
 
-                    Amt.AppendChild((XmlNode)InstdAmt);
-                    CdtTrfTxInf.AppendChild((XmlNode)Amt);
+                    Amt.AppendChild(InstdAmt);
+                    CdtTrfTxInf.AppendChild(Amt);
 
                     XmlElement PstlAdr = (sepaXmlDoc.CreateElement("PstlAdr"));
                     if (objCurrNode["Afsender3"].InnerText != "")
@@ -1080,47 +1080,47 @@ namespace QUAMEREN
                         PstlAdr.AppendChild(BldgNb);
                     }
 
-                    PstlAdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "PstCd", objCurrNode["Afsenderpostnr"].InnerText));
-                    PstlAdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "TwnNm", objCurrNode["Afsenderby"].InnerText));
-                    PstlAdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrNode["Afsenderlandekode"].InnerText));
+                    PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PstCd", objCurrNode["Afsenderpostnr"].InnerText));
+                    PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "TwnNm", objCurrNode["Afsenderby"].InnerText));
+                    PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrNode["Afsenderlandekode"].InnerText));
                 }
                 else // Afregning
                 {
-                    XmlElement EqvtAmt = (XmlElement)sepaXmlDoc.CreateElement("EqvtAmt");
-                    XmlElement InstdAmt = (XmlElement)sepaXmlDoc.CreateElement("Amt");
+                    XmlElement EqvtAmt = sepaXmlDoc.CreateElement("EqvtAmt");
+                    XmlElement InstdAmt = sepaXmlDoc.CreateElement("Amt");
                     InstdAmt.InnerText = CommonTools.GetAmount(objCurrNode["Belob"].InnerText);
                     InstdAmt.SetAttribute("Ccy", objCurrNode["Valutakode"].InnerText);
-                    EqvtAmt.AppendChild((XmlNode)InstdAmt);
-                    EqvtAmt.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "CcyOfTrf", objCurrNode["Modvaerdivalutakode"].InnerText));
-                    Amt.AppendChild((XmlNode)EqvtAmt);
-                    CdtTrfTxInf.AppendChild((XmlNode)Amt);
+                    EqvtAmt.AppendChild(InstdAmt);
+                    EqvtAmt.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CcyOfTrf", objCurrNode["Modvaerdivalutakode"].InnerText));
+                    Amt.AppendChild(EqvtAmt);
+                    CdtTrfTxInf.AppendChild(Amt);
                 }
 
                 if (strBetalingsmetode == "CHK")
                 {
                     XmlElement ChqInstr = sepaXmlDoc.CreateElement("ChqInstr");
-                    ChqInstr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "ChqTp", "BCHQ"));
+                    ChqInstr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "ChqTp", "BCHQ"));
                     // CASH cheques carry only the cheque type, with no delivery method or forms
                     // code.
                     if (!Kanal.Equals("CASH", StringComparison.OrdinalIgnoreCase))
                     {
                         XmlElement DlvryMtd = sepaXmlDoc.CreateElement("DlvryMtd");
-                        DlvryMtd.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", Kanal)); //postering
-                        ChqInstr.AppendChild((XmlNode)DlvryMtd);
+                        DlvryMtd.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", Kanal)); //postering
+                        ChqInstr.AppendChild(DlvryMtd);
 
                         if (!string.IsNullOrEmpty(Kanal2))
                         {
-                            ChqInstr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "FrmsCd", Kanal2));
+                            ChqInstr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "FrmsCd", Kanal2));
                         }
                         // A print location (the sender reg number) is added only for PUDB cheques
                         // whose sender bank country is DK.
                         if (Kanal.Equals("PUDB", StringComparison.OrdinalIgnoreCase) && objCurrNode["Afsenderbanklandekode"].InnerText == "DK")
                         {
-                            ChqInstr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "PrtLctn", objCurrNode["Afsenderbankregnr"].InnerText));
+                            ChqInstr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PrtLctn", objCurrNode["Afsenderbankregnr"].InnerText));
                         }
                     }
 
-                    CdtTrfTxInf.AppendChild((XmlNode)ChqInstr);
+                    CdtTrfTxInf.AppendChild(ChqInstr);
                 }
 
                 bool ultimateDebtorAdded = false;
@@ -1132,7 +1132,7 @@ namespace QUAMEREN
                     if (objCurrNode["Afsender1"].InnerText != "")
                     {
                         XmlElement UltmtDbtr = sepaXmlDoc.CreateElement("UltmtDbtr");
-                        UltmtDbtr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Nm", objCurrNode["Afsender1"].InnerText));
+                        UltmtDbtr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", objCurrNode["Afsender1"].InnerText));
                         XmlElement PstlAdr = (sepaXmlDoc.CreateElement("PstlAdr"));
                         if (objCurrNode["Afsender3"].InnerText != "")
                         {
@@ -1142,11 +1142,11 @@ namespace QUAMEREN
                             PstlAdr.AppendChild(StrtNm);
                             PstlAdr.AppendChild(BldgNb);
                         }
-                        PstlAdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "PstCd", objCurrNode["Afsenderpostnr"].InnerText));
-                        PstlAdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "TwnNm", objCurrNode["Afsenderby"].InnerText));
-                        PstlAdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrNode["Afsenderlandekode"].InnerText));
-                        UltmtDbtr.AppendChild((XmlNode)PstlAdr);
-                        CdtTrfTxInf.AppendChild((XmlNode)UltmtDbtr);
+                        PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PstCd", objCurrNode["Afsenderpostnr"].InnerText));
+                        PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "TwnNm", objCurrNode["Afsenderby"].InnerText));
+                        PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrNode["Afsenderlandekode"].InnerText));
+                        UltmtDbtr.AppendChild(PstlAdr);
+                        CdtTrfTxInf.AppendChild(UltmtDbtr);
                         ultimateDebtorAdded = true;
                     }
                 }
@@ -1154,7 +1154,7 @@ namespace QUAMEREN
                 if (!ultimateDebtorAdded && string.IsNullOrEmpty(Kanal2) && strBetalingsmetode == "TRFD")
                 {
                     XmlElement UltmtDbtr = sepaXmlDoc.CreateElement("UltmtDbtr");
-                    UltmtDbtr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Nm", objCurrNode["Firmanavn"].InnerText));
+                    UltmtDbtr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", objCurrNode["Firmanavn"].InnerText));
                     XmlElement PstlAdr = (sepaXmlDoc.CreateElement("PstlAdr"));
                     if (objCurrNode["Afsender3"].InnerText != "")
                     {
@@ -1165,7 +1165,7 @@ namespace QUAMEREN
                         PstlAdr.AppendChild(BldgNb);
                     }
 
-                    CdtTrfTxInf.AppendChild((XmlNode)UltmtDbtr);
+                    CdtTrfTxInf.AppendChild(UltmtDbtr);
                 }
             }
             catch (Exception ex)
@@ -1184,10 +1184,10 @@ namespace QUAMEREN
                 {
                     XmlElement ClrSysMmbId = sepaXmlDoc.CreateElement("ClrSysMmbId");
                     XmlElement ClrSysId = sepaXmlDoc.CreateElement("ClrSysId");
-                    ClrSysId.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", objCurrNode["Modtagerbankkode"].InnerText));
-                    ClrSysMmbId.AppendChild((XmlNode)ClrSysId);
-                    ClrSysMmbId.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "MmbId", objCurrNode["Modtagerbanknummer"].InnerText));
-                    FinInstnId.AppendChild((XmlNode)ClrSysMmbId);
+                    ClrSysId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", objCurrNode["Modtagerbankkode"].InnerText));
+                    ClrSysMmbId.AppendChild(ClrSysId);
+                    ClrSysMmbId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MmbId", objCurrNode["Modtagerbanknummer"].InnerText));
+                    FinInstnId.AppendChild(ClrSysMmbId);
                 }
                 // POCR
                 // BOCR
@@ -1200,48 +1200,48 @@ namespace QUAMEREN
                 {
                     XmlElement ClrSysMmbId = sepaXmlDoc.CreateElement("ClrSysMmbId");
                     XmlElement ClrSysId = sepaXmlDoc.CreateElement("ClrSysId");
-                    ClrSysId.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "SESBA"));
-                    ClrSysMmbId.AppendChild((XmlNode)ClrSysId);
+                    ClrSysId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "SESBA"));
+                    ClrSysMmbId.AppendChild(ClrSysId);
                     // BANK and BOCR use clearing member 9900, while PLUS and POCR use 9960. All
                     // four use clearing system SESBA.
                     if (Kanal.Equals("BANK", StringComparison.OrdinalIgnoreCase) || Kanal.Equals("BOCR", StringComparison.OrdinalIgnoreCase))
                     {
-                        ClrSysMmbId.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "MmbId", "9900"));
+                        ClrSysMmbId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MmbId", "9900"));
                     }
 
                     else if (Kanal.Equals("PLUS", StringComparison.OrdinalIgnoreCase) || Kanal.Equals("POCR", StringComparison.OrdinalIgnoreCase))
                     {
-                        ClrSysMmbId.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "MmbId", "9960"));
+                        ClrSysMmbId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MmbId", "9960"));
                     }
-                    FinInstnId.AppendChild((XmlNode)ClrSysMmbId);
+                    FinInstnId.AppendChild(ClrSysMmbId);
                 }
                 else if (strBetalingsmetode != "CHK" && !Kanal.Equals("BOCR", StringComparison.OrdinalIgnoreCase) && !Kanal.Equals("POCR", StringComparison.OrdinalIgnoreCase) && !danishInpaymentForm)
                 {
                     if (objCurrNode["Modtagerbankswift"].InnerText != "" && objCurrNode["Modtagerbankswift"] != null)
                     {
-                        FinInstnId.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "BIC", objCurrNode["Modtagerbankswift"].InnerText));
+                        FinInstnId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "BIC", objCurrNode["Modtagerbankswift"].InnerText));
                     }
                     if (objCurrNode["Modtagerbanknummer"] != null && objCurrNode["Modtagerbanknummer"].InnerText != "")
                     {
                         XmlElement ClrSysMmbId = sepaXmlDoc.CreateElement("ClrSysMmbId");
                         XmlElement ClrSysId = sepaXmlDoc.CreateElement("ClrSysId");
-                        ClrSysId.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", objCurrNode["Modtagerbankkode"].InnerText));
-                        ClrSysMmbId.AppendChild((XmlNode)ClrSysId);
-                        ClrSysMmbId.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "MmbId", objCurrNode["Modtagerbanknummer"].InnerText));
-                        FinInstnId.AppendChild((XmlNode)ClrSysMmbId);
+                        ClrSysId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", objCurrNode["Modtagerbankkode"].InnerText));
+                        ClrSysMmbId.AppendChild(ClrSysId);
+                        ClrSysMmbId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MmbId", objCurrNode["Modtagerbanknummer"].InnerText));
+                        FinInstnId.AppendChild(ClrSysMmbId);
                     }
                 }
 
                 if (FinInstnId.HasChildNodes)
                 {
-                    CdtrAgt.AppendChild((XmlNode)FinInstnId);
+                    CdtrAgt.AppendChild(FinInstnId);
                 }
 
                 // CdtrAgt is omitted entirely when no agent data was found, rather than written
                 // empty.
                 if (CdtrAgt.HasChildNodes)
                 {
-                    CdtTrfTxInf.AppendChild((XmlNode)CdtrAgt);
+                    CdtTrfTxInf.AppendChild(CdtrAgt);
                 }
             }
             catch (Exception ex)
@@ -1254,7 +1254,7 @@ namespace QUAMEREN
             try
             {
                 XmlElement Cdtr = (sepaXmlDoc.CreateElement("Cdtr"));
-                Cdtr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Nm", objCurrNode["Modtagernavn"].InnerText));
+                Cdtr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", objCurrNode["Modtagernavn"].InnerText));
 
                 XmlElement PstlAdr = (sepaXmlDoc.CreateElement("PstlAdr"));
 
@@ -1275,16 +1275,16 @@ namespace QUAMEREN
 
                             if (objCurrNode["Modtagerpostnr"] != null && !string.IsNullOrEmpty(objCurrNode["Modtagerpostnr"].InnerText))
                             {
-                                PstlAdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "PstCd", objCurrNode["Modtagerpostnr"].InnerText));
+                                PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PstCd", objCurrNode["Modtagerpostnr"].InnerText));
                             }
                             if (objCurrNode["Modtagerby"] != null && !string.IsNullOrEmpty(objCurrNode["Modtagerby"].InnerText))
                             {
-                                PstlAdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "TwnNm", objCurrNode["Modtagerby"].InnerText));
+                                PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "TwnNm", objCurrNode["Modtagerby"].InnerText));
                             }
                         }
                         if (objCurrNode["Modtagerlandekode"] != null && objCurrNode["Modtagerlandekode"].InnerText != "")
                         {
-                            PstlAdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrNode["Modtagerlandekode"].InnerText));
+                            PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrNode["Modtagerlandekode"].InnerText));
                         }
                         break;
                     case "TRFI":
@@ -1294,42 +1294,42 @@ namespace QUAMEREN
                         if (objCurrNode["Modtageradresse2"] != null && objCurrNode["Modtageradresse2"].InnerText != "")
                             streetPart += objCurrNode["Modtageradresse2"].InnerText.PadRight(35, ' ');
                         if (streetPart != "")
-                            PstlAdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "StrtNm", streetPart));
+                            PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "StrtNm", streetPart));
                         if (objCurrNode["Modtagerpostnr"] != null && objCurrNode["Modtagerpostnr"].InnerText != "")
-                            PstlAdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "PstCd", objCurrNode["Modtagerpostnr"].InnerText));
+                            PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PstCd", objCurrNode["Modtagerpostnr"].InnerText));
                         if (objCurrNode["Modtagerby"] != null && objCurrNode["Modtagerby"].InnerText != "")
-                            PstlAdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "TwnNm", objCurrNode["Modtagerby"].InnerText));
+                            PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "TwnNm", objCurrNode["Modtagerby"].InnerText));
                         if (objCurrNode["Modtagerlandekode"] != null && objCurrNode["Modtagerlandekode"].InnerText != "")
-                            PstlAdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrNode["Modtagerlandekode"].InnerText));
+                            PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrNode["Modtagerlandekode"].InnerText));
                         break;
                     default:
                         // In the default case Ctry is appended before the AdrLine elements.
                         if (objCurrNode["Modtagerlandekode"] != null && !string.IsNullOrEmpty(objCurrNode["Modtagerlandekode"].InnerText))
                         {
-                            PstlAdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrNode["Modtagerlandekode"].InnerText));
+                            PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrNode["Modtagerlandekode"].InnerText));
                         }
 
                         if (objCurrNode["Modtageradresse"] != null && objCurrNode["Modtageradresse"].InnerText != "")
                         {
-                            PstlAdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "AdrLine", objCurrNode["Modtageradresse"].InnerText));
+                            PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "AdrLine", objCurrNode["Modtageradresse"].InnerText));
                         }
                         if (objCurrNode["Modtagerpostnr"] != null && objCurrNode["Modtagerpostnr"].InnerText != "")
                         {
-                            PstlAdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "AdrLine", objCurrNode["Modtagerpostnr"].InnerText));
+                            PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "AdrLine", objCurrNode["Modtagerpostnr"].InnerText));
                         }
                         if (objCurrNode["Modtagerby"] != null && objCurrNode["Modtagerby"].InnerText != "")
                         {
-                            PstlAdr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "AdrLine", objCurrNode["Modtagerby"].InnerText));
+                            PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "AdrLine", objCurrNode["Modtagerby"].InnerText));
                         }
                         break;
                 }
 
                 if (PstlAdr.HasChildNodes)
                 {
-                    Cdtr.AppendChild((XmlNode)PstlAdr);
+                    Cdtr.AppendChild(PstlAdr);
                 }
 
-                CdtTrfTxInf.AppendChild((XmlNode)Cdtr);
+                CdtTrfTxInf.AppendChild(Cdtr);
             }
             catch (Exception ex)
             {
@@ -1351,8 +1351,8 @@ namespace QUAMEREN
                         XmlElement CdtrAcct = (sepaXmlDoc.CreateElement("CdtrAcct"));
                         XmlElement Id = (sepaXmlDoc.CreateElement("Id"));
                         XmlElement Othr = (sepaXmlDoc.CreateElement("Othr"));
-                        Othr.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Id", objCurrNode["Kreditornummer"].InnerText));
-                        Id.AppendChild((XmlNode)Othr);
+                        Othr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", objCurrNode["Kreditornummer"].InnerText));
+                        Id.AppendChild(Othr);
                         XmlElement SchmeNm = (sepaXmlDoc.CreateElement("SchmeNm"));
 
                         switch (Kanal)
@@ -1368,16 +1368,16 @@ namespace QUAMEREN
                             case "BANK":
                             case "BOCR":
                             case "75":
-                                SchmeNm.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "BBAN"));
+                                SchmeNm.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "BBAN"));
                                 break;
                             default:
-                                SchmeNm.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Prtry", "OCR"));
+                                SchmeNm.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Prtry", "OCR"));
                                 break;
                         }
 
-                        Othr.AppendChild((XmlNode)SchmeNm);
-                        CdtrAcct.AppendChild((XmlNode)Id);
-                        CdtTrfTxInf.AppendChild((XmlNode)CdtrAcct);
+                        Othr.AppendChild(SchmeNm);
+                        CdtrAcct.AppendChild(Id);
+                        CdtTrfTxInf.AppendChild(CdtrAcct);
                     }
                     else
                     {
@@ -1385,19 +1385,19 @@ namespace QUAMEREN
                         XmlElement Id = (sepaXmlDoc.CreateElement("Id"));
                         if (objCurrNode["ModtagerbankIBAN"].InnerText != "")
                         {
-                            Id.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "IBAN", objCurrNode["ModtagerbankIBAN"].InnerText));
+                            Id.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "IBAN", objCurrNode["ModtagerbankIBAN"].InnerText));
                         }
                         else
                         {
                             XmlElement typ = sepaXmlDoc.CreateElement("Othr");
-                            typ.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Id", objCurrNode["Modtagerbankregnr"].InnerText + objCurrNode["Modtagerbankkontonr"].InnerText));
-                            Id.AppendChild((XmlNode)typ);
+                            typ.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", objCurrNode["Modtagerbankregnr"].InnerText + objCurrNode["Modtagerbankkontonr"].InnerText));
+                            Id.AppendChild(typ);
                             XmlElement SchmeNm = sepaXmlDoc.CreateElement("SchmeNm");
-                            SchmeNm.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "BBAN"));
-                            typ.AppendChild((XmlNode)SchmeNm);
+                            SchmeNm.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "BBAN"));
+                            typ.AppendChild(SchmeNm);
                         }
-                        CdtrAcct.AppendChild((XmlNode)Id);
-                        CdtTrfTxInf.AppendChild((XmlNode)CdtrAcct);
+                        CdtrAcct.AppendChild(Id);
+                        CdtTrfTxInf.AppendChild(CdtrAcct);
                     }
                 }
 
@@ -1405,8 +1405,8 @@ namespace QUAMEREN
                 if (string.IsNullOrEmpty(Kanal2) && objCurrNode["Modtagerreference"].InnerText != "")
                 {
                     XmlElement Purp = (sepaXmlDoc.CreateElement("Purp"));
-                    Purp.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Prtry", objCurrNode["Modtagerreference"].InnerText));
-                    CdtTrfTxInf.AppendChild((XmlNode)Purp);
+                    Purp.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Prtry", objCurrNode["Modtagerreference"].InnerText));
+                    CdtTrfTxInf.AppendChild(Purp);
                 }
             }
             catch (Exception ex)
@@ -1419,23 +1419,23 @@ namespace QUAMEREN
             // each optional within it.
             if (objCurrNode["Kategorikode"] != null && objCurrNode["Kategorikode"].InnerText != "")
             {
-                XmlElement RgltryRptg = (XmlElement)sepaXmlDoc.CreateElement("RgltryRptg");
-                XmlElement Dtls = (XmlElement)sepaXmlDoc.CreateElement("Dtls");
+                XmlElement RgltryRptg = sepaXmlDoc.CreateElement("RgltryRptg");
+                XmlElement Dtls = sepaXmlDoc.CreateElement("Dtls");
 
                 if (objCurrNode["Modtagerbanklandekode"].InnerText != "" && objCurrNode["Modtagerbanklandekode"] != null)
                 {
-                    Dtls.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrNode["Modtagerbanklandekode"].InnerText));
+                    Dtls.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrNode["Modtagerbanklandekode"].InnerText));
                 }
 
-                Dtls.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", objCurrNode["Kategorikode"].InnerText));
+                Dtls.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", objCurrNode["Kategorikode"].InnerText));
 
 
                 if (objCurrNode["Kategoribeskrivelse"] != null && objCurrNode["Kategoribeskrivelse"].InnerText != "")
                 {
-                    Dtls.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Inf", objCurrNode["Kategoribeskrivelse"].InnerText));
+                    Dtls.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Inf", objCurrNode["Kategoribeskrivelse"].InnerText));
                 }
-                RgltryRptg.AppendChild((XmlNode)Dtls);
-                CdtTrfTxInf.AppendChild((XmlNode)RgltryRptg);
+                RgltryRptg.AppendChild(Dtls);
+                CdtTrfTxInf.AppendChild(RgltryRptg);
             }
 
             // Remmittance Information
@@ -1504,12 +1504,12 @@ namespace QUAMEREN
                                 {
                                     if (!string.IsNullOrEmpty(objUstrud.InnerText))
                                     {
-                                        RmtInf.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Ustrd", objUstrud.InnerText));
+                                        RmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ustrd", objUstrud.InnerText));
                                     }
                                     // It is mandatory that all Ustrd element will have a value, hence in case value is empty we replace it by “.”
                                     else if (string.IsNullOrEmpty(objUstrud.InnerText) && count < objUstruds.Count)
                                     {
-                                        RmtInf.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Ustrd", "."));
+                                        RmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ustrd", "."));
                                     }
                                     count++;
                                 }
@@ -1528,7 +1528,7 @@ namespace QUAMEREN
                             {
                                 val += objUstrud.InnerText;
                             }
-                            RmtInf.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Ustrd", val));
+                            RmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ustrd", val));
                             break;
                     }
                 }
@@ -1543,34 +1543,34 @@ namespace QUAMEREN
                     XmlElement RfrdDocInf = (sepaXmlDoc.CreateElement("RfrdDocInf"));
                     XmlElement Tp_Three = (sepaXmlDoc.CreateElement("Tp"));
                     XmlElement CdOrPrtry_Three = (sepaXmlDoc.CreateElement("CdOrPrtry"));
-                    CdOrPrtry_Three.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "CINV"));
-                    Tp_Three.AppendChild((XmlNode)CdOrPrtry_Three);
-                    RfrdDocInf.AppendChild((XmlNode)Tp_Three);
-                    RfrdDocInf.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "RltdDt", CommonTools.FormatDate(objCurrNode["Betalingsdato"].InnerText)));
+                    CdOrPrtry_Three.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "CINV"));
+                    Tp_Three.AppendChild(CdOrPrtry_Three);
+                    RfrdDocInf.AppendChild(Tp_Three);
+                    RfrdDocInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "RltdDt", CommonTools.FormatDate(objCurrNode["Betalingsdato"].InnerText)));
 
                     XmlElement RfrdDocAmt = (sepaXmlDoc.CreateElement("RfrdDocAmt"));
                     XmlElement RmtdAmt = (sepaXmlDoc.CreateElement("RmtdAmt"));
                     RmtdAmt.InnerText = CommonTools.GetAmount(objCurrNode["Belob"].InnerText);
                     RmtdAmt.SetAttribute("Ccy", objCurrNode["Valutakode"].InnerText);
-                    RfrdDocAmt.AppendChild((XmlNode)RmtdAmt);
+                    RfrdDocAmt.AppendChild(RmtdAmt);
 
                     XmlElement CdtrRefInf_Two = (sepaXmlDoc.CreateElement("CdtrRefInf"));
                     XmlElement Tp_Two = (sepaXmlDoc.CreateElement("Tp"));
                     XmlElement CdOrPrtry = (sepaXmlDoc.CreateElement("CdOrPrtry"));
-                    CdOrPrtry.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "SCOR"));
-                    Tp_Two.AppendChild((XmlNode)CdOrPrtry);
-                    CdtrRefInf_Two.AppendChild((XmlNode)Tp_Two);
+                    CdOrPrtry.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "SCOR"));
+                    Tp_Two.AppendChild(CdOrPrtry);
+                    CdtrRefInf_Two.AppendChild(Tp_Two);
 
                     if (!Kanal.Equals("73", StringComparison.OrdinalIgnoreCase))
                     {
-                        CdtrRefInf_Two.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Ref", objCurrNode["Debitoridentifikation"].InnerText));
+                        CdtrRefInf_Two.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ref", objCurrNode["Debitoridentifikation"].InnerText));
                     }
 
 
-                    Strd.AppendChild((XmlNode)RfrdDocInf);
-                    Strd.AppendChild((XmlNode)RfrdDocAmt);
-                    Strd.AppendChild((XmlNode)CdtrRefInf_Two);
-                    RmtInf.AppendChild((XmlNode)Strd);
+                    Strd.AppendChild(RfrdDocInf);
+                    Strd.AppendChild(RfrdDocAmt);
+                    Strd.AppendChild(CdtrRefInf_Two);
+                    RmtInf.AppendChild(Strd);
                 }
 
                 // Universal/Norwegian credit transfer (73)
@@ -1580,10 +1580,10 @@ namespace QUAMEREN
                     XmlElement CdtrRefInf_Two = (sepaXmlDoc.CreateElement("CdtrRefInf"));
                     XmlElement Tp_Two = (sepaXmlDoc.CreateElement("Tp"));
                     XmlElement CdOrPrtry = (sepaXmlDoc.CreateElement("CdOrPrtry"));
-                    CdOrPrtry.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "SCOR"));
-                    Tp_Two.AppendChild((XmlNode)CdOrPrtry);
-                    CdtrRefInf_Two.AppendChild((XmlNode)Tp_Two);
-                    CdtrRefInf_Two.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Ref", Kanal + "/"));
+                    CdOrPrtry.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "SCOR"));
+                    Tp_Two.AppendChild(CdOrPrtry);
+                    CdtrRefInf_Two.AppendChild(Tp_Two);
+                    CdtrRefInf_Two.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ref", Kanal + "/"));
 
                     Strd.AppendChild(CdtrRefInf_Two);
                     RmtInf.AppendChild(Strd);
@@ -1598,31 +1598,31 @@ namespace QUAMEREN
                     XmlElement RfrdDocInf = (sepaXmlDoc.CreateElement("RfrdDocInf"));
                     XmlElement Tp_Three = (sepaXmlDoc.CreateElement("Tp"));
                     XmlElement CdOrPrtry_Three = (sepaXmlDoc.CreateElement("CdOrPrtry"));
-                    CdOrPrtry_Three.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "CINV"));
-                    Tp_Three.AppendChild((XmlNode)CdOrPrtry_Three);
-                    RfrdDocInf.AppendChild((XmlNode)Tp_Three);
-                    RfrdDocInf.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Nb", objCurrNode["Dokumentreference"].InnerText));
-                    RfrdDocInf.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "RltdDt", CommonTools.FormatDate(objCurrNode["Dokumentdato"].InnerText)));
+                    CdOrPrtry_Three.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "CINV"));
+                    Tp_Three.AppendChild(CdOrPrtry_Three);
+                    RfrdDocInf.AppendChild(Tp_Three);
+                    RfrdDocInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nb", objCurrNode["Dokumentreference"].InnerText));
+                    RfrdDocInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "RltdDt", CommonTools.FormatDate(objCurrNode["Dokumentdato"].InnerText)));
 
-                    Strd.AppendChild((XmlNode)RfrdDocInf);
+                    Strd.AppendChild(RfrdDocInf);
 
-                    RmtInf.AppendChild((XmlNode)Strd);
+                    RmtInf.AppendChild(Strd);
                 }
 
                 if (RmtInf.HasChildNodes)
                 {
-                    CdtTrfTxInf.AppendChild((XmlNode)RmtInf);
+                    CdtTrfTxInf.AppendChild(RmtInf);
                 }
 
                 // In the batch loop this same PmtInf is passed for every node. Each call adds one
                 // more CdtTrfTxInf to it, and re-appending PmtInf only moves it to the end of
                 // CstmrCdtTrfInitn.
-                PmtInf.AppendChild((XmlNode)CdtTrfTxInf);
-                CstmrCdtTrfInitn.AppendChild((XmlNode)PmtInf);
+                PmtInf.AppendChild(CdtTrfTxInf);
+                CstmrCdtTrfInitn.AppendChild(PmtInf);
                 // AppendChild moves a node that already has a parent, so re-appending
                 // CstmrCdtTrfInitn for every transaction still leaves exactly one of it under
                 // Document, holding every PmtInf added so far.
-                root.AppendChild((XmlNode)CstmrCdtTrfInitn);
+                root.AppendChild(CstmrCdtTrfInitn);
             }
             catch (Exception ex)
             {
