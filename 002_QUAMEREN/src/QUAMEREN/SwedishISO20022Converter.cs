@@ -48,7 +48,7 @@ namespace QUAMEREN
                 // A fresh document is created here, so any content the caller passed in through
                 // the ref parameter is discarded once there is work to do.
                 sepaXmlDoc = new XmlDocument();
-                sepaXmlDoc.AppendChild((XmlNode)sepaXmlDoc.CreateXmlDeclaration("1.0", "UTF-8", String.Empty));
+                sepaXmlDoc.AppendChild(sepaXmlDoc.CreateXmlDeclaration("1.0", "UTF-8", String.Empty));
                 //Create a Document element
                 sepaXmlDoc.PreserveWhitespace = true;
                 XmlElement root = sepaXmlDoc.CreateElement("Document");
@@ -57,7 +57,7 @@ namespace QUAMEREN
                 // below it is created without a namespace argument, and gets the namespace when
                 // the finished document is read back below.
                 root.SetAttribute("xmlns", "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03");
-                sepaXmlDoc.AppendChild((XmlNode)root);
+                sepaXmlDoc.AppendChild(root);
 
                 // lastQuery builds up the transaction-log statement across the header and all
                 // payments. It is sent to the database once, after the loop.
@@ -85,13 +85,13 @@ namespace QUAMEREN
                         // CommonTools.GetMsgid supplies one.
                         if (docGroupHeader["GrpHdr"]["MsgId"] != null && docGroupHeader["GrpHdr"]["MsgId"].InnerText != "")
                         {
-                            docGroupHeaderTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "MsgId", docGroupHeader["GrpHdr"]["MsgId"].InnerText));
+                            docGroupHeaderTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MsgId", docGroupHeader["GrpHdr"]["MsgId"].InnerText));
                         }
                         else
                         {
-                            docGroupHeaderTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "MsgId", CommonTools.GetMsgid()));
+                            docGroupHeaderTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MsgId", CommonTools.GetMsgid()));
                         }
-                        docGroupHeaderTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "CreDtTm", CommonTools.GetDateTime()));
+                        docGroupHeaderTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CreDtTm", CommonTools.GetDateTime()));
                         #region IF Authstn
                         // The root element indexer returns the first "Betaling" child, so the
                         // Authstn code comes from the first payment only and applies to the whole
@@ -99,22 +99,22 @@ namespace QUAMEREN
                         if (docGroupHeader["Betaling"]["Statusniveau"] != null && docGroupHeader["Betaling"]["Statusniveau"].InnerText != "")
                         {
                             XmlElement docAuthorization = sepaXmlDoc.CreateElement("Authstn");
-                            docAuthorization.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", docGroupHeader["Betaling"]["Statusniveau"].InnerText));
-                            docGroupHeaderTag.AppendChild((XmlNode)docAuthorization);
+                            docAuthorization.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", docGroupHeader["Betaling"]["Statusniveau"].InnerText));
+                            docGroupHeaderTag.AppendChild(docAuthorization);
                         }
                         #endregion
                         #region <NbOfTxs>
                         // NbOfTxs is the number of "Betaling" elements. This matches one
                         // CdtTrfTxInf per payment, since each payment gets its own PmtInf with
                         // exactly one transaction.
-                        docGroupHeaderTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "NbOfTxs", docPayments.Count.ToString()));
+                        docGroupHeaderTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "NbOfTxs", docPayments.Count.ToString()));
                         #endregion
 
                         XmlElement docInitiatingParty = sepaXmlDoc.CreateElement("InitgPty");
                         #region <Nm>
                         if (docGroupHeader["GrpHdr"]["InitgPtyNm"] != null && docGroupHeader["GrpHdr"]["InitgPtyNm"].InnerText != "")
                         {
-                            docInitiatingParty.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Nm", docGroupHeader["GrpHdr"]["InitgPtyNm"].InnerText));
+                            docInitiatingParty.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", docGroupHeader["GrpHdr"]["InitgPtyNm"].InnerText));
                         }
                         #endregion
                         #region if Id tags
@@ -123,24 +123,24 @@ namespace QUAMEREN
                         if (docGroupHeader["GrpHdr"]["InitgPtyId"] != null && docGroupHeader["GrpHdr"]["InitgPtyId"].InnerText != "")
                         {
                             XmlElement docIdTag = sepaXmlDoc.CreateElement("Id");
-                            docInitiatingParty.AppendChild((XmlNode)docIdTag);
+                            docInitiatingParty.AppendChild(docIdTag);
 
                             XmlElement docOrgTagId = sepaXmlDoc.CreateElement("OrgId");
-                            docIdTag.AppendChild((XmlNode)docOrgTagId);
+                            docIdTag.AppendChild(docOrgTagId);
 
                             XmlElement docOtherTagId = sepaXmlDoc.CreateElement("Othr");
-                            docOtherTagId.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Id", docGroupHeader["GrpHdr"]["InitgPtyId"].InnerText));
-                            docOrgTagId.AppendChild((XmlNode)docOtherTagId);
+                            docOtherTagId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", docGroupHeader["GrpHdr"]["InitgPtyId"].InnerText));
+                            docOrgTagId.AppendChild(docOtherTagId);
 
                             XmlElement docSchemeNameTagId = sepaXmlDoc.CreateElement("SchmeNm");
-                            docSchemeNameTagId.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "BANK"));
-                            docOtherTagId.AppendChild((XmlNode)docSchemeNameTagId);
+                            docSchemeNameTagId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "BANK"));
+                            docOtherTagId.AppendChild(docSchemeNameTagId);
                         }
                         #endregion
                         // InitgPty is always appended, even when it has neither Nm nor Id.
-                        docGroupHeaderTag.AppendChild((XmlNode)docInitiatingParty);
+                        docGroupHeaderTag.AppendChild(docInitiatingParty);
                         //</GrpHdr>
-                        docInitiateCustomerCreditTransfer.AppendChild((XmlNode)docGroupHeaderTag);
+                        docInitiateCustomerCreditTransfer.AppendChild(docGroupHeaderTag);
 
                         lastQueryDate2 = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
 
@@ -179,16 +179,16 @@ namespace QUAMEREN
                         {
                             // TekniskReference is used both as PmtInfId here and as EndToEndId in
                             // PmtId below.
-                            docPaymentInformation.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "PmtInfId", doc["TekniskReference"].InnerText));
+                            docPaymentInformation.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PmtInfId", doc["TekniskReference"].InnerText));
                             // Every method other than "CHK" (SEPA, TRFI, TRFD and any other value)
                             // is sent as a credit transfer "TRF".
                             if (paymentMethod != "CHK")
                             {
-                                docPaymentInformation.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "PmtMtd", "TRF"));
+                                docPaymentInformation.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PmtMtd", "TRF"));
                             }
                             else
                             {
-                                docPaymentInformation.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "PmtMtd", "CHK"));
+                                docPaymentInformation.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PmtMtd", "CHK"));
                             }
 
                             XmlElement docPaymentTypeInformation = sepaXmlDoc.CreateElement("PmtTpInf");
@@ -202,14 +202,14 @@ namespace QUAMEREN
 
                                 if (doc["Kanal"].InnerText != "URGP")
                                 {
-                                    docServiceLevel.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "SEPA"));
+                                    docServiceLevel.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "SEPA"));
                                 }
                                 else
                                 {
-                                    docServiceLevel.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "URGP"));
+                                    docServiceLevel.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "URGP"));
                                 }
 
-                                docPaymentTypeInformation.AppendChild((XmlNode)docServiceLevel);
+                                docPaymentTypeInformation.AppendChild(docServiceLevel);
                             }
 
                             #endregion  
@@ -223,13 +223,13 @@ namespace QUAMEREN
 
                                 if (doc["Kanal"].InnerText == "URGP")
                                 {
-                                    docServiceLevel.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "URGP"));
+                                    docServiceLevel.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "URGP"));
                                 }
                                 else
                                 {
-                                    docServiceLevel.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "NURG"));
+                                    docServiceLevel.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "NURG"));
                                 }
-                                docPaymentTypeInformation.AppendChild((XmlNode)docServiceLevel);
+                                docPaymentTypeInformation.AppendChild(docServiceLevel);
                             }
                             #endregion
 
@@ -241,8 +241,8 @@ namespace QUAMEREN
                             {
                                 XmlElement docServiceLevel = sepaXmlDoc.CreateElement("SvcLvl");
 
-                                docServiceLevel.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "NURG"));
-                                docPaymentTypeInformation.AppendChild((XmlNode)docServiceLevel);
+                                docServiceLevel.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "NURG"));
+                                docPaymentTypeInformation.AppendChild(docServiceLevel);
 
                                 if (doc["Kanal"].InnerText != null)
                                 {
@@ -250,23 +250,23 @@ namespace QUAMEREN
 
                                     if (doc["Kanal"].InnerText == "URGP")
                                     {
-                                        docLocalInstrumenttag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "SDCL"));
+                                        docLocalInstrumenttag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "SDCL"));
                                     }
                                     else
                                     {
-                                        docLocalInstrumenttag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "ONCL"));
+                                        docLocalInstrumenttag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "ONCL"));
                                     }
 
-                                    docPaymentTypeInformation.AppendChild((XmlNode)docLocalInstrumenttag);
+                                    docPaymentTypeInformation.AppendChild(docLocalInstrumenttag);
                                 }
                             }
                             #endregion
                             // PmtTpInf is appended even when empty, for example for CHK or any
                             // method not matched above.
-                            docPaymentInformation.AppendChild((XmlNode)docPaymentTypeInformation);
+                            docPaymentInformation.AppendChild(docPaymentTypeInformation);
 
                             //</PmtTpInf>
-                            docPaymentInformation.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "ReqdExctnDt", CommonTools.FormatDate(doc["Betalingsdato"].InnerText)));
+                            docPaymentInformation.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "ReqdExctnDt", CommonTools.FormatDate(doc["Betalingsdato"].InnerText)));
 
                         }
                         catch (Exception ex2)
@@ -282,14 +282,14 @@ namespace QUAMEREN
                             // Firmanavn and Afsenderlandekode are read without a presence check,
                             // so a payment lacking either element fails in this step and is
                             // reported through the debtor handler.
-                            docDebtorTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Nm", doc["Firmanavn"].InnerText));
+                            docDebtorTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", doc["Firmanavn"].InnerText));
                             #endregion
 
                             #region <PstlAdr>
                             XmlElement docPostalAddress = sepaXmlDoc.CreateElement("PstlAdr");
-                            docPostalAddress.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Ctry", doc["Afsenderlandekode"].InnerText));
+                            docPostalAddress.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", doc["Afsenderlandekode"].InnerText));
 
-                            docDebtorTag.AppendChild((XmlNode)docPostalAddress);
+                            docDebtorTag.AppendChild(docPostalAddress);
                             //</Dbtr>
                             #endregion
 
@@ -299,21 +299,21 @@ namespace QUAMEREN
                                 XmlElement docIdTag = sepaXmlDoc.CreateElement("Id");
                                 XmlElement docOrgTagId = sepaXmlDoc.CreateElement("OrgId");
 
-                                docIdTag.AppendChild((XmlNode)docOrgTagId);
+                                docIdTag.AppendChild(docOrgTagId);
                                 XmlElement docOtherTagId = sepaXmlDoc.CreateElement("Othr");
 
-                                docOtherTagId.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Id", doc["Bankaftalenummer"].InnerText));
+                                docOtherTagId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", doc["Bankaftalenummer"].InnerText));
 
                                 XmlElement docSchemeNameTagId = sepaXmlDoc.CreateElement("SchmeNm");
-                                docSchemeNameTagId.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "BANK"));
+                                docSchemeNameTagId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "BANK"));
 
-                                docOtherTagId.AppendChild((XmlNode)docSchemeNameTagId);
+                                docOtherTagId.AppendChild(docSchemeNameTagId);
 
-                                docOrgTagId.AppendChild((XmlNode)docOtherTagId);
-                                docDebtorTag.AppendChild((XmlNode)docIdTag);
+                                docOrgTagId.AppendChild(docOtherTagId);
+                                docDebtorTag.AppendChild(docIdTag);
 
                             }
-                            docPaymentInformation.AppendChild((XmlNode)docDebtorTag);
+                            docPaymentInformation.AppendChild(docDebtorTag);
                             #endregion
                         }
                         catch (Exception ex3)
@@ -333,23 +333,23 @@ namespace QUAMEREN
                             if (doc["Afsenderbankiban"].InnerText == "")
                             {
                                 XmlElement docDebtorAccountOtherTag = sepaXmlDoc.CreateElement("Othr");
-                                docDebtorAccountOtherTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Id", doc["Afsenderbankregnr"].InnerText + doc["Afsenderbankkontonr"].InnerText));
+                                docDebtorAccountOtherTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", doc["Afsenderbankregnr"].InnerText + doc["Afsenderbankkontonr"].InnerText));
                                 XmlElement docDebtorAccountSchemeNameTag = sepaXmlDoc.CreateElement("SchmeNm");
-                                docDebtorAccountSchemeNameTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "BBAN"));
-                                docDebtorAccountOtherTag.AppendChild((XmlNode)docDebtorAccountSchemeNameTag);
-                                docDebtorAccountIdTag.AppendChild((XmlNode)docDebtorAccountOtherTag);
+                                docDebtorAccountSchemeNameTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "BBAN"));
+                                docDebtorAccountOtherTag.AppendChild(docDebtorAccountSchemeNameTag);
+                                docDebtorAccountIdTag.AppendChild(docDebtorAccountOtherTag);
                             }
                             else
                             {
-                                docDebtorAccountIdTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "IBAN", doc["Afsenderbankiban"].InnerText));
+                                docDebtorAccountIdTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "IBAN", doc["Afsenderbankiban"].InnerText));
                             }
 
-                            docDebtorAccountTag.AppendChild((XmlNode)docDebtorAccountIdTag);
+                            docDebtorAccountTag.AppendChild(docDebtorAccountIdTag);
 
                             // The debtor account currency is always written, taken from
                             // Afsenderbankvaluta.
-                            docDebtorAccountTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Ccy", doc["Afsenderbankvaluta"].InnerText));
-                            docPaymentInformation.AppendChild((XmlNode)docDebtorAccountTag);
+                            docDebtorAccountTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ccy", doc["Afsenderbankvaluta"].InnerText));
+                            docPaymentInformation.AppendChild(docDebtorAccountTag);
                             #endregion
                         }
                         catch (Exception ex4)
@@ -367,11 +367,11 @@ namespace QUAMEREN
                             // DbtrAgt.
                             if (!String.IsNullOrEmpty(doc["Afsenderbankswift"].InnerText))
                             {
-                                docDebtorAgentInstitutionsIdTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "BIC", doc["Afsenderbankswift"].InnerText));
+                                docDebtorAgentInstitutionsIdTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "BIC", doc["Afsenderbankswift"].InnerText));
                             }
-                            docDebtorAgentTag.AppendChild((XmlNode)docDebtorAgentInstitutionsIdTag);
+                            docDebtorAgentTag.AppendChild(docDebtorAgentInstitutionsIdTag);
 
-                            docPaymentInformation.AppendChild((XmlNode)docDebtorAgentTag);
+                            docPaymentInformation.AppendChild(docDebtorAgentTag);
                             #endregion
                         }
                         catch (Exception ex5)
@@ -391,7 +391,7 @@ namespace QUAMEREN
                             // schema order.
                             if (doc["Omkostningskode1"].InnerText != "")
                             {
-                                docPaymentInformation.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "ChrgBr", doc["Omkostningskode1"].InnerText));
+                                docPaymentInformation.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "ChrgBr", doc["Omkostningskode1"].InnerText));
                             }
                             #endregion
                             #region <PmtId>
@@ -400,10 +400,10 @@ namespace QUAMEREN
 
                             // InstrId carries the sender's own reference, and EndToEndId the
                             // technical reference.
-                            docPaymentId.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "InstrId", doc["Afsenderreference"].InnerText));
-                            docPaymentId.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "EndToEndId", doc["TekniskReference"].InnerText));
+                            docPaymentId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "InstrId", doc["Afsenderreference"].InnerText));
+                            docPaymentId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "EndToEndId", doc["TekniskReference"].InnerText));
                             //</PmtId>
-                            docTransfer.AppendChild((XmlNode)docPaymentId);
+                            docTransfer.AppendChild(docPaymentId);
                             #endregion
                             #region <If ModvaerdivalutaKode Amt>
                             //<Amt>				
@@ -419,8 +419,8 @@ namespace QUAMEREN
                                 // element.
                                 docInstructedAmount.InnerText = CommonTools.GetAmount(doc["Belob"].InnerText);
                                 docInstructedAmount.SetAttribute("Ccy", doc["Valutakode"].InnerText);
-                                docAmount.AppendChild((XmlNode)docInstructedAmount);
-                                docTransfer.AppendChild((XmlNode)docAmount);
+                                docAmount.AppendChild(docInstructedAmount);
+                                docTransfer.AppendChild(docAmount);
                             }
                             else
                             {
@@ -431,12 +431,12 @@ namespace QUAMEREN
                                 docAmountTag.InnerText = CommonTools.GetAmount(doc["Belob"].InnerText);
                                 docAmountTag.SetAttribute("Ccy", doc["Valutakode"].InnerText);
 
-                                docEquivalentAmountTag.AppendChild((XmlNode)docAmountTag);
-                                docEquivalentAmountTag.AppendChild((XmlNode)
+                                docEquivalentAmountTag.AppendChild(docAmountTag);
+                                docEquivalentAmountTag.AppendChild(
                                     CommonTools.CreateNode(sepaXmlDoc, "CcyOfTrf", doc["Modvaerdivalutakode"].InnerText));
 
-                                docAmount.AppendChild((XmlNode)docEquivalentAmountTag);
-                                docTransfer.AppendChild((XmlNode)docAmount);
+                                docAmount.AppendChild(docEquivalentAmountTag);
+                                docTransfer.AppendChild(docAmount);
                             }
                             #endregion
                             #region <If Kurstype || kursaftalenummer>
@@ -448,14 +448,14 @@ namespace QUAMEREN
 
                                 if (doc["Kurstype"].InnerText != "")
                                 {
-                                    docExchangeRateInformation.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "RateTp", doc["Kurstype"].InnerText));
+                                    docExchangeRateInformation.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "RateTp", doc["Kurstype"].InnerText));
                                 }
                                 if (doc["Kursaftalenummer"].InnerText != "")
                                 {
-                                    docExchangeRateInformation.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "CtrctId", doc["Kursaftalenummer"].InnerText));
+                                    docExchangeRateInformation.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CtrctId", doc["Kursaftalenummer"].InnerText));
                                 }
 
-                                docTransfer.AppendChild((XmlNode)docExchangeRateInformation);
+                                docTransfer.AppendChild(docExchangeRateInformation);
                             }
                             #endregion
                             #region <If Paymentmethod = CHK>
@@ -464,30 +464,30 @@ namespace QUAMEREN
                             {
                                 XmlElement docChequeInstructions = sepaXmlDoc.CreateElement("ChqInstr");
 
-                                docChequeInstructions.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "ChqTp", "BCHQ"));
+                                docChequeInstructions.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "ChqTp", "BCHQ"));
 
                                 // For Kanal "CASH", no delivery method, forms code or print
                                 // location is written.
                                 if (doc["Kanal"].InnerText != "CASH")
                                 {
                                     XmlElement docDeliveryMethod = sepaXmlDoc.CreateElement("DlvryMtd");
-                                    docDeliveryMethod.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", doc["Kanal"].InnerText));
-                                    docChequeInstructions.AppendChild((XmlNode)docDeliveryMethod);
+                                    docDeliveryMethod.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", doc["Kanal"].InnerText));
+                                    docChequeInstructions.AppendChild(docDeliveryMethod);
 
                                     if (doc["Kanal2"].InnerText != "")
                                     {
-                                        docChequeInstructions.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "FrmsCd", doc["Kanal2"].InnerText));
+                                        docChequeInstructions.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "FrmsCd", doc["Kanal2"].InnerText));
                                     }
                                     // The print location is the debtor's bank registration number,
                                     // used only for "PUDB" delivery when the debtor bank country
                                     // is "DK".
                                     if (doc["Kanal"].InnerText == "PUDB" && doc["Afsenderbanklandekode"].InnerText == "DK")
                                     {
-                                        docChequeInstructions.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "PrtLctn", doc["Afsenderbankregnr"].InnerText));
+                                        docChequeInstructions.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PrtLctn", doc["Afsenderbankregnr"].InnerText));
                                     }
 
                                 }
-                                docTransfer.AppendChild((XmlNode)docChequeInstructions);
+                                docTransfer.AppendChild(docChequeInstructions);
 
                             }
                             #endregion
@@ -513,7 +513,7 @@ namespace QUAMEREN
                                 // only the country.
                                 if (doc["Modtagerbankswift"].InnerText != "")
                                 {
-                                    docCreditorAgentInstitutionIdTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "BIC", doc["Modtagerbankswift"].InnerText));
+                                    docCreditorAgentInstitutionIdTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "BIC", doc["Modtagerbankswift"].InnerText));
                                 }
 
                                 else if (doc["Modtagerbanknummer"].InnerText != "")
@@ -523,12 +523,12 @@ namespace QUAMEREN
                                     XmlElement docClearingSystemIdTag = sepaXmlDoc.CreateElement("ClrSysId");
                                     // The clearing system code comes from Modtagerbankkode and the
                                     // member id from Modtagerbanknummer.
-                                    docClearingSystemIdTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", doc["Modtagerbankkode"].InnerText));
+                                    docClearingSystemIdTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", doc["Modtagerbankkode"].InnerText));
 
-                                    docClearingSystemMemberIdTag.AppendChild((XmlNode)docClearingSystemIdTag);
-                                    docClearingSystemMemberIdTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "MmbId", doc["Modtagerbanknummer"].InnerText));
+                                    docClearingSystemMemberIdTag.AppendChild(docClearingSystemIdTag);
+                                    docClearingSystemMemberIdTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MmbId", doc["Modtagerbanknummer"].InnerText));
 
-                                    docCreditorAgentInstitutionIdTag.AppendChild((XmlNode)docClearingSystemMemberIdTag);
+                                    docCreditorAgentInstitutionIdTag.AppendChild(docClearingSystemMemberIdTag);
                                 }
                                 //if the creditors country isn't domestic add post address with the country
 
@@ -537,13 +537,13 @@ namespace QUAMEREN
                                     // The creditor bank country is added for every method except
                                     // TRFD, whenever Modtagerbanklandekode has text.
                                     XmlElement docPostalAddressTagca = sepaXmlDoc.CreateElement("PstlAdr");
-                                    docPostalAddressTagca.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Ctry", doc["Modtagerbanklandekode"].InnerText));
+                                    docPostalAddressTagca.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", doc["Modtagerbanklandekode"].InnerText));
 
-                                    docCreditorAgentInstitutionIdTag.AppendChild((XmlNode)docPostalAddressTagca);
+                                    docCreditorAgentInstitutionIdTag.AppendChild(docPostalAddressTagca);
                                 }
-                                docCreditorAgenttag.AppendChild((XmlNode)docCreditorAgentInstitutionIdTag);
+                                docCreditorAgenttag.AppendChild(docCreditorAgentInstitutionIdTag);
 
-                                docTransfer.AppendChild((XmlNode)docCreditorAgenttag);
+                                docTransfer.AppendChild(docCreditorAgenttag);
                                 #endregion
                             }
                             #endregion
@@ -558,21 +558,21 @@ namespace QUAMEREN
                             #region <Cdtr>
                             //<Cdtr>
                             XmlElement docCreditorTag = sepaXmlDoc.CreateElement("Cdtr");
-                            docCreditorTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Nm", doc["Modtagernavn"].InnerText));
+                            docCreditorTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", doc["Modtagernavn"].InnerText));
                             // Creditor postal address is left out for TRFD and TRFI. For other
                             // methods PstlAdr is always added, even if empty.
                             if (paymentMethod != "TRFD" && paymentMethod != "TRFI")
                             {
                                 XmlElement docPostalAddressTag = sepaXmlDoc.CreateElement("PstlAdr");
                                 if (doc["Modtagerlandekode"] != null && !string.IsNullOrEmpty(doc["Modtagerlandekode"].InnerText))
-                                    docPostalAddressTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Ctry", doc["Modtagerlandekode"].InnerText));
+                                    docPostalAddressTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", doc["Modtagerlandekode"].InnerText));
                                 // AdrLine is written whenever the Modtageradresse element exists,
                                 // including when its text is empty.
                                 if (doc["Modtageradresse"] != null)
-                                    docPostalAddressTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "AdrLine", doc["Modtageradresse"].InnerText));
-                                docCreditorTag.AppendChild((XmlNode)docPostalAddressTag);
+                                    docPostalAddressTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "AdrLine", doc["Modtageradresse"].InnerText));
+                                docCreditorTag.AppendChild(docPostalAddressTag);
                             }
-                            docTransfer.AppendChild((XmlNode)docCreditorTag);
+                            docTransfer.AppendChild(docCreditorTag);
 
                             #endregion
                         }
@@ -592,23 +592,23 @@ namespace QUAMEREN
                                 //If modtagerbankiban <> ""
                                 if (doc["ModtagerbankIBAN"].InnerText != "")
                                 {
-                                    docCreditorAccountIdTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "IBAN", doc["ModtagerbankIBAN"].InnerText));
+                                    docCreditorAccountIdTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "IBAN", doc["ModtagerbankIBAN"].InnerText));
                                 }
                                 else
                                 {
                                     XmlElement docOtherTag = sepaXmlDoc.CreateElement("Othr");
-                                    docOtherTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Id", doc["Modtagerbankregnr"].InnerText + doc["Modtagerbankkontonr"].InnerText));
+                                    docOtherTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", doc["Modtagerbankregnr"].InnerText + doc["Modtagerbankkontonr"].InnerText));
 
-                                    docCreditorAccountIdTag.AppendChild((XmlNode)docOtherTag);
+                                    docCreditorAccountIdTag.AppendChild(docOtherTag);
 
                                     XmlElement docScemeNameTag = sepaXmlDoc.CreateElement("SchmeNm");
-                                    docScemeNameTag.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Cd", "BBAN"));
-                                    docOtherTag.AppendChild((XmlNode)docScemeNameTag);
+                                    docScemeNameTag.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "BBAN"));
+                                    docOtherTag.AppendChild(docScemeNameTag);
                                 }
 
-                                docCreditorAccountTag.AppendChild((XmlNode)docCreditorAccountIdTag);
+                                docCreditorAccountTag.AppendChild(docCreditorAccountIdTag);
 
-                                docTransfer.AppendChild((XmlNode)docCreditorAccountTag);
+                                docTransfer.AppendChild(docCreditorAccountTag);
                             }
                             #endregion
                         }
@@ -624,7 +624,7 @@ namespace QUAMEREN
                             if (doc["Modtagerreference"].InnerText != "")
                             {
                                 XmlElement docPurpose = sepaXmlDoc.CreateElement("Purp");
-                                docPurpose.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Prtry", doc["Modtagerreference"].InnerText));
+                                docPurpose.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Prtry", doc["Modtagerreference"].InnerText));
                                 docTransfer.AppendChild(docPurpose);
                             }
                             #endregion
@@ -644,7 +644,7 @@ namespace QUAMEREN
                                 {
                                     unstructured += docRemittance1.InnerText;
                                 }
-                                docRemittance.AppendChild((XmlNode)CommonTools.CreateNode(sepaXmlDoc, "Ustrd", unstructured));
+                                docRemittance.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ustrd", unstructured));
                             }
                             #endregion
 
@@ -652,14 +652,14 @@ namespace QUAMEREN
                             // advice text carry no RmtInf.
                             if (docRemittance.HasChildNodes)
                             {
-                                docTransfer.AppendChild((XmlNode)docRemittance);
+                                docTransfer.AppendChild(docRemittance);
                             }
-                            docPaymentInformation.AppendChild((XmlNode)docTransfer);
-                            docInitiateCustomerCreditTransfer.AppendChild((XmlNode)docPaymentInformation);
+                            docPaymentInformation.AppendChild(docTransfer);
+                            docInitiateCustomerCreditTransfer.AppendChild(docPaymentInformation);
                             // This runs once per payment, but AppendChild moves a node that is
                             // already in the tree, so the root always holds a single
                             // CstmrCdtTrfInitn.
-                            root.AppendChild((XmlNode)docInitiateCustomerCreditTransfer);
+                            root.AppendChild(docInitiateCustomerCreditTransfer);
                         }
                         catch (Exception ex10)
                         {
