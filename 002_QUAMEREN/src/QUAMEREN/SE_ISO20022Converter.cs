@@ -391,7 +391,7 @@ namespace QUAMEREN
                 string messageId = root["GrpHdr"]["MsgId"] != null && root["GrpHdr"]["MsgId"].InnerText != "" ? root["GrpHdr"]["MsgId"].InnerText : "No message id available";
 
                 // CstmrCdtTrfInitn
-                XmlElement sepaCstmrCdtTrfInitn = (XmlElement)sepaXmlDoc.CreateElement("CstmrCdtTrfInitn");
+                XmlElement sepaCstmrCdtTrfInitn = sepaXmlDoc.CreateElement("CstmrCdtTrfInitn");
 
                 try
                 {
@@ -403,7 +403,7 @@ namespace QUAMEREN
                         eventTimeStart = eventStartTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
 
                         // GrpHdr
-                        XmlElement sepaGrpHdr = (XmlElement)sepaXmlDoc.CreateElement("GrpHdr");
+                        XmlElement sepaGrpHdr = sepaXmlDoc.CreateElement("GrpHdr");
                         // MsgId
                         if (root["GrpHdr"]["MsgId"] != null && root["GrpHdr"]["MsgId"].InnerText != "")
                             sepaGrpHdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MsgId", root["GrpHdr"]["MsgId"].InnerText));
@@ -415,7 +415,7 @@ namespace QUAMEREN
                         if (root["Betaling"]["Statusniveau"] != null && root["Betaling"]["Statusniveau"].InnerText != "")
                         {
                             // Authstn
-                            XmlElement sepaAuthstn = (XmlElement)sepaXmlDoc.CreateElement("Authstn");
+                            XmlElement sepaAuthstn = sepaXmlDoc.CreateElement("Authstn");
                             // Cd
                             sepaAuthstn.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", root["Betaling"]["Statusniveau"].InnerText));
                             sepaGrpHdr.AppendChild(sepaAuthstn);
@@ -423,7 +423,7 @@ namespace QUAMEREN
                         // NbOfTxs
                         sepaGrpHdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "NbOfTxs", payments.Count.ToString()));
                         // InitgPty
-                        XmlElement sepaInitgPty = (XmlElement)sepaXmlDoc.CreateElement("InitgPty");
+                        XmlElement sepaInitgPty = sepaXmlDoc.CreateElement("InitgPty");
                         // Nm
                         if (root["GrpHdr"]["InitgPtyNm"] != null && root["GrpHdr"]["InitgPtyNm"].InnerText != "")
                         {
@@ -435,17 +435,17 @@ namespace QUAMEREN
                         if (root["GrpHdr"]["BankIdentifikation"] != null && root["GrpHdr"]["BankIdentifikation"].InnerText != "")
                         {
                             // Id
-                            XmlElement sepaId = (XmlElement)sepaXmlDoc.CreateElement("Id");
+                            XmlElement sepaId = sepaXmlDoc.CreateElement("Id");
                             sepaInitgPty.AppendChild(sepaId);
                             // OrgId
-                            XmlElement sepaOrgId = (XmlElement)sepaXmlDoc.CreateElement("OrgId");
+                            XmlElement sepaOrgId = sepaXmlDoc.CreateElement("OrgId");
                             sepaId.AppendChild(sepaOrgId);
                             // Othr
-                            XmlElement sepaOthr = (XmlElement)sepaXmlDoc.CreateElement("Othr");
+                            XmlElement sepaOthr = sepaXmlDoc.CreateElement("Othr");
                             sepaOthr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", root["GrpHdr"]["BankIdentifikation"].InnerText));
                             sepaOrgId.AppendChild(sepaOthr);
                             // SchmeNm
-                            XmlElement sepaSchmeNm = (XmlElement)sepaXmlDoc.CreateElement("SchmeNm");
+                            XmlElement sepaSchmeNm = sepaXmlDoc.CreateElement("SchmeNm");
                             // The bank identification is tagged with scheme code CUST.
                             sepaSchmeNm.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "CUST"));
                             sepaOthr.AppendChild(sepaSchmeNm);
@@ -483,7 +483,7 @@ namespace QUAMEREN
                         eventTimeStart = eventStartTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
 
                         // PmtInf
-                        XmlElement sepaPmtInf = (XmlElement)sepaXmlDoc.CreateElement("PmtInf");
+                        XmlElement sepaPmtInf = sepaXmlDoc.CreateElement("PmtInf");
 
                         // Both flags are recomputed for every payment from its Kanal.
                         bool isOCR = false;
@@ -530,15 +530,15 @@ namespace QUAMEREN
                             }
 
                             // PmtTpInf
-                            XmlElement sepaPmtTpInf = (XmlElement)sepaXmlDoc.CreateElement("PmtTpInf");
+                            XmlElement sepaPmtTpInf = sepaXmlDoc.CreateElement("PmtTpInf");
                             // SEPA always gets service level NURG and local instrument IN,
                             // whatever the Kanal.
                             if (paymentmethod == "SEPA")
                             {
                                 // SvcLvl
-                                XmlElement sepaSvcLvl = (XmlElement)sepaXmlDoc.CreateElement("SvcLvl");
+                                XmlElement sepaSvcLvl = sepaXmlDoc.CreateElement("SvcLvl");
                                 // LclInstrm
-                                XmlElement sepaLclInstrm = (XmlElement)sepaXmlDoc.CreateElement("LclInstrm");
+                                XmlElement sepaLclInstrm = sepaXmlDoc.CreateElement("LclInstrm");
 
                                 sepaSvcLvl.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "NURG"));
                                 sepaLclInstrm.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "IN"));
@@ -549,11 +549,11 @@ namespace QUAMEREN
                             if (paymentmethod == "TRFI")
                             {
                                 // SvcLvl
-                                XmlElement sepaSvcLvl = (XmlElement)sepaXmlDoc.CreateElement("SvcLvl");
+                                XmlElement sepaSvcLvl = sepaXmlDoc.CreateElement("SvcLvl");
                                 // LclInstrm
-                                XmlElement sepaLclInstrm = (XmlElement)sepaXmlDoc.CreateElement("LclInstrm");
+                                XmlElement sepaLclInstrm = sepaXmlDoc.CreateElement("LclInstrm");
                                 // CtgyPurp
-                                XmlElement sepaCtgyPurp = (XmlElement)sepaXmlDoc.CreateElement("CtgyPurp");
+                                XmlElement sepaCtgyPurp = sepaXmlDoc.CreateElement("CtgyPurp");
                                 // For TRFI the Kanal picks the service level. Kanal2 is read only
                                 // in the URGP case.
                                 switch (betaling["Kanal"].InnerText)
@@ -608,11 +608,11 @@ namespace QUAMEREN
                             if (paymentmethod == "TRFD")
                             {
                                 // SvcLvl
-                                XmlElement sepaSvcLvl = (XmlElement)sepaXmlDoc.CreateElement("SvcLvl");
+                                XmlElement sepaSvcLvl = sepaXmlDoc.CreateElement("SvcLvl");
                                 // LclInstrm
-                                XmlElement sepaLclInstrm = (XmlElement)sepaXmlDoc.CreateElement("LclInstrm");
+                                XmlElement sepaLclInstrm = sepaXmlDoc.CreateElement("LclInstrm");
                                 // CtgyPurp
-                                XmlElement sepaCtgyPurp = (XmlElement)sepaXmlDoc.CreateElement("CtgyPurp");
+                                XmlElement sepaCtgyPurp = sepaXmlDoc.CreateElement("CtgyPurp");
                                 // For TRFD the Kanal picks the service level. The clearing and OCR
                                 // style channels all map to NURG.
                                 switch (betaling["Kanal"].InnerText)
@@ -695,12 +695,12 @@ namespace QUAMEREN
                         try
                         {
                             // Dbtr
-                            XmlElement sepaDbtr = (XmlElement)sepaXmlDoc.CreateElement("Dbtr");
+                            XmlElement sepaDbtr = sepaXmlDoc.CreateElement("Dbtr");
 
                             // Nm
                             sepaDbtr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", betaling["Firmanavn"].InnerText));
                             // PstlAdr
-                            XmlElement sepaPstlAdr = (XmlElement)sepaXmlDoc.CreateElement("PstlAdr");
+                            XmlElement sepaPstlAdr = sepaXmlDoc.CreateElement("PstlAdr");
                             // The debtor country comes from Afsenderlandekode. The same field also
                             // fills the ultimate debtor's country below.
                             sepaPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", betaling["Afsenderlandekode"].InnerText));
@@ -710,11 +710,11 @@ namespace QUAMEREN
                             if (betaling["Bankaftalenummer"].InnerText != "")
                             {
                                 // Id
-                                XmlElement sepaDbtrId = (XmlElement)sepaXmlDoc.CreateElement("Id");
+                                XmlElement sepaDbtrId = sepaXmlDoc.CreateElement("Id");
                                 // OrgId
-                                XmlElement sepaOrgId = (XmlElement)sepaXmlDoc.CreateElement("OrgId");
+                                XmlElement sepaOrgId = sepaXmlDoc.CreateElement("OrgId");
                                 // Othr
-                                XmlElement sepaOthr = (XmlElement)sepaXmlDoc.CreateElement("Othr");
+                                XmlElement sepaOthr = sepaXmlDoc.CreateElement("Othr");
 
                                 // The debtor Id block is written only when Bankaftalenummer is
                                 // non-empty, tagged with scheme code CUST.
@@ -722,7 +722,7 @@ namespace QUAMEREN
                                 sepaOthr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", betaling["Bankaftalenummer"].InnerText));
 
                                 // SchmeNm
-                                XmlElement sepaSchmeNm = (XmlElement)sepaXmlDoc.CreateElement("SchmeNm");
+                                XmlElement sepaSchmeNm = sepaXmlDoc.CreateElement("SchmeNm");
                                 sepaSchmeNm.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "CUST"));
                                 sepaOthr.AppendChild(sepaSchmeNm);
 
@@ -740,20 +740,20 @@ namespace QUAMEREN
                         try
                         {
                             // DbtrAcct
-                            XmlElement sepaDbtrAcct = (XmlElement)sepaXmlDoc.CreateElement("DbtrAcct");
+                            XmlElement sepaDbtrAcct = sepaXmlDoc.CreateElement("DbtrAcct");
 
                             // Id
-                            XmlElement sepaDbtrAcctId = (XmlElement)sepaXmlDoc.CreateElement("Id");
+                            XmlElement sepaDbtrAcctId = sepaXmlDoc.CreateElement("Id");
                             // Without an IBAN, the debtor account becomes a BBAN built from the
                             // registration number followed directly by the account number, e.g.
                             // "1234" + "5678901" gives "12345678901".
                             if (betaling["Afsenderbankiban"].InnerText == "")
                             {
                                 // Othr
-                                XmlElement sepaOthr = (XmlElement)sepaXmlDoc.CreateElement("Othr");
+                                XmlElement sepaOthr = sepaXmlDoc.CreateElement("Othr");
                                 sepaOthr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", betaling["Afsenderbankregnr"].InnerText + betaling["Afsenderbankkontonr"].InnerText));
                                 // SchmeNm
-                                XmlElement sepaSchmeNm = (XmlElement)sepaXmlDoc.CreateElement("SchmeNm");
+                                XmlElement sepaSchmeNm = sepaXmlDoc.CreateElement("SchmeNm");
                                 sepaSchmeNm.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "BBAN"));
                                 sepaOthr.AppendChild(sepaSchmeNm);
 
@@ -778,16 +778,16 @@ namespace QUAMEREN
                         try
                         {
                             // DbtrAgt
-                            XmlElement sepaDbtrAgt = (XmlElement)sepaXmlDoc.CreateElement("DbtrAgt");
+                            XmlElement sepaDbtrAgt = sepaXmlDoc.CreateElement("DbtrAgt");
                             // FinInstnId
-                            XmlElement sepaDbtrFinInstnId = (XmlElement)sepaXmlDoc.CreateElement("FinInstnId");
+                            XmlElement sepaDbtrFinInstnId = sepaXmlDoc.CreateElement("FinInstnId");
 
                             // The debtor agent always gets a BIC and a country, even when either
                             // value is empty.
                             sepaDbtrFinInstnId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "BIC", betaling["Afsenderbankswift"].InnerText));
 
                             // PstlAdr
-                            XmlElement sepaDbtrPstlAdr = (XmlElement)sepaXmlDoc.CreateElement("PstlAdr");
+                            XmlElement sepaDbtrPstlAdr = sepaXmlDoc.CreateElement("PstlAdr");
                             sepaDbtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", betaling["Afsenderbanklandekode"].InnerText));
                             sepaDbtrFinInstnId.AppendChild(sepaDbtrPstlAdr);
 
@@ -801,7 +801,7 @@ namespace QUAMEREN
                         }
 
                         // CdtTrfTxInf
-                        XmlElement sepaCdtTrfTxInf = (XmlElement)sepaXmlDoc.CreateElement("CdtTrfTxInf");
+                        XmlElement sepaCdtTrfTxInf = sepaXmlDoc.CreateElement("CdtTrfTxInf");
 
                         // ChrgBr and any UltmtDbtr below go into PmtInf rather than the
                         // transaction. They come after DbtrAgt because PmtInf is appended in
@@ -813,7 +813,7 @@ namespace QUAMEREN
                                 sepaPmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "ChrgBr", betaling["Omkostningskode1"].InnerText));
 
                             // PmtId
-                            XmlElement sepaPmtId = (XmlElement)sepaXmlDoc.CreateElement("PmtId");
+                            XmlElement sepaPmtId = sepaXmlDoc.CreateElement("PmtId");
                             if (betaling["Afsenderreference"].InnerText != "")
                                 sepaPmtId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "InstrId", betaling["Afsenderreference"].InnerText));
 
@@ -822,7 +822,7 @@ namespace QUAMEREN
                             sepaCdtTrfTxInf.AppendChild(sepaPmtId);
 
                             // Amt
-                            XmlElement sepaAmt = (XmlElement)sepaXmlDoc.CreateElement("Amt");
+                            XmlElement sepaAmt = sepaXmlDoc.CreateElement("Amt");
 
                             // With no Modvaerdivalutakode, the amount is an InstdAmt in
                             // Valutakode. Otherwise it becomes an EqvtAmt: the amount is in
@@ -830,7 +830,7 @@ namespace QUAMEREN
                             if (betaling["Modvaerdivalutakode"].InnerText == "")
                             {
                                 // InstdAmt
-                                XmlElement sepaInstdAmt = (XmlElement)sepaXmlDoc.CreateElement("InstdAmt");
+                                XmlElement sepaInstdAmt = sepaXmlDoc.CreateElement("InstdAmt");
                                 sepaInstdAmt.InnerText = CommonTools.GetAmount(betaling["Belob"].InnerText);
                                 sepaInstdAmt.SetAttribute("Ccy", betaling["Valutakode"].InnerText);
 
@@ -840,9 +840,9 @@ namespace QUAMEREN
                             else
                             {
                                 // EqvtAmt
-                                XmlElement sepaEqvtAmt = (XmlElement)sepaXmlDoc.CreateElement("EqvtAmt");
+                                XmlElement sepaEqvtAmt = sepaXmlDoc.CreateElement("EqvtAmt");
                                 // Amt
-                                XmlElement sepaAmtNode = (XmlElement)sepaXmlDoc.CreateElement("Amt");
+                                XmlElement sepaAmtNode = sepaXmlDoc.CreateElement("Amt");
                                 sepaAmtNode.InnerText = CommonTools.GetAmount(betaling["Belob"].InnerText);
                                 sepaAmtNode.SetAttribute("Ccy", betaling["Valutakode"].InnerText);
                                 sepaEqvtAmt.AppendChild(sepaAmtNode);
@@ -856,7 +856,7 @@ namespace QUAMEREN
                             if (paymentmethod == "CHK")
                             {
                                 // ChqInstr
-                                XmlElement sepaChqInstr = (XmlElement)sepaXmlDoc.CreateElement("ChqInstr");
+                                XmlElement sepaChqInstr = sepaXmlDoc.CreateElement("ChqInstr");
                                 sepaChqInstr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "ChqTp", "BCHQ"));
 
                                 // For CASH only the cheque type is written. Any other Kanal is
@@ -864,7 +864,7 @@ namespace QUAMEREN
                                 if (betaling["Kanal"].InnerText != "CASH")
                                 {
                                     // DlvryMtd
-                                    XmlElement sepaDlvryMtd = (XmlElement)sepaXmlDoc.CreateElement("DlvryMtd");
+                                    XmlElement sepaDlvryMtd = sepaXmlDoc.CreateElement("DlvryMtd");
                                     sepaDlvryMtd.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", betaling["Kanal"].InnerText));
                                     sepaChqInstr.AppendChild(sepaDlvryMtd);
 
@@ -891,10 +891,10 @@ namespace QUAMEREN
                                 if (betaling["Afsender1"].InnerText != "")
                                 {
                                     // UltmtDbtr
-                                    XmlElement sepaUltmtDbtr = (XmlElement)sepaXmlDoc.CreateElement("UltmtDbtr");
+                                    XmlElement sepaUltmtDbtr = sepaXmlDoc.CreateElement("UltmtDbtr");
                                     sepaUltmtDbtr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", betaling["Afsender1"].InnerText));
 
-                                    XmlElement sepaUltmtDbtrPstlAdr = (XmlElement)sepaXmlDoc.CreateElement("PstlAdr");
+                                    XmlElement sepaUltmtDbtrPstlAdr = sepaXmlDoc.CreateElement("PstlAdr");
                                     if (betaling["Afsender3"].InnerText != "")
                                     {
                                         // SplitAddress fills both nodes through ref. They are
@@ -926,16 +926,16 @@ namespace QUAMEREN
                         try
                         {
                             // CdtrAgt
-                            XmlElement sepaCdtrAgt = (XmlElement)sepaXmlDoc.CreateElement("CdtrAgt");
+                            XmlElement sepaCdtrAgt = sepaXmlDoc.CreateElement("CdtrAgt");
                             // FinInstnId
-                            XmlElement sepaCdtrFInstnId = (XmlElement)sepaXmlDoc.CreateElement("FinInstnId");
+                            XmlElement sepaCdtrFInstnId = sepaXmlDoc.CreateElement("FinInstnId");
 
                             // BACS and CHAPS identify the creditor bank by clearing system code
                             // and member id, not by BIC.
                             if (betaling["Kanal"].InnerText == "BACS" || betaling["Kanal"].InnerText == "CHAPS")
                             {
-                                XmlElement sepaClrSysMmbId = (XmlElement)sepaXmlDoc.CreateElement("ClrSysMmbId");
-                                XmlElement sepaClrSysId = (XmlElement)sepaXmlDoc.CreateElement("ClrSysId");
+                                XmlElement sepaClrSysMmbId = sepaXmlDoc.CreateElement("ClrSysMmbId");
+                                XmlElement sepaClrSysId = sepaXmlDoc.CreateElement("ClrSysId");
                                 sepaClrSysId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", betaling["Modtagerbankkode"].InnerText));
                                 sepaClrSysMmbId.AppendChild(sepaClrSysId);
                                 sepaClrSysMmbId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MmbId", betaling["Modtagerbanknummer"].InnerText));
@@ -962,8 +962,8 @@ namespace QUAMEREN
                                         }
                                         else if (betaling["Modtagerbanknummer"].InnerText != "")
                                         {
-                                            XmlElement sepaClrSysMmbId = (XmlElement)sepaXmlDoc.CreateElement("ClrSysMmbId");
-                                            XmlElement sepaClrSysId = (XmlElement)sepaXmlDoc.CreateElement("ClrSysId");
+                                            XmlElement sepaClrSysMmbId = sepaXmlDoc.CreateElement("ClrSysMmbId");
+                                            XmlElement sepaClrSysId = sepaXmlDoc.CreateElement("ClrSysId");
                                             sepaClrSysId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", betaling["Modtagerbankkode"].InnerText));
                                             sepaClrSysMmbId.AppendChild(sepaClrSysId);
                                             sepaClrSysMmbId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MmbId", betaling["Modtagerbanknummer"].InnerText));
@@ -978,7 +978,7 @@ namespace QUAMEREN
                                         (isOCR || betaling["Kanal2"].InnerText == "GB"))
                                     {
                                         // PstlAdr
-                                        XmlElement sepaCdtrFInstnIdPstlAdr = (XmlElement)sepaXmlDoc.CreateElement("PstlAdr");
+                                        XmlElement sepaCdtrFInstnIdPstlAdr = sepaXmlDoc.CreateElement("PstlAdr");
                                         if (betaling["Modtagerbanklandekode"].InnerText != "" && betaling["Modtagerbanklandekode"].InnerText != null)
                                         {
                                             sepaCdtrFInstnIdPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", betaling["Modtagerbanklandekode"].InnerText));
@@ -1005,13 +1005,13 @@ namespace QUAMEREN
                         try
                         {
                             // Cdtr
-                            XmlElement sepaCdtr = (XmlElement)sepaXmlDoc.CreateElement("Cdtr");
+                            XmlElement sepaCdtr = sepaXmlDoc.CreateElement("Cdtr");
 
                             // Nm
                             sepaCdtr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", betaling["Modtagernavn"].InnerText));
 
                             // PstlAdr
-                            XmlElement sepaPstlAdr = (XmlElement)sepaXmlDoc.CreateElement("PstlAdr");
+                            XmlElement sepaPstlAdr = sepaXmlDoc.CreateElement("PstlAdr");
 
                             // The address layout depends on the method. TRFD is structured, TRFI
                             // uses two fixed-width AdrLine values, and SEPA and CHK use up to
@@ -1163,15 +1163,15 @@ namespace QUAMEREN
                                 if (isOCR | isDomestic || betaling["Kanal"].InnerText == "PLUS")
                                 {
                                     // CdtrAcct
-                                    XmlElement sepaCdtrAcct = (XmlElement)sepaXmlDoc.CreateElement("CdtrAcct");
+                                    XmlElement sepaCdtrAcct = sepaXmlDoc.CreateElement("CdtrAcct");
                                     // Id
-                                    XmlElement sepaCdtrAcctId = (XmlElement)sepaXmlDoc.CreateElement("Id");
+                                    XmlElement sepaCdtrAcctId = sepaXmlDoc.CreateElement("Id");
                                     // Oth
-                                    XmlElement sepaCdtrAcctOthr = (XmlElement)sepaXmlDoc.CreateElement("Othr");
+                                    XmlElement sepaCdtrAcctOthr = sepaXmlDoc.CreateElement("Othr");
                                     sepaCdtrAcctOthr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", betaling["Kreditornummer"].InnerText));
                                     sepaCdtrAcctId.AppendChild(sepaCdtrAcctOthr);
                                     // SchmeNm
-                                    XmlElement sepaSchmeNm = (XmlElement)sepaXmlDoc.CreateElement("SchmeNm");
+                                    XmlElement sepaSchmeNm = sepaXmlDoc.CreateElement("SchmeNm");
                                     switch (betaling["Kanal"].InnerText)
                                     {
                                         case "PLUS":
@@ -1193,9 +1193,9 @@ namespace QUAMEREN
                                 else
                                 {
                                     // CdtrAcct
-                                    XmlElement sepaCdtrAcct = (XmlElement)sepaXmlDoc.CreateElement("CdtrAcct");
+                                    XmlElement sepaCdtrAcct = sepaXmlDoc.CreateElement("CdtrAcct");
                                     // Id
-                                    XmlElement sepaCdtrAcctId = (XmlElement)sepaXmlDoc.CreateElement("Id");
+                                    XmlElement sepaCdtrAcctId = sepaXmlDoc.CreateElement("Id");
                                     // Otherwise IBAN is preferred. Without it, the account is a
                                     // BBAN of registration number followed directly by account
                                     // number.
@@ -1206,11 +1206,11 @@ namespace QUAMEREN
                                     else
                                     {
                                         // Othr
-                                        XmlElement sepaOthr = (XmlElement)sepaXmlDoc.CreateElement("Othr");
+                                        XmlElement sepaOthr = sepaXmlDoc.CreateElement("Othr");
                                         sepaOthr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", betaling["Modtagerbankregnr"].InnerText + betaling["Modtagerbankkontonr"].InnerText));
                                         sepaCdtrAcctId.AppendChild(sepaOthr);
                                         // SchmeNm
-                                        XmlElement sepaSchmeNm = (XmlElement)sepaXmlDoc.CreateElement("SchmeNm");
+                                        XmlElement sepaSchmeNm = sepaXmlDoc.CreateElement("SchmeNm");
                                         sepaSchmeNm.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "BBAN"));
                                         sepaOthr.AppendChild(sepaSchmeNm);
                                     }
@@ -1234,7 +1234,7 @@ namespace QUAMEREN
                             if (betaling["Kanal2"].InnerText == "" && betaling["Modtagerreference"].InnerText != "")
                             {
                                 // Purp
-                                sepaPurp = (XmlElement)sepaXmlDoc.CreateElement("Purp");
+                                sepaPurp = sepaXmlDoc.CreateElement("Purp");
                                 sepaPurp.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Prtry", betaling["Modtagerreference"].InnerText));
                                 sepaCdtTrfTxInf.AppendChild(sepaPurp);
                             }
@@ -1244,10 +1244,10 @@ namespace QUAMEREN
                             if (betaling["Kategorikode"] != null && betaling["Kategorikode"].InnerText != "")
                             {
                                 // RgltryRptg
-                                XmlElement sepaRltryRptg = (XmlElement)sepaXmlDoc.CreateElement("RgltryRptg");
+                                XmlElement sepaRltryRptg = sepaXmlDoc.CreateElement("RgltryRptg");
 
                                 // Dtls
-                                XmlElement sepaDtls = (XmlElement)sepaXmlDoc.CreateElement("Dtls");
+                                XmlElement sepaDtls = sepaXmlDoc.CreateElement("Dtls");
 
                                 if (betaling["Modtagerbanklandekode"].InnerText != "" && betaling["Modtagerbanklandekode"] != null)
                                 {
@@ -1265,7 +1265,7 @@ namespace QUAMEREN
                             }
 
                             // RmtInf
-                            XmlElement sepaRmtInf = (XmlElement)sepaXmlDoc.CreateElement("RmtInf");
+                            XmlElement sepaRmtInf = sepaXmlDoc.CreateElement("RmtInf");
                             // Advisering must exist on every Betaling, otherwise this throws. Its
                             // Tekst children are the advice lines.
                             adviceLines = betaling["Advisering"].SelectNodes("Tekst");
@@ -1378,13 +1378,13 @@ namespace QUAMEREN
                                 betaling["Kanal"].InnerText == "KID")
                             {
                                 // Strd
-                                XmlElement sepaStrd = (XmlElement)sepaXmlDoc.CreateElement("Strd");
+                                XmlElement sepaStrd = sepaXmlDoc.CreateElement("Strd");
                                 // CdtrRefInf
-                                XmlElement sepaCdtrRefInf = (XmlElement)sepaXmlDoc.CreateElement("CdtrRefInf");
+                                XmlElement sepaCdtrRefInf = sepaXmlDoc.CreateElement("CdtrRefInf");
                                 // Tp
-                                XmlElement sepaTp = (XmlElement)sepaXmlDoc.CreateElement("Tp");
+                                XmlElement sepaTp = sepaXmlDoc.CreateElement("Tp");
                                 // CdOrPrtry
-                                XmlElement sepaCdOrPrtry = (XmlElement)sepaXmlDoc.CreateElement("CdOrPrtry");
+                                XmlElement sepaCdOrPrtry = sepaXmlDoc.CreateElement("CdOrPrtry");
                                 sepaCdOrPrtry.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "SCOR"));
                                 sepaTp.AppendChild(sepaCdOrPrtry);
                                 // Issr ISO is added only when Debitoridentifikation is longer than
@@ -1413,13 +1413,13 @@ namespace QUAMEREN
                             if (betaling["Kanal"].InnerText == "REF" && betaling["Kanal2"].InnerText == "FI")
                             {
                                 //Strd
-                                XmlElement sepaStrd = (XmlElement)sepaXmlDoc.CreateElement("Strd");
+                                XmlElement sepaStrd = sepaXmlDoc.CreateElement("Strd");
                                 //RfrdDocInf
-                                XmlElement sepaRfrdDocInf = (XmlElement)sepaXmlDoc.CreateElement("RfrdDocInf");
+                                XmlElement sepaRfrdDocInf = sepaXmlDoc.CreateElement("RfrdDocInf");
                                 //Tp
-                                XmlElement sepaTp = (XmlElement)sepaXmlDoc.CreateElement("Tp");
+                                XmlElement sepaTp = sepaXmlDoc.CreateElement("Tp");
                                 //CdOrPrtry
-                                XmlElement sepaCdOrPrtry = (XmlElement)sepaXmlDoc.CreateElement("CdOrPrtry");
+                                XmlElement sepaCdOrPrtry = sepaXmlDoc.CreateElement("CdOrPrtry");
                                 sepaCdOrPrtry.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "CINV"));
                                 sepaTp.AppendChild(sepaCdOrPrtry);
                                 sepaRfrdDocInf.AppendChild(sepaTp);
