@@ -54,7 +54,7 @@ namespace QUAMEREN
 
                 sepaXmlDoc.PreserveWhitespace = true;
 
-                XmlElement embKompDocumentNode = (XmlElement)sepaXmlDoc.CreateElement("Document");
+                XmlElement embKompDocumentNode = sepaXmlDoc.CreateElement("Document");
 
                 embKompDocumentNode.SetAttribute("xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance");
                 // The default namespace is written as a plain attribute, and child elements are
@@ -87,13 +87,13 @@ namespace QUAMEREN
                         // CommonTools.GetMsgid supplies one, so the header never lacks a MsgId.
                         if (xmlDocRoot["GrpHdr"]["MsgId"] != null && xmlDocRoot["GrpHdr"]["MsgId"].InnerText != "")
                         {
-                            grpHdrNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "MsgId", xmlDocRoot["GrpHdr"]["MsgId"].InnerText));
+                            grpHdrNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MsgId", xmlDocRoot["GrpHdr"]["MsgId"].InnerText));
                         }
                         else
                         {
-                            grpHdrNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "MsgId", CommonTools.GetMsgid()));
+                            grpHdrNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MsgId", CommonTools.GetMsgid()));
                         }
-                        grpHdrNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "CreDtTm", CommonTools.GetDateTime()));
+                        grpHdrNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CreDtTm", CommonTools.GetDateTime()));
 
                         // Only the first "Betaling" child of the root is consulted for the
                         // group-level authorisation code. Later payments' Statusniveau values
@@ -101,18 +101,18 @@ namespace QUAMEREN
                         if (xmlDocRoot["Betaling"]["Statusniveau"] != null && xmlDocRoot["Betaling"]["Statusniveau"].InnerText != "")
                         {
                             XmlElement authNode = sepaXmlDoc.CreateElement("Authstn");
-                            authNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Cd", xmlDocRoot["Betaling"]["Statusniveau"].InnerText));
+                            authNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", xmlDocRoot["Betaling"]["Statusniveau"].InnerText));
                             grpHdrNode.AppendChild(authNode);
                         }
 
                         // NbOfTxs is the count of all matched payment elements. For example, three
                         // Betaling nodes give "3", even if one of them later fails to convert.
-                        grpHdrNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "NbOfTxs", paymentNodes.Count.ToString()));
+                        grpHdrNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "NbOfTxs", paymentNodes.Count.ToString()));
 
                         XmlElement initgPtyNode = sepaXmlDoc.CreateElement("InitgPty");
                         if (xmlDocRoot["GrpHdr"]["InitgPtyNm"] != null && xmlDocRoot["GrpHdr"]["InitgPtyNm"].InnerText != "")
                         {
-                            initgPtyNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Nm", xmlDocRoot["GrpHdr"]["InitgPtyNm"].InnerText));
+                            initgPtyNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", xmlDocRoot["GrpHdr"]["InitgPtyNm"].InnerText));
                         }
                         // The presence check is on InitgPtyId, but the value written into Othr/Id
                         // comes from the first payment's Bankaftalenummer.
@@ -125,7 +125,7 @@ namespace QUAMEREN
                             initPartyIdNode.AppendChild(orgIdNode);
 
                             XmlElement othrNode = sepaXmlDoc.CreateElement("Othr");
-                            othrNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Id", xmlDocRoot["Betaling"]["Bankaftalenummer"].InnerText));
+                            othrNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", xmlDocRoot["Betaling"]["Bankaftalenummer"].InnerText));
                             orgIdNode.AppendChild(othrNode);
                         }
                         grpHdrNode.AppendChild(initgPtyNode);
@@ -168,16 +168,16 @@ namespace QUAMEREN
                         XmlElement pmtInfNode = sepaXmlDoc.CreateElement("PmtInf");
                         try
                         {
-                            pmtInfNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "PmtInfId", paymentNode["TekniskReference"].InnerText));
+                            pmtInfNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PmtInfId", paymentNode["TekniskReference"].InnerText));
                             // Only the method code "CHK" produces a cheque payment; every other
                             // value, including unknown ones, becomes "TRF".
                             if ((paymentMethod != "CHK"))
                             {
-                                pmtInfNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "PmtMtd", "TRF"));
+                                pmtInfNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PmtMtd", "TRF"));
                             }
                             else
                             {
-                                pmtInfNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "PmtMtd", "CHK"));
+                                pmtInfNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PmtMtd", "CHK"));
                             }
 
                             XmlElement pmtInfPMtInfoNode = sepaXmlDoc.CreateElement("PmtTpInf");
@@ -187,11 +187,11 @@ namespace QUAMEREN
                                 XmlElement instPrtyNode = sepaXmlDoc.CreateElement("SvcLvl");
                                 if (paymentNode["Kanal"].InnerText != "URGP")
                                 {
-                                    instPrtyNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Cd", "SEPA"));
+                                    instPrtyNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "SEPA"));
                                 }
                                 else
                                 {
-                                    instPrtyNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Cd", "URGP"));
+                                    instPrtyNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "URGP"));
                                 }
                                 pmtInfPMtInfoNode.AppendChild(instPrtyNode);
                             }
@@ -201,11 +201,11 @@ namespace QUAMEREN
                                 XmlElement instPrtyNode = sepaXmlDoc.CreateElement("SvcLvl");
                                 if (paymentNode["Kanal"].InnerText == "URGP")
                                 {
-                                    instPrtyNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Cd", "URGP"));
+                                    instPrtyNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "URGP"));
                                 }
                                 else
                                 {
-                                    instPrtyNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Cd", "NURG"));
+                                    instPrtyNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "NURG"));
                                 }
                                 pmtInfPMtInfoNode.AppendChild(instPrtyNode);
                             }
@@ -214,18 +214,18 @@ namespace QUAMEREN
                             if ((paymentMethod == "TRFD"))
                             {
                                 XmlElement instPrtyNode = sepaXmlDoc.CreateElement("SvcLvl");
-                                instPrtyNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Cd", "NURG"));
+                                instPrtyNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "NURG"));
                                 pmtInfPMtInfoNode.AppendChild(instPrtyNode);
                                 if (paymentNode["Kanal"].InnerText != null)
                                 {
                                     XmlElement instPrtyNode2 = sepaXmlDoc.CreateElement("LclInstrm");
                                     if (paymentNode["Kanal"].InnerText == "URGP")
                                     {
-                                        instPrtyNode2.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Cd", "SDCL"));
+                                        instPrtyNode2.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "SDCL"));
                                     }
                                     else
                                     {
-                                        instPrtyNode2.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Cd", "ONCL"));
+                                        instPrtyNode2.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "ONCL"));
                                     }
                                     pmtInfPMtInfoNode.AppendChild(instPrtyNode2);
                                 }
@@ -236,7 +236,7 @@ namespace QUAMEREN
 
                             // The payment date goes through CommonTools.FormatDate; the input
                             // format it expects is set by that helper.
-                            pmtInfNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "ReqdExctnDt", CommonTools.FormatDate(paymentNode["Betalingsdato"].InnerText)));
+                            pmtInfNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "ReqdExctnDt", CommonTools.FormatDate(paymentNode["Betalingsdato"].InnerText)));
                         }
                         catch (Exception paymentMethodXmPartException)
                         {
@@ -248,9 +248,9 @@ namespace QUAMEREN
                         try
                         {
                             XmlElement mainParty = sepaXmlDoc.CreateElement("Dbtr");
-                            mainParty.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Nm", paymentNode["Firmanavn"].InnerText));
+                            mainParty.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", paymentNode["Firmanavn"].InnerText));
                             XmlElement addressNode = sepaXmlDoc.CreateElement("PstlAdr");
-                            addressNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Ctry", paymentNode["Afsenderlandekode"].InnerText));
+                            addressNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", paymentNode["Afsenderlandekode"].InnerText));
                             mainParty.AppendChild(addressNode);
                             pmtInfNode.AppendChild(mainParty);
                         }
@@ -271,19 +271,19 @@ namespace QUAMEREN
                             if (paymentNode["Afsenderbankiban"].InnerText == "")
                             {
                                 XmlElement accountIDNode2 = sepaXmlDoc.CreateElement("Othr");
-                                accountIDNode2.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Id", paymentNode["Afsenderbankregnr"].InnerText + paymentNode["Afsenderbankkontonr"].InnerText));
+                                accountIDNode2.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", paymentNode["Afsenderbankregnr"].InnerText + paymentNode["Afsenderbankkontonr"].InnerText));
                                 XmlElement tpNode = sepaXmlDoc.CreateElement("SchmeNm");
-                                tpNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Cd", "BBAN"));
+                                tpNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "BBAN"));
                                 accountIDNode2.AppendChild(tpNode);
                                 accountIDNode.AppendChild(accountIDNode2);
                             }
                             else
                             {
-                                accountIDNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "IBAN", paymentNode["Afsenderbankiban"].InnerText));
+                                accountIDNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "IBAN", paymentNode["Afsenderbankiban"].InnerText));
                             }
 
                             debitorAccountNode.AppendChild(accountIDNode);
-                            debitorAccountNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Ccy", paymentNode["Afsenderbankvaluta"].InnerText));
+                            debitorAccountNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ccy", paymentNode["Afsenderbankvaluta"].InnerText));
                             pmtInfNode.AppendChild(debitorAccountNode);
                         }
                         catch (Exception debitorAccountXmlPartException)
@@ -300,11 +300,11 @@ namespace QUAMEREN
                             // The BIC is optional here; the debtor country is always written under
                             // the agent.
                             if (!string.IsNullOrEmpty(paymentNode["Afsenderbankswift"].InnerText))
-                                finInsNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "BIC", paymentNode["Afsenderbankswift"].InnerText));
+                                finInsNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "BIC", paymentNode["Afsenderbankswift"].InnerText));
 
                             //Country code
                             XmlElement debitorAddressNode = sepaXmlDoc.CreateElement("PstlAdr");
-                            debitorAddressNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Ctry", paymentNode["Afsenderlandekode"].InnerText));
+                            debitorAddressNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", paymentNode["Afsenderlandekode"].InnerText));
                             finInsNode.AppendChild(debitorAddressNode);
                             dbtrAgtNode.AppendChild(finInsNode);
 
@@ -326,12 +326,12 @@ namespace QUAMEREN
                             // element order the pain.001 sequence expects.
                             if (paymentNode["Omkostningskode1"].InnerText != "")
                             {
-                                pmtInfNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "ChrgBr", paymentNode["Omkostningskode1"].InnerText));
+                                pmtInfNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "ChrgBr", paymentNode["Omkostningskode1"].InnerText));
                             }
 
                             XmlElement prtrNode_cdtTrfTxInfNode = sepaXmlDoc.CreateElement("PmtId");
-                            prtrNode_cdtTrfTxInfNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "InstrId", paymentNode["Afsenderreference"].InnerText));
-                            prtrNode_cdtTrfTxInfNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "EndToEndId", paymentNode["TekniskReference"].InnerText));
+                            prtrNode_cdtTrfTxInfNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "InstrId", paymentNode["Afsenderreference"].InnerText));
+                            prtrNode_cdtTrfTxInfNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "EndToEndId", paymentNode["TekniskReference"].InnerText));
                             prtrNode.AppendChild(prtrNode_cdtTrfTxInfNode);
 
                             XmlElement prtr_cdtTrfTxInf_cur_ActeAndExchangeRateInfNode = sepaXmlDoc.CreateElement("Amt");
@@ -356,7 +356,7 @@ namespace QUAMEREN
                                 tp2Node.InnerText = CommonTools.GetAmount(paymentNode["Belob"].InnerText);
                                 tp2Node.SetAttribute("Ccy", paymentNode["Valutakode"].InnerText);
                                 tpNode.AppendChild(tp2Node);
-                                tpNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "CcyOfTrf", paymentNode["Modvaerdivalutakode"].InnerText));
+                                tpNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CcyOfTrf", paymentNode["Modvaerdivalutakode"].InnerText));
                                 prtr_cdtTrfTxInf_cur_ActeAndExchangeRateInfNode.AppendChild(tpNode);
                                 prtrNode.AppendChild(prtr_cdtTrfTxInf_cur_ActeAndExchangeRateInfNode);
                             }
@@ -368,12 +368,12 @@ namespace QUAMEREN
                                 XmlElement creditorCountryNode = sepaXmlDoc.CreateElement("XchgRateInf");
                                 if (paymentNode["Kurstype"].InnerText != "")
                                 {
-                                    creditorCountryNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "RateTp", paymentNode["Kurstype"].InnerText));
+                                    creditorCountryNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "RateTp", paymentNode["Kurstype"].InnerText));
                                 }
 
                                 if (paymentNode["Kursaftalenummer"].InnerText != "")
                                 {
-                                    creditorCountryNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "CtrctId", paymentNode["Kursaftalenummer"].InnerText));
+                                    creditorCountryNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CtrctId", paymentNode["Kursaftalenummer"].InnerText));
                                 }
 
                                 prtrNode.AppendChild(creditorCountryNode);
@@ -384,22 +384,22 @@ namespace QUAMEREN
                             if (paymentMethod == "CHK")
                             {
                                 XmlElement chkNode = sepaXmlDoc.CreateElement("ChqInstr");
-                                chkNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "ChqTp", "BCHQ"));
+                                chkNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "ChqTp", "BCHQ"));
                                 if (paymentNode["Kanal"].InnerText != "CASH")
                                 {
                                     XmlElement chkNode2 = sepaXmlDoc.CreateElement("DlvryMtd");
-                                    chkNode2.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Cd", paymentNode["Kanal"].InnerText));
+                                    chkNode2.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", paymentNode["Kanal"].InnerText));
                                     chkNode.AppendChild(chkNode2);
                                     if (paymentNode["Kanal2"].InnerText != "")
                                     {
-                                        chkNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "FrmsCd", paymentNode["Kanal2"].InnerText));
+                                        chkNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "FrmsCd", paymentNode["Kanal2"].InnerText));
                                     }
                                     // The print location, taken from the sender bank's
                                     // registration number, is added only for PUDB delivery when
                                     // the sender bank's country is DK.
                                     if (paymentNode["Kanal"].InnerText == "PUDB" && paymentNode["Afsenderbanklandekode"].InnerText == "DK")
                                     {
-                                        chkNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "PrtLctn", paymentNode["Afsenderbankregnr"].InnerText));
+                                        chkNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PrtLctn", paymentNode["Afsenderbankregnr"].InnerText));
                                     }
                                 }
                                 prtrNode.AppendChild(chkNode);
@@ -426,7 +426,7 @@ namespace QUAMEREN
                                 // Modtagerbankkode as the system code.
                                 if (paymentNode["Modtagerbankswift"].InnerText != "")
                                 {
-                                    prtrNode_cdtTrfTxInf_creditorBankNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "BIC", paymentNode["Modtagerbankswift"].InnerText));
+                                    prtrNode_cdtTrfTxInf_creditorBankNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "BIC", paymentNode["Modtagerbankswift"].InnerText));
                                 }
                                 else if (paymentNode["Modtagerbanknummer"].InnerText != "")
                                 {
@@ -434,10 +434,10 @@ namespace QUAMEREN
                                     prtrNode_cdtTrfTxInf_creditorBankNode.AppendChild(creditorAgentNode2);
 
                                     XmlElement prtrNode_cdtTrfTxInf_creditorBank_identification = sepaXmlDoc.CreateElement("ClrSysId");
-                                    prtrNode_cdtTrfTxInf_creditorBank_identification.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Cd", paymentNode["Modtagerbankkode"].InnerText));
+                                    prtrNode_cdtTrfTxInf_creditorBank_identification.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", paymentNode["Modtagerbankkode"].InnerText));
                                     creditorAgentNode2.AppendChild(prtrNode_cdtTrfTxInf_creditorBank_identification);
 
-                                    creditorAgentNode2.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "MmbId", paymentNode["Modtagerbanknummer"].InnerText));
+                                    creditorAgentNode2.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MmbId", paymentNode["Modtagerbanknummer"].InnerText));
                                 }
                                 // TRFD payments never carry the creditor bank's postal address.
                                 if (paymentMethod != "TRFD")
@@ -445,7 +445,7 @@ namespace QUAMEREN
                                     XmlElement prtrNode_cdtTrfTxInf_creditorBank_creditorAddressNode = sepaXmlDoc.CreateElement("PstlAdr");
                                     if (!string.IsNullOrEmpty(paymentNode["Modtagerbanklandekode"].InnerText))
                                     {
-                                        prtrNode_cdtTrfTxInf_creditorBank_creditorAddressNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Ctry", paymentNode["Modtagerbanklandekode"].InnerText));
+                                        prtrNode_cdtTrfTxInf_creditorBank_creditorAddressNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", paymentNode["Modtagerbanklandekode"].InnerText));
                                     }
                                     if (prtrNode_cdtTrfTxInf_creditorBank_creditorAddressNode.HasChildNodes)
                                     {
@@ -472,7 +472,7 @@ namespace QUAMEREN
                         try
                         {
                             XmlElement prtrNode_CreditorInfo = sepaXmlDoc.CreateElement("Cdtr");
-                            prtrNode_CreditorInfo.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Nm", paymentNode["Modtagernavn"].InnerText));
+                            prtrNode_CreditorInfo.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", paymentNode["Modtagernavn"].InnerText));
 
                             XmlElement prtrNode_cdtTrfTxInfNode_creditorAddressNode = sepaXmlDoc.CreateElement("PstlAdr");
 
@@ -480,10 +480,10 @@ namespace QUAMEREN
                             // Street, postcode and town are then copied even if empty.
                             if ((paymentNode["Modtagerlandekode"] != null) && (!string.IsNullOrEmpty(paymentNode["Modtagerlandekode"].InnerText)))
                             {
-                                prtrNode_cdtTrfTxInfNode_creditorAddressNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "StrtNm", paymentNode["Modtageradresse"].InnerText));
-                                prtrNode_cdtTrfTxInfNode_creditorAddressNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "PstCd", paymentNode["Modtagerpostnr"].InnerText));
-                                prtrNode_cdtTrfTxInfNode_creditorAddressNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "TwnNm", paymentNode["Modtagerby"].InnerText));
-                                prtrNode_cdtTrfTxInfNode_creditorAddressNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Ctry", paymentNode["Modtagerlandekode"].InnerText));
+                                prtrNode_cdtTrfTxInfNode_creditorAddressNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "StrtNm", paymentNode["Modtageradresse"].InnerText));
+                                prtrNode_cdtTrfTxInfNode_creditorAddressNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PstCd", paymentNode["Modtagerpostnr"].InnerText));
+                                prtrNode_cdtTrfTxInfNode_creditorAddressNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "TwnNm", paymentNode["Modtagerby"].InnerText));
+                                prtrNode_cdtTrfTxInfNode_creditorAddressNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", paymentNode["Modtagerlandekode"].InnerText));
                                 prtrNode_CreditorInfo.AppendChild(prtrNode_cdtTrfTxInfNode_creditorAddressNode);
                             }
                             prtrNode.AppendChild(prtrNode_CreditorInfo);
@@ -508,12 +508,12 @@ namespace QUAMEREN
                                 // SchmeNm is added.
                                 if (paymentNode["ModtagerbankIBAN"].InnerText != "")
                                 {
-                                    prtrNode_cdtTrfTxInf_creditorAccountNode_identification.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "IBAN", paymentNode["ModtagerbankIBAN"].InnerText));
+                                    prtrNode_cdtTrfTxInf_creditorAccountNode_identification.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "IBAN", paymentNode["ModtagerbankIBAN"].InnerText));
                                 }
                                 else
                                 {
                                     XmlElement prtrNode_cdtTrfTxInf_creditorAccountNode_identification_othr = sepaXmlDoc.CreateElement("Othr");
-                                    prtrNode_cdtTrfTxInf_creditorAccountNode_identification_othr.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Id", paymentNode["Modtagerbankregnr"].InnerText + paymentNode["Modtagerbankkontonr"].InnerText));
+                                    prtrNode_cdtTrfTxInf_creditorAccountNode_identification_othr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", paymentNode["Modtagerbankregnr"].InnerText + paymentNode["Modtagerbankkontonr"].InnerText));
                                     prtrNode_cdtTrfTxInf_creditorAccountNode_identification.AppendChild(prtrNode_cdtTrfTxInf_creditorAccountNode_identification_othr);
                                 }
 
@@ -535,7 +535,7 @@ namespace QUAMEREN
                             if (paymentNode["Modtagerreference"].InnerText != "")
                             {
                                 XmlElement purposeSeparatorNode = sepaXmlDoc.CreateElement("Purp");
-                                purposeSeparatorNode.AppendChild(CommonTools.CreateNode((XmlDocument)sepaXmlDoc, "Prtry", paymentNode["Modtagerreference"].InnerText));
+                                purposeSeparatorNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Prtry", paymentNode["Modtagerreference"].InnerText));
                                 prtrNode.AppendChild(purposeSeparatorNode);
                             }
 
