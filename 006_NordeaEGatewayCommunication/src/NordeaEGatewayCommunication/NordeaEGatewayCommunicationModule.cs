@@ -175,17 +175,17 @@ namespace NordeaEGatewayCommunication
                     }
                     else
                     {
-                        return (XmlDocument)CreateErrorMessage_NET(responseCode.InnerText);
+                        return CreateErrorMessage_NET(responseCode.InnerText);
                     }
                 }
                 else
                 {
-                    return (XmlDocument)CreateErrorMessage_NET(((int)EGateWayTest.ErrorEnums.CHECKSOAPSIGNATUREERROR).ToString());
+                    return CreateErrorMessage_NET(((int)EGateWayTest.ErrorEnums.CHECKSOAPSIGNATUREERROR).ToString());
                 }
             }
             catch (Exception ex)
             {
-                return (XmlDocument)CreateErrorMessage_NET(ex.Message);
+                return CreateErrorMessage_NET(ex.Message);
             }
         }
 
@@ -356,17 +356,17 @@ namespace NordeaEGatewayCommunication
                     }
                     else
                     {
-                        return (XmlDocument)CreateErrorMessage_NET(responseCode.InnerText);
+                        return CreateErrorMessage_NET(responseCode.InnerText);
                     }
                 }
                 else
                 {
-                    return (XmlDocument)CreateErrorMessage_NET(((int)EGateWayTest.ErrorEnums.CHECKSOAPSIGNATUREERROR).ToString());
+                    return CreateErrorMessage_NET(((int)EGateWayTest.ErrorEnums.CHECKSOAPSIGNATUREERROR).ToString());
                 }
             }
             catch (Exception ex)
             {
-                return (XmlDocument)CreateErrorMessage_NET(ex.Message);
+                return CreateErrorMessage_NET(ex.Message);
             }
         }
 
@@ -535,27 +535,27 @@ namespace NordeaEGatewayCommunication
                     }
                     else
                     {
-                        return (XmlDocument)CreateErrorMessage_NET(responseCode.InnerText);
+                        return CreateErrorMessage_NET(responseCode.InnerText);
                     }
                 }
                 else
                 {
-                    return (XmlDocument)CreateErrorMessage_NET(((int)EGateWayTest.ErrorEnums.CHECKSOAPSIGNATUREERROR).ToString());
+                    return CreateErrorMessage_NET(((int)EGateWayTest.ErrorEnums.CHECKSOAPSIGNATUREERROR).ToString());
                 }
             }
             catch (WebException wex)
             {
                 if (wex.Response == null)
                 {
-                    return (XmlDocument)CreateErrorMessage_NET(wex.Message);
+                    return CreateErrorMessage_NET(wex.Message);
                 }
 
                 String responseHtml = new StreamReader(wex.Response.GetResponseStream()).ReadToEnd();
-                return (XmlDocument)CreateErrorMessage_NET(responseHtml);
+                return CreateErrorMessage_NET(responseHtml);
             }
             catch (Exception ex)
             {
-                return (XmlDocument)CreateErrorMessage_NET(ex.Message);
+                return CreateErrorMessage_NET(ex.Message);
             }
         }
 
@@ -736,17 +736,17 @@ namespace NordeaEGatewayCommunication
                     }
                     else
                     {
-                        return (XmlDocument)CreateErrorMessage_NET(responseCode.InnerText);
+                        return CreateErrorMessage_NET(responseCode.InnerText);
                     }
                 }
                 else
                 {
-                    return (XmlDocument)CreateErrorMessage_NET(((int)EGateWayTest.ErrorEnums.CHECKSOAPSIGNATUREERROR).ToString());
+                    return CreateErrorMessage_NET(((int)EGateWayTest.ErrorEnums.CHECKSOAPSIGNATUREERROR).ToString());
                 }
             }
             catch (Exception ex)
             {
-                return (XmlDocument)CreateErrorMessage_NET(ex.Message);
+                return CreateErrorMessage_NET(ex.Message);
             }
         }
 
@@ -1017,12 +1017,12 @@ namespace NordeaEGatewayCommunication
                 }
                 else
                 {
-                    return (XmlDocument)CreateErrorMessage_NET(responseCode.InnerText);
+                    return CreateErrorMessage_NET(responseCode.InnerText);
                 }
             }
             catch (Exception)
             {
-                return (XmlDocument)CreateErrorMessage_NET(((int)EGateWayTest.ErrorEnums.GETCERTIFICATEERROR).ToString());
+                return CreateErrorMessage_NET(((int)EGateWayTest.ErrorEnums.GETCERTIFICATEERROR).ToString());
             }
         }
 
@@ -1311,7 +1311,7 @@ namespace NordeaEGatewayCommunication
                 }
                 else
                 {
-                    return (XmlDocument)CreateErrorMessage_NET(responseCode.InnerText);
+                    return CreateErrorMessage_NET(responseCode.InnerText);
                 }
             }
             catch (Exception)
