@@ -933,7 +933,7 @@ namespace BCISO20022
 
                                 // References starting with RF and longer than two characters are
                                 // marked as ISO-issued.
-                                if (((String)paymentInformation["Debitoridentifikation"].InnerText).Length > 2 && ((String)paymentInformation["Debitoridentifikation"].InnerText).Substring(0, 2).Equals("RF")) {
+                                if (paymentInformation["Debitoridentifikation"].InnerText.Length > 2 && paymentInformation["Debitoridentifikation"].InnerText.Substring(0, 2).Equals("RF")) {
                                     tpNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Issr", "ISO"));
                                 }
 

@@ -404,7 +404,7 @@ namespace QUAMEREN
                     {
                         foreach (XmlNode singleNode in objNodes)
                         {
-                            _objCurrNode = (XmlNode)singleNode;
+                            _objCurrNode = singleNode;
                             // Without batch, each Betaling gets its own PmtInf holding a single
                             // transaction.
                             CreatePayment(ref _objCurrNode, ref sepaXmlDoc, usedChannel, message_id, insertString, ref CreateDocument, ref CstmrCdtTrfInitn, batch, null);
