@@ -459,8 +459,7 @@ namespace QUAMEREN
                 try
                 {
                     #region Prepare header for audit log use
-                    DateTime tmgp = DateTime.Now;
-                    string TstampGrpHdr = tmgp.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                    string TstampGrpHdr = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
 
                     XmlElement GroupHeader = sepaXmlDoc.CreateElement("GrpHdr");
                     if (xnroot["GrpHdr"]["MsgId"] != null && xnroot["GrpHdr"]["MsgId"].InnerText != "")
@@ -512,8 +511,7 @@ namespace QUAMEREN
                     GroupHeader.AppendChild(InitgPty);
                     CstmrCreditTransferInit.AppendChild(GroupHeader);
 
-                    DateTime tmgpend = DateTime.Now;
-                    string TstampGrpHdrd = tmgpend.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                    string TstampGrpHdrd = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
 
                     string PrtryUin = xnroot["Betaling"]["Betalingsmetode"].InnerText != "" && xnroot["Betaling"]["Betalingsmetode"] != null ?  xnroot["Betaling"]["Betalingsmetode"].InnerText : null;
                     
@@ -534,8 +532,7 @@ namespace QUAMEREN
                   var PaymentMethod = Structure.SelectSingleNode("Betalingsmetode").InnerText;
                   Node_Instruct = Structure;
                 
-                  DateTime tmppi = DateTime.Now;
-                  TstampP = tmppi.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                  TstampP = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
 
                   XmlElement PaymentInfo = sepaXmlDoc.CreateElement("PmtInf");
                   bool noGroup = false;
@@ -1284,8 +1281,7 @@ namespace QUAMEREN
 
                   string PrtryUin = Structure.SelectSingleNode("Betalingsmetode").InnerText != "" && Structure.SelectSingleNode("Betalingsmetode") != null ?  Structure.SelectSingleNode("Betalingsmetode").InnerText : null;
 
-                  DateTime tmpendp = DateTime.Now; 
-                  TstampPEnd = tmpendp.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                  TstampPEnd = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
 
                   // Appends this payment's log row, with its own start and end timestamps, after
                   // the header row and any earlier payment rows.
