@@ -161,21 +161,21 @@ namespace QUAMEREN
                     // Acct/Id/Othr/Id and falls back to Acct/Id/IBAN, and stays empty if neither
                     // exists. Kontonummer reads only the IBAN, so an account identified by Othr
                     // gives an empty Kontonummer but a filled HeaderIBAN.
-                    XmlNode gccx = xn.SelectSingleNode("x:Acct", nsmgr);
-                    gccx = gccx.SelectSingleNode("x:Id/x:Othr/x:Id", nsmgr);
+                    XmlNode accountIdNode = xn.SelectSingleNode("x:Acct", nsmgr);
+                    accountIdNode = accountIdNode.SelectSingleNode("x:Id/x:Othr/x:Id", nsmgr);
 
                     // try to get the account number as the others ID or id/Id/IBAN as IBAN
-                    if (gccx != null)
+                    if (accountIdNode != null)
                     {
-                        appendedNode.InnerText = gccx.InnerText;
+                        appendedNode.InnerText = accountIdNode.InnerText;
                     }
                     else
                     {
-                        gccx = xn.SelectSingleNode("x:Acct", nsmgr);
-                        gccx = gccx.SelectSingleNode("x:Id/x:IBAN", nsmgr);
-                        if (gccx != null)
+                        accountIdNode = xn.SelectSingleNode("x:Acct", nsmgr);
+                        accountIdNode = accountIdNode.SelectSingleNode("x:Id/x:IBAN", nsmgr);
+                        if (accountIdNode != null)
                         {
-                            appendedNode.InnerText = gccx.InnerText;
+                            appendedNode.InnerText = accountIdNode.InnerText;
                         }
                     }
 
