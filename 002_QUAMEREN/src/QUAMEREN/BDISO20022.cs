@@ -330,36 +330,36 @@ namespace QUAMEREN
 					newNode = resultXml.CreateNode(XmlNodeType.Element, "Modtageradresse", ns); // NtryDtls/TxDtls/RltdPties/(Cdtr|Dbtr)/PstlAdr
 					// Starts as an empty element, so when the counterparty has no PstlAdr the loop
 					// below adds nothing and Modtageradresse stays empty.
-					XmlNode hh = resultXml.CreateNode(XmlNodeType.Element, "Adresse", ns);
+					XmlNode addressNode = resultXml.CreateNode(XmlNodeType.Element, "Adresse", ns);
 					//modtager er cdtr
 					if (ntry.SelectSingleNode("x:CdtDbtInd", nsmgr).InnerText == "DBIT")
 					{
 						if (ntry.SelectSingleNode("x:NtryDtls/x:TxDtls/x:RltdPties/x:Cdtr/x:PstlAdr", nsmgr) != null)
-							hh = ntry.SelectSingleNode("x:NtryDtls/x:TxDtls/x:RltdPties/x:Cdtr/x:PstlAdr", nsmgr);
+							addressNode = ntry.SelectSingleNode("x:NtryDtls/x:TxDtls/x:RltdPties/x:Cdtr/x:PstlAdr", nsmgr);
 					}
 					else if (ntry.SelectSingleNode("x:NtryDtls/x:TxDtls/x:RltdPties/x:Dbtr/x:PstlAdr", nsmgr) != null)
 					{
 						//modtager er dbtr
-						hh = ntry.SelectSingleNode("x:NtryDtls/x:TxDtls/x:RltdPties/x:Dbtr/x:PstlAdr", nsmgr);
+						addressNode = ntry.SelectSingleNode("x:NtryDtls/x:TxDtls/x:RltdPties/x:Dbtr/x:PstlAdr", nsmgr);
 					}
 					// Address parts are joined in document order, matched on the qualified element
 					// name. Example: StrtNm "Main St", BldgNb "1", PstCd "1000", TwnNm "Town",
 					// Ctry "DK" give "Main St 1, 1000 Town, DK " with a trailing space. Children
 					// written with a namespace prefix are not matched.
-					foreach (XmlNode hhh in hh.ChildNodes)
+					foreach (XmlNode addressPart in addressNode.ChildNodes)
 					{
-						if (hhh.Name == "StrtNm") //StrtNm
-							newNode.InnerText = newNode.InnerText + hhh.InnerText + " ";
-						if (hhh.Name == "BldgNb") //BldgNb
-							newNode.InnerText = newNode.InnerText + hhh.InnerText + ", ";
-						if (hhh.Name == "PstCd") //PstCd
-							newNode.InnerText = newNode.InnerText + hhh.InnerText + " ";
-						if (hhh.Name == "TwnNm") //TwnNm
-							newNode.InnerText = newNode.InnerText + hhh.InnerText + ", ";
-						if (hhh.Name == "Ctry") //Ctry
-							newNode.InnerText = newNode.InnerText + hhh.InnerText + " ";
-						if (hhh.Name == "AdrLine") //AdrLine
-							newNode.InnerText = newNode.InnerText + hhh.InnerText + " ";
+						if (addressPart.Name == "StrtNm") //StrtNm
+							newNode.InnerText = newNode.InnerText + addressPart.InnerText + " ";
+						if (addressPart.Name == "BldgNb") //BldgNb
+							newNode.InnerText = newNode.InnerText + addressPart.InnerText + ", ";
+						if (addressPart.Name == "PstCd") //PstCd
+							newNode.InnerText = newNode.InnerText + addressPart.InnerText + " ";
+						if (addressPart.Name == "TwnNm") //TwnNm
+							newNode.InnerText = newNode.InnerText + addressPart.InnerText + ", ";
+						if (addressPart.Name == "Ctry") //Ctry
+							newNode.InnerText = newNode.InnerText + addressPart.InnerText + " ";
+						if (addressPart.Name == "AdrLine") //AdrLine
+							newNode.InnerText = newNode.InnerText + addressPart.InnerText + " ";
 					}
 					postering.AppendChild(newNode);
 					
