@@ -707,7 +707,7 @@ namespace XTLINK01
             int intIndex = -1; int intSwitch = 0;
             string strCurrent = "";
             string strLast = "";
-            string strUgle = "";
+            string strSeparator = "";
             int intMeldlang = 0;
             // strMsg stays null unless field 159 holds a positive count.
             strMsg = null;
@@ -719,7 +719,7 @@ namespace XTLINK01
                 // the last field read when the loop condition ends it. It is the number of fields
                 // read when the source runs out at the top of the loop.
                 intIndex = intIndex + 1;
-                strUgle = "";
+                strSeparator = "";
                 if (strSource == "") { return intIndex; } //end
                 // Drops the opening quote of the field. For the first field this is the record's
                 // leading quote. For later fields it is the quote left over after the ","
@@ -746,13 +746,13 @@ namespace XTLINK01
                             // field short.
                             if (strSource.Length > 3)
                             {
-                                strUgle = strSource.Substring(0, 3);
+                                strSeparator = strSource.Substring(0, 3);
                             }
                             else
                             {
-                                strUgle = "\",\"";
+                                strSeparator = "\",\"";
                             }
-                            if (strUgle == "\",\"")
+                            if (strSeparator == "\",\"")
                             {
                                 intSwitch = 1;
                             }
@@ -765,7 +765,7 @@ namespace XTLINK01
                         {
                             strCurrent = strCurrent + strLast;
                         }
-                        if (strUgle == "\",\"")
+                        if (strSeparator == "\",\"")
                         {
                             // Skips the quote and comma. The following quote stays, and the outer
                             // loop drops it as the next field's opening quote. When one character
