@@ -111,9 +111,9 @@ namespace HBMT101H
                         // Only the first two characters of the six-digit posting date are kept and
                         // prefixed to the four characters at index 10. This builds the
                         // six-character value date.
-                        string aaaa = arrFile[iLoop].Substring(4, 2);
+                        string posteringsaar = arrFile[iLoop].Substring(4, 2);
                         string posteringsdato = arrFile[iLoop].Substring(4, 6);
-                        string renteDato = aaaa + arrFile[iLoop].Substring(10, 4);
+                        string renteDato = posteringsaar + arrFile[iLoop].Substring(10, 4);
                         string sDebCred = "";
                         int iTransCodePos = 0;
                         // Searches from index 17 onward for the first 'S', 'N' or 'F'. The amount
