@@ -1062,14 +1062,14 @@ namespace Dalrodex.DB.WS
             if (xmlDocSettings.SelectSingleNode("//" + certId) == null)
             {
                 XmlNode root = xmlDocSettings.DocumentElement;
-                XmlNode noe = xmlDocSettings.CreateElement(certId);
-                noe.InnerText = certSn;
-                root.AppendChild(noe);
+                XmlNode certNode = xmlDocSettings.CreateElement(certId);
+                certNode.InnerText = certSn;
+                root.AppendChild(certNode);
             }
             else 
             {
-                XmlNode noe = xmlDocSettings.SelectSingleNode("//" + certId);
-                noe.InnerText = certSn;
+                XmlNode certNode = xmlDocSettings.SelectSingleNode("//" + certId);
+                certNode.InnerText = certSn;
             }
 
 
