@@ -1311,12 +1311,11 @@ namespace QUAMEREN
 										// Add advice test
 										if (!string.IsNullOrEmpty(currentAdviceTextNode.InnerText))
 										{
-											string tmt0 = currentAdviceTextNode.InnerText;
 											// PadRight only lengthens a string. "Rent" becomes
 											// "Rent" plus 31 spaces, but a line longer than 35
 											// characters is kept whole, and its Ustrd grows beyond
 											// 140 characters.
-											textLine = textLine + tmt0.PadRight(35, ' ');
+											textLine = textLine + currentAdviceTextNode.InnerText.PadRight(35, ' ');
 										}
 										else if (string.IsNullOrEmpty(currentAdviceTextNode.InnerText) && j < adviceTexts.Count)
 										{
