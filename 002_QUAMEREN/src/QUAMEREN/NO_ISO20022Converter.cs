@@ -349,7 +349,7 @@ namespace QUAMEREN
         }
         public bool ConvertPayment(XmlDocument paymentXml, ref XmlDocument sepaXmlDoc, string usedChannel, bool batch = false)
         {
-            XmlNode xnIFINVAL;
+            XmlNode xnPayment;
             XmlNodeList pmtInfoList;
             XmlNode rootNode = paymentXml.DocumentElement;
             string sPostingQueries = "";
@@ -475,7 +475,7 @@ namespace QUAMEREN
                     // section try blocks, so a missing one reaches the outer catch without any
                     // section handler being called.
                     string pmntMethod = xnPmtInf.SelectSingleNode("Betalingsmetode").InnerText;
-                    xnIFINVAL = xnPmtInf;
+                    xnPayment = xnPmtInf;
                     dFinishTime = DateTime.Now;
                     statusName = dFinishTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
 
@@ -489,7 +489,7 @@ namespace QUAMEREN
                     {
                         // PmtInfId and EndToEndId (line 639) are the same concatenation with no
                         // separator. Example: "AB" + "123" gives "AB123".
-                        pmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PmtInfId", xnIFINVAL["UnikRegnskabsKode"].InnerText + xnIFINVAL["TekniskReference"].InnerText));
+                        pmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PmtInfId", xnPayment["UnikRegnskabsKode"].InnerText + xnPayment["TekniskReference"].InnerText));
                         // Every method except CHK, including SEPA, TRFI and TRFD, is sent as TRF.
                         if (pmntMethod != "CHK")
                         {
@@ -504,11 +504,11 @@ namespace QUAMEREN
                         // These two flags are set once per payment from Kanal. They then decide
                         // the creditor agent, the creditor account scheme, the advice layout and
                         // the structured reference below.
-                        if (xnIFINVAL["Kanal"].InnerText == "01" || xnIFINVAL["Kanal"].InnerText == "04" || xnIFINVAL["Kanal"].InnerText == "15" || xnIFINVAL["Kanal"].InnerText == "41" || xnIFINVAL["Kanal"].InnerText == "71" || xnIFINVAL["Kanal"].InnerText == "73" || xnIFINVAL["Kanal"].InnerText == "75")
+                        if (xnPayment["Kanal"].InnerText == "01" || xnPayment["Kanal"].InnerText == "04" || xnPayment["Kanal"].InnerText == "15" || xnPayment["Kanal"].InnerText == "41" || xnPayment["Kanal"].InnerText == "71" || xnPayment["Kanal"].InnerText == "73" || xnPayment["Kanal"].InnerText == "75")
                         {
                             isSwiftCodeOrSepaCode = true;
                         }
-                        if (xnIFINVAL["Kanal"].InnerText == "POCR" || xnIFINVAL["Kanal"].InnerText == "BOCR" || xnIFINVAL["Kanal"].InnerText == "BANK")
+                        if (xnPayment["Kanal"].InnerText == "POCR" || xnPayment["Kanal"].InnerText == "BOCR" || xnPayment["Kanal"].InnerText == "BANK")
                         {
                             isBankTransaction = true;
                         }
@@ -540,11 +540,11 @@ namespace QUAMEREN
                             // For TRFI, URGP reads Kanal2: "GB" gives SvcLvl SDVA alone, and
                             // anything else gives URGP with LclInstrm IN. ITC adds CtgyPurp INTC,
                             // and every other Kanal gives NURG with IN.
-                            switch (xnIFINVAL["Kanal"].InnerText)
+                            switch (xnPayment["Kanal"].InnerText)
                             {
                                 case "URGP":
 
-                                    if (xnIFINVAL["Kanal2"].InnerText == "GB")
+                                    if (xnPayment["Kanal2"].InnerText == "GB")
                                     {
                                         svcLvl.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "SDVA"));
                                     }
@@ -587,7 +587,7 @@ namespace QUAMEREN
                             // non-empty, neither flag-set code nor Kanal2 "GB" applies, and then
                             // URGP gives SDCL and everything else ONCL. Kanal2 is read only after
                             // the first two tests pass.
-                            switch (xnIFINVAL["Kanal"].InnerText)
+                            switch (xnPayment["Kanal"].InnerText)
                             {
                                 case "CHAPS":
                                     svcLvl.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "SDVA"));
@@ -612,9 +612,9 @@ namespace QUAMEREN
                                     break;
                                 default:
                                     svcLvl.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "NURG"));
-                                    if (xnIFINVAL["Kanal"].InnerText != null && xnIFINVAL["Kanal"].InnerText != "" && (!isSwiftCodeOrSepaCode) && xnIFINVAL["Kanal2"].InnerText != "GB")
+                                    if (xnPayment["Kanal"].InnerText != null && xnPayment["Kanal"].InnerText != "" && (!isSwiftCodeOrSepaCode) && xnPayment["Kanal2"].InnerText != "GB")
                                     {
-                                        if (xnIFINVAL["Kanal"].InnerText == "URGP")
+                                        if (xnPayment["Kanal"].InnerText == "URGP")
                                         {
                                             lclInstrm.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "SDCL"));
                                         }
@@ -642,7 +642,7 @@ namespace QUAMEREN
                         // Each section below appends to pmtInf in turn, so the order of the
                         // sections is the order of the elements in the output. Betalingsdato is
                         // required.
-                        pmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "ReqdExctnDt", CommonTools.FormatDate(xnIFINVAL["Betalingsdato"].InnerText)));
+                        pmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "ReqdExctnDt", CommonTools.FormatDate(xnPayment["Betalingsdato"].InnerText)));
                     }
                     catch (Exception ex)
                     {
@@ -654,19 +654,19 @@ namespace QUAMEREN
                         XmlElement dbtr = sepaXmlDoc.CreateElement("Dbtr");
                         // Firmanavn, Afsenderlandekode and Bankaftalenummer must exist as children
                         // of the Betaling. An empty Bankaftalenummer omits the organisation Id.
-                        dbtr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", xnIFINVAL["Firmanavn"].InnerText));
+                        dbtr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", xnPayment["Firmanavn"].InnerText));
 
                         XmlElement PstlAdr = sepaXmlDoc.CreateElement("PstlAdr");
-                        PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", xnIFINVAL["Afsenderlandekode"].InnerText));
+                        PstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", xnPayment["Afsenderlandekode"].InnerText));
                         dbtr.AppendChild(PstlAdr);
 
-                        if (xnIFINVAL["Bankaftalenummer"].InnerText != "")
+                        if (xnPayment["Bankaftalenummer"].InnerText != "")
                         {
                             XmlElement id = sepaXmlDoc.CreateElement("Id");
                             XmlElement orgId = sepaXmlDoc.CreateElement("OrgId");
                             XmlElement othr = sepaXmlDoc.CreateElement("Othr");
                             id.AppendChild(orgId);
-                            othr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", xnIFINVAL["Bankaftalenummer"].InnerText));
+                            othr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", xnPayment["Bankaftalenummer"].InnerText));
                             XmlElement schmeNm = sepaXmlDoc.CreateElement("SchmeNm");
                             schmeNm.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "CUST"));
                             othr.AppendChild(schmeNm);
@@ -687,10 +687,10 @@ namespace QUAMEREN
                         // With no debtor IBAN, the account is sent as BBAN: registration number
                         // and account number joined with no separator. Example: "1234" + "5678901"
                         // gives "12345678901".
-                        if (xnIFINVAL["Afsenderbankiban"].InnerText == "")
+                        if (xnPayment["Afsenderbankiban"].InnerText == "")
                         {
                             XmlElement DbtrAcctIdOthr = sepaXmlDoc.CreateElement("Othr");
-                            DbtrAcctIdOthr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", xnIFINVAL["Afsenderbankregnr"].InnerText + xnIFINVAL["Afsenderbankkontonr"].InnerText));
+                            DbtrAcctIdOthr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", xnPayment["Afsenderbankregnr"].InnerText + xnPayment["Afsenderbankkontonr"].InnerText));
                             XmlElement DbtrAcctIdOthrSchmeNm = sepaXmlDoc.CreateElement("SchmeNm");
                             DbtrAcctIdOthrSchmeNm.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "BBAN"));
                             DbtrAcctIdOthr.AppendChild(DbtrAcctIdOthrSchmeNm);
@@ -698,10 +698,10 @@ namespace QUAMEREN
                         }
                         else
                         {
-                            DbtrAcctId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "IBAN", xnIFINVAL["Afsenderbankiban"].InnerText));
+                            DbtrAcctId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "IBAN", xnPayment["Afsenderbankiban"].InnerText));
                         }
                         DbtrAcct.AppendChild(DbtrAcctId);
-                        DbtrAcct.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ccy", xnIFINVAL["Afsenderbankvaluta"].InnerText));
+                        DbtrAcct.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ccy", xnPayment["Afsenderbankvaluta"].InnerText));
                         pmtInf.AppendChild(DbtrAcct);
                     }
                     catch (Exception ex)
@@ -714,9 +714,9 @@ namespace QUAMEREN
                     {
                         XmlElement DbtrAgt = sepaXmlDoc.CreateElement("DbtrAgt");
                         XmlElement FinInstnId = sepaXmlDoc.CreateElement("FinInstnId");
-                        FinInstnId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "BIC", xnIFINVAL["Afsenderbankswift"].InnerText));
+                        FinInstnId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "BIC", xnPayment["Afsenderbankswift"].InnerText));
                         XmlElement DbtrAgtPstlAdr = sepaXmlDoc.CreateElement("PstlAdr");
-                        DbtrAgtPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", xnIFINVAL["Afsenderbanklandekode"].InnerText));
+                        DbtrAgtPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", xnPayment["Afsenderbanklandekode"].InnerText));
                         FinInstnId.AppendChild(DbtrAgtPstlAdr);
                         DbtrAgt.AppendChild(FinInstnId);
                         pmtInf.AppendChild(DbtrAgt);
@@ -733,28 +733,28 @@ namespace QUAMEREN
                         // ChrgBr is a PmtInf child even though it is built in the transaction
                         // section. It comes before CdtTrfTxInf because that element is appended
                         // only at line 1083.
-                        if (xnIFINVAL["Omkostningskode1"].InnerText != "")
+                        if (xnPayment["Omkostningskode1"].InnerText != "")
                         {
-                            pmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "ChrgBr", xnIFINVAL["Omkostningskode1"].InnerText));
+                            pmtInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "ChrgBr", xnPayment["Omkostningskode1"].InnerText));
                         }
 
                         XmlElement pmtId = sepaXmlDoc.CreateElement("PmtId");
-                        if (xnIFINVAL["Afsenderreference"].InnerText != "")
+                        if (xnPayment["Afsenderreference"].InnerText != "")
                         {
-                            pmtId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "InstrId", xnIFINVAL["Afsenderreference"].InnerText));
+                            pmtId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "InstrId", xnPayment["Afsenderreference"].InnerText));
                         }
-                        pmtId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "EndToEndId", xnIFINVAL["UnikRegnskabsKode"].InnerText + xnIFINVAL["TekniskReference"].InnerText));
+                        pmtId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "EndToEndId", xnPayment["UnikRegnskabsKode"].InnerText + xnPayment["TekniskReference"].InnerText));
                         CdtTrfTxInf.AppendChild(pmtId);
 
                         XmlElement instdAmountMain = sepaXmlDoc.CreateElement("Amt");
                         // With no Modvaerdivalutakode, the amount is InstdAmt in Valutakode.
                         // Otherwise it is EqvtAmt, whose Amt stays in Valutakode and whose
                         // CcyOfTrf carries Modvaerdivalutakode.
-                        if (xnIFINVAL["Modvaerdivalutakode"].InnerText == "")
+                        if (xnPayment["Modvaerdivalutakode"].InnerText == "")
                         {
                             XmlElement instdAmount = sepaXmlDoc.CreateElement("InstdAmt");
-                            instdAmount.InnerText = CommonTools.GetAmount(xnIFINVAL["Belob"].InnerText);
-                            instdAmount.SetAttribute("Ccy", xnIFINVAL["Valutakode"].InnerText);
+                            instdAmount.InnerText = CommonTools.GetAmount(xnPayment["Belob"].InnerText);
+                            instdAmount.SetAttribute("Ccy", xnPayment["Valutakode"].InnerText);
                             instdAmountMain.AppendChild((instdAmount));
                             CdtTrfTxInf.AppendChild(instdAmountMain);
                         }
@@ -762,10 +762,10 @@ namespace QUAMEREN
                         {
                             XmlElement instdAmount = sepaXmlDoc.CreateElement("EqvtAmt");
                             XmlElement innerInstdAmount = sepaXmlDoc.CreateElement("Amt");
-                            innerInstdAmount.InnerText = CommonTools.GetAmount(xnIFINVAL["Belob"].InnerText);
-                            innerInstdAmount.SetAttribute("Ccy", xnIFINVAL["Valutakode"].InnerText);
+                            innerInstdAmount.InnerText = CommonTools.GetAmount(xnPayment["Belob"].InnerText);
+                            innerInstdAmount.SetAttribute("Ccy", xnPayment["Valutakode"].InnerText);
                             instdAmount.AppendChild((innerInstdAmount));
-                            instdAmount.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CcyOfTrf", xnIFINVAL["Modvaerdivalutakode"].InnerText));
+                            instdAmount.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "CcyOfTrf", xnPayment["Modvaerdivalutakode"].InnerText));
                             instdAmountMain.AppendChild((instdAmount));
                             CdtTrfTxInf.AppendChild(instdAmountMain);
                         }
@@ -778,19 +778,19 @@ namespace QUAMEREN
                             XmlElement chqInstr = sepaXmlDoc.CreateElement("ChqInstr");
                             chqInstr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "ChqTp", "BCHQ"));
 
-                            if (xnIFINVAL["Kanal"].InnerText != "CASH")
+                            if (xnPayment["Kanal"].InnerText != "CASH")
                             {
                                 XmlElement chqDlvyMtd = sepaXmlDoc.CreateElement("DlvryMtd");
-                                chqDlvyMtd.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", xnIFINVAL["Kanal"].InnerText));
+                                chqDlvyMtd.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", xnPayment["Kanal"].InnerText));
                                 chqInstr.AppendChild(chqDlvyMtd);
 
-                                if (xnIFINVAL["Kanal2"].InnerText != "")
+                                if (xnPayment["Kanal2"].InnerText != "")
                                 {
-                                    chqInstr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "FrmsCd", xnIFINVAL["Kanal2"].InnerText));
+                                    chqInstr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "FrmsCd", xnPayment["Kanal2"].InnerText));
                                 }
-                                if (xnIFINVAL["Kanal"].InnerText == "PUDB" && xnIFINVAL["Afsenderbanklandekode"].InnerText == "DK")
+                                if (xnPayment["Kanal"].InnerText == "PUDB" && xnPayment["Afsenderbanklandekode"].InnerText == "DK")
                                 {
-                                    chqInstr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PrtLctn", xnIFINVAL["Afsenderbankregnr"].InnerText));
+                                    chqInstr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PrtLctn", xnPayment["Afsenderbankregnr"].InnerText));
                                 }
                             }
                             CdtTrfTxInf.AppendChild(chqInstr);
@@ -807,26 +807,26 @@ namespace QUAMEREN
                         // UltmtDbtr is built for PLUS, or for TRFD with empty Kanal and Kanal2
                         // "NO", and only when Afsender1 is set. PstCd, TwnNm and Ctry are always
                         // written, and StrtNm and BldgNb only when Afsender3 is set.
-                        if (xnIFINVAL["Kanal"].InnerText == "PLUS" || (xnIFINVAL["Kanal"].InnerText == "" && xnIFINVAL["Kanal2"].InnerText == "NO" && pmntMethod == "TRFD"))
+                        if (xnPayment["Kanal"].InnerText == "PLUS" || (xnPayment["Kanal"].InnerText == "" && xnPayment["Kanal2"].InnerText == "NO" && pmntMethod == "TRFD"))
                         {
-                            if (xnIFINVAL["Afsender1"].InnerText != "")
+                            if (xnPayment["Afsender1"].InnerText != "")
                             {
                                 XmlElement ultmtDbtr = sepaXmlDoc.CreateElement("UltmtDbtr");
-                                ultmtDbtr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", xnIFINVAL["Afsender1"].InnerText));
+                                ultmtDbtr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", xnPayment["Afsender1"].InnerText));
                                 XmlElement ultmtDbtrPstlAdr = sepaXmlDoc.CreateElement("PstlAdr");
-                                if (xnIFINVAL["Afsender3"].InnerText != "")
+                                if (xnPayment["Afsender3"].InnerText != "")
                                 {
                                     XmlElement streetName = CommonTools.CreateNode(sepaXmlDoc, "StrtNm", "");
                                     XmlElement buildingNumber = CommonTools.CreateNode(sepaXmlDoc, "BldgNb", "");
                                     // SplitAddress receives the two empty elements by ref and
                                     // fills them from the single address string.
-                                    CommonTools.SplitAddress(xnIFINVAL["Afsender3"].InnerText, ref streetName, ref buildingNumber);
+                                    CommonTools.SplitAddress(xnPayment["Afsender3"].InnerText, ref streetName, ref buildingNumber);
                                     ultmtDbtrPstlAdr.AppendChild(streetName);
                                     ultmtDbtrPstlAdr.AppendChild(buildingNumber);
                                 }
-                                ultmtDbtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PstCd", xnIFINVAL["Afsenderpostnr"].InnerText));
-                                ultmtDbtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "TwnNm", xnIFINVAL["Afsenderby"].InnerText));
-                                ultmtDbtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", xnIFINVAL["Afsenderlandekode"].InnerText));
+                                ultmtDbtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PstCd", xnPayment["Afsenderpostnr"].InnerText));
+                                ultmtDbtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "TwnNm", xnPayment["Afsenderby"].InnerText));
+                                ultmtDbtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", xnPayment["Afsenderlandekode"].InnerText));
                                 ultmtDbtr.AppendChild(ultmtDbtrPstlAdr);
                                 pmtInf.InsertBefore(ultmtDbtr, pmtInf["ChrgBr"]);
                             }
@@ -837,40 +837,40 @@ namespace QUAMEREN
                         // BACS and CHAPS identify the creditor agent by clearing system member.
                         // Otherwise a BIC or a clearing member is used, but not for CHK, BOCR,
                         // POCR, empty Modtagerbankswift and Modtagerbanknummer, or flag-set Kanal codes.
-                        if (xnIFINVAL["Kanal"].InnerText == "BACS" || xnIFINVAL["Kanal"].InnerText == "CHAPS")
+                        if (xnPayment["Kanal"].InnerText == "BACS" || xnPayment["Kanal"].InnerText == "CHAPS")
                         {
                             XmlElement clrSysMmId = sepaXmlDoc.CreateElement("ClrSysMmbId");
                             XmlElement clsSysId = sepaXmlDoc.CreateElement("ClrSysId");
-                            clsSysId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", xnIFINVAL["Modtagerbankkode"].InnerText));
+                            clsSysId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", xnPayment["Modtagerbankkode"].InnerText));
                             clrSysMmId.AppendChild(clsSysId);
-                            clrSysMmId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MmbId", xnIFINVAL["Modtagerbanknummer"].InnerText));
+                            clrSysMmId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MmbId", xnPayment["Modtagerbanknummer"].InnerText));
                             finInstnId.AppendChild(clrSysMmId);
                         }
                         else
-                            if (pmntMethod != "CHK" && xnIFINVAL["Kanal"].InnerText != "BOCR" && xnIFINVAL["Kanal"].InnerText != "POCR" && (xnIFINVAL["Modtagerbankswift"].InnerText != "" || xnIFINVAL["Modtagerbanknummer"].InnerText != ""))
+                            if (pmntMethod != "CHK" && xnPayment["Kanal"].InnerText != "BOCR" && xnPayment["Kanal"].InnerText != "POCR" && (xnPayment["Modtagerbankswift"].InnerText != "" || xnPayment["Modtagerbanknummer"].InnerText != ""))
                         {
                             if (!isSwiftCodeOrSepaCode)
                             {
-                                if(xnIFINVAL["Modtagerbankswift"].InnerText != "")
+                                if(xnPayment["Modtagerbankswift"].InnerText != "")
                                 {
-                                    finInstnId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "BIC", xnIFINVAL["Modtagerbankswift"].InnerText));
+                                    finInstnId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "BIC", xnPayment["Modtagerbankswift"].InnerText));
                                 }
-                                else if (xnIFINVAL["Modtagerbanknummer"].InnerText != "")
+                                else if (xnPayment["Modtagerbanknummer"].InnerText != "")
                                 {
                                     XmlElement clrSysMmId = sepaXmlDoc.CreateElement("ClrSysMmbId");
                                     XmlElement clsSysId = sepaXmlDoc.CreateElement("ClrSysId");
-                                    clsSysId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", xnIFINVAL["Modtagerbankkode"].InnerText));
+                                    clsSysId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", xnPayment["Modtagerbankkode"].InnerText));
                                     clrSysMmId.AppendChild(clsSysId);
-                                    clrSysMmId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MmbId", xnIFINVAL["Modtagerbanknummer"].InnerText));
+                                    clrSysMmId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "MmbId", xnPayment["Modtagerbanknummer"].InnerText));
                                     finInstnId.AppendChild(clrSysMmId);
                                 }
                             }
-                            if ((pmntMethod != "TRFD" | isSwiftCodeOrSepaCode) || xnIFINVAL["Kanal2"].InnerText == "GB")
+                            if ((pmntMethod != "TRFD" | isSwiftCodeOrSepaCode) || xnPayment["Kanal2"].InnerText == "GB")
                             {
                                 XmlElement cdtrAgtPstlAdr = sepaXmlDoc.CreateElement("PstlAdr");
-                                if (xnIFINVAL["Modtagerbanklandekode"].InnerText != ""  && xnIFINVAL["Modtagerbanklandekode"].InnerText != null)
+                                if (xnPayment["Modtagerbanklandekode"].InnerText != ""  && xnPayment["Modtagerbanklandekode"].InnerText != null)
                                 {
-                                    cdtrAgtPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", xnIFINVAL["Modtagerbanklandekode"].InnerText));
+                                    cdtrAgtPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", xnPayment["Modtagerbanklandekode"].InnerText));
                                 }
                                 if (cdtrAgtPstlAdr.HasChildNodes)
                                 {
@@ -899,7 +899,7 @@ namespace QUAMEREN
                     try
                     {
                         XmlElement Cdtr = sepaXmlDoc.CreateElement("Cdtr");
-                        Cdtr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", xnIFINVAL["Modtagernavn"].InnerText));
+                        Cdtr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nm", xnPayment["Modtagernavn"].InnerText));
                         XmlElement CdtrPstlAdr = sepaXmlDoc.CreateElement("PstlAdr");
                         // Address layout depends on method. TRFD uses structured street, number,
                         // postcode and town, written only when an address line exists, with Ctry
@@ -908,49 +908,49 @@ namespace QUAMEREN
                         switch (pmntMethod)
                         {
                             case "TRFD":
-                                if (xnIFINVAL["Modtageradresse"] != null && !string.IsNullOrEmpty(xnIFINVAL["Modtageradresse"].InnerText))
+                                if (xnPayment["Modtageradresse"] != null && !string.IsNullOrEmpty(xnPayment["Modtageradresse"].InnerText))
                                 {
                                     XmlElement streetName = CommonTools.CreateNode(sepaXmlDoc, "StrtNm", "");
                                     XmlElement buildingNumber = CommonTools.CreateNode(sepaXmlDoc, "BldgNb", "");
-                                    CommonTools.SplitAddress(xnIFINVAL["Modtageradresse"].InnerText, ref streetName, ref buildingNumber);
+                                    CommonTools.SplitAddress(xnPayment["Modtageradresse"].InnerText, ref streetName, ref buildingNumber);
                                     CdtrPstlAdr.AppendChild(streetName);
                                     CdtrPstlAdr.AppendChild(buildingNumber);
-                                    if (xnIFINVAL["Modtagerpostnr"] != null && !string.IsNullOrEmpty(xnIFINVAL["Modtagerpostnr"].InnerText))
+                                    if (xnPayment["Modtagerpostnr"] != null && !string.IsNullOrEmpty(xnPayment["Modtagerpostnr"].InnerText))
                                     {
-                                        CdtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PstCd", xnIFINVAL["Modtagerpostnr"].InnerText));
+                                        CdtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "PstCd", xnPayment["Modtagerpostnr"].InnerText));
                                     }
 
-                                    if (xnIFINVAL["Modtagerby"] != null && !string.IsNullOrEmpty(xnIFINVAL["Modtagerby"].InnerText))
+                                    if (xnPayment["Modtagerby"] != null && !string.IsNullOrEmpty(xnPayment["Modtagerby"].InnerText))
                                     {
-                                        CdtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "TwnNm", xnIFINVAL["Modtagerby"].InnerText));
+                                        CdtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "TwnNm", xnPayment["Modtagerby"].InnerText));
                                     }
                                 }
-                                if (xnIFINVAL["Modtagerlandekode"] != null && xnIFINVAL["Modtagerlandekode"].InnerText != "")
+                                if (xnPayment["Modtagerlandekode"] != null && xnPayment["Modtagerlandekode"].InnerText != "")
                                 {
-                                    CdtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", xnIFINVAL["Modtagerlandekode"].InnerText));
+                                    CdtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", xnPayment["Modtagerlandekode"].InnerText));
                                 }
                                 break;
                             case "TRFI":
 
-                                if (xnIFINVAL["Modtagerlandekode"] != null && xnIFINVAL["Modtagerlandekode"].InnerText != "")
+                                if (xnPayment["Modtagerlandekode"] != null && xnPayment["Modtagerlandekode"].InnerText != "")
                                 {
-                                    CdtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", xnIFINVAL["Modtagerlandekode"].InnerText));
+                                    CdtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", xnPayment["Modtagerlandekode"].InnerText));
                                 }
 
                                 string modtagerAdresse = "";
-                                if (xnIFINVAL["Modtageradresse"] != null && xnIFINVAL["Modtageradresse"].InnerText != "")
+                                if (xnPayment["Modtageradresse"] != null && xnPayment["Modtageradresse"].InnerText != "")
                                 {
                                     // Each part is padded to 35 characters so the combined AdrLine
                                     // holds the two parts in 35-character slots. Example: "Main St
                                     // 1" and "Apt 2" give 35 + 35 = 70 characters. PadRight never
                                     // shortens, so a longer first part pushes the second one
                                     // right.
-                                    modtagerAdresse = xnIFINVAL["Modtageradresse"].InnerText.PadRight(35, ' ');
+                                    modtagerAdresse = xnPayment["Modtageradresse"].InnerText.PadRight(35, ' ');
                                 }
 
-                                if (xnIFINVAL["Modtageradresse2"] != null && xnIFINVAL["Modtageradresse2"].InnerText != "")
+                                if (xnPayment["Modtageradresse2"] != null && xnPayment["Modtageradresse2"].InnerText != "")
                                 {
-                                    modtagerAdresse = modtagerAdresse + xnIFINVAL["Modtageradresse2"].InnerText.PadRight(35, ' ');
+                                    modtagerAdresse = modtagerAdresse + xnPayment["Modtageradresse2"].InnerText.PadRight(35, ' ');
                                 }
                                 if (modtagerAdresse != "")
                                 {
@@ -958,16 +958,16 @@ namespace QUAMEREN
                                 }
 
                                 modtagerAdresse = "";
-                                if (xnIFINVAL["Modtagerpostnr"] != null && xnIFINVAL["Modtagerpostnr"].InnerText != "")
+                                if (xnPayment["Modtagerpostnr"] != null && xnPayment["Modtagerpostnr"].InnerText != "")
                                 {
                                     // Postcode and town are joined with one space, for example
                                     // "0150 Oslo". With no town the line keeps a trailing space,
                                     // as in "0150 ".
-                                    modtagerAdresse = xnIFINVAL["Modtagerpostnr"].InnerText + " ";
+                                    modtagerAdresse = xnPayment["Modtagerpostnr"].InnerText + " ";
                                 }
-                                if (xnIFINVAL["Modtagerby"] != null && xnIFINVAL["Modtagerby"].InnerText != "")
+                                if (xnPayment["Modtagerby"] != null && xnPayment["Modtagerby"].InnerText != "")
                                 {
-                                    modtagerAdresse = modtagerAdresse + xnIFINVAL["Modtagerby"].InnerText;
+                                    modtagerAdresse = modtagerAdresse + xnPayment["Modtagerby"].InnerText;
                                 }
                                 if (modtagerAdresse != "")
                                 {
@@ -976,21 +976,21 @@ namespace QUAMEREN
                                 break;
 
                             default:
-                                if (xnIFINVAL["Modtagerlandekode"] != null && !string.IsNullOrEmpty(xnIFINVAL["Modtagerlandekode"].InnerText))
+                                if (xnPayment["Modtagerlandekode"] != null && !string.IsNullOrEmpty(xnPayment["Modtagerlandekode"].InnerText))
                                 {
-                                    CdtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", xnIFINVAL["Modtagerlandekode"].InnerText));
+                                    CdtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", xnPayment["Modtagerlandekode"].InnerText));
                                 }
-                                if (xnIFINVAL["Modtageradresse"] != null && xnIFINVAL["Modtageradresse"].InnerText != "")
+                                if (xnPayment["Modtageradresse"] != null && xnPayment["Modtageradresse"].InnerText != "")
                                 {
-                                    CdtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "AdrLine", xnIFINVAL["Modtageradresse"].InnerText));
+                                    CdtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "AdrLine", xnPayment["Modtageradresse"].InnerText));
                                 }
-                                if (xnIFINVAL["Modtagerpostnr"] != null && xnIFINVAL["Modtagerpostnr"].InnerText != "")
+                                if (xnPayment["Modtagerpostnr"] != null && xnPayment["Modtagerpostnr"].InnerText != "")
                                 {
-                                    CdtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "AdrLine", xnIFINVAL["Modtagerpostnr"].InnerText));
+                                    CdtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "AdrLine", xnPayment["Modtagerpostnr"].InnerText));
                                 }
-                                if (xnIFINVAL["Modtagerby"] != null && xnIFINVAL["Modtagerby"].InnerText != "")
+                                if (xnPayment["Modtagerby"] != null && xnPayment["Modtagerby"].InnerText != "")
                                 {
-                                    CdtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "AdrLine", xnIFINVAL["Modtagerby"].InnerText));
+                                    CdtrPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "AdrLine", xnPayment["Modtagerby"].InnerText));
                                 }
                                 break;
                         }
@@ -1015,15 +1015,15 @@ namespace QUAMEREN
                             // Here the account is Kreditornummer under Othr. PLUS and POCR use Cd
                             // BBAN, BOCR and BANK use Prtry BGNR, and everything else that reaches
                             // this point, the flag-set Kanal codes, uses Prtry OCR.
-                            if (isSwiftCodeOrSepaCode || isBankTransaction || xnIFINVAL["Kanal"].InnerText == "PLUS")
+                            if (isSwiftCodeOrSepaCode || isBankTransaction || xnPayment["Kanal"].InnerText == "PLUS")
                             {
                                 XmlElement cdtrAcct = sepaXmlDoc.CreateElement("CdtrAcct");
                                 XmlElement cdtrAcctId = sepaXmlDoc.CreateElement("Id");
                                 XmlElement othr = sepaXmlDoc.CreateElement("Othr");
-                                othr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", xnIFINVAL["Kreditornummer"].InnerText));
+                                othr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", xnPayment["Kreditornummer"].InnerText));
                                 cdtrAcctId.AppendChild(othr);
                                 XmlElement schmeNm = sepaXmlDoc.CreateElement("SchmeNm");
-                                switch (xnIFINVAL["Kanal"].InnerText)
+                                switch (xnPayment["Kanal"].InnerText)
                                 {
                                     case "PLUS":
                                     case "POCR":
@@ -1047,15 +1047,15 @@ namespace QUAMEREN
                                 XmlElement cdtrAcctId = sepaXmlDoc.CreateElement("Id");
                                 // A non-empty IBAN wins. Otherwise registration number and account
                                 // number are joined and sent as BBAN.
-                                if (xnIFINVAL["ModtagerbankIBAN"].InnerText != "")
+                                if (xnPayment["ModtagerbankIBAN"].InnerText != "")
                                 {
-                                    cdtrAcctId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "IBAN", xnIFINVAL["ModtagerbankIBAN"].InnerText));
+                                    cdtrAcctId.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "IBAN", xnPayment["ModtagerbankIBAN"].InnerText));
                                 }
                                 else
                                 {
                                     XmlElement CdtrAcctIdOthr = sepaXmlDoc.CreateElement("Othr");
-                                    CdtrAcctIdOthr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", xnIFINVAL["Modtagerbankregnr"].InnerText +
-                                                                                xnIFINVAL["Modtagerbankkontonr"].InnerText));
+                                    CdtrAcctIdOthr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Id", xnPayment["Modtagerbankregnr"].InnerText +
+                                                                                xnPayment["Modtagerbankkontonr"].InnerText));
                                     cdtrAcctId.AppendChild(CdtrAcctIdOthr);
                                     XmlElement schmeNm = sepaXmlDoc.CreateElement("SchmeNm");
                                     schmeNm.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "BBAN"));
@@ -1076,25 +1076,25 @@ namespace QUAMEREN
                     try
                     {
                         // Purp is set from Modtagerreference only when Kanal2 is empty.
-                        if (xnIFINVAL["Kanal2"].InnerText == "" && xnIFINVAL["Modtagerreference"].InnerText != "")
+                        if (xnPayment["Kanal2"].InnerText == "" && xnPayment["Modtagerreference"].InnerText != "")
                         {
                             XmlElement purp = sepaXmlDoc.CreateElement("Purp");
-                            purp.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Prtry", xnIFINVAL["Modtagerreference"].InnerText));
+                            purp.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Prtry", xnPayment["Modtagerreference"].InnerText));
                             CdtTrfTxInf.AppendChild(purp);
                         }
 
-                        if (xnIFINVAL["Kategorikode"] != null && xnIFINVAL["Kategorikode"].InnerText != "")
+                        if (xnPayment["Kategorikode"] != null && xnPayment["Kategorikode"].InnerText != "")
                         {
                             XmlElement rgltryRptg = sepaXmlDoc.CreateElement("RgltryRptg");
                             XmlElement rgltryRptgDtls = sepaXmlDoc.CreateElement("Dtls");
-                            if (xnIFINVAL["Modtagerbanklandekode"].InnerText != "" && xnIFINVAL["Modtagerbanklandekode"] != null)
+                            if (xnPayment["Modtagerbanklandekode"].InnerText != "" && xnPayment["Modtagerbanklandekode"] != null)
                             {
-                                rgltryRptgDtls.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", xnIFINVAL["Modtagerbanklandekode"].InnerText));
+                                rgltryRptgDtls.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", xnPayment["Modtagerbanklandekode"].InnerText));
                             }
-                            rgltryRptgDtls.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", xnIFINVAL["Kategorikode"].InnerText));
-                            if (xnIFINVAL["Kategoribeskrivelse"] != null && xnIFINVAL["Kategoribeskrivelse"].InnerText != "")
+                            rgltryRptgDtls.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", xnPayment["Kategorikode"].InnerText));
+                            if (xnPayment["Kategoribeskrivelse"] != null && xnPayment["Kategoribeskrivelse"].InnerText != "")
                             {
-                                rgltryRptgDtls.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Inf", xnIFINVAL["Kategoribeskrivelse"].InnerText));
+                                rgltryRptgDtls.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Inf", xnPayment["Kategoribeskrivelse"].InnerText));
                             }
                             rgltryRptg.AppendChild(rgltryRptgDtls);
                             CdtTrfTxInf.AppendChild(rgltryRptg);
@@ -1103,7 +1103,7 @@ namespace QUAMEREN
                         // Every Betaling must have an Advisering child. Its Tekst lines feed
                         // RmtInf, and the argument pairs passed to BuildAdviceLines vary only by
                         // method, Kanal and Kanal2.
-                        XmlNodeList advLines = xnIFINVAL["Advisering"].SelectNodes("Tekst");
+                        XmlNodeList advLines = xnPayment["Advisering"].SelectNodes("Tekst");
                         if (advLines.Count > 0)
                         {
                             // i counts lines for the fallback loop below. An empty line becomes
@@ -1114,7 +1114,7 @@ namespace QUAMEREN
                             {
                                 case "TRFI":
                                 case "SEPA":
-                                    if (pmntMethod == "TRFI" && xnIFINVAL["Kanal2"].InnerText == "FI")
+                                    if (pmntMethod == "TRFI" && xnPayment["Kanal2"].InnerText == "FI")
                                     {
                                         CommonTools.BuildAdviceLines(1, 105, "Ustrd", advLines, ref rmtInf, ref sepaXmlDoc);
                                     }
@@ -1126,30 +1126,30 @@ namespace QUAMEREN
                                     break;
 
                                 case "TRFD":
-                                    if (xnIFINVAL["Kanal2"].InnerText == "" && (!isSwiftCodeOrSepaCode))
+                                    if (xnPayment["Kanal2"].InnerText == "" && (!isSwiftCodeOrSepaCode))
                                     {
                                         CommonTools.BuildAdviceLines(10, 140, "Ustrd", advLines, ref rmtInf, ref sepaXmlDoc);
                                     }
                                     else
                                     {
-                                        if (xnIFINVAL["Kanal"].InnerText == "BANK" || xnIFINVAL["Kanal"].InnerText == "PLUS" || (xnIFINVAL["Kanal"].InnerText == "" && xnIFINVAL["Kanal2"].InnerText == "NO"))
+                                        if (xnPayment["Kanal"].InnerText == "BANK" || xnPayment["Kanal"].InnerText == "PLUS" || (xnPayment["Kanal"].InnerText == "" && xnPayment["Kanal2"].InnerText == "NO"))
                                         {
                                             CommonTools.BuildAdviceLines(5, 70, "Ustrd", advLines, ref rmtInf, ref sepaXmlDoc);
                                         }
-                                        else if (xnIFINVAL["Kanal"].InnerText == "CHAPS" || xnIFINVAL["Kanal"].InnerText == "ITC" || (xnIFINVAL["Kanal"].InnerText == "" && xnIFINVAL["Kanal2"].InnerText == "FI"))
+                                        else if (xnPayment["Kanal"].InnerText == "CHAPS" || xnPayment["Kanal"].InnerText == "ITC" || (xnPayment["Kanal"].InnerText == "" && xnPayment["Kanal2"].InnerText == "FI"))
                                         {
                                             CommonTools.BuildAdviceLines(1, 140, "Ustrd", advLines, ref rmtInf, ref sepaXmlDoc);
                                         }
-                                        else if (xnIFINVAL["Kanal"].InnerText == "OCR")
+                                        else if (xnPayment["Kanal"].InnerText == "OCR")
                                         {
 
                                             CommonTools.BuildAdviceLines(1, 20, "Strd", advLines, ref rmtInf, ref sepaXmlDoc);
                                         }
-                                        else if (xnIFINVAL["Kanal"].InnerText == "KID")
+                                        else if (xnPayment["Kanal"].InnerText == "KID")
                                         {
                                             CommonTools.BuildAdviceLines(1, 25, "Strd", advLines, ref rmtInf, ref sepaXmlDoc);
                                         }
-                                        else if (xnIFINVAL["Kanal"].InnerText == "BACS")
+                                        else if (xnPayment["Kanal"].InnerText == "BACS")
                                         {
                                             CommonTools.BuildAdviceLines(1, 18, "Ustrd", advLines, ref rmtInf, ref sepaXmlDoc);
                                         }
@@ -1187,7 +1187,7 @@ namespace QUAMEREN
                         // The structured reference is appended after any Ustrd lines. Issr ISO is
                         // added only when Debitoridentifikation is longer than two characters and
                         // starts with "RF", so exactly "RF" gets none.
-                        if (isSwiftCodeOrSepaCode || xnIFINVAL["Kanal"].InnerText == "OCR" || xnIFINVAL["Kanal"].InnerText == "BOCR" || xnIFINVAL["Kanal"].InnerText == "POCR" || xnIFINVAL["Kanal"].InnerText == "KID")
+                        if (isSwiftCodeOrSepaCode || xnPayment["Kanal"].InnerText == "OCR" || xnPayment["Kanal"].InnerText == "BOCR" || xnPayment["Kanal"].InnerText == "POCR" || xnPayment["Kanal"].InnerText == "KID")
                         {
                             XmlElement strd = sepaXmlDoc.CreateElement("Strd");
                             XmlElement cdtrRefInf = sepaXmlDoc.CreateElement("CdtrRefInf");
@@ -1196,7 +1196,7 @@ namespace QUAMEREN
                             cdOrPrtry.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "SCOR"));
                             tp.AppendChild(cdOrPrtry);
 
-                            if (xnIFINVAL["Debitoridentifikation"].InnerText.Length > 2 && xnIFINVAL["Debitoridentifikation"].InnerText.Substring(0, 2).Equals("RF"))
+                            if (xnPayment["Debitoridentifikation"].InnerText.Length > 2 && xnPayment["Debitoridentifikation"].InnerText.Substring(0, 2).Equals("RF"))
                             {
                                 tp.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Issr", "ISO"));
                             }
@@ -1206,18 +1206,18 @@ namespace QUAMEREN
                             {
                                 // For flag-set codes the reference is prefixed with Kanal.
                                 // Example: Kanal "71" and id "123" give "71/123".
-                                cdtrRefInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ref", xnIFINVAL["Kanal"].InnerText + "/" + xnIFINVAL["Debitoridentifikation"].InnerText));
+                                cdtrRefInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ref", xnPayment["Kanal"].InnerText + "/" + xnPayment["Debitoridentifikation"].InnerText));
                             }
                             else
                             {
-                                cdtrRefInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ref", xnIFINVAL["Debitoridentifikation"].InnerText));
+                                cdtrRefInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ref", xnPayment["Debitoridentifikation"].InnerText));
                             }
                             strd.AppendChild(cdtrRefInf);
                             rmtInf.AppendChild(strd);
                         }
                         // REF with Kanal2 "FI" adds a commercial invoice reference.
                         // Dokumentreference and Dokumentdato must exist.
-                        if (xnIFINVAL["Kanal"].InnerText == "REF" && xnIFINVAL["Kanal2"].InnerText == "FI")
+                        if (xnPayment["Kanal"].InnerText == "REF" && xnPayment["Kanal2"].InnerText == "FI")
                         {
                             XmlElement strd = sepaXmlDoc.CreateElement("Strd");
                             XmlElement rfrdDocInf = sepaXmlDoc.CreateElement("RfrdDocInf");
@@ -1226,8 +1226,8 @@ namespace QUAMEREN
                             cdOrPrtry.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", "CINV"));
                             tp.AppendChild(cdOrPrtry);
                             rfrdDocInf.AppendChild(tp);
-                            rfrdDocInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nb", xnIFINVAL["Dokumentreference"].InnerText));
-                            rfrdDocInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "RltdDt", CommonTools.FormatDate(xnIFINVAL["Dokumentdato"].InnerText)));
+                            rfrdDocInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Nb", xnPayment["Dokumentreference"].InnerText));
+                            rfrdDocInf.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "RltdDt", CommonTools.FormatDate(xnPayment["Dokumentdato"].InnerText)));
                             strd.AppendChild(rfrdDocInf);
                             rmtInf.AppendChild(strd);
                         }
