@@ -1222,7 +1222,7 @@ namespace QUAMEREN
                             // Debitoridentifikation element throws here.
                             if (forceZip)
                             {
-                                XmlElement slasNode = sepaXmlDoc.CreateElement("Strd");
+                                XmlElement strdNode = sepaXmlDoc.CreateElement("Strd");
                                 XmlElement creditorNode = sepaXmlDoc.CreateElement("CdtrRefInf");
                                 XmlElement typeNode = sepaXmlDoc.CreateElement("Tp");
                                 XmlElement cdOrPrtryNode = sepaXmlDoc.CreateElement("CdOrPrtry");
@@ -1239,8 +1239,8 @@ namespace QUAMEREN
                                     creditorNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ref", paymentNode["Kanal"].InnerText + "/" + paymentNode["Debitoridentifikation"].InnerText));
                                 else
                                     creditorNode.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ref", paymentNode["Debitoridentifikation"].InnerText));
-                                slasNode.AppendChild(creditorNode);
-                                pRINode.AppendChild(slasNode);
+                                strdNode.AppendChild(creditorNode);
+                                pRINode.AppendChild(strdNode);
                             }
                             // RmtInf is written only when it received advice lines or a structured
                             // reference.
