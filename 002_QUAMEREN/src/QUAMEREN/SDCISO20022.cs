@@ -850,10 +850,10 @@ namespace QUAMEREN
                         ChqInfo.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "ChqTp", "BCHQ"));
                         if(Node_Instruct["Kanal"].InnerText != "CASH")
                         {
-                            XmlElement examin;
-                            examin = sepaXmlDoc.CreateElement("DlvryMtd");
-                            examin.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", Node_Instruct["Kanal"].InnerText));
-                            ChqInfo.AppendChild(examin);
+                            XmlElement DeliveryMethod;
+                            DeliveryMethod = sepaXmlDoc.CreateElement("DlvryMtd");
+                            DeliveryMethod.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Cd", Node_Instruct["Kanal"].InnerText));
+                            ChqInfo.AppendChild(DeliveryMethod);
                             
                             if(Node_Instruct["Kanal2"].InnerText != ""){
                                 ChqInfo.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "FrmsCd", Node_Instruct["Kanal2"].InnerText));
