@@ -97,55 +97,15 @@
         {
             XmlDocument result = new XmlDocument();
             Assert.True(new XmlConverter().ConvertPayment(channel, Load(file), ref result));
-            XmlNamespaceManager ns = Reparse(ref result);
+            // Read as returned: the elements are in the pain namespace without reparsing.
+            XmlNamespaceManager ns = new XmlNamespaceManager(result.NameTable);
+            ns.AddNamespace("p", Pain);
             Assert.Equal(paymentInformations, result.SelectNodes("//p:PmtInf", ns).Count);
             XmlNode[] transfers = result.SelectNodes("//p:CdtTrfTxInf", ns).Cast<XmlNode>().ToArray();
             Assert.Equal(new[] { 1234.50m, 250.00m }, transfers.Select(transfer => Amount(transfer, ns)));
             Assert.EndsWith("T-2", transfers[1].SelectSingleNode("p:PmtId/p:EndToEndId", ns).InnerText);
             Assert.Equal("Hansen ApS", transfers[1].SelectSingleNode("p:Cdtr/p:Nm", ns).InnerText);
             AssertControlValues(result, ns);
-        }
-
-        [Theory]
-        [InlineData("BARCLAYS", "payments.xml")]
-        [InlineData("BCISO20022", "payments-trf.xml")]
-        [InlineData("BD20022", "payments-trf.xml")]
-        [InlineData("BEC20022", "payments-trf.xml")]
-        [InlineData("C-SUISSE", "payments.xml")]
-        [InlineData("CITI-BANK", "payments.xml")]
-        [InlineData("DALRAVIK-ISO", "payments.xml")]
-        [InlineData("DBISO20022", "payments-trf.xml")]
-        [InlineData("DNB-ISO", "payments.xml")]
-        [InlineData("HBISO20022", "payments-trf.xml")]
-        [InlineData("ISO-BNPDK", "payments.xml")]
-        [InlineData("ISO-BOFAML", "payments.xml")]
-        [InlineData("ISO-CESKOL", "payments.xml")]
-        [InlineData("ISO-COMERZ", "payments.xml")]
-        [InlineData("ISO-DALRAVIK", "payments.xml")]
-        [InlineData("ISO-DEUBDE", "payments.xml")]
-        [InlineData("ISO-HSBC", "payments.xml")]
-        [InlineData("ISO-OPFI", "payments.xml")]
-        [InlineData("ISO-SPARLU", "payments.xml")]
-        [InlineData("ISO-SWE", "payments.xml")]
-        [InlineData("ISO-SWED", "payments.xml")]
-        [InlineData("ISO20022", "payments.xml")]
-        [InlineData("KYRIBA", "payments.xml")]
-        [InlineData("M-BANK", "payments.xml")]
-        [InlineData("NDEA-CORP", "payments.xml")]
-        [InlineData("NDEA-EGATE", "payments.xml")]
-        [InlineData("NO-ISO", "payments.xml")]
-        [InlineData("SDC20022", "payments.xml")]
-        [InlineData("SE_ISO", "payments.xml")]
-        [InlineData("SDC-NORWAY", "payments.xml")]
-        [InlineData("TEMPLATE", "payments.xml")]
-        [InlineData("TEST-BASIC", "payments.xml")]
-        public void Pain001ElementsAreInThePainNamespace(string channel, string file)
-        {
-            XmlDocument result = new XmlDocument();
-            Assert.True(new XmlConverter().ConvertPayment(channel, Load(file), ref result));
-            XmlNamespaceManager ns = new XmlNamespaceManager(result.NameTable);
-            ns.AddNamespace("p", Pain);
-            Assert.NotNull(result.SelectSingleNode("/p:Document/p:CstmrCdtTrfInitn/p:GrpHdr/p:MsgId", ns));
         }
 
         [Theory]
