@@ -108,6 +108,24 @@ namespace Tests.QUAMEREN
         }
 
         [Fact]
+        public void ConvertCamtFiftyThreeGivesEachBatchLineItsOwnInfoAndParties()
+        {
+            string camt = File.ReadAllText(Data("camt053_statements.xml"))
+                .Replace("<RmtInf><Ustrd>Batch part A</Ustrd></RmtInf>", "<RltdPties><Dbtr><Nm>Payer A</Nm></Dbtr></RltdPties><RmtInf><Ustrd>Batch part A</Ustrd></RmtInf><AddtlTxInf>Info A</AddtlTxInf>")
+                .Replace("<RmtInf><Ustrd>Batch part B</Ustrd></RmtInf>", "<RltdPties><Dbtr><Nm>Payer B</Nm></Dbtr></RltdPties><RmtInf><Ustrd>Batch part B</Ustrd></RmtInf><AddtlTxInf>Info B</AddtlTxInf>");
+            XmlDocument statement = new XmlDocument();
+            statement.LoadXml(camt);
+            XmlDocument result = new XmlDocument();
+            Assert.True(new global::QUAMEREN.CAMTFiftyThreeConverter().ConvertCamtFiftyThree("", statement, ref result));
+
+            string[] second = Texts(result, "/CAMT53/Entry[1]/Entries/ChildEntry[4]/Bank_Export_Texts/Bank_Export_Text/Text");
+            Assert.Contains("Info B", second);
+            Assert.Contains("Payer B", second);
+            Assert.DoesNotContain("Info A", second);
+            Assert.DoesNotContain("Payer A", second);
+        }
+
+        [Fact]
         public void ConvertCamtFiftyFourKeepsTheCreditsForTwentyFiveAndTheDebitsForThirty()
         {
             XmlDocument credits = new XmlDocument();
@@ -126,6 +144,24 @@ namespace Tests.QUAMEREN
 
             Exception error = Assert.Throws<Exception>(() => new global::QUAMEREN.CAMTFiftyFourConverter().ConvertCamtFiftyFour(Load("camt054.xml"), ref debits, 26));
             Assert.Equal("Wrong RecordType", error.Message);
+        }
+
+        [Fact]
+        public void ConvertCamtFiftyFourKeepsEveryRemittanceTextAndTheEntryAmountOfATransactionWithout()
+        {
+            string camt = File.ReadAllText(Data("camt054.xml"))
+                .Replace("<AmtDtls><TxAmt><Amt Ccy=\"DKK\">80.00</Amt></TxAmt></AmtDtls>", "")
+                .Replace("<RmtInf><Ustrd>Invoice 1001</Ustrd></RmtInf>", "<RmtInf><Strd><RfrdDocInf><Tp><CdOrPrtry><Cd>CINV</Cd></CdOrPrtry></Tp><Nb>1001</Nb><RltdDt>2024-03-01</RltdDt></RfrdDocInf><AddtlRmtInf>Thanks</AddtlRmtInf></Strd></RmtInf>");
+            XmlDocument notification = new XmlDocument();
+            notification.LoadXml(camt);
+
+            XmlDocument credits = new XmlDocument();
+            Assert.True(new global::QUAMEREN.CAMTFiftyFourConverter().ConvertCamtFiftyFour(notification, ref credits, 25));
+            Assert.Equal(new[] { "Date : 2024-03-01 | Invoice: 1001 | Amnt: 2024-03-01", "Thanks" }, Texts(credits, "//ChildEntry[Own_Reference='E2E-1']/Bank_Export_Texts/Bank_Export_Text[Type='Notification']/Text"));
+
+            XmlDocument debits = new XmlDocument();
+            Assert.True(new global::QUAMEREN.CAMTFiftyFourConverter().ConvertCamtFiftyFour(notification, ref debits, 30));
+            Assert.Equal(new[] { "80.00" }, Texts(debits, "//ChildEntry/Amount"));
         }
 
         [Fact]

@@ -276,11 +276,12 @@ namespace QUAMEREN
 
                                     // The transaction amount comes from TxAmt first. Otherwise it
                                     // falls back to the first Amt below TxDtls, so a child amount
-                                    // never keeps the entry total when either is present.
+                                    // never keeps the entry total when either is present; a
+                                    // transaction without amounts takes the entry's amount.
                                     amountNode = txDtl.SelectSingleNode(".//ns:AmtDtls/ns:TxAmt/ns:Amt", nsm);
                                     if (amountNode == null || string.IsNullOrEmpty(amountNode.InnerText))
                                     {
-                                        amountNode = txDtl.SelectSingleNode(".//ns:Amt", nsm);
+                                        amountNode = txDtl.SelectSingleNode(".//ns:Amt", nsm) ?? ntry.SelectSingleNode(".//ns:Amt", nsm);
                                     }
                                     cBankJournalLineEntry.Amount = Convert.ToDecimal(amountNode.InnerText, CultureInfo.InvariantCulture);
 
@@ -729,8 +730,7 @@ namespace QUAMEREN
         }
 
         /// <summary>
-        /// Adds one notification text per non-empty AddtlRmtInf. The same text object is added each
-        /// time, so every added entry shows the last value written.
+        /// Adds one notification text per non-empty AddtlRmtInf.
         /// </summary>
         private void GetAddtlRmtInf(ref BankExportData bed, ref BankExportDataText bedt, ref XmlNode strvAdvNode, XmlNamespaceManager nsm)
         {
@@ -741,6 +741,7 @@ namespace QUAMEREN
                 {
                     if (!string.IsNullOrEmpty(addtlRmt.InnerText))
                     {
+                        bedt = new BankExportDataText();
                         bedt.Text = addtlRmt.InnerText;
                         bedt.Type = BankExportDataTextType.Notification;
                         bed.BankExportTexts.Add(bedt);

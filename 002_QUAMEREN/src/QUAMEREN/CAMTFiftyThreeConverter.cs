@@ -252,12 +252,10 @@ namespace QUAMEREN
                 XmlNodeList longText = txDtl.SelectNodes(".//ns:RmtInf/ns:Ustrd", nsm);
                 if (longText != null && longText.Count > 0) CAMT053LineHelper.GetUstrd(channel, longText, ref bed);
 
-                // These paths are relative to the entry rather than the transaction, so every line
-                // in the batch receives the AddtlTxInf and the first RltdPties of the whole entry.
-                XmlNodeList addlTxInf = ntry.SelectNodes("ns:NtryDtls/ns:TxDtls/ns:AddtlTxInf", nsm);
+                XmlNodeList addlTxInf = txDtl.SelectNodes("ns:AddtlTxInf", nsm);
                 if (addlTxInf != null && addlTxInf.Count > 0) CAMT053LineHelper.GetAddlTxInf(channel, addlTxInf, bedHeader, ref bed);
 
-                XmlNode rltdPties = ntry.SelectSingleNode("ns:NtryDtls/ns:TxDtls/ns:RltdPties", nsm);
+                XmlNode rltdPties = txDtl.SelectSingleNode("ns:RltdPties", nsm);
                 if (rltdPties != null) CAMT053LineHelper.GetRltdPtiesInf(channel, rltdPties, ref bed);
 
                 longText = txDtl.SelectNodes(".//ns:RmtInf/ns:Strd", nsm);
