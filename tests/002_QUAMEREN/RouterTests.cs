@@ -37,6 +37,8 @@ namespace Tests.QUAMEREN
             Assert.False(new Converter().ConverterVersion("NO-SUCH", ref result));
             Assert.Equal("error", result.DocumentElement.Name);
             Assert.Contains("NO-SUCH", result.DocumentElement.InnerText);
+            Assert.False(new Converter().GetPaymentMethods("NO-SUCH", ref result));
+            Assert.Contains("NO-SUCH not found", result.SelectSingleNode("/error").InnerText);
         }
 
         [Fact]

@@ -66,9 +66,7 @@ namespace QUAMEREN
 
                 }
 
-                // An unknown channel is not an error here: true is returned and resultXml stays as
-                // passed in.
-                return true;
+                throw new Exception(string.Format("QUAMEREN error Message: Channel {0} not found.", channel));
             }
             catch(Exception ex)
             {
