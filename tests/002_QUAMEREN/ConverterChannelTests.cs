@@ -252,6 +252,22 @@ namespace Tests.QUAMEREN
             Assert.Equal(sellingRate, eur["Salgskurs"].InnerText);
         }
 
+        [Theory]
+        [InlineData("SVB-GB")]
+        [InlineData("UNITEL02")]
+        public void ABlankLineInACurrencyListOrStatementGivesNoEntry(string channel)
+        {
+            XmlDocument result = new XmlDocument();
+            Assert.True(new Converter().ConvertCurrencyList(channel, ChangedStatement("UNITEL02-rates.txt", "\"EUR\"", "\r\n\"EUR\""), ref result), result.OuterXml);
+            Assert.Equal(new[] { "USD", "EUR" }, result.SelectNodes("/result/Valuta/Valutakode").Cast<XmlNode>().Select(n => n.InnerText));
+            if (channel == "SVB-GB")
+            {
+                Assert.True(new Converter().ConvertAccountStatement(channel, ChangedStatement("SVB-GB-statement.txt", "\"NDEADKKK\",\"2191\",\"0009999999\"", "\r\n\"NDEADKKK\",\"2191\",\"0009999999\""), ref result), result.OuterXml);
+                Assert.Equal(2, result.SelectNodes("/result/Kontoudtog").Count);
+                Assert.Equal(3, result.SelectNodes("/result/Kontoudtog/Postering").Count);
+            }
+        }
+
         [Fact]
         public void ACurrencyListOnAChannelWithoutOneIsRefused()
         {

@@ -84,7 +84,7 @@ namespace SVB_GB
 
                 // Starts a new statement whenever field 2 changes. The first line always starts
                 // one, because strPrevKontonr begins empty.
-                if (strPrevKontonr != strFields[2])
+                if (intFields > 2 && strPrevKontonr != strFields[2])
                 {
                     strPrevKontonr = strFields[2];
 
@@ -132,8 +132,7 @@ namespace SVB_GB
                 }
 
                 // Every line goes through here, including the first line of each group. Lines with
-                // fewer than 2 fields are skipped inside, but they can still have started a new
-                // Kontoudtog above.
+                // fewer than 2 fields are skipped inside.
                 CreateXMLAccStatement(intFields, strFields, ref resultXml, objKontoudtogNode);
 
             }
@@ -141,16 +140,16 @@ namespace SVB_GB
             return true;
         }
         /// <summary>
-        /// Each input line becomes one Valuta element. Fields are split on plain commas with quotes
+        /// Each non-empty input line becomes one Valuta element. Fields are split on plain commas with quotes
         /// removed.
         /// </summary>
         public bool ConvertCurrencyList(string exchangeRates, ref System.Xml.XmlDocument resultXml)
         {
             string[] strLines = null;
 
-            // Parse writes into this fixed array without resizing it, so a line with more than 15
+            // Parse writes into a fixed array without resizing it, so a line with more than 15
             // comma-separated fields throws IndexOutOfRangeException.
-            string[] strFields = new string[15];
+            string[] strFields;
             string strParseChar = ",";
 
             int intLines = CommonTools.ReadFileLine(exchangeRates, ref strLines);
@@ -158,6 +157,11 @@ namespace SVB_GB
 
             for (int intCounter = 0; intCounter < intLines; intCounter++)
             {
+                if (strLines[intCounter] == "")
+                {
+                    continue;
+                }
+                strFields = new string[15];
                 // strLines is passed by ref, and Parse uses up its source string, so every line in
                 // strLines is left empty after this call.
                 int intFields = Parse(ref strLines[intCounter], strParseChar, ref strFields, true);

@@ -531,7 +531,7 @@ namespace UNITEL02 {
        //Convert Currency List
        public bool ConvertCurrencyList(string exchangeRates, ref XmlDocument resultXml) {
             string[] strCurrArray = null;
-            string[] strFields = new string[15];
+            string[] strFields;
 
             // This overload fills strCurrArray with whole lines and returns the number to process,
             // so each line is split here by Parse.
@@ -540,9 +540,12 @@ namespace UNITEL02 {
             resultXml.LoadXml("<result></result>");
 
             for (int i = 0; i < intRecords; i++) {
-                // strFields is reused for every line and Parse does not clear it, so a short line
-                // can leave values from an earlier line in the higher slots. Any line with more
-                // than 15 fields throws.
+                if (strCurrArray[i] == "") {
+                    continue;
+                }
+                // Each line gets its own array, so a short line takes no values from an earlier
+                // line. Any line with more than 15 fields throws.
+                strFields = new string[15];
                 int intFields = Parse(ref strCurrArray[i], ",", ref strFields, true);
                 CreateXMLCurrList(intFields, strFields, ref resultXml);
             }
