@@ -391,6 +391,15 @@
         }
 
         [Fact]
+        public void DeutscheBankNamesTheInitiatingPartyById()
+        {
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment("ISO-DEUBDE", Load("payments.xml"), ref result));
+            XmlNamespaceManager ns = Reparse(ref result);
+            Assert.Equal("12345678", result.SelectSingleNode("//p:GrpHdr/p:InitgPty/p:Id/p:OrgId/p:Othr/p:Id", ns)?.InnerText);
+        }
+
+        [Fact]
         public void SparebDebtorIdComesFromEachPaymentsAgreement()
         {
             XmlDocument result = new XmlDocument();

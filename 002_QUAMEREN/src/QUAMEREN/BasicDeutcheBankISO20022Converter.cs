@@ -119,6 +119,7 @@ namespace QUAMEREN
                         {
                             XmlElement id;
                             id = sepaXmlDoc.CreateElement("Id");
+                            initgpty.AppendChild(id);
                             XmlElement orgid;
                             orgid = sepaXmlDoc.CreateElement("OrgId");
                             id.AppendChild(orgid);
