@@ -390,6 +390,18 @@
             }
         }
 
+        [Theory]
+        [InlineData("C-SUISSE")]
+        [InlineData("TEMPLATE")]
+        [InlineData("TEST-BASIC")]
+        public void AStructuredCreditorAddressEndsWithItsCountry(string channel)
+        {
+            XmlDocument result = new XmlDocument();
+            Assert.True(new XmlConverter().ConvertPayment(channel, Load("payments.xml"), ref result));
+            XmlNamespaceManager ns = Reparse(ref result);
+            Assert.Equal(new[] { "StrtNm", "BldgNb", "PstCd", "TwnNm", "Ctry" }, result.SelectNodes("//p:Cdtr[p:Nm='Hansen ApS']/p:PstlAdr/*", ns).Cast<XmlNode>().Select(n => n.LocalName));
+        }
+
         [Fact]
         public void DeutscheBankNamesTheInitiatingPartyById()
         {

@@ -564,10 +564,6 @@ namespace QUAMEREN
                             // building number. Other types send country and one free AdrLine.
                             if (bookingKeyBetaling == "TRFD")
                             {
-                                if (paymentNode["Modtagerlandekode"] != null && !string.IsNullOrEmpty(paymentNode["Modtagerlandekode"].InnerText))
-                                {
-                                    postAdress.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", paymentNode["Modtagerlandekode"].InnerText));
-                                }
                                 if (paymentNode["Modtageradresse"] != null && !string.IsNullOrEmpty(paymentNode["Modtageradresse"].InnerText))
                                 {
 
@@ -586,6 +582,10 @@ namespace QUAMEREN
                                         postAdress.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "TwnNm", paymentNode["Modtagerby"].InnerText));
                                     }
 
+                                }
+                                if (paymentNode["Modtagerlandekode"] != null && !string.IsNullOrEmpty(paymentNode["Modtagerlandekode"].InnerText))
+                                {
+                                    postAdress.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", paymentNode["Modtagerlandekode"].InnerText));
                                 }
                             }
 

@@ -509,10 +509,6 @@ namespace QUAMEREN
                             // are added only when the address itself is present.
                             if (paymentType == "TRFD")
                             {
-                                if (individual["Modtagerlandekode"] != null && !string.IsNullOrEmpty(individual["Modtagerlandekode"].InnerText))
-                                {
-                                    creditorPost.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", individual["Modtagerlandekode"].InnerText));
-                                }
                                 if (individual["Modtageradresse"] != null && !string.IsNullOrEmpty(individual["Modtageradresse"].InnerText))
                                 {
                                     // These nodes are created empty and then filled in place by
@@ -531,6 +527,10 @@ namespace QUAMEREN
                                     {
                                         creditorPost.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "TwnNm", individual["Modtagerby"].InnerText));
                                     }
+                                }
+                                if (individual["Modtagerlandekode"] != null && !string.IsNullOrEmpty(individual["Modtagerlandekode"].InnerText))
+                                {
+                                    creditorPost.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", individual["Modtagerlandekode"].InnerText));
                                 }
                             }
                             else

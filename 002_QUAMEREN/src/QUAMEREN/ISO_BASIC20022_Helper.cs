@@ -460,16 +460,10 @@ namespace QUAMEREN
 
                 // For TRFD the address is structured: SplitAddress fills street and building
                 // number, and these are followed by an optional postcode and town. Postcode and
-                // town are written only when Modtageradresse is non-empty. In the structured case
-                // Ctry comes before the street, whereas the standard pain.001 PstlAdr sequence
-                // places Ctry after TwnNm.
+                // town are written only when Modtageradresse is non-empty. Ctry follows TwnNm, as
+                // the pain.001 PstlAdr sequence places it.
                 if (strBetalingsMetode == "TRFD")
                 {
-                    if (objCurrentNode["Modtagerlandekode"] != null && !String.IsNullOrEmpty(objCurrentNode["Modtagerlandekode"].InnerText))
-                    {
-                        creditorPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrentNode["Modtagerlandekode"].InnerText));
-                    }
-
                     if (objCurrentNode["Modtageradresse"] != null && !String.IsNullOrEmpty(objCurrentNode["Modtageradresse"].InnerText))
                     {
                         XmlElement StrtNm = CommonTools.CreateNode(sepaXmlDoc, "StrtNm", "");
@@ -491,6 +485,10 @@ namespace QUAMEREN
                         {
                             creditorPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "TwnNm", objCurrentNode["Modtagerby"].InnerText));
                         }
+                    }
+                    if (objCurrentNode["Modtagerlandekode"] != null && !String.IsNullOrEmpty(objCurrentNode["Modtagerlandekode"].InnerText))
+                    {
+                        creditorPstlAdr.AppendChild(CommonTools.CreateNode(sepaXmlDoc, "Ctry", objCurrentNode["Modtagerlandekode"].InnerText));
                     }
                 }
                 else
