@@ -417,6 +417,22 @@ namespace Tests.QUAMEREN
         }
 
         [Fact]
+        public void NachaEntryHashKeepsItsLowTenDigits()
+        {
+            XmlDocument payments = Payments("NACHA.xml");
+            XmlNode first = payments.SelectSingleNode("//Betaling");
+            while (payments.SelectNodes("//Betaling").Count < 101)
+                first.ParentNode.AppendChild(first.CloneNode(true));
+            foreach (XmlNode bank in payments.SelectNodes("//Modtagerbanknummer"))
+                bank.InnerText = "99999999";
+            XmlDocument result = new XmlDocument();
+            Assert.True(new Converter().ConvertPayment("NACHA", payments, ref result), result.OuterXml);
+            string[] lines = result.SelectSingleNode("/result/payments").InnerText.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+            // 101 x 99999999 = 10099999899
+            Assert.Equal("0099999899", lines.Single(l => l.StartsWith("9") && !l.StartsWith("99")).Substring(21, 10));
+        }
+
+        [Fact]
         public void NachaFileCreationTimeIsOnA24HourClock()
         {
             DateTime before = DateTime.UtcNow;

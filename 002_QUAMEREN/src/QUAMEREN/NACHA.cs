@@ -67,8 +67,8 @@ namespace QUAMEREN
         private int paymentLineNo = 1001;
         private int paymentLineBatchNo = 1;
         private int totalPaymentLinesInFile = 0;
-        private int batchHash = 0;
-        private int fileHash = 0;
+        private long batchHash = 0;
+        private long fileHash = 0;
         private long batchTotal = 0;
         private long fileTotal = 0;
         /// <summary>
@@ -254,7 +254,7 @@ namespace QUAMEREN
             // paymentLineBatchNo is already one past the last entry: three entries leave it at 4,
             // which writes "000003".
             lineContent += (paymentLineBatchNo - 1).ToString().PadLeft(6, '0');//Entry Addenda Count
-            lineContent += batchHash.ToString().PadLeft(10, '0');
+            lineContent += (batchHash % 10000000000).ToString().PadLeft(10, '0');
             lineContent += "".PadLeft(12, '0');//Total Debit Entry Dollar Amount in Batch
             lineContent += batchTotal.ToString().PadLeft(12, '0');
             lineContent += GetValueFromNode(currNode, "Afsenderbankkontonr", 10).PadLeft(10);
@@ -290,7 +290,7 @@ namespace QUAMEREN
             var modulo = (10 - (totalLines + 1) % 10) % 10;
             lineContent += (((totalLines + 1) + modulo) / 10).ToString().PadLeft(6, '0');//Block Count
             lineContent += totalPaymentLinesInFile.ToString().PadLeft(8, '0');//Entry Addenda Count
-            lineContent += fileHash.ToString().PadLeft(10, '0');//Entry Hash
+            lineContent += (fileHash % 10000000000).ToString().PadLeft(10, '0');//Entry Hash
             lineContent += "".PadLeft(12, '0'); //Total Debit Entry Dollar Amount in File
             lineContent += fileTotal.ToString().PadLeft(12, '0');//Total Credit Entry Dollar Amount in File
             lineContent += "".PadLeft(39);//Reserved
