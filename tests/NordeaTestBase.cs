@@ -1,7 +1,9 @@
 namespace Tests
 {
     using System;
+    using System.Collections;
     using System.IO;
+    using System.Reflection;
     using System.Security.Cryptography.X509Certificates;
     using System.Xml;
     using MSXML2;
@@ -44,6 +46,28 @@ namespace Tests
             X509Certificate2 certificate = fixture.Server.Ca.WithKey(fixture.Server.Ca.Issue(new X509Name("CN=Test Holder, C=DK, SERIALNUMBER=" + customer), key.Public, DateTime.UtcNow.AddDays(days), false, null, KeyUsage.DigitalSignature), key.Private);
             File.AppendAllText(Bank("certificates"), certificate.SerialNumber + Environment.NewLine);
             return certificate;
+        }
+
+        /// <summary>
+        /// Runs the job while the stand-in at the host signs its answers with a self-signed bank certificate,
+        /// which no trusted CA issued; the stand-in's own bank certificate comes back after.
+        /// </summary>
+        protected void WithSelfSignedBank(string host, Action job)
+        {
+            object handler = ((IDictionary)typeof(BankServers.Server).GetField("handlers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fixture.Server))[host];
+            FieldInfo bankCertificate = handler.GetType().GetField("bankCertificate", BindingFlags.NonPublic | BindingFlags.Instance);
+            object bank = bankCertificate.GetValue(handler);
+            var key = fixture.Server.Ca.NewKey(2048);
+            X509Name name = new X509Name("CN=Bank, C=FI");
+            bankCertificate.SetValue(handler, fixture.Server.Ca.WithKey(fixture.Server.Ca.Issue(name, key.Public, DateTime.UtcNow.AddYears(2), false, null, KeyUsage.DigitalSignature, name, key.Private), key.Private));
+            try
+            {
+                job();
+            }
+            finally
+            {
+                bankCertificate.SetValue(handler, bank);
+            }
         }
 
         protected static DOMDocument30 Com(XmlDocument document)

@@ -95,6 +95,13 @@ namespace Tests.NordeaEGatewayCommunication
         }
 
         [Fact]
+        public void AnAnswerSignedWithACertificateNoTrustedCaIssuedIsRefused()
+        {
+            XmlDocument key = Key();
+            WithSelfSignedBank("filetransfer.nordea.com", () => Assert.Equal("1008", Text(module.GetUserInfo_NET(ref key, customer, "NORDEA"), "message")));
+        }
+
+        [Fact]
         public void GetFileListNetListsTheNewFiles()
         {
             File.WriteAllText(Bank("camt.053.001.02", "S1.xml"), Statement);

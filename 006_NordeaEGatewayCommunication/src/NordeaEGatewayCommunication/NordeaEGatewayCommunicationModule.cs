@@ -869,6 +869,14 @@ namespace NordeaEGatewayCommunication
 
                 X509Certificate2 sendSigningCert = new X509Certificate2(Convert.FromBase64String(xmlDocResponse.SelectSingleNode("//wsse:BinarySecurityToken", nsmgrResponse).InnerText));
 
+                // the response carries the sender certificate itself, so it must chain to a trusted root
+                X509Chain chain = new X509Chain();
+                chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                if (!chain.Build(sendSigningCert))
+                {
+                    return false;
+                }
+
                 // load signed info
                 XmlNodeList signedNodes = xmlDocResponse.SelectNodes(@".//*[contains(name(),'Signature')]");
                 SignedXmlWithId sigToCheckResponse = new SignedXmlWithId(xmlDocResponse);
