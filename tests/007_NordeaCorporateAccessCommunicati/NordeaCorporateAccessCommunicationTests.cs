@@ -97,6 +97,13 @@ namespace Tests.NordeaCorporateAccessCommunication
         }
 
         [Fact]
+        public void AnAnswerSignedWithACertificateNoTrustedCaIssuedIsRefused()
+        {
+            XmlDocument key = Key();
+            WithSelfSignedBank("ws.ebridge.prod.nordea.com", () => Assert.Equal("1008", Text(module.GetUserInfo_NET(ref key, CustId, customer, "NORDEA", "T1"), "message")));
+        }
+
+        [Fact]
         public void GetFileListNetListsTheNewFiles()
         {
             File.WriteAllText(Bank("camt.053.001.02", "S1.xml"), Statement);

@@ -787,6 +787,13 @@ namespace NordeaCorporateAccessCommunication
                 XmlNode bankCertificateNode = xmlDocResponse.SelectSingleNode("//wsse:BinarySecurityToken", nsManager);
                 X509Certificate2 bankCertificate = new X509Certificate2(System.Convert.FromBase64String(bankCertificateNode.InnerText));
 
+                // The response carries the bank certificate itself, so it must chain to a trusted root
+                X509Chain chain = new X509Chain();
+                chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                if (!chain.Build(bankCertificate)) {
+                    return false;
+                }
+
                 XmlNodeList signatureNodes = xmlDocResponse.SelectNodes(".//*[contains(name(),'Signature')]");
                 SignedXmlWithId verifySignature = new SignedXmlWithId(xmlDocResponse);     // as only one "Signature" exists - the SOAP response
                 verifySignature.LoadXml((XmlElement)signatureNodes[0]);
