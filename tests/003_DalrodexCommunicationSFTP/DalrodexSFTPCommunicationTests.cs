@@ -263,6 +263,18 @@ namespace Tests.DalrodexCommunicationSFTP
         }
 
         [Fact]
+        public void CreatePGPKeyPairCertifiesTheUserIdWithValidSignatures()
+        {
+            XmlDocument pair = Sftp().CreatePGPKeyPair("ERP <erp@example.com>", "secret");
+            PgpPublicKey key = new PgpPublicKeyRing(PgpUtilities.GetDecoderStream(new PGPKeyHelper().GetPublicKey(pair))).GetPublicKey();
+            foreach (PgpSignature certification in key.GetSignaturesForId("ERP <erp@example.com>"))
+            {
+                certification.InitVerify(key);
+                Assert.True(certification.VerifyCertification("ERP <erp@example.com>", key));
+            }
+        }
+
+        [Fact]
         public void GetVersionGivesTheAssemblyVersion()
         {
             Assert.Equal(typeof(DalrodexSFTPCommunication).Assembly.GetName().Version.ToString(), Sftp().GetVersion().DocumentElement.InnerText);

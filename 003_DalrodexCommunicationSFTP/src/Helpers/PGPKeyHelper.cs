@@ -59,7 +59,7 @@ namespace Dalrodex.Communication.SFTP.Helpers
             bOut.Flush();
 
             // Create a signature and add it to the pubkey
-            return PgpPublicKey.AddCertification(keyToBeSigned, userId, sGen.Generate());
+            return PgpPublicKey.AddCertification(keyToBeSigned, userId, sGen.GenerateCertification(userId, keyToBeSigned));
         }
 
         private void ExportKeyPair
