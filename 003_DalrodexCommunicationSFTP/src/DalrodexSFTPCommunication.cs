@@ -1129,7 +1129,7 @@ namespace Dalrodex.Communication.SFTP
                 return;
             }
 
-            if (_suppress)
+            if (_suppress && isBytes != null)
             {
                 success = sftp.RemoveFile(sftpDir.OriginalPath + "/" + sftpFile.Filename);
             }

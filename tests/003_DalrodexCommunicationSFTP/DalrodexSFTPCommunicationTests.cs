@@ -42,9 +42,9 @@ namespace Tests.DalrodexCommunicationSFTP
             return new DalrodexSFTPCommunication(server.Port, "127.0.0.1", SshdServer.User, SshdServer.Password, suppress);
         }
 
-        private DalrodexSFTPCommunication PgpSftp()
+        private DalrodexSFTPCommunication PgpSftp(bool suppress = false)
         {
-            return new DalrodexSFTPCommunication(server.Port, "127.0.0.1", SshdServer.User, SshdServer.Password, false, keys);
+            return new DalrodexSFTPCommunication(server.Port, "127.0.0.1", SshdServer.User, SshdServer.Password, suppress, keys);
         }
 
         private string Remote(string folder, string name)
@@ -57,8 +57,13 @@ namespace Tests.DalrodexCommunicationSFTP
         /// </summary>
         private void PutSigned(string name, string text)
         {
+            PutSigned(name, text, keys);
+        }
+
+        private void PutSigned(string name, string text, XmlDocument signingKeys)
+        {
             MemoryStream signed = new MemoryStream();
-            new PGPSigningHelper().SignFile(text, new PGPKeyHelper().GetPrivateKey(keys), signed, new PGPKeyHelper().GetPassword(keys).ToCharArray(), true, true);
+            new PGPSigningHelper().SignFile(text, new PGPKeyHelper().GetPrivateKey(signingKeys), signed, new PGPKeyHelper().GetPassword(signingKeys).ToCharArray(), true, true);
             File.WriteAllBytes(Remote("out", name), signed.ToArray());
         }
 
@@ -196,6 +201,15 @@ namespace Tests.DalrodexCommunicationSFTP
             Assert.Equal("statement.pgp", file.Attributes["filename"].Value);
             Assert.Equal("<statement>1</statement>", Encoding.UTF8.GetString(Convert.FromBase64String(file.InnerText)));
             Assert.Single(files.SelectNodes("/files/file"));
+        }
+
+        [Fact]
+        public void GetFilesWithFilterFromSFTPXMLKeepsAFileThatFailsVerificationWhenSuppressed()
+        {
+            PutSigned("statement.pgp", "<statement>1</statement>", Sftp().CreatePGPKeyPair("Other <other@example.com>", "other"));
+            using (SFtp.OpenForTest())
+                PgpSftp(true).GetFilesWithFilterFromSFTPXML_NET("*.pgp", "out");
+            Assert.True(File.Exists(Remote("out", "statement.pgp")));
         }
 
         [Fact]
