@@ -140,8 +140,8 @@ namespace SVB_GB
             return true;
         }
         /// <summary>
-        /// Each non-empty input line becomes one Valuta element. Fields are split on plain commas with quotes
-        /// removed.
+        /// Each non-empty input line becomes one Valuta element. Fields are split on plain commas with
+        /// quotes removed.
         /// </summary>
         public bool ConvertCurrencyList(string exchangeRates, ref System.Xml.XmlDocument resultXml)
         {
