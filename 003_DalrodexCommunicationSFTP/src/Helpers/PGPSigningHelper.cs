@@ -231,15 +231,15 @@ namespace Dalrodex.Communication.SFTP.Helpers
 
                         return null; // File signature could not be verified!
                     }
-                    else if (pgpObject is PgpSignatureList)
+                    else if (pgpObject is PgpSignatureList || pgpObject is PgpOnePassSignatureList)
                     {
                         // Write the signed file
                         MemoryStream outFileStream = new MemoryStream();
 
-                        PgpOnePassSignatureList pgpOnePassSignatureList = null;
+                        PgpOnePassSignatureList pgpOnePassSignatureList = pgpObject as PgpOnePassSignatureList;
                         PgpSignatureList signatureList = null;
 
-                        signatureList = (PgpSignatureList)pgpObject;
+                        signatureList = pgpObject as PgpSignatureList;
 
                         pgpObject = pgpObjectFactory.NextPgpObject();
 
