@@ -1579,7 +1579,7 @@ namespace Dalrodex.Communication.SFTP
         /// <para/>Filter: "*.png" --&gt; Result: ".*\.png"
         /// <para/>Filter: "*.xml" --&gt; Result: ".*\.xml"
         /// <para/>Filter: "Prometheus*" --&gt; Result: "Prometheus.*"
-        /// <para/>Filter: "*Test*" --&gt; Result: "Test.*"
+        /// <para/>Filter: "*Test*" --&gt; Result: ".*Test.*"
         /// <para/>Filter: "*ABC*.xml" --&gt; Result: ".*ABC|.*\.xml"
         /// </returns>
         private Regex BuildRegexFilter(string filter)
@@ -1594,6 +1594,10 @@ namespace Dalrodex.Communication.SFTP
                     filterString.Append(part);
                     if (filter.EndsWith("*"))
                     {
+                        if (i == 0 && filter.StartsWith("*"))
+                        {
+                            filterString.Insert(0, ".*");
+                        }
                         filterString.Append(".*");
                     }
                     else if (filter.StartsWith("*"))
