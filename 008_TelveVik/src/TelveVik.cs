@@ -1488,11 +1488,11 @@ namespace TelveVik
                                 ms.Close();
                                 ms.Dispose();
 
-                                xmlList.Add(fInfo.Filename, file.InnerXml);
+                                xmlList.Add(fInfo.Filename, file.DocumentElement.OuterXml);
                             }
                             catch (Exception e)
                             {
-                                xmlList.Add(fInfo.Filename, CreateErrorMessage_NET(e.Message).InnerXml);
+                                xmlList.Add(fInfo.Filename, CreateErrorMessage_NET(e.Message).DocumentElement.OuterXml);
                             }
                         }
                     }
