@@ -598,6 +598,16 @@ namespace QUAMEREN
                             }
                         }
                     }
+                    else
+                    {
+                        // An entry without NtryDtls is added as a single record, as one without TxDtls.
+                        cBankJournalLine.MessageId = lastHeaderLine.MessageId + "-" + msgIdCounter.ToString();
+                        msgIdCounter++;
+                        if ((type == RecordType.CREMUL && !isDebitTrans) || (type == RecordType.DEBMUL && isDebitTrans))
+                        {
+                            lastHeaderLine.Entries.Add(cBankJournalLine);
+                        }
+                    }
                 }
 
                 // When resultXml already holds converted data, the new lines are appended after
