@@ -177,7 +177,10 @@ namespace DBISO20022
           postingNode.AppendChild(statementNode);
 
           statementNode = resultXml.CreateNode(XmlNodeType.Element, "Rentedato", noNameSpace);
-          statementNode.InnerText = CommonTools.FormatAccDate(Ntry.SelectSingleNode("x:ValDt/x:Dt", nsmgr).InnerText);
+          if (Ntry.SelectSingleNode("x:ValDt/x:Dt", nsmgr) != null)
+          {
+            statementNode.InnerText = CommonTools.FormatAccDate(Ntry.SelectSingleNode("x:ValDt/x:Dt", nsmgr).InnerText);
+          }
           postingNode.AppendChild(statementNode);
 
           statementNode = resultXml.CreateNode(XmlNodeType.Element, "Valutakode", noNameSpace);

@@ -185,7 +185,10 @@ namespace QUAMEREN
                     postingNode.AppendChild(temp1Node);
 
                     temp1Node = resultXml.CreateNode(XmlNodeType.Element, "Rentedato", EmptyNamespace);
-                    temp1Node.InnerText = CommonTools.FormatAccDate(transactionNode.SelectSingleNode("x:ValDt/x:Dt", nameSpace).InnerText);
+                    if (transactionNode.SelectSingleNode("x:ValDt/x:Dt", nameSpace) != null)
+                    {
+                        temp1Node.InnerText = CommonTools.FormatAccDate(transactionNode.SelectSingleNode("x:ValDt/x:Dt", nameSpace).InnerText);
+                    }
                     postingNode.AppendChild(temp1Node);
 
                     temp1Node = resultXml.CreateNode(XmlNodeType.Element, "Valutakode", EmptyNamespace);

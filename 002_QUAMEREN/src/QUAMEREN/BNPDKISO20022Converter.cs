@@ -188,7 +188,10 @@ namespace QUAMEREN
                     newNode.InnerText = CommonTools.FormatAccDate(xmlNode1.SelectSingleNode("x:BookgDt/x:Dt", manager).InnerText);
                     xmlNode.AppendChild(newNode);
                     newNode = resultXml.CreateNode(XmlNodeType.Element, "Rentedato", xmlns);
-                    newNode.InnerText = CommonTools.FormatAccDate(xmlNode1.SelectSingleNode("x:ValDt/x:Dt", manager).InnerText);
+                    if (xmlNode1.SelectSingleNode("x:ValDt/x:Dt", manager) != null)
+                    {
+                        newNode.InnerText = CommonTools.FormatAccDate(xmlNode1.SelectSingleNode("x:ValDt/x:Dt", manager).InnerText);
+                    }
                     xmlNode.AppendChild(newNode);
                     newNode = resultXml.CreateNode(XmlNodeType.Element, "Valutakode", xmlns);
                     // Amt and its Ccy attribute are required on every entry.

@@ -176,7 +176,10 @@ namespace QUAMEREN
 					postering.AppendChild(nodeToadd);
 
 					nodeToadd = resultXml.CreateNode(XmlNodeType.Element, "Rentedato", empty);
-					nodeToadd.InnerText = CommonTools.FormatAccDate(Ntry.SelectSingleNode("x:ValDt/x:Dt", acXmlNsmgr).InnerText);
+					if (Ntry.SelectSingleNode("x:ValDt/x:Dt", acXmlNsmgr) != null)
+					{
+						nodeToadd.InnerText = CommonTools.FormatAccDate(Ntry.SelectSingleNode("x:ValDt/x:Dt", acXmlNsmgr).InnerText);
+					}
 					postering.AppendChild(nodeToadd);
 
 					nodeToadd = resultXml.CreateNode(XmlNodeType.Element, "Valutakode", empty);

@@ -199,7 +199,10 @@ namespace QUAMEREN
 
                     // Rentedato
                     objNewNode = resultXml.CreateNode(XmlNodeType.Element, "Rentedato", nsc);
-                    objNewNode.InnerText = CommonTools.FormatAccDate(entryChild.SelectSingleNode("x:ValDt/x:Dt", ns).InnerText);
+                    if (entryChild.SelectSingleNode("x:ValDt/x:Dt", ns) != null)
+                    {
+                        objNewNode.InnerText = CommonTools.FormatAccDate(entryChild.SelectSingleNode("x:ValDt/x:Dt", ns).InnerText);
+                    }
                     postCurrNode.AppendChild(objNewNode);
 
                     // Valutakode

@@ -188,7 +188,10 @@ namespace QUAMEREN
                     postering.AppendChild(next);
 
                     next = resultXml.CreateNode(XmlNodeType.Element, "Rentedato", prefix);
-                    next.InnerText = CommonTools.FormatAccDate(node.SelectSingleNode("x:ValDt/x:Dt", accNSmgr).InnerText);
+                    if (node.SelectSingleNode("x:ValDt/x:Dt", accNSmgr) != null)
+                    {
+                        next.InnerText = CommonTools.FormatAccDate(node.SelectSingleNode("x:ValDt/x:Dt", accNSmgr).InnerText);
+                    }
                     postering.AppendChild(next);
 
                     next = resultXml.CreateNode(XmlNodeType.Element, "Valutakode", prefix);

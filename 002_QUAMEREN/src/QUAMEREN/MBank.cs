@@ -180,7 +180,10 @@ namespace QUAMEREN
 
                     //Rentedato
                     thisNode = resultXml.CreateNode(XmlNodeType.Element, "Rentedato", TxGroup);
-                    thisNode.InnerText = CommonTools.FormatAccDate(xNode2.SelectSingleNode("x:ValDt/x:Dt", ns).InnerText);
+                    if (xNode2.SelectSingleNode("x:ValDt/x:Dt", ns) != null)
+                    {
+                        thisNode.InnerText = CommonTools.FormatAccDate(xNode2.SelectSingleNode("x:ValDt/x:Dt", ns).InnerText);
+                    }
                     parentNode.AppendChild(thisNode);
 
                     //Valutakode

@@ -216,8 +216,10 @@ namespace QUAMEREN
                     subcompareNode.AppendChild(createdNode);
 
                     createdNode = resultXml.CreateNode(XmlNodeType.Element, "Rentedato", namespaceURL);
-                    // ValDt/Dt is required in the same way as the booking date.
-                    createdNode.InnerText = CommonTools.FormatAccDate(entry.SelectSingleNode("x:ValDt/x:Dt", nsmgr).InnerText);
+                    if (entry.SelectSingleNode("x:ValDt/x:Dt", nsmgr) != null)
+                    {
+                        createdNode.InnerText = CommonTools.FormatAccDate(entry.SelectSingleNode("x:ValDt/x:Dt", nsmgr).InnerText);
+                    }
                     subcompareNode.AppendChild(createdNode);
 
                     createdNode = resultXml.CreateNode(XmlNodeType.Element, "Valutakode", namespaceURL);

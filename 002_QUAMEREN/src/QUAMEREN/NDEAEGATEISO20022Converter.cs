@@ -179,7 +179,10 @@ namespace QUAMEREN
                     NewNode.InnerText = CommonTools.FormatAccDate(entry.SelectSingleNode("x:BookgDt/x:Dt", nsmgr).InnerText);
                     EntryNode.AppendChild(NewNode);
                     NewNode = resultXml.CreateNode(XmlNodeType.Element, "Rentedato", namespaceURI);
-                    NewNode.InnerText = CommonTools.FormatAccDate(entry.SelectSingleNode("x:ValDt/x:Dt", nsmgr).InnerText);
+                    if (entry.SelectSingleNode("x:ValDt/x:Dt", nsmgr) != null)
+                    {
+                        NewNode.InnerText = CommonTools.FormatAccDate(entry.SelectSingleNode("x:ValDt/x:Dt", nsmgr).InnerText);
+                    }
                     EntryNode.AppendChild(NewNode);
                     NewNode = resultXml.CreateNode(XmlNodeType.Element, "Valutakode", namespaceURI);
                     // The entry currency comes from the Ccy attribute of Amt, so an Amt without

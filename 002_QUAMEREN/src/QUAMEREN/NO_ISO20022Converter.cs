@@ -215,7 +215,10 @@ namespace QUAMEREN
                         appendedNode.InnerText = CommonTools.FormatAccDate(entry.SelectSingleNode("x:BookgDt/x:Dt", nsmgr).InnerText);
                         postering.AppendChild(appendedNode);
                         appendedNode = resultXml.CreateNode(XmlNodeType.Element, "Rentedato", nsEmpty);
-                        appendedNode.InnerText = CommonTools.FormatAccDate(entry.SelectSingleNode("x:ValDt/x:Dt", nsmgr).InnerText);
+                        if (entry.SelectSingleNode("x:ValDt/x:Dt", nsmgr) != null)
+                        {
+                            appendedNode.InnerText = CommonTools.FormatAccDate(entry.SelectSingleNode("x:ValDt/x:Dt", nsmgr).InnerText);
+                        }
                         postering.AppendChild(appendedNode);
                         appendedNode = resultXml.CreateNode(XmlNodeType.Element, "Valutakode", nsEmpty);
                         // The entry Amt must carry a Ccy attribute. If it is missing, GetNamedItem

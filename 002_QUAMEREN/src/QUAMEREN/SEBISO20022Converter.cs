@@ -233,7 +233,10 @@ namespace QUAMEREN
 
                     //Write "Rentedato" element
                     created = resultXml.CreateNode(XmlNodeType.Element, "Rentedato", messageId);
-                    created.InnerText = CommonTools.FormatAccDate(ntry.SelectSingleNode("x:ValDt/x:Dt", nsmgr).InnerText);
+                    if (ntry.SelectSingleNode("x:ValDt/x:Dt", nsmgr) != null)
+                    {
+                        created.InnerText = CommonTools.FormatAccDate(ntry.SelectSingleNode("x:ValDt/x:Dt", nsmgr).InnerText);
+                    }
                     entry.AppendChild(created);
 
                     //Write "Valutakode" element

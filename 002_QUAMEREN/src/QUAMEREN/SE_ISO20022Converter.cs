@@ -162,8 +162,10 @@ namespace QUAMEREN
 
                     // ## Rentedato
                     resultElement = resultXml.CreateNode(XmlNodeType.Element, "Rentedato", emptyNamespace);
-                    // ValDt/Dt is required in the same way as the booking date.
-                    resultElement.InnerText = CommonTools.FormatAccDate(xmlNtry.SelectSingleNode("x:ValDt/x:Dt", nsmgr).InnerText);
+                    if (xmlNtry.SelectSingleNode("x:ValDt/x:Dt", nsmgr) != null)
+                    {
+                        resultElement.InnerText = CommonTools.FormatAccDate(xmlNtry.SelectSingleNode("x:ValDt/x:Dt", nsmgr).InnerText);
+                    }
                     txdtls.AppendChild(resultElement);
 
                     // ## Valutakode(LcyCurrency)

@@ -214,7 +214,10 @@ namespace QUAMEREN
                     child2.AppendChild(child);
                     // Rentedato
                     child = resultXml.CreateNode(XmlNodeType.Element, "Rentedato", NameSpace);
-                    child.InnerText = CommonTools.FormatAccDate(entryNode.SelectSingleNode("x:ValDt/x:Dt", nmsp).InnerText);// Value date
+                    if (entryNode.SelectSingleNode("x:ValDt/x:Dt", nmsp) != null)
+                    {
+                        child.InnerText = CommonTools.FormatAccDate(entryNode.SelectSingleNode("x:ValDt/x:Dt", nmsp).InnerText);// Value date
+                    }
                     child2.AppendChild(child);
                     // Valutakode
                     child = resultXml.CreateNode(XmlNodeType.Element, "Valutakode", NameSpace);
