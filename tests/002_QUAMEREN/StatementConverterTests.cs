@@ -142,6 +142,14 @@ namespace Tests.QUAMEREN
             Assert.Equal(new[] { "80.00" }, Texts(debits, "//ChildEntry/Amount"));
             Assert.Equal(new[] { "PAY-77" }, Texts(debits, "//ChildEntry/Own_Reference"));
 
+            // A booked entry without entry details is a record of its own.
+            XmlDocument withoutDetails = Load("camt054.xml");
+            XmlNode details = withoutDetails.GetElementsByTagName("NtryDtls")[0];
+            details.ParentNode.RemoveChild(details);
+            debits = new XmlDocument();
+            Assert.True(new global::QUAMEREN.CAMTFiftyFourConverter().ConvertCamtFiftyFour(withoutDetails, ref debits, 30));
+            Assert.Equal(new[] { "80.00" }, Texts(debits, "//ChildEntry/Amount"));
+
             Exception error = Assert.Throws<Exception>(() => new global::QUAMEREN.CAMTFiftyFourConverter().ConvertCamtFiftyFour(Load("camt054.xml"), ref debits, 26));
             Assert.Equal("Wrong RecordType", error.Message);
         }

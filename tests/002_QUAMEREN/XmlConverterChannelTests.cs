@@ -294,6 +294,12 @@
             Assert.Equal(new[] { "+150,00", "-50,00", "-23,45", "-1,00" }, result.SelectNodes("//Postering/Belob").Cast<XmlNode>().Select(n => n.InnerText));
             Assert.Equal("160324", result.SelectSingleNode("/result/Kontoudtog[2]/Postering[1]/Posteringsdato").InnerText);
 
+            // An entry without the optional value date keeps its posting.
+            XmlDocument withoutValueDate = new XmlDocument();
+            withoutValueDate.LoadXml(camt.OuterXml.Replace("<ValDt><Dt>2024-03-17</Dt></ValDt>", ""));
+            Assert.True(converter.ConvertAccountStatement(channel, withoutValueDate, ref result));
+            Assert.Equal("-23,45", result.SelectSingleNode("/result/Kontoudtog[2]/Postering[1]/Belob").InnerText);
+
             // Another camt.053 version is refused by the channel's own check.
             camt.LoadXml(camt.OuterXml.Replace("camt.053.001.02", "camt.053.001.04"));
             Assert.False(converter.ConvertAccountStatement(channel, camt, ref result));

@@ -60,10 +60,10 @@ namespace Tests.DalrodexCommunicationSFTP
             PutSigned(name, text, keys);
         }
 
-        private void PutSigned(string name, string text, XmlDocument signingKeys)
+        private void PutSigned(string name, string text, XmlDocument signingKeys, bool compress = true)
         {
             MemoryStream signed = new MemoryStream();
-            new PGPSigningHelper().SignFile(text, new PGPKeyHelper().GetPrivateKey(signingKeys), signed, new PGPKeyHelper().GetPassword(signingKeys).ToCharArray(), true, true);
+            new PGPSigningHelper().SignFile(text, new PGPKeyHelper().GetPrivateKey(signingKeys), signed, new PGPKeyHelper().GetPassword(signingKeys).ToCharArray(), true, compress);
             File.WriteAllBytes(Remote("out", name), signed.ToArray());
         }
 
@@ -177,6 +177,11 @@ namespace Tests.DalrodexCommunicationSFTP
                 Success(Sftp().GetFilesFromSFTPWithFilter_NET(local, "*_inv.zip", "out", true));
             Assert.Equal(new[] { local + "pay.xml" }, Directory.GetFiles(local));
             Assert.Equal("<pay/>", File.ReadAllText(local + "pay.xml"));
+
+            // A wildcard at both ends takes the names that hold the text anywhere.
+            using (SFtp.OpenForTest())
+                Success(Sftp().GetFilesFromSFTPWithFilter_NET(local, "*_inv*", "out", false));
+            Assert.Equal(new[] { local + "march_inv.xml", local + "march_inv.zip", local + "pay.xml" }, Directory.GetFiles(local).OrderBy(f => f));
         }
 
         [Fact]
@@ -231,6 +236,12 @@ namespace Tests.DalrodexCommunicationSFTP
             using (SFtp.OpenForTest())
                 doc = PgpSftp().GetSpecificFileFromSFTPXML_NET("statement.pgp", "out");
             Assert.Equal("<statement>1</statement>", doc.OuterXml);
+
+            // An uncompressed signed message verifies the same way.
+            PutSigned("plain.pgp", "<statement>2</statement>", keys, false);
+            using (SFtp.OpenForTest())
+                doc = PgpSftp().GetSpecificFileFromSFTPXML_NET("plain.pgp", "out");
+            Assert.Equal("<statement>2</statement>", doc.OuterXml);
         }
 
         [Fact]

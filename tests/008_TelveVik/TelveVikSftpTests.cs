@@ -210,7 +210,9 @@ namespace Tests.TelveVik
         [Fact]
         public void GetFilesWithFilterFromSFTPXML_NETGivesEachMatchAsXmlOrItsError()
         {
-            XmlDocument files = Open(() => vik.GetFilesWithFilterFromSFTPXML_NET(Key.Value, User, Passphrase, "a.|READ"));
+            File.WriteAllText(Remote("out", "a.xml"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><invoice id=\"1\"><amount>10</amount></invoice>");
+            XmlDocument files = new XmlDocument();
+            files.LoadXml(Open(() => vik.GetFilesWithFilterFromSFTPXML_NET(Key.Value, User, Passphrase, "a.|READ")).OuterXml);
             Assert.Equal("10", files.SelectSingleNode("/files/file[text()='a.xml']/content/invoice[@id='1']/amount").InnerText);
             Assert.NotNull(files.SelectSingleNode("/files/file[text()='README']/content/error"));
             Assert.Equal(2, files.SelectNodes("/files/file").Count);
